@@ -1,0 +1,228 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace nsoftware.@async.CloudStorage
+{
+	public partial class GoogleDrive : Component, global::CloudStorage.ICloudStorage, global::CloudStorage.IEventSource, global::CloudStorage.IStorageClient
+	{
+		/// <summary>
+		/// Fetches permission details for one resource. Every public method below follows this same
+		/// lock, event and error-wrapping pattern.
+		/// </summary>
+		public async Task GetPermissionInfo(string resourceId, string permissionId, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			// RTKCheck runs before the try, so if it throws, the finally block never runs and no
+			// guard is released.
+			RTKCheck();
+			try
+			{
+				// Each method has its own guard, so only calls to the same method queue behind
+				// each other. Once disposed is set, the wait is skipped and the call goes straight
+				// to obj.
+				if (!disposed) await GetPermissionInfoGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.GetPermissionInfo(resourceId, permissionId);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				// This runs before wrapping, so if it throws, that exception escapes instead of
+				// the CloudStorageException. Only ApiException is wrapped; anything else, such as
+				// a cancellation from WaitAsync, propagates unchanged.
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				// Passes CancellationToken.None so the caller's token, which may already be
+				// cancelled, cannot stop this final DoEvents call.
+				obj.DoEvents(CancellationToken.None);
+				// Release is skipped under the same disposed test as the wait.
+				if(!disposed) GetPermissionInfoGuard.Release();
+			}
+		}
+
+		public async Task GetResourceInfo(string resourceIds, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await GetResourceInfoGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.GetResourceInfo(resourceIds);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) GetResourceInfoGuard.Release();
+			}
+		}
+
+		public async Task GetSharedDriveInfo(string sharedDriveId, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await GetSharedDriveInfoGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.GetSharedDriveInfo(sharedDriveId);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) GetSharedDriveInfoGuard.Release();
+			}
+		}
+
+		public async Task GetUploadStatus(CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await GetUploadStatusGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.GetUploadStatus();
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) GetUploadStatusGuard.Release();
+			}
+		}
+
+		public async Task Interrupt(CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				// Interrupt has its own guard, so it does not wait behind a running List or Get
+				// call.
+				if (!disposed) await InterruptGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.Interrupt();
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) InterruptGuard.Release();
+			}
+		}
+
+		public async Task ListChanges(CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await ListChangesGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.ListChanges();
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) ListChangesGuard.Release();
+			}
+		}
+
+		public async Task ListChildren(string folderIds, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await ListChildrenGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.ListChildren(folderIds);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) ListChildrenGuard.Release();
+			}
+		}
+
+		public async Task ListParents(string resourceId, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await ListParentsGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.ListParents(resourceId);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) ListParentsGuard.Release();
+			}
+		}
+
+		public async Task ListPermissions(string resourceId, CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await ListPermissionsGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.ListPermissions(resourceId);
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) ListPermissionsGuard.Release();
+			}
+		}
+
+		public async Task ListResources(CancellationToken cancellationToken = default(CancellationToken))
+		{
+			RTKCheck();
+			try
+			{
+				if (!disposed) await ListResourcesGuard.WaitAsync(cancellationToken);
+				obj.DoEvents(cancellationToken);
+				await obj.ListResources();
+			}
+			catch(global::CloudStorage.ApiException ex)
+			{
+				CheckCancelException(ex);
+				throw new CloudStorageException(ex, "GoogleDrive");
+			}
+			finally {
+				obj.DoEvents(CancellationToken.None);
+				if(!disposed) ListResourcesGuard.Release();
+			}
+		}
+
+	}
+}

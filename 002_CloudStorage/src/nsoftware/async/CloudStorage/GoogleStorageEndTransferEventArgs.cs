@@ -1,0 +1,27 @@
+namespace nsoftware.async.CloudStorage {
+	using System;
+
+	///<summary> A GoogleStorageEndTransferEventArgs object is included with the @link{GoogleStorage.OnEndTransfer} event. </summary>
+	public class GoogleStorageEndTransferEventArgs : EventArgs {
+
+		internal String Charset = null;
+
+		/// <summary>
+		/// The direction of the data transfer.
+		/// </summary>
+		/// <remarks>
+		/// The direction of the data transfer.
+		/// </remarks>
+		public int Direction
+		{
+			get {
+				return _Direction;
+			}
+		}
+		/// <summary>
+		/// Direction is a raw int with no enumeration here. 0 is also its value when never
+		/// assigned.
+		/// </summary>
+		internal int _Direction = 0;
+	}
+}
