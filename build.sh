@@ -1,0 +1,29 @@
+#!/usr/bin/env bash
+# One entry point: ./build.sh test   builds every part in the build and runs all tests
+#                  ./build.sh start  starts the RalraVel agent with the stand-in Proxmox host from stubs/
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$PWD
+export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+
+native() {   # stand-in for kernel32's INI functions, placed beside the program (stubs/kernel32)
+  mkdir -p "$1"
+  gcc -shared -fPIC -O2 -o "$1/libkernel32.so" stubs/kernel32/kernel32.c
+}
+
+case "${1:-test}" in
+  build)
+    dotnet build 001_RalraVel/RalraVel.csproj -c Release
+    native 001_RalraVel/bin/Release/net10.0
+    ;;
+  test)
+    dotnet build tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release
+    native tests/RalraVel.Tests/bin/Release/net10.0
+    dotnet test tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release --no-build
+    ;;
+  start)
+    "$0" build
+    exec dotnet 001_RalraVel/bin/Release/net10.0/RalraVel.dll
+    ;;
+  *) echo "usage: $0 [build|test|start]"; exit 2 ;;
+esac
