@@ -9,6 +9,7 @@ export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 native() {   # stand-in for kernel32's INI functions, placed beside the program (stubs/kernel32)
   mkdir -p "$1"
   gcc -shared -fPIC -O2 -o "$1/libkernel32.so" stubs/kernel32/kernel32.c
+  ln -sf libkernel32.so "$1/kernel32.dll.so"   # IniFile imports it both as "kernel32" and "kernel32.dll"
 }
 
 case "${1:-test}" in

@@ -378,7 +378,7 @@ namespace RalraVel
             }
             if (retVal == null)
             {
-                retVal = JSONManager.PrepareDataToSend(Operation.REVM, _Node, newVMId.ToString());
+                retVal = JSONManager.PrepareDataToSend(Operation.REVM, _Node, newVMId.ToString(), null, null, null);
                 GlobalFuntions.WriteLog("Restore vm " + newVMId.ToString() + " completed successfully");
             }
             

@@ -83,6 +83,11 @@ public class Log
         {
             path = AppContext.BaseDirectory;
         }
+        // A folder (the default, or a "filelog" folder) gets the log file inside it.
+        if (Directory.Exists(path))
+        {
+            path = Path.Combine(path, "RalraVel.log");
+        }
         string? appversion = null;
         string? asspath = Assembly.GetExecutingAssembly()!.Location;
         if (String.IsNullOrEmpty(asspath))

@@ -26,9 +26,9 @@ namespace RalraVel
     /// </summary>
     internal class BackupTypes
     {
-        public static readonly string Full = @"F";
-        public static readonly string Incremental = @"I";
-        public static readonly string Differential = @"D";
+        public const string Full = @"F";
+        public const string Incremental = @"I";
+        public const string Differential = @"D";
 
 
     }
@@ -60,6 +60,20 @@ namespace RalraVel
         internal const int NETWORKAUTH = 21;
         internal const int WRITEDESTPAHT = 22;
         internal const int APITIMEOUT = 23;
+        internal const int TokenRefreshFailed = 24;
+
+        // Names the backup code uses for the codes above.
+        internal const int NoError = 0;
+        internal const int BackupErrorDestinationParameter = PARAMNOTCORRECT;
+        internal const int BackupErrorDestinationDoNotExist = DESTPATHNOTEXIST;
+        internal const int ErrorCreationBackupPath = CREATEPATHFILE;
+        internal const int DiskErrorCreationBackupPath = CREATEPATHFILE;
+        internal const int BackupErrorVMConfiguration = DOWNVMCONF;
+        internal const int BackupErrorSnapShot = CREATEVMSNAPSHOT;
+        internal const int BackupErrorVMDisk = SAVECONFIGURATIONDISK;
+        internal const int BackupErrorDroppingDisk = DOWNLOADDISK;
+        internal const int BackupErrorNoDiskFound = NODISKTODOWNLOAD;
+        internal const int BackupWarningSnapShotNotRemoved = WarningCodes.SNAPSHOTNOTREMOVED;
     }
 
     /// <summary>
@@ -209,9 +223,9 @@ namespace RalraVel
         public static readonly string Win8 = @"win8";
         public static readonly string Win10 = @"win10";
         public static readonly string Win11 = @"win11";
-        public static readonly string Linux24 = @"l24";
-        public static readonly string Linux26 = @"l26";
-        public static readonly string Solaris = @"solaris";
+        public const string Linux24 = @"l24";
+        public const string Linux26 = @"l26";
+        public const string Solaris = @"solaris";
         public static readonly string GRPWindows = @"WINDOWS";
         public static readonly string GRPLinux = @"LINUX";
         public static readonly string GRPSolaris = @"SOLARIS";
