@@ -144,7 +144,7 @@ static long find_section(Doc *d, const WCH *section) {
 
 /* Index of the key's line within the section starting after line sec, or -1; *end = index after the
  * section's last non-blank line. */
-static long find_key(Doc *d, long sec, const WCH *key, size_t *end, const WCH **val, size_t *vn) {
+static long find_key(Doc *d, long sec, const WCH *key, size_t *end, const WCH **val, size_t *vn, const WCH **name, size_t *namelen) {
     long found = -1;
     *end = sec + 1;
     for (size_t i = sec + 1; i < d->n; i++) {
@@ -161,6 +161,7 @@ static long find_key(Doc *d, long sec, const WCH *key, size_t *end, const WCH **
         trim(&k, &kn);
         if (same(k, kn, key)) {
             found = (long)i;
+            if (name) *name = k, *namelen = kn;
             *val = eq < len ? s + eq + 1 : s + len;
             *vn = eq < len ? len - eq - 1 : 0;
             trim(val, vn);
@@ -181,7 +182,7 @@ uint32_t GetPrivateProfileStringW(const WCH *section, const WCH *key, const WCH 
     if (section && key) {
         long sec = find_section(&d, section);
         size_t end; const WCH *v; size_t n;
-        if (sec >= 0 && find_key(&d, sec, key, &end, &v, &n) >= 0) {
+        if (sec >= 0 && find_key(&d, sec, key, &end, &v, &n, NULL, NULL) >= 0) {
             if (n >= 2 && ((v[0] == '"' && v[n - 1] == '"') || (v[0] == '\'' && v[n - 1] == '\''))) v++, n -= 2;
             val = v; vn = n;
         }
@@ -202,8 +203,8 @@ int32_t WritePrivateProfileStringW(const WCH *section, const WCH *key, const WCH
     pthread_mutex_lock(&lock);
     load(&d, p);
     long sec = find_section(&d, section);
-    size_t end = 0; const WCH *v; size_t vn;
-    long at = sec >= 0 && key ? find_key(&d, sec, key, &end, &v, &vn) : -1;
+    size_t end = 0, vn, kn = 0; const WCH *v, *k = key;
+    long at = sec >= 0 && key ? find_key(&d, sec, key, &end, &v, &vn, &k, &kn) : -1;
     if (!key) {                                    /* delete the section */
         if (sec >= 0) {
             size_t e = sec + 1;
@@ -214,9 +215,10 @@ int32_t WritePrivateProfileStringW(const WCH *section, const WCH *key, const WCH
     } else if (!value) {                           /* delete the key */
         if (at >= 0) drop(&d, at);
     } else {
-        size_t kn = wlen(key), n = wlen(value);
+        if (at < 0) kn = wlen(key);              /* an existing key keeps its spelling */
+        size_t n = wlen(value);
         WCH *line = malloc((kn + n + 2) * sizeof(WCH));
-        memcpy(line, key, kn * sizeof(WCH));
+        memcpy(line, k, kn * sizeof(WCH));
         line[kn] = '=';
         memcpy(line + kn + 1, value, n * sizeof(WCH));
         if (sec < 0) {
@@ -229,8 +231,8 @@ int32_t WritePrivateProfileStringW(const WCH *section, const WCH *key, const WCH
             free(h);
             add(&d, d.n, line, kn + n + 1);
         } else if (at >= 0) {
-            drop(&d, at);
             add(&d, at, line, kn + n + 1);
+            drop(&d, at + 1);
         } else {
             add(&d, end, line, kn + n + 1);
         }
