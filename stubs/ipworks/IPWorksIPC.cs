@@ -1,4 +1,4 @@
-// Stand-in for the commercial nsoftware.IPWorksIPC library: RalraVel only imports the namespace
+// Stand-in for the outside namespace nsoftware.IPWorksIPC: RalraVel only imports the namespace
 // (`using nsoftware.IPWorksIPC;`) and uses none of its types; its pipe is System.IO.Pipes.
 namespace nsoftware.IPWorksIPC
 {

@@ -1,6 +1,7 @@
-// Stand-in for the commercial nsoftware.IPWorks JSON component (parser with an XPath cursor and a
-// streaming writer), which no registry serves. Only the members RalraVel calls are here; the work
-// is done on System.Text.Json's JsonNode. RuntimeLicense only holds the string the caller sets.
+// Stand-in for the outside class nsoftware.IPWorks.JSON (a parser with an XPath cursor and a
+// streaming writer) and its enums, which can't be had here. Only the members RalraVel calls are
+// here; the work is done on System.Text.Json's JsonNode. RuntimeLicense only holds the string the
+// caller sets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +12,8 @@ using System.Text.Json.Nodes;
 
 namespace nsoftware.IPWorks
 {
-    public enum JSONValTypes { jsObject = 0, jsArray = 1, jsString = 2, jsNumber = 3, jsBool = 4, jsNull = 5 }
+    /// <summary>Value type of PutProperty; the numbers are those of its int overload.</summary>
+    public enum JSONValTypes { jsString = 2 }
 
     /// <summary>Element type of the cursor; the three spellings of the array value the callers use are one value.</summary>
     public enum JSONXElementTypes
@@ -59,7 +61,6 @@ namespace nsoftware.IPWorks
         public string OutputData
         {
             get { return _out != null ? _out.ToString() : _outputData; }
-            set { _outputData = value; }
         }
 
         public string Config(string setting)

@@ -1,5 +1,5 @@
-// Stand-in for the commercial nsoftware.IPWorks REST component (with HTTPCookie and the SSL
-// server-authentication event), which no registry serves. Only the members RalraVel's APIClient
+// Stand-in for the outside class nsoftware.IPWorks.REST (with HTTPCookie and the SSL
+// server-authentication event), which can't be had here. Only the members RalraVel's APIClient
 // calls are here; requests go through HttpClient. Get/Post/Delete are synchronous and throw on a
 // transport error or an HTTP error status. RuntimeLicense only holds the string the caller sets.
 using System;
