@@ -64,6 +64,7 @@ static void load(Doc *d, const char *file) {
     if (!f) return;
     fseek(f, 0, SEEK_END);
     long size = ftell(f);
+    if (size < 0) size = 0;
     fseek(f, 0, SEEK_SET);
     unsigned char *b = malloc(size > 0 ? size : 1);
     size = (long)fread(b, 1, size > 0 ? size : 0, f);
