@@ -1,5 +1,5 @@
 """Stand-in Proxmox VE host (stubs/pve): the host's own state, shared by the HTTPS API
-(pveapi.py) and the stand-in commands (bin/qm, zfs, lvs, pvesm, blockdev).
+(pveapi.py) and the stand-in commands (commands/qm, zfs, lvs, pvesm, blockdev).
 
 It stands in for the cluster file system /etc/pve (VM configs, snapshots, storage.cfg, task
 list) and for the storages themselves. VMs, storages and tasks are kept in ROOT/state.json,

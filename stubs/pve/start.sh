@@ -2,7 +2,7 @@
 # Stand-in Proxmox VE host for the RalraVel agent (stubs/pve): sets the host up and starts it in
 # the background, as root: the HTTPS API (pveapi.py) on 127.0.0.1:<api_port>, Debian's OpenSSH
 # sshd on 127.0.0.1:<ssh_port> (password login, sftp), and the stand-in Proxmox commands
-# (bin/qm, zfs, lvs, pvesm, blockdev) in /usr/local/bin. API and SSH share one user/password.
+# (commands/qm, zfs, lvs, pvesm, blockdev) in /usr/local/bin. API and SSH share one user/password.
 # Idempotent: a running instance is stopped and the host state reset on every start.
 #   stubs/pve/start.sh [api_port [ssh_port]]        (defaults 8006 and 2222)
 # Writes host, ports, user and password to /tmp/pvestub.env (KEY=VALUE lines).
@@ -41,7 +41,7 @@ for t in ed25519 rsa; do
   [ -s "$ETC/ssh_host_${t}_key" ] || ssh-keygen -q -t "$t" -N '' -f "$ETC/ssh_host_${t}_key"
 done
 install -m 644 "$HERE/pvestate.py" "$HERE/pveapi.py" "$LIB/"
-for c in qm zfs lvs pvesm blockdev; do install -m 755 "$HERE/bin/$c" "/usr/local/bin/$c"; done
+for c in qm zfs lvs pvesm blockdev; do install -m 755 "$HERE/commands/$c" "/usr/local/bin/$c"; done
 
 cat > "$ETC/sshd_config" <<EOF
 # sshd of the stand-in Proxmox VE host (stubs/pve/start.sh)
