@@ -1,0 +1,2 @@
+// The net48 tests reach the engines' internal helpers.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CloudStorage.Tests")]
