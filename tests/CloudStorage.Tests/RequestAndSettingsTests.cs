@@ -1,0 +1,61 @@
+using System.IO;
+using CloudStorage;
+using Xunit;
+
+namespace CloudStorage.Tests
+{
+    public class RequestAndSettingsTests
+    {
+        [Fact]
+        public void ConfigRequestsParse()
+        {
+            var get = new CommandRequest("resourceclientcreatedtime[3]");
+            Assert.True(get.F("ResourceClientCreatedTime") && get.H());
+            Assert.Equal(3, get.F());
+            var set = new CommandRequest("Range=bytes=0-9");
+            Assert.False(set.IsGet());
+            Assert.Equal("bytes=0-9", set.GetRawValue());
+            Assert.Equal(-1, set.GetIndex());
+            Assert.True(new CommandRequest("X=True").J() && new CommandRequest("X=1").ToBool() && !new CommandRequest("X=no").J());
+            Assert.Equal(64000, new CommandRequest("Max= 64000").L());
+            var conn = new CommandRequest("CipherSuites[conn1]=all");
+            Assert.Equal("conn1", conn.O());
+            var inner = conn.c();
+            Assert.True(inner.Is("CipherSuites") && inner.O() == null && inner.U() == "all");
+        }
+
+        [Fact]
+        public void PathsSplitIntoRootAndRest()
+        {
+            var root = new TextBuffer();
+            var rest = new TextBuffer();
+            ComponentSettings.J("/bucket/a/b/", root, rest, true);
+            Assert.Equal("bucket|a/b", root.x() + "|" + rest.x());
+            ComponentSettings.SplitPath("container/dir/", root, rest, false);
+            Assert.Equal("container|dir/", root.x() + "|" + rest.x());
+            ComponentSettings.J("onlyroot", root, rest, true);
+            Assert.Equal("onlyroot|", root.x() + "|" + rest.x());
+            var core = new ComponentCore(null, null);
+            Assert.Equal(0, core.s("X-MS-Date", "x-ms-date"));
+            Assert.NotEqual(0, core.s("locked", "unlocked"));
+        }
+
+        [Fact]
+        public void BodiesReadFromBytesAndFiles()
+        {
+            var body = new MemoryContent(new byte[] { 1, 2, 3, 4, 5 });
+            var buf = new byte[3];
+            Assert.Equal(5, body.ia());
+            Assert.Equal(3, body.df(buf).Result);
+            Assert.Equal(2, body.ia());
+            Assert.Equal(2, body.c(buf, 0, 3).Result);
+            Assert.Equal(0, body.c(buf, 0, 3).Result);
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[] { 7, 8 });
+            var file = new StreamWrapper(new MemoryContent(path));
+            Assert.Equal(2, file.df(new byte[8]).Result);
+            file.iY();
+            File.Delete(path);
+        }
+    }
+}
