@@ -59,6 +59,25 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void BuildA_BytesGatherAndEncode()
+        {
+            // request data arriving in pieces is gathered (O(bytes) appends), bodies are read back as bytes
+            var b = new TextBuffer();
+            b.O(new byte[] { (byte)'a', 0xFF });
+            b.O(new byte[] { (byte)'=' });
+            b.v(new byte[] { 1, 2, 3 }, 1);
+            Assert.Equal(new byte[] { (byte)'a', 0xFF, (byte)'=', 1 }, b.O());
+            Assert.True(ByteSegmentFactory.FZ(b.O()) && !ByteSegmentFactory.FZ(new byte[] { (byte)'a' }));
+            b.p(b.O());
+            Assert.Equal("a%FF%3D%01", b.x());
+            var np = new TextBuffer2();
+            np.W("/x/a");
+            np.Assign(0, np.LastIndexOf('/') + 1);
+            np.Append("b");
+            Assert.Equal("/x/b", np.A());
+        }
+
+        [Fact]
         public void BuildB_QuerySplitTrimAndCase()
         {
             var b = new TextBuffer2();

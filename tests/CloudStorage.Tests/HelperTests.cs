@@ -38,6 +38,42 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void GlacierTreeHashAndSigV4Helpers()
+        {
+            // SHA-256 of "abc", raw into a byte buffer, then hex; hex back to raw
+            var data = new TextBuffer();
+            data.E("abc");
+            var raw = new TextBuffer();
+            HeaderUtil.cs(data, raw);
+            Assert.Equal(32, raw.F());
+            var hex = new TextBuffer();
+            HeaderUtil.M(raw, hex);
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", hex.x());
+            var back = new TextBuffer();
+            HeaderUtil.A(hex, back);
+            Assert.Equal(raw.O(), back.O());
+            var enc = new TextBuffer();
+            HeaderUtil.p("my vault/ä", enc);
+            Assert.Equal("my%20vault%2F%C3%A4", enc.x());
+        }
+
+        [Fact]
+        public void SigV4SignsTheCanonicalRequest()
+        {
+            // the documented example of the AWS SigV4 test suite (get-vanilla)
+            var signer = new HeaderUtil(null);
+            signer.S("AKIDEXAMPLE", "wJalrXUtnFEMI/K7MDENG+bPxRfiCYEXAMPLEKEY", "service");
+            var headers = new NameValueList { new NameValuePair("X-Amz-Date", "20150830T123600Z") };
+            var auth = new TextBuffer();
+            signer.B(false, "GET", "us-east-1", "https://example.amazonaws.com/", new NameValueList(), headers,
+                "e3b0c44298fc1c149afbf4c8996fb92427ae41e4649b934ca495991b7852b855", auth);
+            Assert.Equal("AWS4-HMAC-SHA256 Credential=AKIDEXAMPLE/20150830/us-east-1/service/aws4_request, SignedHeaders=host;x-amz-date, "
+                + "Signature=5fa00fa31553b73ebf1942676e86291e8372ff2a2260956d9b8aae1d763fbf31", auth.x());
+            Assert.StartsWith("GET\n/\n\nhost:example.amazonaws.com\nx-amz-date:20150830T123600Z\n", signer.O());
+            Assert.StartsWith("AWS4-HMAC-SHA256\n20150830T123600Z\n20150830/us-east-1/service/aws4_request\n", signer.T());
+        }
+
+        [Fact]
         public void ClientAddressMatching()
         {
             Assert.True(HostMatcher.D("10.1.2.3", "10.0.0.0/8"));

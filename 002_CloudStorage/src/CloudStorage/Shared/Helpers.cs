@@ -84,9 +84,9 @@ namespace CloudStorage
         // ---- text <-> bytes ----
         /// <summary>Bytes of a text, UTF-8.</summary>
         public static byte[] FH(string s) => Encoding.UTF8.GetBytes(s ?? "");
-        public static byte[] Fv(string s) => FH(s);
-        /// <summary>Bytes of a text, one byte per character (names, headers).</summary>
+        /// <summary>Bytes of a text, one byte per character (names, bodies held in text buffers).</summary>
         public static byte[] FS(string s) => Latin1.GetBytes(s ?? "");
+        public static byte[] Fv(string s) => FS(s);
         /// <summary>Bytes of a text in the named charset (UTF-8 when none or unknown).</summary>
         public static byte[] ct(string s, string charset) => TextCodec.M(s, charset);
         /// <summary>Text of bytes, UTF-8.</summary>
@@ -133,8 +133,8 @@ namespace CloudStorage
         }
         /// <summary>True when every character is ASCII.</summary>
         public static bool Fb(string s) => (s ?? "").All(ch => ch < 128);
-        /// <summary>True when the text holds characters a URL must escape.</summary>
-        public static bool FZ(string s) => TextBufferCore.UrlEncode(s) != (s ?? "");
+        /// <summary>True when the bytes hold one a URL must escape.</summary>
+        public static bool FZ(byte[] data) => data != null && data.Any(b => !TextBufferCore.IsUnreserved(b));
         /// <summary>Decodes %XX escapes and '+'.</summary>
         public static string W(string s) => TextBufferCore.UrlDecode(s, true);
         /// <summary>A DNS name as queried: trimmed, without a trailing dot.</summary>

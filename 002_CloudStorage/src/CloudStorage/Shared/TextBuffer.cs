@@ -16,6 +16,8 @@ namespace CloudStorage
         public int ToInt() => ParseInt();
         public long k() => ParseLong();
         public long ToLong() => ParseLong();
+        /// <summary>The content as bytes, one byte per character.</summary>
+        public byte[] O() => ContentBytes();
 
         // assign
         public void E(string value) => Assign(value);
@@ -29,8 +31,6 @@ namespace CloudStorage
         public void mH(TextBuffer other) => Assign(other?.ToString());
         public void M(string value, int count) => AssignPrefix(value, count);
         public void O(string format, params object[] args) => Assign(Printf(format, args));
-        public void O(byte[] data) => AssignBytes(data, -1);
-        public void v(byte[] data, int count) => AssignBytes(data, count);
 
         // append
         public void x(string value) => Append(value);
@@ -47,8 +47,13 @@ namespace CloudStorage
         public void T(string value, int count) => AppendPrefix(value, count);
         public void GT(string value, int count) => AppendPrefix(value, count);
         public void k(string format, params object[] args) => AppendFormatted(format, args);
+        /// <summary>Appends bytes, one character per byte.</summary>
+        public void k(byte[] data) => AppendBytes(data, -1);
+        public void O(byte[] data) => AppendBytes(data, -1);
         public void AppendEncoded(string value) => Append(UrlEncode(value));
         public void AppendUrlEncoded(string value) => Append(UrlEncode(value));
+        /// <summary>Appends the first count bytes, one character per byte.</summary>
+        public void v(byte[] data, int count) => AppendBytes(data, count);
 
         // clear / cut
         public void T() => sb.Clear();
@@ -74,6 +79,8 @@ namespace CloudStorage
         public void mJ(string chars) => TrimChars(chars);
         public void md(char c) => TrimEndChar(c);
         public void p(string from, string to) => ReplaceAll(from, to);
+        /// <summary>Replaces the content with the bytes percent-encoded.</summary>
+        public void p(byte[] data) => Assign(UrlEncodeBytes(data));
         public void Replace(string from, string to) => ReplaceAll(from, to);
         public void UrlDecode() => Decode(true);
         public void QueryDecode() => Decode(true);

@@ -18,7 +18,8 @@ namespace CloudStorage
         // ---- read / write ----
         public void Assign(string value) { sb.Clear(); if (value != null) sb.Append(value); }
         public void Assign(object value) => Assign(value?.ToString());
-        public void Assign(int start, string value) { if (start > sb.Length) start = sb.Length; sb.Length = start; if (value != null) sb.Append(value); }
+        /// <summary>Keeps the characters from start up to (not including) end.</summary>
+        public void Assign(int start, int end) => Keep(start, end);
         public void Append(string value) { if (value != null) sb.Append(value); }
         public void Append(char value) => sb.Append(value);
         public void Append(long value) => sb.Append(value.ToString(CultureInfo.InvariantCulture));
@@ -34,9 +35,9 @@ namespace CloudStorage
             if (value == null) return;
             sb.Append(value, 0, Math.Max(0, Math.Min(count, value.Length)));
         }
-        internal void AssignBytes(byte[] data, int count)
+        internal void AssignBytes(byte[] data, int count) { sb.Clear(); AppendBytes(data, count); }
+        internal void AppendBytes(byte[] data, int count)
         {
-            sb.Clear();
             if (data == null) return;
             if (count < 0 || count > data.Length) count = data.Length;
             for (int i = 0; i < count; i++) sb.Append((char)data[i]);
@@ -98,15 +99,22 @@ namespace CloudStorage
         internal int ParseInt() => unchecked((int)ParseLong());
 
         // ---- URL encoding ----
-        internal static string UrlEncode(string value)
+        internal byte[] ContentBytes()
         {
-            if (string.IsNullOrEmpty(value)) return "";
+            var b = new byte[sb.Length];
+            for (int i = 0; i < b.Length; i++) b[i] = unchecked((byte)sb[i]);
+            return b;
+        }
+        internal static bool IsUnreserved(byte c) => (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '~';
+        internal static string UrlEncode(string value) => UrlEncodeBytes(string.IsNullOrEmpty(value) ? null : Encoding.UTF8.GetBytes(value));
+        internal static string UrlEncodeBytes(byte[] data)
+        {
+            if (data == null || data.Length == 0) return "";
             var r = new StringBuilder();
-            foreach (byte b in Encoding.UTF8.GetBytes(value))
+            foreach (byte b in data)
             {
-                char c = (char)b;
-                if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '~')
-                    r.Append(c);
+                if (IsUnreserved(b))
+                    r.Append((char)b);
                 else
                     r.Append('%').Append(((int)b).ToString("X2"));
             }
