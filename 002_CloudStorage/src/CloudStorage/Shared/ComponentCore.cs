@@ -17,6 +17,12 @@ namespace CloudStorage
         internal CancellationToken cancellationToken = CancellationToken.None;
         internal object syncRoot;
 
+        /// <summary>No bytes: the raw-data (no line ending) setting and empty payloads.</summary>
+        public static readonly byte[] bbs = new byte[0];
+        public static byte[] EmptyBytes => bbs;
+        /// <summary>CRLF, the line ending of HTTP headers and chunks.</summary>
+        public static readonly byte[] H = { 13, 10 };
+
         public ComponentCore(object owner, object context)
         {
             this.owner = owner;
