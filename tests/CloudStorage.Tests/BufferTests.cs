@@ -92,6 +92,12 @@ namespace CloudStorage.Tests
             b.W("path/not_found/..");
             b.tr('.');
             Assert.Equal("path/not_found/", b.A());
+            var a = new TextBuffer();
+            a.E("\"v\"");
+            a.md('"');
+            a.x("[");
+            a.F(3);
+            Assert.Equal("v[3", a.x());
             b.W("\t C:\\dir \t");
             b.to("\t ");
             b.n("\\", "/");

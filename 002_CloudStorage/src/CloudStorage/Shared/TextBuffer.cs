@@ -65,7 +65,7 @@ namespace CloudStorage
         public void Skip(int count) => DropStart(count);
         public string mQ(int start) => From(start);
         public string SubstringFrom(int start) => From(start);
-        public void F(int length) => SetLength(length);
+        public void F(int value) => Append((long)value);
 
         // trim / replace / decode
         public void J() => TrimWhite();
@@ -77,7 +77,7 @@ namespace CloudStorage
         public void TrimAll() => TrimWhite();
         public void NormalizeUrl() => TrimWhite();
         public void mJ(string chars) => TrimChars(chars);
-        public void md(char c) => TrimEndChar(c);
+        public void md(char c) => TrimChars(c.ToString());
         public void p(string from, string to) => ReplaceAll(from, to);
         /// <summary>Replaces the content with the bytes percent-encoded.</summary>
         public void p(byte[] data) => Assign(UrlEncodeBytes(data));

@@ -39,7 +39,7 @@ namespace CloudStorage
         public void v() => TrimWhite();
         public void L() => TrimWhite();
         public void to(string chars) => TrimChars(chars);
-        public void tr(char c) => TrimEndChar(c);
+        public void tr(char c) => TrimChars(c.ToString());
         public void n(string from, string to) => ReplaceAll(from, to);
         public void M() => ToLowerCase();
         public void ro() => Decode(true);

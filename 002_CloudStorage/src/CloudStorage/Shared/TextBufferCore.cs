@@ -68,7 +68,6 @@ namespace CloudStorage
         /// <summary>Drops the first count characters.</summary>
         internal void DropStart(int count) => Keep(count, sb.Length);
         internal string From(int start) => start >= sb.Length ? "" : ToString().Substring(Math.Max(0, start));
-        internal void SetLength(int length) { if (length < 0) length = 0; if (length < sb.Length) sb.Length = length; }
 
         internal void TrimChars(string chars)
         {
@@ -76,7 +75,6 @@ namespace CloudStorage
             Assign(s);
         }
         internal void TrimWhite() => TrimChars(" \t\r\n\f\v");
-        internal void TrimEndChar(char c) { int n = sb.Length; while (n > 0 && sb[n - 1] == c) n--; sb.Length = n; }
         internal void ReplaceAll(string from, string to)
         {
             if (string.IsNullOrEmpty(from)) return;
