@@ -42,8 +42,17 @@ namespace nsoftware.Sys.Internal.Public
 	internal struct CERT_EXTENSION
 	{
 		internal IntPtr pszObjId;
-		internal bool fCritical; // BOOL: the low byte is read, the padding holds the rest
+		internal BOOL fCritical;
 		internal CRYPT_BLOB Value;
+	}
+
+	/// <summary>Win32 BOOL as it sits inside structures (4 bytes, so that the layout stays blittable).</summary>
+	[StructLayout(LayoutKind.Sequential)]
+	internal struct BOOL
+	{
+		internal int Value;
+
+		public static implicit operator bool(BOOL b) => b.Value != 0;
 	}
 
 	[StructLayout(LayoutKind.Sequential)]

@@ -101,7 +101,7 @@ namespace Crypt32Stub
 			info->rgExtension = (CERT_EXTENSION*) c.Alloc(sizeof(CERT_EXTENSION) * x.Extensions.Count);
 			for (int i = 0; i < x.Extensions.Count; i++) {
 				info->rgExtension[i].pszObjId = c.Copy(Encoding.ASCII.GetBytes(x.Extensions[i].Oid.Value), 1);
-				info->rgExtension[i].fCritical = x.Extensions[i].Critical;
+				info->rgExtension[i].fCritical.Value = x.Extensions[i].Critical ? 1 : 0;
 				info->rgExtension[i].Value = c.Blob(x.Extensions[i].RawData);
 			}
 			contexts[(IntPtr) c.Context] = c;
