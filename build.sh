@@ -20,10 +20,14 @@ case "${1:-test}" in
   test)
     dotnet build tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release
     native tests/RalraVel.Tests/bin/Release/net10.0
+    stubs/pve/start.sh   # the stand-in Proxmox VE host the tests run the jobs against (/tmp/pvestub.env)
+    trap stubs/pve/stop.sh EXIT
     dotnet test tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release --no-build
+    bash tests/CloudStorage.Tests/run.sh   # the net48 library and its tests, under Mono
     ;;
   start)
     "$0" build
+    stubs/pve/start.sh   # the stand-in Proxmox VE host (stubs/pve), left running
     exec dotnet 001_RalraVel/bin/Release/net10.0/RalraVel.dll
     ;;
   *) echo "usage: $0 [build|test|start]"; exit 2 ;;

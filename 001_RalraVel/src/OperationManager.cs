@@ -181,7 +181,7 @@ namespace RalraVel
                 {
                     GlobalFuntions.WriteError(ErrorCode.Error.ToString(), reason);
 
-                    error = JSONManager.PrepareErrorToSend(Operation.DoLogin, ErrorCode.Error, errCode);
+                    error = JSONManager.PrepareErrorToSend(Operation.DoLogin, ErrorCode.Error, reason);
                 }
                 else
                 {
@@ -200,32 +200,31 @@ namespace RalraVel
         }
 
         /// <summary>
-        /// Fetches the host version on request. The status and reply are tagged GetVMConf, not
-        /// GETVerHost, even though GETVerHost is the operation that calls this.
+        /// Fetches the host version on request; the reply carries it as {"data":{"version":...}}.
         /// </summary>
         string? GetVersion()
         {
 
             string? error = null;
-            PipeManager.SendOperationStatus(Operation.GetVMConf, null, null, null, 3);
+            PipeManager.SendOperationStatus(Operation.GETVerHost, null, null, null, 3);
             GlobalFuntions.WriteLog("Try to get host version");
             if (ticket != null && apiClient != null)
             {
                 string? version = apiClient.GetVersion(ticket);
                 if (version != null)
                 {
-                    error = JSONManager.PrepareDataToSend(Operation.GetVMConf, null, null, null, null, version, null);
+                    error = JSONManager.PrepareDataToSend(Operation.GETVerHost, null, null, null, null, "{\"data\":{\"version\":\"" + version + "\"}}", null);
                 }
                 else
                 {
                     GlobalFuntions.WriteError(ErrorCode.Warning.ToString(), "Failed to fetch server version");
-                    error = JSONManager.PrepareErrorToSend(Operation.GetVMConf, ErrorCode.Warning, null);
+                    error = JSONManager.PrepareErrorToSend(Operation.GETVerHost, ErrorCode.Warning, null);
                 }
             }
             else
             {
                 GlobalFuntions.WriteError(ErrorCode.Login.ToString(), "Not logined to server");
-                error = JSONManager.PrepareErrorToSend(Operation.GetVMConf, ErrorCode.Login, null);
+                error = JSONManager.PrepareErrorToSend(Operation.GETVerHost, ErrorCode.Login, null);
             }
 
             return error;
@@ -324,8 +323,9 @@ namespace RalraVel
         }
         /// <summary>
         /// Lists the virtual machines of one node ("node", required) and, when "vm" is given, only
-        /// that machine. Each machine is sent straight to the client as its own GETLSVMDET line
-        /// carrying its list fields, its configuration and its disks; the return value is only the
+        /// that machine. Each machine is sent straight to the client as its own line, tagged with
+        /// the job (GETLSVMDET or GetVM), carrying its list fields, its configuration and its
+        /// disks; the return value is only the
         /// END marker or an error. With fetchDiskDetails each disk also gets volume and storage
         /// details from the API.
         /// </summary>
@@ -338,6 +338,7 @@ namespace RalraVel
             // requested once however many disks use it. A null result is cached as well and is not
             // asked for again.
             Dictionary<string, string?> storageInfo = new Dictionary<string, string?>();
+            string op = fetchDiskDetails ? Operation.GetVM : Operation.GETLSVMDET;
 
             GlobalFuntions.WriteLog("Try to get VMs list for node");
 
@@ -356,7 +357,7 @@ namespace RalraVel
                 }
                 if (node != null)
                 {
-                    PipeManager.SendOperationStatus(Operation.GETLSNode, node, null, null, 5);
+                    PipeManager.SendOperationStatus(op, node, null, null, 5);
 
                     GlobalFuntions.WriteLog("Try to get VMs list for node " + node);
                     string? vms = apiClient.GetVMList(node, ticket);
@@ -372,12 +373,12 @@ namespace RalraVel
                             // no END marker is produced.
                             if (jsonr.XElementType == nsoftware.IPWorks.JSONXElementTypes.jxtArray)
                             {
-                                for (var i = 0; i < jsonr.XChildren.Count; i++)
+                                for (int i = 0, n = jsonr.XChildren.Count; i < n; i++)
                                 {
                                     // Checked before each machine, so an abort stops the listing
                                     // between machines; machines already sent stay sent and no END
                                     // marker follows.
-                                    error = GlobalFuntions.ControlIfAbortedByUser(Operation.GETLSVMDET);
+                                    error = GlobalFuntions.ControlIfAbortedByUser(op);
                                     if (error != null)
                                     {
                                         break;
@@ -885,7 +886,7 @@ namespace RalraVel
                                                     }
                                                     if (dataJsonToSend != null)
                                                     {
-                                                        PipeManager.SendLineToClient(JSONManager.PrepareDataToSend(Operation.GETLSVMDET, node, idvm, null, null, dataJsonToSend, null));
+                                                        PipeManager.SendLineToClient(JSONManager.PrepareDataToSend(op, node, idvm, null, null, dataJsonToSend, null));
                                                     }
 
 
@@ -907,7 +908,7 @@ namespace RalraVel
                                     dataJSONToSendVm.EndObject();
                                     dataJSONToSendVm.EndObject();
                                     dataJSONToSendVm.Flush();
-                                    error = JSONManager.PrepareDataToSend(Operation.GETLSVMDET, node, null, null, null, dataJSONToSendVm.OutputData, null);
+                                    error = JSONManager.PrepareDataToSend(op, node, null, null, null, dataJSONToSendVm.OutputData, null);
                                 }
                             }
                         }
@@ -924,7 +925,7 @@ namespace RalraVel
 
 
                         GlobalFuntions.WriteError(ErrorCode.Warning.ToString(), "Failed to fetch VM list for node " + node);
-                        error = JSONManager.PrepareErrorToSend(Operation.GETLSVMDET, ErrorCode.Warning, null);
+                        error = JSONManager.PrepareErrorToSend(op, ErrorCode.Warning, null);
                     }
 
 
@@ -933,14 +934,14 @@ namespace RalraVel
                 {
 
                     // Reached when "node" is missing.
-                    error = JSONManager.PrepareErrorToSend(Operation.GETLSVMDET, ErrorCode.Warning, null);
+                    error = JSONManager.PrepareErrorToSend(op, ErrorCode.Warning, null);
                     GlobalFuntions.WriteError(ErrorCode.Warning.ToString(), "Missing parameters");
                 }
             }
             else
             {
                 GlobalFuntions.WriteError(ErrorCode.Login.ToString(), "Not logined to server");
-                error = JSONManager.PrepareErrorToSend(Operation.GETLSVMDET, ErrorCode.Login, null);
+                error = JSONManager.PrepareErrorToSend(op, ErrorCode.Login, null);
             }
 
             return error;
@@ -1565,9 +1566,7 @@ namespace RalraVel
                                 }
                                 else
                                 {
-                                    // The cached value is the raw version string, not a reply
-                                    // built by JSONManager like the other branches return.
-                                    json_answer = GlobalVars.HostVersion;
+                                    json_answer = JSONManager.PrepareDataToSend(Operation.GETVerHost, null, null, null, null, "{\"data\":{\"version\":\"" + GlobalVars.HostVersion + "\"}}", null);
                                 }
                             }
                             else if (sOperation == RalraVel.Operation.GETLSCluster)

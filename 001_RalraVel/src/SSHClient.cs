@@ -56,7 +56,7 @@ namespace RalraVel
             bool result = false;
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
 
 
@@ -107,7 +107,7 @@ namespace RalraVel
             bool result = false;
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
 
 
@@ -159,7 +159,7 @@ namespace RalraVel
             bool result = false;
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
 
 
@@ -202,7 +202,7 @@ namespace RalraVel
             bool result = false;
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
 
 
@@ -244,7 +244,7 @@ namespace RalraVel
             string cmd = $"pvesm free {ShellQuote(storage + ":" + volid)}";
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
                     sshclient.Connect();
                     var result = sshclient.RunCommand(cmd);
@@ -389,7 +389,7 @@ namespace RalraVel
         {
             try
             {
-                using (var sshclient = new SshClient(host, username, password))
+                using (var sshclient = new SshClient(host, port, username, password))
                 {
                     sshclient.Connect();
 
@@ -601,7 +601,7 @@ namespace RalraVel
         {
             try
             {
-                using (var client = new SshClient(host, username, password))
+                using (var client = new SshClient(host, port, username, password))
                 {
                     client.Connect();
 
@@ -664,7 +664,7 @@ namespace RalraVel
         {
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
                     sshclient.Connect();
                     var cmd = sshclient.CreateCommand($"stat -c%s {ShellQuote(remotePath)}");
@@ -706,7 +706,7 @@ namespace RalraVel
         {
             try
             {
-                using (var sshclient = new Renci.SshNet.SshClient(host, username, password))
+                using (var sshclient = new Renci.SshNet.SshClient(host, port, username, password))
                 {
                     sshclient.Connect();
                     var cmd = sshclient.CreateCommand($"rm -f {ShellQuote(remotePath)}");
@@ -778,7 +778,7 @@ namespace RalraVel
             sw1.Start();
 
             GlobalFuntions.WriteLog("Start to download<SCP> disk " + disk.path + " to " + localPath);
-            using (var scp = new ScpClient(host, username, password))
+            using (var scp = new ScpClient(host, port, username, password))
             {
                 try
                 {
@@ -797,7 +797,7 @@ namespace RalraVel
                             TimeToSendProgress.Start();
                             scp.OperationTimeout = TimeSpan.FromMinutes(5);
 
-                            using (var sftp = new SftpClient(host, username, password))
+                            using (var sftp = new SftpClient(host, port, username, password))
                             {
                                 sftp.Connect();
                                 // The size is read through a separate SFTP session, because the
@@ -891,7 +891,7 @@ namespace RalraVel
 
                 GlobalFuntions.WriteLog($"[ZFS] Starting zfs send from snapshot {zfsPath} to local file {localFilePath} " + $"(compression={(compression ? "native -c" : "none")})");
 
-                using (var ssh = new SshClient(host, username, password))
+                using (var ssh = new SshClient(host, port, username, password))
                 {
                     ssh.Connect();
 
@@ -1077,8 +1077,6 @@ namespace RalraVel
 
             GlobalFuntions.WriteLog("(Download disk)<LVM> Try to download disk " + remoteDevice + " to " + localFilePath);
 
-            // Only this method passes the configured port. The other methods connect with the
-            // library's default port.
             using (var client = new SshClient(new ConnectionInfo(host, port, username, new PasswordAuthenticationMethod(username, password))))
             {
                 try
@@ -1407,7 +1405,7 @@ namespace RalraVel
 
             try
             {
-                using (var scp = new ScpClient(host, username, password))
+                using (var scp = new ScpClient(host, port, username, password))
                 {
                     scp.Connect(); // CONNESSIONE SCP DIRETTA (NO ShellStream!)
                     var sw = Stopwatch.StartNew();
@@ -1507,7 +1505,7 @@ namespace RalraVel
             string aborted = null;
             try
             {
-                using (var client = new SshClient(host, username, password))
+                using (var client = new SshClient(host, port, username, password))
                 {
                     client.Connect();
 
@@ -1663,7 +1661,7 @@ namespace RalraVel
             GlobalFuntions.WriteLog("Try to upload file " + localPath + " to " + remotePath);         
             try
             {
-                using (var scp = new ScpClient(host, username, password))
+                using (var scp = new ScpClient(host, port, username, password))
                 {
                     if (PathToCreate != null)
                     {                        
@@ -1799,7 +1797,7 @@ namespace RalraVel
 
             try
             {
-                using (var client = new SshClient(host, username, password))
+                using (var client = new SshClient(host, port, username, password))
                 {
                     client.Connect();
 

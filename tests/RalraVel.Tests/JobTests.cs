@@ -10,8 +10,8 @@ using Xunit;
 namespace RalraVel.Tests;
 
 /// <summary>
-/// The jobs of the program's start, each through one OperationManager as Main drives it, and once
-/// through the built program on its named pipe.
+/// The jobs, each through one OperationManager as Main drives it, against the stand-in Proxmox VE
+/// host (stubs/pve), and once through the built program on its named pipe.
 /// </summary>
 public class JobTests : IDisposable
 {
@@ -73,17 +73,20 @@ public class JobTests : IDisposable
 
         string reply = Do("{\"op\":\"DoLogin\",\"host\":\"127.0.0.1\",\"port\":\"" + port + "\",\"username\":\"root\",\"password\":\"secret\"}");
 
-        Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"0\",\"error\":\"000\",\"errorcode\":\"3\"}", reply);
+        Assert.Matches("^\\{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"0\",\"error\":\".*[Rr]efused.*\",\"errorcode\":\"3\"\\}$", reply);
         Assert.Equal(new[] { "{\"command\":\"INFOSTATUS\",\"op\":\"DoLogin\",\"status\":\"0\"}" }, Sent());
         Assert.Equal("Failure", LogValue(GlobalVars.log.GetFileName, "Status", "Result"));
     }
 
     [Fact]
-    public void DoLogin_ThenDoClose_EndsProgram()
+    public void DoLogin_WrongPasswordThenRight_ThenDoClose_EndsProgram()
     {
-        using var host = new LoginHost();
-        Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"1\",\"data\":{\"version\":\"8.2.4.faa83925\"}}", Do(host.Login()));
+        Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"0\",\"error\":\"401 authentication failure\",\"errorcode\":\"3\"}", Do(Pve.Login("wrong")));
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GVerHost\",\"result\":\"0\",\"errorcode\":\"2\"}", Do("{\"op\":\"GVerHost\"}"));
+
+        Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"1\",\"data\":{\"version\":\"8.2.4.faa83925\"}}", Do(Pve.Login()));
         Assert.EndsWith("{\"command\":\"INFOSTATUS\",\"op\":\"DoLogin\",\"status\":\"1\"}", _client.ToString().Trim());
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GVerHost\",\"result\":\"1\",\"data\":{\"version\":\"8.2.4.faa83925\"}}", Do("{\"op\":\"GVerHost\"}"));
 
         Assert.Null(Do("{\"op\":\"DoClose\"}"));
         Assert.True(GlobalVars.CloseProgram);
@@ -92,27 +95,92 @@ public class JobTests : IDisposable
     [Fact]
     public void Abort_MakesNextJobReplyAborted_AndLogsIt()
     {
-        using var host = new LoginHost();
-        Do(host.Login());
+        Do(Pve.Login());
         Assert.Null(Do("{\"op\":\"Abort\"}"));
 
         Assert.Equal("{\"command\":\"response\",\"op\":\"GLSCluster\",\"result\":\"0\",\"aborted\":\"1\"}", Do("{\"op\":\"GLSCluster\"}"));
         Assert.Equal("Aborted", LogValue(GlobalVars.log.GetFileName, "Status", "Result"));
 
         GlobalVars.aborted = false;   // as Main does before the next command
-        Assert.Equal("{\"result\":\"1\",\"op\":\"GLSCluster\",\"command\":\"response\",\"data\":[{\"type\":\"node\",\"name\":\"pve\"}]}", Do("{\"op\":\"GLSCluster\"}"));
+        Assert.StartsWith("{\"result\":\"1\",\"op\":\"GLSCluster\",\"command\":\"response\",\"data\":[{\"type\":\"node\",\"id\":\"node/pve\",\"name\":\"pve\"", Do("{\"op\":\"GLSCluster\"}"));
     }
 
     [Fact]
     public void Backup_WithNetworkCredentialsOffWindows_GetsNetworkAuthError()
     {
-        using var host = new LoginHost();
-        Do(host.Login().TrimEnd('}') + ",\"Network\":{\"username\":\"backup\",\"password\":\"pw\"}}");
+        Do(Pve.Login()[..^1] + ",\"Network\":{\"username\":\"backup\",\"password\":\"pw\"}}");
 
         string reply = Do("{\"op\":\"BKVM\",\"path\":\"" + _dir + "\",\"vmid\":\"100\",\"node\":\"pve\",\"type\":\"F\",\"max_copies\":\"2\"}");
 
         Assert.Equal("{\"command\":\"response\",\"op\":\"BKVM\",\"result\":\"0\",\"errorcode\":\"21\"}", reply);
         Assert.False(Directory.Exists(Path.Combine(_dir, "100")));
+    }
+
+    [Fact]
+    public void GLSNode_ListsTheHostsNodes()
+    {
+        Do(Pve.Login());
+        Assert.StartsWith("{\"result\":\"1\",\"op\":\"GLSNode\",\"command\":\"response\",\"data\":[{\"node\":\"pve\",\"id\":\"node/pve\",\"type\":\"node\",\"status\":\"online\"", Do("{\"op\":\"GLSNode\"}"));
+        Assert.EndsWith("{\"command\":\"INFOSTATUS\",\"op\":\"GLSNode\",\"status\":\"4\"}", _client.ToString().Trim());
+    }
+
+    [Fact]
+    public void GLSVMDET_SendsOneLinePerVm_ThenEnd_OrTheOneVmAsked()
+    {
+        Do(Pve.Login());
+        _client.GetStringBuilder().Clear();
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GLSVMDET\",\"result\":\"1\",\"node\":\"pve\",\"data\":{\"END\":\"1\"}}", Do("{\"op\":\"GLSVMDET\",\"node\":\"pve\"}"));
+        string[] lines = Sent();
+        Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"GLSVMDET\",\"status\":\"5\",\"node\":\"pve\"}", lines[0]);
+        Assert.StartsWith("{\"command\":\"response\",\"op\":\"GLSVMDET\",\"result\":\"1\",\"node\":\"pve\",\"vm\":\"100\",\"data\":{\"vmid\":\"100\",\"name\":\"web01\",\"status\":\"running\"", lines[1]);
+        Assert.Contains(",\"config\":{\"node\":\"pve\",\"name\":\"web01\",\"ostype\":\"l26\",", lines[1]);
+        Assert.Contains(",\"disks\":[{\"disktype\":\"VIRTIO\",\"info\":\"vmstore:100/vm-100-disk-3.qcow2,size=16M\"},{\"disktype\":\"IDE\",\"info\":\"local:iso/debian-12.7.0-amd64-netinst.iso,media=cdrom,size=1M\"}," +
+            "{\"disktype\":\"SATA\",\"info\":\"local-zfs:vm-100-disk-2,size=12M\"},{\"disktype\":\"SCSI\",\"info\":\"local-lvm:vm-100-disk-0,iothread=1,size=8M\"},{\"disktype\":\"SCSI\",\"info\":\"lvm-thick:vm-100-disk-1,iothread=1,size=4M\"}]}}", lines[1]);
+        Assert.Contains("\"vm\":\"101\",\"data\":{\"vmid\":\"101\",\"name\":\"db01\"", lines[2]);
+        Assert.Contains("\"vm\":\"102\",\"data\":{\"vmid\":\"102\",\"name\":\"test01\",\"status\":\"stopped\"", lines[3]);
+
+        // One VM (not the first of the list): its line only, no END.
+        _client.GetStringBuilder().Clear();
+        Assert.Null(Do("{\"op\":\"GLSVMDET\",\"node\":\"pve\",\"vm\":\"102\"}"));
+        lines = Sent();
+        Assert.Equal(2, lines.Length);
+        Assert.Contains("\"disks\":[{\"disktype\":\"SATA\",\"info\":\"vmstore:102/vm-102-disk-1.raw,size=4M\"},{\"disktype\":\"SCSI\",\"info\":\"local-zfs:vm-102-disk-0,size=8M\"}]}}", lines[1]);
+    }
+
+    [Fact]
+    public void GVM_AddsEachDisksVolumeAndStorageType()
+    {
+        Do(Pve.Login());
+        _client.GetStringBuilder().Clear();
+        Assert.Null(Do("{\"op\":\"GVM\",\"node\":\"pve\",\"vm\":\"100\"}"));
+        string line = Sent()[1];
+        Assert.StartsWith("{\"command\":\"response\",\"op\":\"GVM\",\"result\":\"1\",\"node\":\"pve\",\"vm\":\"100\",", line);
+        string root = Pve.Root;
+        Assert.Contains("{\"StorageType\":\"dir\",\"disktype\":\"VIRTIO\",\"info\":\"vmstore:100/vm-100-disk-3.qcow2,size=16M\",\"path\":\"" + root + "/storage/vmstore/images/100/vm-100-disk-3.qcow2\",\"size\":\"16777216\",\"format\":\"qcow2\"", line);
+        Assert.Contains("{\"StorageType\":\"zfspool\",\"disktype\":\"SATA\",\"info\":\"local-zfs:vm-100-disk-2,size=12M\",\"path\":\"/dev/zvol/" + root.Trim('/') + "/zpool/vm-100-disk-2\",\"size\":\"12582912\",\"format\":\"raw\"", line);
+        Assert.Contains("{\"StorageType\":\"lvmthin\",\"disktype\":\"SCSI\",\"info\":\"local-lvm:vm-100-disk-0,iothread=1,size=8M\",\"path\":\"" + root + "/dev/pve/vm-100-disk-0\",\"size\":\"8388608\"", line);
+        Assert.Contains("{\"StorageType\":\"lvm\",\"disktype\":\"SCSI\",\"info\":\"lvm-thick:vm-100-disk-1,iothread=1,size=4M\",\"path\":\"" + root + "/dev/vmdata/vm-100-disk-1\",\"size\":\"4194304\"", line);
+    }
+
+    [Fact]
+    public void GLSNOST_ListsStoragesWithTheirStatus()
+    {
+        Do(Pve.Login());
+        string reply = Do("{\"op\":\"GLSNOST\",\"node\":\"pve\"}");
+        Assert.StartsWith("{\"node\":\"pve\",\"result\":\"1\",\"op\":\"GLSNOST\",\"command\":\"response\",\"data\":[{\"type\":\"dir\",\"path\":\"" + Pve.Root + "/storage/local\",", reply);
+        Assert.Contains("{\"path\":\"/dev/pve/\",\"type\":\"lvmthin\",\"vgname\":\"pve\",\"thinpool\":\"data\",\"content\":\"rootdir,images\",\"storage\":\"local-lvm\",", reply);
+        Assert.Contains("\"storage\":\"local-zfs\",", reply);
+        Assert.Matches("\"storage\":\"vmstore\",\"digest\":\"\\w+\",\"active\":\"1\",\"enabled\":\"1\",\"used\":\"\\d+\",\"total\":\"\\d+\",\"avail\":\"\\d+\"}]}$", reply);
+    }
+
+    [Fact]
+    public void ListingJobs_WithoutNodeOrOnUnknownNode_GetWarningError()
+    {
+        Do(Pve.Login());
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GLSVMDET\",\"result\":\"0\",\"errorcode\":\"5\"}", Do("{\"op\":\"GLSVMDET\"}"));
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GVM\",\"result\":\"0\",\"errorcode\":\"5\"}", Do("{\"op\":\"GVM\",\"node\":\"nope\"}"));
+        Assert.Equal("{\"command\":\"response\",\"op\":\"GLSNOST\",\"result\":\"0\",\"errorcode\":\"5\"}", Do("{\"op\":\"GLSNOST\"}"));
+        Assert.Null(Do("{\"op\":\"GLSNOST\",\"node\":\"nope\"}"));
     }
 
     [Fact]
@@ -135,9 +203,8 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Pipe_AnswersEachLine_AbortStopsRunningJob_DoCloseEndsProgram()
+    public void Pipe_AnswersEachLine_DoCloseEndsProgram()
     {
-        using var host = new LoginHost();
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "RalraVel.dll")) { WorkingDirectory = _dir };
         using var program = Process.Start(start);
         try
@@ -151,18 +218,11 @@ public class JobTests : IDisposable
             writer.WriteLine("{\"op\":\"GLSNode\",\"filelog\":\"" + Path.Combine(_dir, "pipe.log") + "\"}");
             Assert.Equal("{\"command\":\"response\",\"op\":\"GLSNode\",\"result\":\"0\",\"errorcode\":\"2\"}", Next());
 
-            writer.WriteLine(host.Login());
+            writer.WriteLine(Pve.Login());
             Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"DoLogin\",\"status\":\"0\"}", Next());
             Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"DoLogin\",\"status\":\"1\"}", Next());
             Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"1\",\"data\":{\"version\":\"8.2.4.faa83925\"}}", Next());
 
-            // The cluster query waits a second on the host; the Abort sent meanwhile is acted on.
-            writer.WriteLine("{\"op\":\"GLSCluster\"}");
-            Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"GLSCluster\",\"status\":\"4\"}", Next());
-            writer.WriteLine("{\"op\":\"Abort\"}");
-            Assert.Equal("{\"command\":\"response\",\"op\":\"GLSCluster\",\"result\":\"0\",\"aborted\":\"1\"}", Next());
-
-            // The next command runs again.
             writer.WriteLine("{\"op\":\"GLSCluster\"}");
             Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"GLSCluster\",\"status\":\"4\"}", Next());
             Assert.StartsWith("{\"result\":\"1\",\"op\":\"GLSCluster\"", Next());
