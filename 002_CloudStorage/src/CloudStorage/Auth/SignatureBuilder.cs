@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -44,7 +45,7 @@ namespace CloudStorage
         /// The string signed is the verb, the standard headers, the x-ms- headers (lower-case names,
         /// sorted) and "/account/path" with the query parameters sorted by lower-case name.
         /// </summary>
-        public void Sign(string verb, string url, NameValueList queryParameters, NameValueList headers, TextBuffer authorization)
+        public void Sign(string verb, string url, IList queryParameters, IList headers, TextBuffer authorization)
         {
             if (Find(headers, "x-ms-date") == null && Find(headers, "Date") == null)
                 headers.Add(new NameValuePair("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture)));
@@ -87,7 +88,7 @@ namespace CloudStorage
         /// Signs a service SAS: sp, st, se, "/service/account/resource", si, sip, spr, sv, rscc, rscd,
         /// rsce, rscl and rsct, one a line, taken from the query parameters; the signature goes to result.
         /// </summary>
-        public void SignSas(string service, string resource, NameValueList queryParameters, TextBuffer result)
+        public void SignSas(string service, string resource, IList queryParameters, TextBuffer result)
         {
             var sts = new StringBuilder();
             for (int i = 0; i < SasFields.Length; i++)
@@ -116,7 +117,7 @@ namespace CloudStorage
         }
 
         /// <summary>The value of the first pair with this name (any case), or null.</summary>
-        private static string Find(NameValueList list, string name)
+        private static string Find(IList list, string name)
         {
             foreach (NameValuePair pair in list)
                 if (string.Equals(pair.GetName(), name, StringComparison.OrdinalIgnoreCase)) return pair.GetValue();
