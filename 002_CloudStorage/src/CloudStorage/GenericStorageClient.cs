@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal sealed class GenericStorageClient : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
+	internal sealed partial class GenericStorageClient : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
 	{
 		public GenericStorageClient(Object owner, Object settings) : base(owner, settings, 1)
 		{

@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal class GoogleStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
+	internal partial class GoogleStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
 	{
 		public GoogleStorageCore(Object owner, Object settings) : base(owner, settings, 2)
 		{

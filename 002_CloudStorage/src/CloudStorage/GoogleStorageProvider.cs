@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal sealed class GoogleStorageProvider : GoogleStorageCore
+	internal sealed partial class GoogleStorageProvider : GoogleStorageCore
 	{
 		public GoogleStorageProvider(Object owner, Object settings, ChangeListener listener) : base(owner, settings)
 		{

@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal class IbmStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
+	internal partial class IbmStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
 	{
 		public IbmStorageCore(Object owner, Object settings) : base(owner, settings, 7)
 		{

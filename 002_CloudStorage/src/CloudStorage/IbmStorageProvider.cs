@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal sealed class IbmStorageProvider : IbmStorageCore
+	internal sealed partial class IbmStorageProvider : IbmStorageCore
 	{
 		public IbmStorageProvider(Object owner, Object settings, ChangeListener listener) : base(owner, settings)
 		{

@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal class LinodeStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
+	internal partial class LinodeStorageCore : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
 	{
 		public LinodeStorageCore(Object owner, Object settings) : base(owner, settings, 9)
 		{

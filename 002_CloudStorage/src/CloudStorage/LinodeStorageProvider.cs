@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal sealed class LinodeStorageProvider : LinodeStorageCore
+	internal sealed partial class LinodeStorageProvider : LinodeStorageCore
 	{
 		public LinodeStorageProvider(Object owner, Object settings, ChangeListener listener) : base(owner, settings)
 		{

@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-	internal sealed class WasabiStorageProvider : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
+	internal sealed partial class WasabiStorageProvider : StorageConnectionBase<StorageBucket, StorageItem, StorageTransfer>
 	{
 		public WasabiStorageProvider(Object owner, Object settings) : base(owner, settings, 3)
 		{

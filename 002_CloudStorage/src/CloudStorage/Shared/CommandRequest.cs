@@ -7,7 +7,7 @@ namespace CloudStorage
     /// One Config request as the engines take it: "Name", "Name[index]" (a query) or
     /// "Name[index]=value" (a write). The name is compared without regard to case.
     /// </summary>
-    public class CommandRequest
+    public partial class CommandRequest
     {
         private readonly string name = "";
         private readonly string index;

@@ -18,11 +18,11 @@ namespace CloudStorage
     public interface ISyncOperation { }
     public interface IBoxSessionEvents { }
     public interface IBoxRequestHandler { }
-    public interface ILinodeTransferListener { }
-    public interface IWasabiTransferListener { }
-    public interface GenericTransferListener { }
-    public interface GoogleTransferListener { }
-    public interface IbmTransferListener { }
+    public partial interface ILinodeTransferListener { }
+    public partial interface IWasabiTransferListener { }
+    public partial interface GenericTransferListener { }
+    public partial interface GoogleTransferListener { }
+    public partial interface IbmTransferListener { }
 
     /// <summary>Events a OneDrive/Graph engine raises to its owner.</summary>
     public interface IDriveListener

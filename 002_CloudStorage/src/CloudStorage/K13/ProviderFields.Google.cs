@@ -1,0 +1,18 @@
+namespace CloudStorage
+{
+    // The fields of the Google provider (their declarations were not in the first commit).
+
+    internal partial class GoogleStorageCore
+    {
+        private ResultList w, m, x;
+        /// <summary>The Authorization value set on this provider.</summary>
+        private TextBuffer2 k;
+        private GoogleTransferListener rva;
+        private OAuthClient2 ruz;
+    }
+
+    internal sealed partial class GoogleStorageProvider
+    {
+        private ChangeListener s;
+    }
+}

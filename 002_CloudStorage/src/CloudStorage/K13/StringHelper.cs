@@ -1,0 +1,27 @@
+namespace CloudStorage
+{
+    /// <summary>
+    /// Root of the build-B engines, the twin of ComponentCore (build A): it holds the owner and the
+    /// settings object the engine was made with and the text helpers (W: length of a text).
+    /// </summary>
+    internal class StringHelper : ComponentCore
+    {
+        public StringHelper(object owner, object settings) : base(owner, settings) { }
+    }
+
+    /// <summary>Build-B engine root with the path splitting its engines share (twin of ComponentSettings).</summary>
+    internal class ReplaceFlag : StringHelper
+    {
+        public ReplaceFlag(object owner, object settings) : base(owner, settings) { }
+
+        /// <summary>Splits a remote path into its first part (bucket) and the rest, as ComponentSettings.J does.</summary>
+        public static void S(string path, TextBuffer2 first, TextBuffer2 rest, bool trimRest)
+        {
+            TextBuffer head = new TextBuffer();
+            TextBuffer tail = new TextBuffer();
+            ComponentSettings.J(path, head, tail, trimRest);
+            first.W(head.x());
+            rest.W(tail.x());
+        }
+    }
+}
