@@ -262,7 +262,7 @@ namespace nsoftware.Sys.Internal.Public
 	}
 
 	/// <summary>crypt32, advapi32 and ncrypt (CNG key storage) entry points called by name.</summary>
-	internal static unsafe class WinSSL
+	internal static unsafe partial class WinSSL
 	{
 		internal delegate bool CryptAcquireContextFn(ref IntPtr phProv, string szContainer, string szProvider, uint dwProvType, uint dwFlags);
 		internal delegate uint NCryptSetPropertyFn(nint hObject, string pszProperty, byte[] pbInput, int cbInput, uint dwFlags);

@@ -18,7 +18,7 @@ using System.Text;
 using nsoftware.Sys.Internal.Public;
 namespace Crypt32Stub
 {
-	internal static unsafe class Crypt32
+	internal static unsafe partial class Crypt32
 	{
 		const int ERROR_INVALID_PASSWORD = 86, ERROR_MORE_DATA = 234;
 		const int E_INVALIDARG = unchecked((int) 0x80070057), NTE_BAD_FLAGS = unchecked((int) 0x80090009), NTE_BAD_KEYSET = unchecked((int) 0x80090016);

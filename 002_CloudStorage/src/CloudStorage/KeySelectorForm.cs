@@ -160,6 +160,7 @@ namespace CloudStorage {
             RefreshTimer.Interval = 500;
             RefreshTimer.Tick += new System.EventHandler(OnRefreshTimerTick);
             RefreshTimer.Start();
+            this.FormClosed += (sender, e) => RefreshTimer.Dispose();
         }
         private void OnRefreshTimerTick(object sender, System.EventArgs e) {
             if (MainTabs.SelectedTab == this.SecurityKeyTab && Pkcs11LibraryBox.Enabled && Pkcs11LibraryBox.Text.Length > 0) {
