@@ -324,6 +324,10 @@ namespace Crypt32Stub
 			} catch (CryptographicException) {
 				return Fail(ERROR_INVALID_PASSWORD, IntPtr.Zero);
 			}
+			// Mono's import gives only the certificates that have a key; the PFX's other certificates are added.
+			foreach (byte[] der in Pkcs12Certificates(pfx, szPassword))
+				if (!certs.Cast<X509Certificate2>().Any(x => x.RawData.SequenceEqual(der)))
+					certs.Add(new X509Certificate2(der));
 			lock (sync) {
 				Store st = NewStore();
 				foreach (X509Certificate2 x in certs) {
