@@ -99,13 +99,22 @@ namespace CloudStorage.Tests
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { EventArgs.Empty });
         }
 
-        /// <summary>Runs the action and answers the message boxes it shows; gives "caption: text" of each.</summary>
-        private static List<string> MessagesOf(Action action)
+        /// <summary>
+        /// Runs the action and answers the message boxes it shows, and the PFX password prompts with
+        /// the passwords given; gives "caption: text" of each message.
+        /// </summary>
+        private static List<string> MessagesOf(Action action, params string[] passwords)
         {
             var messages = new List<string>();
+            var answers = new Queue<string>(passwords);
             var watch = new System.Windows.Forms.Timer { Interval = 50 };
             watch.Tick += (s, e) =>
             {
+                foreach (PfxPasswordDialog prompt in Application.OpenForms.OfType<PfxPasswordDialog>().Where(f => f.Visible).ToList())
+                {
+                    ((TextBox) typeof(PfxPasswordDialog).GetField("PasswordBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(prompt)).Text = answers.Dequeue();
+                    prompt.DialogResult = DialogResult.OK;
+                }
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
                 {
                     messages.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
@@ -240,6 +249,40 @@ namespace CloudStorage.Tests
             });
         }
 
+        // ed25519 keys made with puttygen (password "ppk-pw"): format 3 (Argon2id) and format 2
+        private const string Ppk3 = "PuTTY-User-Key-File-3: ssh-ed25519\nEncryption: aes256-cbc\nComment: ppk3\nPublic-Lines: 2\nAAAAC3NzaC1lZDI1NTE5AAAAICXw5X7HvKci3I7TDra1t2eW7S3Lss0dxkKLjWfD\n0lGq\nKey-Derivation: Argon2id\nArgon2-Memory: 8192\nArgon2-Passes: 13\nArgon2-Parallelism: 1\nArgon2-Salt: a810630987beaf3a5105e651621b0055\nPrivate-Lines: 1\nvGE9iE5ywJl44EjqB81PnDpnCM3OimvrLGtKIukUKIBNHhZr02Euw8EILB15K/A8\nPrivate-MAC: a23c678a5a26f425940dae8b74e2dd1c7fb1374287cc368147c3b2adab619306\n";
+        private const string Ppk2 = "PuTTY-User-Key-File-2: ssh-ed25519\nEncryption: aes256-cbc\nComment: ppk2\nPublic-Lines: 2\nAAAAC3NzaC1lZDI1NTE5AAAAINcTmtaaysDiqG2s3lsNh3MpusUzzS30HgugKldZ\n9I36\nPrivate-Lines: 1\nRSbhPTCa7d6jMAUKwOKMxELXjgCAHy5vBKujnMxIPnu1CbmEPltBJkN/8GO46hPF\nPrivate-MAC: ee4e7fd3d300e86ac29acd3f3c24ec72be0dfd55\n";
+
+        [Fact]
+        public void PpkTab_DecryptsPuttyKeys_OfBothFormats()
+        {
+            File.WriteAllText(FilePath("k3.ppk"), Ppk3);
+            File.WriteAllText(FilePath("k2.ppk"), Ppk2);
+            OnUiThread(() => Edit(null, form =>
+            {
+                Select(form, "PpkTab");
+                foreach (string name in new[] { "k3", "k2" })
+                {
+                    Control<TextBox>(form, "PpkPathBox").Text = FilePath(name + ".ppk");
+                    Control<TextBox>(form, "PpkPasswordBox").Text = "ppk-pw";
+                    Control<Button>(form, "PpkOpenButton").PerformClick();
+                    string[] shown = Control<TextBox>(form, "PpkPemKeyText").Text.Split(new[] { "\r\n" }, StringSplitOptions.None);
+                    string publicLine = shown.Last();
+                    Assert.Equal("ssh-ed25519", publicLine.Split(' ')[0]);
+                    Assert.Equal(name == "k3" ? "ppk3" : "ppk2", publicLine.Split(' ')[2]);
+                    // the private key (PKCS #8) gives the same public key as the file holds
+                    File.WriteAllText(FilePath(name + ".pem"), string.Join("\n", shown.Take(shown.Length - 1)) + "\n");
+                    Tool("openssl", $"pkey -in {name}.pem -pubout -outform DER -out {name}.pub.der");
+                    byte[] blob = Convert.FromBase64String(publicLine.Split(' ')[1]);
+                    Assert.Equal(blob.Skip(blob.Length - 32), File.ReadAllBytes(FilePath(name + ".pub.der")).Skip(12));
+                }
+                Control<TextBox>(form, "PpkPathBox").Text = FilePath("k3.ppk");
+                Control<TextBox>(form, "PpkPasswordBox").Text = "wrong";
+                Assert.Equal(new[] { "Error Opening File: Wrong password for the PuTTY key file (MAC mismatch)." },
+                    MessagesOf(() => Control<Button>(form, "PpkOpenButton").PerformClick()));
+            }));
+        }
+
         [Fact]
         public void WrongPasswordsAndTheSecurityKeyTab_ShowTheDialogsErrors()
         {
@@ -257,6 +300,12 @@ namespace CloudStorage.Tests
                     var pfx = MessagesOf(() => Control<Button>(form, "PfxOpenButton").PerformClick());
                     Assert.Equal(new[] { "Error Opening File: Cannot open certificate store: The specified network password is not correct." }, pfx);
                     Assert.Empty(Control<ListView>(form, "PfxCertList").Items);
+                    // after Browse, the password prompt comes back after a wrong password until the file opens
+                    var browse = MessagesOf(() => typeof(KeySelectorForm).GetMethod("OnOpenClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { Control<Button>(form, "PfxBrowseButton"), EventArgs.Empty }), "wrong", "right");
+                    Assert.Equal(new[] { "Error Opening PFX Certificate: Cannot open certificate store: The specified network password is not correct." }, browse);
+                    Assert.Single(Control<ListView>(form, "PfxCertList").Items);
+                    Assert.Equal("right", Control<TextBox>(form, "PfxPasswordBox").Text);
 
                     Select(form, "PemTab");
                     Control<TextBox>(form, "PemPathBox").Text = FilePath("bad-enc.pem");

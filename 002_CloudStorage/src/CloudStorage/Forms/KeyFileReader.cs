@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.Sec;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -64,8 +65,14 @@ namespace CloudStorage {
             }
             if (privateParameters == null && publicParameters == null) throw new ApiException(0, "No key or certificate found in the PEM data.");
             if (publicParameters == null) publicParameters = PublicOf(privateParameters);
-            privateKey = privateParameters == null ? "" : Pem("PRIVATE KEY", PrivateKeyInfoFactory.CreatePrivateKeyInfo(privateParameters).GetEncoded());
+            privateKey = privateParameters == null ? "" : Pkcs8(privateParameters);
             publicKey = publicParameters == null ? "" : Pem("PUBLIC KEY", SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(publicParameters).GetEncoded());
+        }
+
+        /// <summary>The private key as PEM PKCS #8, version 1 form (without the public key, as most readers take it).</summary>
+        private static string Pkcs8(AsymmetricKeyParameter key) {
+            PrivateKeyInfo info = PrivateKeyInfoFactory.CreatePrivateKeyInfo(key);
+            return Pem("PRIVATE KEY", new PrivateKeyInfo(info.PrivateKeyAlgorithm, info.ParsePrivateKey()).GetEncoded());
         }
 
         private static AsymmetricKeyParameter PublicOf(AsymmetricKeyParameter key) {
@@ -208,7 +215,7 @@ namespace CloudStorage {
             using (HMAC hmac = version == 2 ? (HMAC)new HMACSHA1(macKey) : new HMACSHA256(macKey)) mac = hmac.ComputeHash(macData);
             if (!string.Equals(BitConverter.ToString(mac).Replace("-", ""), headers["Private-MAC"], StringComparison.OrdinalIgnoreCase))
                 throw new ApiException(0, encryption == "none" ? "The PuTTY key file is corrupt (MAC mismatch)." : "Wrong password for the PuTTY key file (MAC mismatch).");
-            privateKey = Pem("PRIVATE KEY", PrivateKeyInfoFactory.CreatePrivateKeyInfo(PpkPrivateKey(algorithm, publicBlob, privateBlob)).GetEncoded());
+            privateKey = Pkcs8(PpkPrivateKey(algorithm, publicBlob, privateBlob));
             publicKey = algorithm + " " + Convert.ToBase64String(publicBlob) + (comment.Length > 0 ? " " + comment : "");
         }
 
