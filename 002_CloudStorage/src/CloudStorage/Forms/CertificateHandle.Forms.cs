@@ -9,9 +9,10 @@ namespace CloudStorage {
     /// comes from (store type, store bytes, password, subject) and what was read from it. Store
     /// types: 0/1 user/machine system store, 2 PFX file, 6 PEM key file, 8 certificate file, 9
     /// certificate data, 10 SSH public key data, 13 SSH public key file, 14 PuTTY key file, 20
-    /// PKCS #11 security key, 99 a key file whose format (2, 6 or 14) is found when read.
+    /// PKCS #11 security key, 99 a key file whose format (2, 6 or 14) is found when read. (No
+    /// accessibility here: the part that declares the rest of the class gives it.)
     /// </summary>
-    internal partial class CertificateHandle {
+    partial class CertificateHandle {
         internal int storeType;
         internal byte[] storeBytes;
         internal string storePassword;
