@@ -18,7 +18,7 @@ using System.Text;
 using nsoftware.Sys.Internal.Public;
 namespace Crypt32Stub
 {
-	internal static unsafe class Crypt32
+	internal static unsafe partial class Crypt32
 	{
 		const int ERROR_INVALID_PASSWORD = 86, ERROR_MORE_DATA = 234;
 		const int E_INVALIDARG = unchecked((int) 0x80070057), NTE_BAD_FLAGS = unchecked((int) 0x80090009), NTE_BAD_KEYSET = unchecked((int) 0x80090016);
@@ -324,6 +324,10 @@ namespace Crypt32Stub
 			} catch (CryptographicException) {
 				return Fail(ERROR_INVALID_PASSWORD, IntPtr.Zero);
 			}
+			// Mono's import gives only the certificates that have a key; the PFX's other certificates are added.
+			foreach (byte[] der in Pkcs12Certificates(pfx, szPassword))
+				if (!certs.Cast<X509Certificate2>().Any(x => x.RawData.SequenceEqual(der)))
+					certs.Add(new X509Certificate2(der));
 			lock (sync) {
 				Store st = NewStore();
 				foreach (X509Certificate2 x in certs) {
