@@ -23,12 +23,17 @@ case "${1:-test}" in
     stubs/pve/start.sh   # the stand-in Proxmox VE host the tests run the jobs against (/tmp/pvestub.env)
     trap stubs/pve/stop.sh EXIT
     dotnet test tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release --no-build
-    bash tests/CloudStorage.Tests/run.sh   # the net48 library and its tests, under Mono
+    bash tests/CloudStorage.Tests/run.sh   # the net48 library and its tests, under Mono (and Xvfb)
+    dotnet build examples/CertificateEditor/CertificateEditor.csproj -c Release
     ;;
   start)
     "$0" build
     stubs/pve/start.sh   # the stand-in Proxmox VE host (stubs/pve), left running
     exec dotnet 001_RalraVel/bin/Release/net10.0/RalraVel.dll
     ;;
-  *) echo "usage: $0 [build|test|start]"; exit 2 ;;
+  example)   # the certificate selector opened from a PropertyGrid (needs a display, e.g. xvfb-run)
+    dotnet build examples/CertificateEditor/CertificateEditor.csproj -c Release
+    exec mono examples/CertificateEditor/bin/Release/net48/CertificateEditor.exe
+    ;;
+  *) echo "usage: $0 [build|test|start|example]"; exit 2 ;;
 esac
