@@ -444,7 +444,7 @@ namespace RalraVel {
 
                                         case BackupTypes.Differential:
                                             GlobalFuntions.WriteLog("Try to Make Differential backup of " + _Node + "/" + _Vmid + " to " + _DestinationRootPath);
-                                            DifferentialBackup DEd = new DifferentialBackup(_backupCount, _apiClient, _ticket, _sshClient, _Node, _Vmid, BackupConfigFile, _DestinationRootPath);
+                                            DifferentialBackup DEd = new DifferentialBackup(_backupCount, _apiClient, _ticket, _sshClient, _Node, _Vmid, _lsdisks, BackupConfigFile, _DestinationRootPath, _makesnapshot);
                                             result = DEd.MakeBackup(backupPath);
                                             break;
                                     }

@@ -1,7 +1,7 @@
 namespace RalraVel {
     /// <summary>
-    /// Holds the same inputs as the other backup types, but MakeBackup returns an empty string
-    /// without doing any work.
+    /// Holds the same inputs as the other backup types; MakeBackup writes a complete copy of the
+    /// selected disks into the numbered folder it is given, as FullBackup does.
     /// </summary>
     public class DifferentialBackup
     {
@@ -15,8 +15,10 @@ namespace RalraVel {
         private string _Vmid;
         private string _Node;
         private string _BackupConfigFile;
+        private string[] _lsdisk;
+        private bool _makesnapshot;
 
-        public DifferentialBackup(int BackupCount, APIClient ApiClient, ApiTicket Ticket, SSHClient SshClient, string nodeId, string VmID, string BackupConfigFile, string DestinationPath)
+        public DifferentialBackup(int BackupCount, APIClient ApiClient, ApiTicket Ticket, SSHClient SshClient, string nodeId, string VmID, string[] lsdisk, string BackupConfigFile, string DestinationPath, bool makesnapshot)
         {
             _DestinationRootPath = DestinationPath;
 
@@ -30,13 +32,15 @@ namespace RalraVel {
             _backupCount = BackupCount;
             _disasterCopyPath = "";
             _BackupConfigFile = BackupConfigFile;
+            _lsdisk = lsdisk;
+            _makesnapshot = makesnapshot;
         }
         /// <summary>
-        /// destinationPath is not used here.
+        /// destinationPath is the numbered folder of this run.
         /// </summary>
         public string MakeBackup(string destinationPath)
         {
-            return string.Empty;
+            return new FullBackup(_backupCount, _apiClient, _ticket, _sshClient, _Node, _Vmid, _lsdisk, _BackupConfigFile, destinationPath, _disasterCopyPath, _makesnapshot).MakeBackup();
         }
     }
 }

@@ -119,7 +119,7 @@ namespace RalraVel {
                     string sSnapName = null;
                     GlobalFuntions.WriteLog("Downloading virtual machine configuration file ");
                     PipeManager.SendOperationStatus(Operation.BKVM, _Node, _Vmid, null, ProgressCodes.ActiveBackupDownloadVMConfigurationFile);
-                    Boolean bResult = false;
+                    Boolean bResult = true;
 
                     result = GlobalFuntions.ControlIfAbortedByUser(Operation.BKVM);
                     if (result == null) {

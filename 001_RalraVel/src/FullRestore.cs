@@ -267,13 +267,20 @@ namespace RalraVel
             // volume and the temporary file are both removed, and error 5 is returned.
             if (importStatus != 0)
             {
-                _sshClient.DeleteLvmThinVolume(disk.StorageToRestore, finalLvmVolumeId);
+                _sshClient.DeleteLvmThinVolume(disk.StorageToRestore, disk.NewDiskName);
                 GlobalFuntions.WriteError(((Int32)15).ToString(), $"Error importing disk to vm:{importStatus}");
                 _sshClient.TryDeleteRemoteFile(_Node, tempRemotePath);
                 retVal = JSONManager.PrepareErrorToSend(Operation.REVM, 5);
                 return retVal;
             }
             _sshClient.TryDeleteRemoteFile(_Node, tempRemotePath);                 
+            // qm importdisk names the volume itself (the first free vm-<id>-disk-<n> of the
+            // storage) and adds it to the VM as unused<k>: that entry gives the volume to attach.
+            var importedConfig = JSONManager.ParseJSONFromString(VirtualMacineOperations.GetVirtualMachineConfig(_Node, newVMId.ToString(), _apiClient, _ticket));
+            if (importedConfig != null && importedConfig.TryXPath("$.data"))
+                for (int i = 0; i < importedConfig.XChildren.Count; i++)
+                    if (importedConfig.XChildren[i].Name.StartsWith("unused") && importedConfig.XChildren[i].XText.StartsWith(disk.StorageToRestore + ":"))
+                        finalLvmVolumeId = importedConfig.XChildren[i].XText;
             GlobalFuntions.WriteLog($"Attach imported LVM volume [{finalLvmVolumeId}] to VM {newVMId} on slot {disk.name}");
             retParam = finalLvmVolumeId + DiskOptionParameter;
             string RDt = "";

@@ -98,7 +98,7 @@ namespace RalraVel
                     string? snapshotName =null;
                     GlobalFuntions.WriteLog("Downloading virtual machine configuration file ");                   
                     PipeManager.SendOperationStatus(Operation.BKVM, _Node, _Vmid, null, 12);
-                    bool esit = false;
+                    bool esit = true;
 
                     retVal = GlobalFuntions.ControlIfAbortedByUser(Operation.BKVM);
                     if (retVal == null)
@@ -141,7 +141,7 @@ namespace RalraVel
                                         GlobalFuntions.WriteLog("Starting downloading disk");
                                         PipeManager.SendOperationStatus(Operation.BKVM, _Node, _Vmid, d.path, 14);
                                         DateTime sTime = DateTime.Now;
-                                        esit = _sshClient.DownloadFile(_Node, _Vmid, d, Path.Combine(destinationPath, d.name), ref bytedownloaded, ref speed, null);
+                                        esit = _sshClient.DownloadFile(_Node, _Vmid, d, Path.Combine(destinationPath, d.name), ref bytedownloaded, ref speed, snapshotName);
                                         TimeSpan elapsed = DateTime.Now - sTime;
                                         retVal = GlobalFuntions.ControlIfAbortedByUser(Operation.BKVM);
                                         // An abort is checked after each disk and counts as a
@@ -153,8 +153,8 @@ namespace RalraVel
                                         totalDiskDownloaded++;
                                     }
                                 }
-                                // esit stays false when no disk was selected, so the run is then
-                                // handled as a failure.
+                                // With no disk selected esit stays true: the run saves the
+                                // disk configuration and succeeds.
                                 if (esit && retVal == null)
                                 {
                                     if (!JSONManager.SaveDiskConfiguration(Path.Combine(destinationPath, "VirtualMachineDisks.ibc"), disks))
@@ -206,24 +206,8 @@ namespace RalraVel
                                         retVal = JSONManager.PrepareErrorToSend(Operation.BKVM, 13);
                                         GlobalFuntions.WriteError(((Int32)13).ToString(), "Error during the download of the disk");
                                     }
-                                    // On failure the partial destination is deleted and the
-                                    // disaster copy, when present, is moved back into its place.
-                                    if (_disasterCopyPath!="") 
-                                    {
-                                        DirectoryInfo d = new DirectoryInfo(destinationPath);
-                                        if (d.Exists)
-                                        {
-                                            d.Delete(recursive: true);
-                                        }
-                                        if(_disasterCopyPath != null)
-                                        {
-                                            DirectoryInfo g = new DirectoryInfo(_disasterCopyPath);
-                                            if (g.Exists)
-                                            {
-                                                g.MoveTo(destinationPath);
-                                            }
-                                        }
-                                    }
+                                    // The partial folder and the disaster copy are left to
+                                    // BackupManager, which puts the copy back on an error.
                                 }
                             }
                         }

@@ -203,7 +203,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Pipe_AnswersEachLine_DoCloseEndsProgram()
+    public void Pipe_AnswersEachLine_AbortStopsRunningBackup_DoCloseEndsProgram()
     {
         var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "RalraVel.dll")) { WorkingDirectory = _dir };
         using var program = Process.Start(start);
@@ -223,6 +223,16 @@ public class JobTests : IDisposable
             Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"DoLogin\",\"status\":\"1\"}", Next());
             Assert.Equal("{\"command\":\"response\",\"op\":\"DoLogin\",\"result\":\"1\",\"data\":{\"version\":\"8.2.4.faa83925\"}}", Next());
 
+            // Abort sent while the backup takes its snapshot: the job stops at its next check.
+            writer.WriteLine("{\"op\":\"BKVM\",\"path\":\"" + _dir + "\",\"vmid\":\"101\",\"node\":\"pve\",\"type\":\"F\",\"max_copies\":\"1\",\"makesnapshot\":\"1\"}");
+            while (Next() != "{\"command\":\"INFOSTATUS\",\"op\":\"BKVM\",\"status\":\"13\",\"node\":\"pve\",\"vm\":\"101\"}") { }
+            writer.WriteLine("{\"op\":\"Abort\"}");
+            string line;
+            while (!(line = Next()).Contains("\"command\":\"response\"")) { }
+            Assert.Equal("{\"command\":\"response\",\"op\":\"BKVM\",\"result\":\"0\",\"aborted\":\"1\"}", line);
+            Assert.False(File.Exists(Path.Combine(_dir, "101", "001", "scsi0")) && new FileInfo(Path.Combine(_dir, "101", "001", "scsi0")).Length == 64 << 20);
+
+            // The next command runs again.
             writer.WriteLine("{\"op\":\"GLSCluster\"}");
             Assert.Equal("{\"command\":\"INFOSTATUS\",\"op\":\"GLSCluster\",\"status\":\"4\"}", Next());
             Assert.StartsWith("{\"result\":\"1\",\"op\":\"GLSCluster\"", Next());
