@@ -325,9 +325,8 @@ namespace RalraVel
         /// Lists the virtual machines of one node ("node", required) and, when "vm" is given, only
         /// that machine. Each machine is sent straight to the client as its own line, tagged with
         /// the job (GETLSVMDET or GetVM), carrying its list fields, its configuration and its
-        /// disks; the return value is only the
-        /// END marker or an error. With fetchDiskDetails each disk also gets volume and storage
-        /// details from the API.
+        /// disks; the return value is only the END marker or an error. With fetchDiskDetails each
+        /// disk also gets volume and storage details from the API.
         /// </summary>
         string? GetListVMDet(nsoftware.IPWorks.JSON json, bool fetchDiskDetails = false)
         {
