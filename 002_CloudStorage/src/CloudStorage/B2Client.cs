@@ -6,7 +6,7 @@ namespace CloudStorage {
         ////////////////////////////// File Upload //////////////////////////////
 
         private async Task<string> UploadFile(string bucketId, string fileName) {
-            await Gs();
+            await EnsureReady();
 
             c(bucketId, "BucketId must be specified when calling this method.", true);
             c(fileName, "FileName must be specified when calling this method.", true);
@@ -72,7 +72,7 @@ namespace CloudStorage {
         }
 
         private async Task UploadPart(string multipartFileId, int partNumber) {
-            await Gs();
+            await EnsureReady();
 
             c(multipartFileId, "MultipartFileId must be specified when calling this method.", true);
 
@@ -221,7 +221,7 @@ namespace CloudStorage {
             // and this is a continuation page; any other call starts the list afresh.
             if(!(((ComponentSettings)this).b && dht == listMode) || !isContinuation) dgs.Clear();
 
-            await Gf();
+            await ListFilesAsync();
 
             switch(listMode) {
             case 0: //ListFilesInFolder

@@ -10,7 +10,7 @@ namespace CloudStorage
     /// Writing: objects, member names and values are written in call order into one JSON text.
     /// DnsClient names: B/U/I/pX/q/x/M/T/L; FileShareClient names: SetInput/ParseAsync/SelectPath/...
     /// </summary>
-    public class JsonReader
+    public partial class JsonReader
     {
         private readonly object owner, context;
         private string input = "";

@@ -10,7 +10,7 @@ namespace CloudStorage
     public interface IComponentHost { }
     public interface ICloudStorage { }
     public interface ICloudStorageComponent { }
-    public interface IB2Account { }
+    public partial interface IB2Account { }
     public interface IFileSource { }
     public interface IFileOperations { }
     public interface IFileOperations2 { }

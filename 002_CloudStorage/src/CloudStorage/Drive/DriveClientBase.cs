@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace CloudStorage
+{
+    /// <summary>
+    /// Base of the build-A REST engines (B2, ShareFile, Google Drive, OneDrive, Box, Dropbox, HDFS):
+    /// the request being built (query parameters, headers, Authorization, content type, body), the
+    /// request itself (M: relative paths go to the engine's base URL), the JSON reply and its
+    /// selection (J/Q/I/N select, c/W/r/S read the selected value), and the JSON body writer (ebf).
+    /// A reply outside 2xx goes to the engine's error reader (OnErrorAsync).
+    /// </summary>
+    internal abstract partial class DriveClientBase : ComponentSettings
+    {
+        /// <summary>Reader of the last JSON reply.</summary>
+        internal JsonReader O;
+        /// <summary>Writer of the next JSON request body.</summary>
+        internal JsonReader ebf;
+        /// <summary>Scratch text the engines build header names and joined values in.</summary>
+        internal TextBuffer ifl = new TextBuffer();
+        /// <summary>Headers added by oo/of are kept for the next request while this is set.</summary>
+        internal bool ifh;
+        /// <summary>Part (fragment) size of multi-part uploads; -1 until set.</summary>
+        internal int iet = -1;
+        /// <summary>Re-applies the authorization endpoints when the engine is reset.</summary>
+        internal bool ifa;
+
+        private readonly List<KeyValuePair<string, string>> queryParams = new List<KeyValuePair<string, string>>();
+        private readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
+        private string authorization = "";
+        private string contentType = "";
+        private string requestUrl = "";
+        private byte[] requestBody;
+        private string selectedPath = "/json";
+        internal int timeoutSeconds = 60;
+        internal int statusCode;
+        internal byte[] responseBytes = new byte[0];
+        internal readonly NameValueList responseHeaderList = new NameValueList();
+
+        protected DriveClientBase(object owner, object context) : base(owner, context)
+        {
+            O = new JsonReader(this, context);
+            ebf = new JsonReader(this, context);
+        }
+
+        /// <summary>The service's base URL, which relative request paths are appended to.</summary>
+        internal virtual string GetBaseUrl() => "";
+
+        /// <summary>Reads an error reply and throws; by default the status and the reply text.</summary>
+        internal virtual Task OnErrorAsync(int status, TextBuffer body)
+            => throw new ApiException(151, "HTTP protocol error. " + status.ToString(CultureInfo.InvariantCulture) + (body.F() > 0 ? ": " + body.x() : ""));
+
+        /// <summary>Config settings; the base knows none and answers empty.</summary>
+        internal virtual Task<string> ProcessRequestAsync(CommandRequest request) => Task.FromResult("");
+
+        // ---- checks ----
+
+        /// <summary>Throws error 202 when value is empty (with trim set, when it is blank).</summary>
+        internal void c(string value, string message, bool trim)
+        {
+            if ((trim ? (value ?? "").Trim() : value ?? "").Length == 0) throw new ApiException(202, message);
+        }
+        /// <summary>Throws error 202 when value is empty.</summary>
+        internal void oP(string value, string message) => c(value, message, false);
+
+        /// <summary>Checks the local file an upload reads from, when one is set.</summary>
+        internal void wo()
+        {
+            string file = x();
+            if (file.Length > 0 && !File.Exists(file)) throw new ApiException(204, "Cannot open local file: " + file);
+        }
+
+        /// <summary>Bytes an upload sends: the local file when set, else the data.</summary>
+        internal long FG(ByteBuffer2 data)
+        {
+            string file = x();
+            if (file.Length > 0) return Math.Max(0, new System.IO.FileInfo(file).Length - StartByte);
+            return data.H();
+        }
+
+        /// <summary>The upload content: the local file from StartByte when set, else the data.</summary>
+        internal byte[] UploadContent(ByteBuffer2 data)
+        {
+            string file = x();
+            if (file.Length == 0) return data.v();
+            using (FileStream fs = File.OpenRead(file))
+            {
+                fs.Position = Math.Min(StartByte, fs.Length);
+                byte[] buffer = new byte[fs.Length - fs.Position];
+                int read = 0;
+                while (read < buffer.Length) read += fs.Read(buffer, read, buffer.Length - read);
+                return buffer;
+            }
+        }
+
+        // ---- the request ----
+
+        /// <summary>Sets the Authorization value requests carry.</summary>
+        public virtual void jQ(string value) => authorization = value ?? "";
+        /// <summary>The Authorization value requests carry.</summary>
+        public virtual string df() => authorization;
+        /// <summary>Sets the content type of the next request body.</summary>
+        internal void JJ(string value) => contentType = value ?? "";
+        internal void Av(string value) => contentType = value ?? "";
+
+        /// <summary>Adds a query parameter.</summary>
+        internal void oQ(string name, string value) => queryParams.Add(new KeyValuePair<string, string>(name, value ?? ""));
+        /// <summary>Adds a query parameter when the value is not empty.</summary>
+        internal void oD(string name, string value) { if (!string.IsNullOrEmpty(value)) oQ(name, value); }
+        internal void ol(string name, int value) => oQ(name, value.ToString(CultureInfo.InvariantCulture));
+        /// <summary>Adds a numeric query parameter when the condition holds.</summary>
+        internal void S(bool condition, string name, int value) { if (condition) ol(name, value); }
+        /// <summary>Adds a query parameter when the condition holds.</summary>
+        internal void I(bool condition, string name, string value) { if (condition) oQ(name, value); }
+
+        /// <summary>Adds a header with its value percent-encoded (UTF-8, '/' kept).</summary>
+        internal void oo(string name, string value) => of(name, Uri.EscapeDataString(value ?? "").Replace("%2F", "/"));
+        /// <summary>Adds a header as given (an empty value adds none).</summary>
+        internal void of(string name, string value) { if (!string.IsNullOrEmpty(value)) requestHeaders.Add(new KeyValuePair<string, string>(name, value)); }
+        internal void oE(string name, int value) => of(name, value.ToString(CultureInfo.InvariantCulture));
+
+        /// <summary>Clears the added headers.</summary>
+        internal void wr() => requestHeaders.Clear();
+        /// <summary>Clears the content type.</summary>
+        internal void wl() => contentType = "";
+        /// <summary>Per-request reset: query parameters, URL and body (headers too unless ifh keeps them).</summary>
+        protected internal virtual void da()
+        {
+            queryParams.Clear();
+            requestUrl = "";
+            requestBody = null;
+            if (!ifh) requestHeaders.Clear();
+        }
+
+        /// <summary>Sets the URL of the next request.</summary>
+        internal void co(string url) => requestUrl = url ?? "";
+        /// <summary>Sets the body of the next request.</summary>
+        internal void g(byte[] data, int offset, int count) => requestBody = ByteSegmentFactory.c(data, offset, count);
+
+        /// <summary>The URL with the query parameters added (a relative path goes to the base URL).</summary>
+        internal string BuildUrl(string url)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (url.IndexOf("://", StringComparison.Ordinal) < 0) sb.Append(GetBaseUrl());
+            sb.Append(url);
+            bool first = url.IndexOf('?') < 0;
+            foreach (KeyValuePair<string, string> p in queryParams)
+            {
+                sb.Append(first ? '?' : '&').Append(Uri.EscapeDataString(p.Key)).Append('=').Append(Uri.EscapeDataString(p.Value));
+                first = false;
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Sends a request: action 1 GET, 2 POST, 3 HEAD, 5 PUT, 6 DELETE, 7 PATCH, with body as the
+        /// text sent. The reply is parsed when it is JSON; a reply outside 2xx goes to OnErrorAsync.
+        /// The query parameters are used up.
+        /// </summary>
+        internal async Task M(string url, int action, string body)
+        {
+            string method = action == 1 ? "GET" : action == 2 ? "POST" : action == 3 ? "HEAD" : action == 5 ? "PUT" : action == 6 ? "DELETE" : action == 7 ? "PATCH" : "GET";
+            byte[] data = string.IsNullOrEmpty(body) ? null : Encoding.UTF8.GetBytes(body);
+            if (data != null && contentType.Length == 0) contentType = "application/json";
+            string full = BuildUrl(url);
+            da();
+            await ExchangeAsync(method, full, data);
+        }
+
+        /// <summary>POSTs the body set with g to the URL set with co (timeout in seconds, 0 keeps the current one).</summary>
+        internal async Task oN(int timeout, bool append)
+        {
+            if (timeout > 0) timeoutSeconds = timeout;
+            string url = BuildUrl(requestUrl);
+            byte[] data = requestBody ?? new byte[0];
+            byte[] before = append ? responseBytes : null;
+            da();
+            await ExchangeAsync("POST", url, data);
+            if (before != null) responseBytes = ByteSegmentFactory.c(before, 0, before.Length).Concat(responseBytes);
+        }
+
+        private async Task ExchangeAsync(string method, string url, byte[] data)
+        {
+            List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>(requestHeaders);
+            if (authorization.Length > 0) headers.Add(new KeyValuePair<string, string>("Authorization", authorization));
+            if (data != null && contentType.Length > 0) headers.Add(new KeyValuePair<string, string>("Content-Type", contentType));
+            responseHeaderList.Clear();
+            HttpReply reply = await SendAsync(method, url, headers, data);
+            statusCode = reply.Status;
+            responseBytes = reply.Body;
+            foreach (KeyValuePair<string, string> h in reply.Headers) responseHeaderList.Add(new HeaderEntry(h.Key, h.Value));
+            string text = Encoding.UTF8.GetString(responseBytes);
+            if (statusCode < 200 || statusCode > 299)
+            {
+                TextBuffer message = new TextBuffer();
+                message.E(text);
+                await OnErrorAsync(statusCode, message);
+                return;
+            }
+            selectedPath = "/json";
+            string trimmed = text.TrimStart();
+            if (trimmed.StartsWith("{", StringComparison.Ordinal) || trimmed.StartsWith("[", StringComparison.Ordinal))
+            {
+                O.B(text);
+                await O.pX();
+            }
+            else
+            {
+                O.B("{}");
+                await O.pX();
+            }
+        }
+
+        // ---- the JSON reply ----
+
+        /// <summary>Selects path (it must exist).</summary>
+        internal void J(string path) { O.q(path); selectedPath = path; }
+        /// <summary>Selects element index (1-based) of the array at path.</summary>
+        internal void Q(string path, int index) => J(path + "/[" + index.ToString(CultureInfo.InvariantCulture) + "]");
+        /// <summary>Selects field of element index (1-based) of the array at path.</summary>
+        internal void Q(string path, int index, string field) => J(path + "/[" + index.ToString(CultureInfo.InvariantCulture) + "]" + field);
+        /// <summary>The path of the selected value.</summary>
+        internal string F() => selectedPath;
+
+        /// <summary>Selects path when it exists; tells whether it did.</summary>
+        internal Task<bool> I(string path)
+        {
+            bool found = O.x(path);
+            if (found) selectedPath = path;
+            return Task.FromResult(found);
+        }
+        /// <summary>Selects basePath + field when it exists.</summary>
+        internal Task<bool> N(string basePath, string field)
+        {
+            if (field.Length > 0 && field[0] != '/' && !basePath.EndsWith("/", StringComparison.Ordinal)) basePath += "/";
+            return I(basePath + field);
+        }
+        /// <summary>When path exists, puts its text into target; tells whether it did.</summary>
+        internal async Task<bool> I(string path, TextBuffer target)
+        {
+            if (!await I(path)) return false;
+            target.E(c());
+            return true;
+        }
+        /// <summary>
+        /// When path exists (and, with skipNull, is not null), puts its text into target; tells
+        /// whether it did.
+        /// </summary>
+        internal async Task<bool> v(string path, bool skipNull, TextBuffer target)
+        {
+            if (!await I(path) || skipNull && q()) return false;
+            target.E(c());
+            return true;
+        }
+
+        /// <summary>Drops the last reply (an empty document is selected).</summary>
+        internal void B()
+        {
+            O.B("{}");
+            O.pX();
+            selectedPath = "/json";
+        }
+
+        /// <summary>Text of the selected value (strings unescaped).</summary>
+        internal string c() => O.T();
+        /// <summary>The selected value is null.</summary>
+        internal bool q() => O.L() == 5;
+        /// <summary>The selected value as a number.</summary>
+        internal long W()
+        {
+            long.TryParse(c().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long n);
+            return n;
+        }
+        internal int S() => (int)W();
+        /// <summary>The selected value as a flag.</summary>
+        internal bool r() => string.Equals(c().Trim(), "true", StringComparison.OrdinalIgnoreCase);
+        /// <summary>Children (elements or members) of the selected value.</summary>
+        internal int p() => O.q()?.z() ?? 0;
+
+        /// <summary>Puts the texts of the selected array's elements into list.</summary>
+        internal void F(JsonWriter list)
+        {
+            list.O();
+            JsonNode node = O.q();
+            if (node == null) return;
+            foreach (JsonNode child in node.children) list.ed(child.value);
+        }
+        /// <summary>Joins the list's items with separator into target.</summary>
+        internal void W(JsonWriter list, string separator, TextBuffer target) => target.E(string.Join(separator, list));
+        /// <summary>Splits text at separator into list (empty parts left out).</summary>
+        internal void q(string text, string separator, JsonWriter list)
+        {
+            list.O();
+            foreach (string part in (text ?? "").Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries)) list.ed(part);
+        }
+
+        // ---- the JSON body ----
+
+        /// <summary>Starts a new JSON body.</summary>
+        internal void v() => ebf.ResetAsync();
+        /// <summary>Writes a string member.</summary>
+        internal Task c(string name, string value) => ebf.J(name, value, 2);
+
+        // ---- the transport ----
+
+        internal sealed class HttpReply
+        {
+            internal int Status;
+            internal byte[] Body = new byte[0];
+            internal List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
+        }
+    }
+
+    internal static class ByteArrayJoin
+    {
+        internal static byte[] Concat(this byte[] first, byte[] second)
+        {
+            byte[] r = new byte[first.Length + second.Length];
+            Buffer.BlockCopy(first, 0, r, 0, first.Length);
+            Buffer.BlockCopy(second, 0, r, first.Length, second.Length);
+            return r;
+        }
+    }
+}

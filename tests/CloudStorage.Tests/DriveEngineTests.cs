@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using CloudStorage;
+using Xunit;
+
+namespace CloudStorage.Tests
+{
+    /// <summary>The build-A REST engines (DriveClientBase and its engines) against an HTTP endpoint on 127.0.0.1.</summary>
+    public class DriveEngineTests
+    {
+        internal sealed class LocalService : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            public readonly List<(string Line, NameValueCollectionCopy Headers, byte[] Body)> Requests = new List<(string, NameValueCollectionCopy, byte[])>();
+            public Func<string, (int, string)> Answer;
+            public readonly string Url;
+
+            public LocalService()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port;
+                listener.Prefixes.Add(Url + "/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch { return; }
+                        var body = new MemoryStream();
+                        context.Request.InputStream.CopyTo(body);
+                        string line = context.Request.HttpMethod + " " + context.Request.RawUrl;
+                        lock (Requests) Requests.Add((line, new NameValueCollectionCopy(context.Request.Headers), body.ToArray()));
+                        (int status, string text) = Answer(line + " " + Encoding.UTF8.GetString(body.ToArray()));
+                        context.Response.StatusCode = status;
+                        byte[] data = Encoding.UTF8.GetBytes(text ?? "");
+                        context.Response.ContentType = "application/json";
+                        if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(data, 0, data.Length);
+                        context.Response.Close();
+                    }
+                });
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        internal sealed class NameValueCollectionCopy
+        {
+            readonly Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            public NameValueCollectionCopy(System.Collections.Specialized.NameValueCollection c) { foreach (string k in c.AllKeys) values[k] = c[k]; }
+            public string this[string name] => values.TryGetValue(name, out string v) ? v : null;
+        }
+
+        static object Call(object target, string name, params object[] args)
+        {
+            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(x => x.Name == name && x.GetParameters().Length == args.Length
+                    && x.GetParameters().Select(p => p.ParameterType).Zip(args, (t, a) => a == null || t.IsInstanceOfType(a)).All(ok => ok));
+            try
+            {
+                object result = m.Invoke(target, args);
+                if (result is Task t) t.GetAwaiter().GetResult();
+                return result;
+            }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        static T Result<T>(object task) => ((Task<T>)task).GetAwaiter().GetResult();
+
+        // ---- B2 ----
+
+        static B2Client B2(LocalService service)
+        {
+            var b2 = new B2Client(null, null);
+            b2.p("key-id");
+            b2.A("secret");
+            b2.ProcessRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
+            return b2;
+        }
+
+        static (int, string) B2Authorize(string url) =>
+            (200, "{\"accountId\":\"acc1\",\"apiUrl\":\"" + url + "\",\"downloadUrl\":\"" + url + "/dl\",\"authorizationToken\":\"tok-1\","
+                + "\"recommendedPartSize\":4,\"absoluteMinimumPartSize\":1,\"allowed\":{\"capabilities\":[\"listFiles\",\"writeFiles\"],\"bucketId\":null,\"namePrefix\":null}}");
+
+        [Fact]
+        public void B2AuthorizesWithKeyIdAndKeyThenListsFilesPageByPageWithTheAccountToken()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /b2api/v2/b2_authorize_account")) return B2Authorize(service.Url);
+                    if (line.Contains("startFileName=b.txt"))
+                        return (200, "{\"files\":[{\"fileId\":\"id-c\",\"fileName\":\"c.txt\",\"contentLength\":3,\"action\":\"upload\",\"uploadTimestamp\":1700,\"fileInfo\":{}}],\"nextFileName\":null}");
+                    if (line.StartsWith("GET /b2api/v2/b2_list_file_names"))
+                        return (200, "{\"files\":[{\"fileId\":\"id-a\",\"fileName\":\"a.txt\",\"bucketId\":\"bk\",\"contentLength\":12,\"contentType\":\"text/plain\",\"contentSha1\":\"ab\",\"action\":\"upload\",\"uploadTimestamp\":1600,\"fileInfo\":{\"src_last_modified_millis\":\"99\"}},"
+                            + "{\"fileId\":\"id-b\",\"fileName\":\"b/\",\"contentLength\":0,\"action\":\"folder\",\"contentSha1\":null,\"fileInfo\":{}}],\"nextFileName\":\"b.txt\"}");
+                    return (404, "");
+                };
+                B2Client b2 = B2(service);
+                Call(b2, "EnsureReady");
+                b2.b = true;
+                Call(b2, "ListFiles", 0, "bk");
+                Call(b2, "ListFiles", 0, "bk");
+                Call(b2, "ListFiles", 0, "bk");
+
+                var auth = service.Requests[0];
+                Assert.Equal("GET /b2api/v2/b2_authorize_account", auth.Line);
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("key-id:secret")), auth.Headers["Authorization"]);
+                Assert.Equal("GET /b2api/v2/b2_list_file_names?bucketId=bk", service.Requests[1].Line);
+                Assert.Equal("tok-1", service.Requests[1].Headers["Authorization"]);
+                Assert.Equal("GET /b2api/v2/b2_list_file_names?bucketId=bk&startFileName=b.txt", service.Requests[2].Line);
+                // The last page had no next name, so the third listing starts afresh.
+                Assert.Equal("GET /b2api/v2/b2_list_file_names?bucketId=bk", service.Requests[3].Line);
+                // Appending keeps page one and two; the fresh listing replaced them.
+                Assert.Equal(new[] { "a.txt", "b/" }, b2.dgs.Cast<CloudStorage.FileInfo>().Select(f => f.M()));
+                var a = (CloudStorage.FileInfo)b2.dgs[0];
+                Assert.Equal(("id-a", "bk", 12L, "text/plain", "ab", 1600L, "upload"), (a.J(), a.y(), a.D(), a.L(), a.T(), a.p(), a.W()));
+                Assert.Equal("", ((CloudStorage.FileInfo)b2.dgs[1]).T());
+                Assert.Equal(4, b2.iet);
+                Assert.Equal(8, b2.dhj);
+            }
+        }
+
+        [Fact]
+        public void B2ErrorRepliesMapToTheirCodesAndAnExpiredTokenIsDropped()
+        {
+            using (var service = new LocalService())
+            {
+                string listAnswer = "{\"code\":\"expired_auth_token\",\"message\":\"Authorization token has expired\",\"status\":401}";
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /b2api/v2/b2_authorize_account")) return B2Authorize(service.Url);
+                    if (line.StartsWith("GET /b2api/v2/b2_list_buckets")) return (401, listAnswer);
+                    return (404, "not json");
+                };
+                B2Client b2 = B2(service);
+                Call(b2, "EnsureReady");
+                var e = Assert.Throws<ApiException>(() => Call(b2, "GetFileInfo", "id-x", new CloudStorage.FileInfo()));
+                Assert.Equal(600, e.c());
+                TextBuffer url = new TextBuffer();
+                Call(b2, "E", "b2_list_buckets", url);
+                e = Assert.Throws<ApiException>(() => b2.M(url.x(), 1, "").GetAwaiter().GetResult());
+                Assert.Equal((700, "Server Error [expired_auth_token]: Authorization token has expired"), (e.c(), e.Message));
+                Assert.Equal(0, b2.dhq.F());
+                listAnswer = "{\"code\":\"service_unavailable\",\"message\":\"busy\"}";
+                Assert.Equal(702, Assert.Throws<ApiException>(() => b2.M(url.x(), 1, "").GetAwaiter().GetResult()).c());
+                // A missing file is no error for FileExists (HEAD on the download URL).
+                Assert.False(Result<bool>(Call(b2, "FileExists", "bucket", "missing.txt")));
+                Assert.Equal("HEAD /dl/file/bucket/missing.txt", service.Requests.Last().Line);
+            }
+        }
+
+        [Fact]
+        public void B2UploadsSmallFilesWholeAndLargeOnesInPartsWithTheirSha1()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /b2api/v2/b2_authorize_account")) return B2Authorize(service.Url);
+                    if (line.StartsWith("GET /b2api/v2/b2_get_upload_url")) return (200, "{\"uploadUrl\":\"" + service.Url + "/up/1\",\"authorizationToken\":\"up-tok\"}");
+                    if (line.StartsWith("GET /b2api/v2/b2_get_upload_part_url")) return (200, "{\"uploadUrl\":\"" + service.Url + "/part/1\",\"authorizationToken\":\"part-tok\"}");
+                    if (line.StartsWith("POST /b2api/v2/b2_start_large_file")) return (200, "{\"fileId\":\"large-1\"}");
+                    if (line.StartsWith("POST /up/1")) return (200, "{\"fileId\":\"small-1\"}");
+                    return (200, "{}");
+                };
+                B2Client b2 = B2(service);
+                b2.dhb.S(Encoding.UTF8.GetBytes("hello"));
+                b2.dgt.Add(new FileInfoEntry("author", "ann b"));
+                Assert.Equal("small-1", Result<string>(Call(b2, "UploadFile", "bk", "dir/my file.txt")));
+                var up = service.Requests.Last();
+                Assert.Equal("POST /up/1", up.Line);
+                Assert.Equal(("up-tok", "dir/my%20file.txt", "b2/x-auto", "ann%20b"), (up.Headers["Authorization"], up.Headers["X-Bz-File-Name"], up.Headers["Content-Type"], up.Headers["X-Bz-Info-author"]));
+                Assert.Equal(Hex("hello"), up.Headers["X-Bz-Content-Sha1"]);
+
+                // The authorization set parts of 4 bytes and files above 8 bytes to go in parts.
+                b2.dgt.Clear();
+                b2.dhb.S(Encoding.UTF8.GetBytes("0123456789"));
+                int before = service.Requests.Count;
+                Assert.Equal("large-1", Result<string>(Call(b2, "UploadFile", "bk", "big.bin")));
+                var calls = service.Requests.Skip(before).ToList();
+                Assert.Equal(new[] { "POST /b2api/v2/b2_start_large_file", "GET /b2api/v2/b2_get_upload_part_url?fileId=large-1", "POST /part/1", "POST /part/1", "POST /part/1", "POST /b2api/v2/b2_finish_large_file" }, calls.Select(c => c.Line));
+                Assert.Equal(new[] { "0123", "4567", "89" }, calls.Where(c => c.Line == "POST /part/1").Select(c => Encoding.UTF8.GetString(c.Body)));
+                Assert.Equal(new[] { "1", "2", "3" }, calls.Where(c => c.Line == "POST /part/1").Select(c => c.Headers["X-Bz-Part-Number"]));
+                Assert.Equal("{\"fileId\":\"large-1\",\"partSha1Array\":[\"" + Hex("0123") + "\",\"" + Hex("4567") + "\",\"" + Hex("89") + "\"]}", Encoding.UTF8.GetString(calls.Last().Body));
+            }
+        }
+
+        static string Hex(string text)
+        {
+            using (SHA1 sha = SHA1.Create())
+                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+    }
+}
