@@ -85,7 +85,7 @@ namespace CloudStorage.Tests
             var b2 = new B2Client(null, null);
             b2.p("key-id");
             b2.A("secret");
-            b2.ProcessRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
+            b2.ExecuteRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
             return b2;
         }
 

@@ -9,7 +9,7 @@ namespace CloudStorage {
 		/// Sends one request with a payload; a negative payloadLength means the whole array, so
 		/// payload must not be null then. Cleanup runs even when sending fails.
 		/// </summary>
-		private async Task SendRequestAsync(string path, int timeout, byte[] payload, int payloadLength = -1, bool append = false)  {
+		protected internal override async Task WriteAsync(string path, int timeout, byte[] payload, int payloadLength, bool append)  {
 			if (payloadLength < 0) payloadLength = payload.Length;
 			TextBuffer _str = new TextBuffer();
 			try { 

@@ -46,6 +46,7 @@ namespace CloudStorage
         public B2Client(object owner, object context) : base(owner, context)
         {
             eventSink = owner as IB2Account;
+            JJ("application/json");
         }
 
         public string O() => applicationKeyId;
@@ -55,16 +56,16 @@ namespace CloudStorage
 
         internal override string GetBaseUrl() => i.x();
 
-        internal override Task OnErrorAsync(int status, TextBuffer body) => ParseErrorAsync(body);
+        protected internal override Task ReadResponseAsync(TextBuffer body) => ParseErrorAsync(body);
 
-        internal override Task<string> ProcessRequestAsync(CommandRequest request)
+        protected internal override Task<string> ExecuteRequestAsync(CommandRequest request)
         {
             if (request.F("AuthURL"))
             {
                 if (!request.H()) authUrl = request.U().TrimEnd('/');
                 return Task.FromResult(authUrl);
             }
-            return base.ProcessRequestAsync(request);
+            return base.ExecuteRequestAsync(request);
         }
 
         /// <summary>Authorizes the account: Basic credentials of the application key id and key.</summary>
@@ -90,21 +91,17 @@ namespace CloudStorage
         private void E(string operation, TextBuffer url)
         {
             C = 0;
-            jQ(dhq.x());
             url.E(i.x());
             url.x("/b2api/v2/");
             url.x(operation);
         }
 
-        private void mw(string path, TextBuffer url)
-        {
-            url.E(i.x());
-            url.x(path);
-        }
+        /// <summary>The URL of a request: a path is taken from the API URL; the query parameters are added.</summary>
+        private void mw(string path, TextBuffer url) => url.E(BuildUrl(path));
         /// <summary>Drops the last reply.</summary>
         private void Gw() => ((DriveClientBase)this).B();
-        /// <summary>JSON is sent unless a content type was set.</summary>
-        private void Gl() { if (ifl != null && dgz.F() == 0) JJ("application/json"); }
+        /// <summary>Drops the headers of the last reply.</summary>
+        private void Gl() => responseHeaderList.Clear();
 
         /// <summary>The upload URL and its token: of the bucket, or (isPart) of the large file.</summary>
         private async Task l(string id, bool isPart, TextBuffer uploadUrl, TextBuffer uploadToken)
@@ -141,11 +138,9 @@ namespace CloudStorage
             using (SHA1 hash = SHA1.Create()) sha1 = ToHex(hash.ComputeHash(content));
             if (!isFile) partHashes.ed(sha1);
             of("X-Bz-Content-Sha1", sha1);
-            if (!isFile) JJ("application/octet-stream");
+            if (!isFile) Av("application/octet-stream");
             jQ(uploadToken);
-            co(uploadUrl);
-            g(content, 0, content.Length);
-            try { await oN(0, false); }
+            try { await WriteAsync(uploadUrl, 2, content, content.Length, false); }
             finally { jQ(dhq.x()); }
         }
 

@@ -13,13 +13,13 @@ namespace CloudStorage
         /// HTTP/1.1 with the platform client): method, URL, headers and body out; status, headers and
         /// body back. A reply with an error status is returned, not thrown.
         /// </summary>
-        internal virtual async Task<HttpReply> SendAsync(string method, string url, List<KeyValuePair<string, string>> headers, byte[] body)
+        internal virtual async Task<HttpReply> SendAsync(string method, string url, List<KeyValuePair<string, string>> headers, byte[] body, bool followRedirects)
         {
             HttpWebRequest request;
             try { request = (HttpWebRequest)WebRequest.Create(url); }
             catch (Exception e) when (e is UriFormatException || e is NotSupportedException) { throw new ApiException(e, 101, "Invalid URL: " + url); }
             request.Method = method;
-            request.AllowAutoRedirect = false;
+            request.AllowAutoRedirect = followRedirects;
             request.Timeout = request.ReadWriteTimeout = timeoutSeconds > 0 ? timeoutSeconds * 1000 : System.Threading.Timeout.Infinite;
             foreach (KeyValuePair<string, string> h in headers)
             {

@@ -29,10 +29,11 @@ namespace CloudStorage
         /// <summary>Re-applies the authorization endpoints when the engine is reset.</summary>
         internal bool ifa;
 
-        private readonly List<KeyValuePair<string, string>> queryParams = new List<KeyValuePair<string, string>>();
+        /// <summary>Query parameters of the next request (NameValuePair).</summary>
+        internal NameValueList ifg = new NameValueList();
         private readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
         private string authorization = "";
-        private string contentType = "";
+        private string contentType = "", defaultContentType = "";
         private string requestUrl = "";
         private byte[] requestBody;
         private string selectedPath = "/json";
@@ -50,12 +51,13 @@ namespace CloudStorage
         /// <summary>The service's base URL, which relative request paths are appended to.</summary>
         internal virtual string GetBaseUrl() => "";
 
-        /// <summary>Reads an error reply and throws; by default the status and the reply text.</summary>
-        internal virtual Task OnErrorAsync(int status, TextBuffer body)
-            => throw new ApiException(151, "HTTP protocol error. " + status.ToString(CultureInfo.InvariantCulture) + (body.F() > 0 ? ": " + body.x() : ""));
+        /// <summary>Reads an error reply (status outside 2xx) and throws; by default the status and the reply text.</summary>
+        protected internal virtual Task ReadResponseAsync(TextBuffer body)
+            => throw new ApiException(151, "HTTP protocol error. " + statusCode.ToString(CultureInfo.InvariantCulture) + (body.F() > 0 ? ": " + body.x() : ""));
 
         /// <summary>Config settings; the base knows none and answers empty.</summary>
-        internal virtual Task<string> ProcessRequestAsync(CommandRequest request) => Task.FromResult("");
+        protected internal virtual Task<string> ExecuteRequestAsync(CommandRequest request) => Task.FromResult("");
+        public Task<string> ExecuteRequestAsync(string setting) => ExecuteRequestAsync(new CommandRequest(setting));
 
         // ---- checks ----
 
@@ -103,12 +105,13 @@ namespace CloudStorage
         public virtual void jQ(string value) => authorization = value ?? "";
         /// <summary>The Authorization value requests carry.</summary>
         public virtual string df() => authorization;
-        /// <summary>Sets the content type of the next request body.</summary>
-        internal void JJ(string value) => contentType = value ?? "";
+        /// <summary>Sets the content type request bodies are sent with.</summary>
+        internal void JJ(string value) => defaultContentType = value ?? "";
+        /// <summary>Sets the content type of the next request body only (wl drops it).</summary>
         internal void Av(string value) => contentType = value ?? "";
 
         /// <summary>Adds a query parameter.</summary>
-        internal void oQ(string name, string value) => queryParams.Add(new KeyValuePair<string, string>(name, value ?? ""));
+        internal void oQ(string name, string value) => ifg.Add(new NameValuePair(name, value ?? ""));
         /// <summary>Adds a query parameter when the value is not empty.</summary>
         internal void oD(string name, string value) { if (!string.IsNullOrEmpty(value)) oQ(name, value); }
         internal void ol(string name, int value) => oQ(name, value.ToString(CultureInfo.InvariantCulture));
@@ -125,12 +128,12 @@ namespace CloudStorage
 
         /// <summary>Clears the added headers.</summary>
         internal void wr() => requestHeaders.Clear();
-        /// <summary>Clears the content type.</summary>
+        /// <summary>Drops the content type of the last request body.</summary>
         internal void wl() => contentType = "";
         /// <summary>Per-request reset: query parameters, URL and body (headers too unless ifh keeps them).</summary>
         protected internal virtual void da()
         {
-            queryParams.Clear();
+            ifg.Clear();
             requestUrl = "";
             requestBody = null;
             if (!ifh) requestHeaders.Clear();
@@ -148,9 +151,9 @@ namespace CloudStorage
             if (url.IndexOf("://", StringComparison.Ordinal) < 0) sb.Append(GetBaseUrl());
             sb.Append(url);
             bool first = url.IndexOf('?') < 0;
-            foreach (KeyValuePair<string, string> p in queryParams)
+            foreach (NameValuePair p in ifg)
             {
-                sb.Append(first ? '?' : '&').Append(Uri.EscapeDataString(p.Key)).Append('=').Append(Uri.EscapeDataString(p.Value));
+                sb.Append(first ? '?' : '&').Append(Uri.EscapeDataString(p.F())).Append('=').Append(Uri.EscapeDataString(p.E()));
                 first = false;
             }
             return sb.ToString();
@@ -158,38 +161,51 @@ namespace CloudStorage
 
         /// <summary>
         /// Sends a request: action 1 GET, 2 POST, 3 HEAD, 5 PUT, 6 DELETE, 7 PATCH, with body as the
-        /// text sent. The reply is parsed when it is JSON; a reply outside 2xx goes to OnErrorAsync.
-        /// The query parameters are used up.
+        /// text sent, through the engine's WriteAsync. The query parameters are used up.
         /// </summary>
-        internal async Task M(string url, int action, string body)
+        internal Task M(string url, int action, string body)
+        {
+            byte[] data = string.IsNullOrEmpty(body) ? new byte[0] : Encoding.UTF8.GetBytes(body);
+            return WriteAsync(url, action, data, data.Length, false);
+        }
+
+        /// <summary>
+        /// One request of an engine: the URL (a relative one goes to the base URL, the query
+        /// parameters are added), the body, the send; then the per-request state is reset.
+        /// </summary>
+        protected internal virtual async Task WriteAsync(string path, int action, byte[] data, int length, bool followRedirects)
+        {
+            if (length < 0) length = data.Length;
+            try
+            {
+                co(BuildUrl(path));
+                g(data, 0, length);
+                await oN(action, followRedirects);
+            }
+            finally
+            {
+                if (!ifh) wr();
+                wl();
+                da();
+            }
+        }
+
+        /// <summary>Sends the body set with g to the URL set with co (action as for M); redirects are followed when asked.</summary>
+        internal async Task oN(int action, bool followRedirects)
         {
             string method = action == 1 ? "GET" : action == 2 ? "POST" : action == 3 ? "HEAD" : action == 5 ? "PUT" : action == 6 ? "DELETE" : action == 7 ? "PATCH" : "GET";
-            byte[] data = string.IsNullOrEmpty(body) ? null : Encoding.UTF8.GetBytes(body);
-            if (data != null && contentType.Length == 0) contentType = "application/json";
-            string full = BuildUrl(url);
-            da();
-            await ExchangeAsync(method, full, data);
+            byte[] data = requestBody != null && (requestBody.Length > 0 || action == 2 || action == 5 || action == 7) ? requestBody : null;
+            await ExchangeAsync(method, requestUrl, data, followRedirects);
         }
 
-        /// <summary>POSTs the body set with g to the URL set with co (timeout in seconds, 0 keeps the current one).</summary>
-        internal async Task oN(int timeout, bool append)
-        {
-            if (timeout > 0) timeoutSeconds = timeout;
-            string url = BuildUrl(requestUrl);
-            byte[] data = requestBody ?? new byte[0];
-            byte[] before = append ? responseBytes : null;
-            da();
-            await ExchangeAsync("POST", url, data);
-            if (before != null) responseBytes = ByteSegmentFactory.c(before, 0, before.Length).Concat(responseBytes);
-        }
-
-        private async Task ExchangeAsync(string method, string url, byte[] data)
+        private async Task ExchangeAsync(string method, string url, byte[] data, bool followRedirects)
         {
             List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>(requestHeaders);
             if (authorization.Length > 0) headers.Add(new KeyValuePair<string, string>("Authorization", authorization));
-            if (data != null && contentType.Length > 0) headers.Add(new KeyValuePair<string, string>("Content-Type", contentType));
+            string type = contentType.Length > 0 ? contentType : defaultContentType;
+            if (data != null && type.Length > 0) headers.Add(new KeyValuePair<string, string>("Content-Type", type));
             responseHeaderList.Clear();
-            HttpReply reply = await SendAsync(method, url, headers, data);
+            HttpReply reply = await SendAsync(method, url, headers, data, followRedirects);
             statusCode = reply.Status;
             responseBytes = reply.Body;
             foreach (KeyValuePair<string, string> h in reply.Headers) responseHeaderList.Add(new HeaderEntry(h.Key, h.Value));
@@ -198,7 +214,7 @@ namespace CloudStorage
             {
                 TextBuffer message = new TextBuffer();
                 message.E(text);
-                await OnErrorAsync(statusCode, message);
+                await ReadResponseAsync(message);
                 return;
             }
             selectedPath = "/json";
