@@ -23,16 +23,16 @@ namespace CloudStorage
           {
             // Starts Result empty, so an early failure never leaves an earlier run's value behind.
             Result = "";
-            Owner.BeginOperation();
-            Owner.RequireValue(ItemIds, "ItemIds must be set before calling this method.");
-            Owner.RequireValue(Emails, "Emails must be set before calling this method.");
-            Owner.RequireValue(Subject, "Subject must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(ItemIds, "ItemIds must be set before calling this method.");
+            Owner.oP(Emails, "Emails must be set before calling this method.");
+            Owner.oP(Subject, "Subject must be set before calling this method.");
             Owner.emailSubject.SetValue(Subject);
             Owner.emailBody.SetValue(FolderId);
             // ItemIds and Emails are comma-separated lists. Each piece goes into the owner's list
             // field that the request reads.
-            Owner.SplitInto(ItemIds, ",", Owner.itemIds);
-            Owner.SplitInto(Emails, ",", Owner.emails);
+            Owner.q(ItemIds, ",", Owner.itemIds);
+            Owner.q(Emails, ",", Owner.emails);
           }
           try
           {
@@ -73,7 +73,7 @@ namespace CloudStorage
           }
           // The call's answer is read from the owner's shared result field. It is valid only right
           // after this call, before another operation reuses the field.
-          Result = Owner.resultValue.GetValue();
+          Result = Owner.linkStatus.GetValue();
           result = Result;
         }
         catch (Exception ex)
@@ -126,8 +126,8 @@ namespace CloudStorage
           if (state != 0)
           {
             Result = "";
-            Owner.BeginOperation();
-            Owner.RequireValue(FolderId, "FolderId must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FolderId, "FolderId must be set before calling this method.");
             // The folder id travels in the owner's shared target field. It stays set after the
             // call.
             Owner.targetId.SetValue(FolderId);
@@ -150,7 +150,7 @@ namespace CloudStorage
           }
           // A failed call throws here and ends up as the faulted task.
           awaiter.GetResult();
-          Result = Owner.resultValue.GetValue();
+          Result = Owner.linkStatus.GetValue();
           result = Result;
         }
         catch (Exception ex)
@@ -196,16 +196,16 @@ namespace CloudStorage
           if (state != 0)
           {
             Result = "";
-            Owner.BeginOperation();
-            Owner.RequireValue(FolderId, "FolderId must be set before calling this method.");
-            Owner.RequireValue(Emails, "Emails must be set before calling this method.");
-            Owner.RequireValue(Subject, "Subject must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FolderId, "FolderId must be set before calling this method.");
+            Owner.oP(Emails, "Emails must be set before calling this method.");
+            Owner.oP(Subject, "Subject must be set before calling this method.");
             Owner.targetId.SetValue(FolderId);
             Owner.emailSubject.SetValue(Subject);
             Owner.emailBody.SetValue(TargetFolderId);
             // The address list is split on commas into the owner's list. Unlike the item list in
             // the pending request, this list is not cleared afterwards.
-            Owner.SplitInto(Emails, ",", Owner.emails);
+            Owner.q(Emails, ",", Owner.emails);
             awaiter = Owner.StartOperationAsync(31).GetAwaiter();
             if (!awaiter.IsCompleted)
             {
@@ -224,7 +224,7 @@ namespace CloudStorage
             State = state = -1;
           }
           awaiter.GetResult();
-          Result = Owner.resultValue.GetValue();
+          Result = Owner.linkStatus.GetValue();
           result = Result;
         }
         catch (Exception ex)
@@ -269,19 +269,19 @@ namespace CloudStorage
           if (state != 0)
           {
             Result = "";
-            Owner.BeginOperation();
-            Owner.RequireValue(FirstName, "FirstName must be set before calling this method.");
-            Owner.RequireValue(LastName, "LastName must be set before calling this method.");
-            Owner.RequireValue(Email, "Email must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FirstName, "FirstName must be set before calling this method.");
+            Owner.oP(LastName, "LastName must be set before calling this method.");
+            Owner.oP(Email, "Email must be set before calling this method.");
             // Company is checked only for null, unlike the other fields, which go through
             // RequireValue. Any non-null value passes this check.
             if (Company == null) throw new ApiException(202, "Company can not be null when calling this method.");
             // The four contact fields are filled before the call and stay filled until the finally
             // block below clears them.
-            Owner.contactFields.SetFirstName(FirstName);
-            Owner.contactFields.SetLastName(LastName);
-            Owner.contactFields.SetEmail(Email);
-            Owner.contactFields.SetCompany(Company);
+            Owner.session.SetFirstName(FirstName);
+            Owner.session.SetLastName(LastName);
+            Owner.session.SetEmail(Email);
+            Owner.session.SetCompany(Company);
           }
           try
           {
@@ -312,12 +312,12 @@ namespace CloudStorage
             // are cleared once the call ends, whether it succeeded or failed.
             if (state < 0)
             {
-              Owner.contactFields.Clear();
+              Owner.session.Clear();
             }
           }
           // Reads the contact result after the fields are cleared. Clearing the fields does not
           // touch the result.
-          Result = Owner.contactResult.GetValue();
+          Result = Owner.itemStatus.GetValue();
           result = Result;
         }
         catch (Exception ex)
@@ -358,9 +358,9 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(FolderId, "Folder id must be set before calling this method.");
-            Owner.RequireValue(UserId, "User id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FolderId, "Folder id must be set before calling this method.");
+            Owner.oP(UserId, "User id must be set before calling this method.");
             Owner.itemId.SetValue(FolderId);
             Owner.userId.SetValue(UserId);
             // This is a plain field on the owner. The flag stays in place for any later operation
@@ -419,8 +419,8 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(ItemId, "Item id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(ItemId, "Item id must be set before calling this method.");
             Owner.itemId.SetValue(ItemId);
             awaiter = Owner.StartOperationAsync(3).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -475,12 +475,12 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(ParentId, "Parent Id must be set before calling this method.");
-            Owner.RequireValue(ItemIds, "Item ids must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(ParentId, "Parent Id must be set before calling this method.");
+            Owner.oP(ItemIds, "Item ids must be set before calling this method.");
             // The item ids are split into the same owner list the pending request uses. This step
             // does not clear that list afterwards.
-            Owner.SplitInto(ItemIds, ",", Owner.itemIds);
+            Owner.q(ItemIds, ",", Owner.itemIds);
             // The parent id goes into the shared item id field. The items themselves travel in the
             // list.
             Owner.itemId.SetValue(ParentId);
@@ -536,8 +536,8 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(LinkId, "Link id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(LinkId, "Link id must be set before calling this method.");
             Owner.linkId.SetValue(LinkId);
             awaiter = Owner.StartOperationAsync(11).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -593,9 +593,9 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(FolderId, "Folder id must be set before calling this method.");
-            Owner.RequireValue(UserId, "User id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FolderId, "Folder id must be set before calling this method.");
+            Owner.oP(UserId, "User id must be set before calling this method.");
             Owner.itemId.SetValue(FolderId);
             Owner.userId.SetValue(UserId);
             awaiter = Owner.StartOperationAsync(32).GetAwaiter();
@@ -650,8 +650,8 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(ItemId, "Item id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(ItemId, "Item id must be set before calling this method.");
             Owner.userId.SetValue(ItemId);
             awaiter = Owner.StartOperationAsync(17).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -710,8 +710,8 @@ namespace CloudStorage
           {
             if (state != 0)
             {
-              Owner.BeginOperation();
-              Owner.RequireValue(ItemId, "Item id must be set before calling this method.");
+              Owner.RequireAccountSubdomain();
+              Owner.oP(ItemId, "Item id must be set before calling this method.");
               Owner.itemId.SetValue(ItemId);
               awaiter = Owner.StartOperationAsync(28).GetAwaiter();
               if (!awaiter.IsCompleted)
@@ -732,11 +732,11 @@ namespace CloudStorage
             awaiter.GetResult();
             // Runs only after call 28 has succeeded. The option is applied and updates are
             // suspended before call 9 starts.
-            Owner.ApplyOption(true, Owner.publishOption);
-            Owner.SuspendUpdates();
+            Owner.ApplyOption(true, Owner.byteCounter);
+            Owner.BeginTransfer();
             // The flag must match the suspended state so other code can see it. It is reset
             // together with ResumeUpdates.
-            Owner.updatesSuspended = true;
+            Owner.transferInProgress = true;
           }
           if (state != 2)
           {
@@ -771,13 +771,13 @@ namespace CloudStorage
               // propagates.
               if (state < 0)
               {
-                Owner.ResumeUpdates();
-                Owner.updatesSuspended = false;
+                Owner.EndTransfer();
+                Owner.transferInProgress = false;
               }
             }
             // The refresh starts only after updates are resumed, so it is not blocked by the
             // suspension.
-            awaiter = Owner.RefreshItemAsync(Owner.currentItem, true).GetAwaiter();
+            awaiter = Owner.B(Owner.contentBuffer, true).GetAwaiter();
             if (!awaiter.IsCompleted)
             {
               State = state = 2;
@@ -831,7 +831,7 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
+            Owner.RequireAccountSubdomain();
             // Only null is rejected here, not empty text. An empty value contains no slash, so it
             // is sent as an id.
             if (ItemId == null) throw new ApiException(202, "Item id can not be null when calling this method.");
@@ -899,8 +899,8 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(LinkId, "Link id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(LinkId, "Link id must be set before calling this method.");
             Owner.linkId.SetValue(LinkId);
             awaiter = Owner.StartOperationAsync(13).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -954,7 +954,7 @@ namespace CloudStorage
         {
           if (state != 0)
           {
-            Owner.BeginOperation();
+            Owner.RequireAccountSubdomain();
             // Only null is rejected. Any value without '@', including empty text, is sent as a
             // user id.
             if (UserOrEmail == null) throw new ApiException(202, "user id or email address can not be null when calling this method.");
@@ -1035,9 +1035,9 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(FolderId, "Folder id must be set before calling this method.");
-            Owner.RequireValue(UserId, "User id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(FolderId, "Folder id must be set before calling this method.");
+            Owner.oP(UserId, "User id must be set before calling this method.");
             Owner.itemId.SetValue(FolderId);
             Owner.userId.SetValue(UserId);
             awaiter = Owner.StartOperationAsync(23).GetAwaiter();
@@ -1092,7 +1092,7 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
+            Owner.RequireAccountSubdomain();
             Owner.itemId.SetValue(ItemId);
             awaiter = Owner.StartOperationAsync(6).GetAwaiter();
             if (!awaiter.IsCompleted)
@@ -1145,7 +1145,7 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
+            Owner.RequireAccountSubdomain();
             awaiter = Owner.StartOperationAsync(14).GetAwaiter();
             if (!awaiter.IsCompleted)
             {
@@ -1198,8 +1198,8 @@ namespace CloudStorage
           TaskAwaiter awaiter;
           if (state != 0)
           {
-            Owner.BeginOperation();
-            Owner.RequireValue(LinkId, "Link id must be set before calling this method.");
+            Owner.RequireAccountSubdomain();
+            Owner.oP(LinkId, "Link id must be set before calling this method.");
             Owner.linkId.SetValue(LinkId);
             awaiter = Owner.StartOperationAsync(15).GetAwaiter();
             if (!awaiter.IsCompleted)

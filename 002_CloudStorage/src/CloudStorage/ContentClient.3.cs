@@ -32,7 +32,7 @@ namespace CloudStorage {
       }
       if (await N(itemId, "odata.type")) {
         // The raw type string is converted before it is passed on, unlike the other text fields.
-        sink.E(Bj(c()));
+        sink.E(ParseItemType(c()));
       }
       if (await N(itemId, "FileSizeBytes")) {
         sink.F(((DriveClientBase)this).W());
@@ -57,10 +57,10 @@ namespace CloudStorage {
         shareSink.r(c());
       }
       if (await N(itemId, "ShareType")) {
-        shareSink.A(BH(c()));
+        shareSink.A(ParseRequestMode(c()));
       }
       if (await N(itemId, "ShareAccessLevel")) {
-        shareSink.x(By(c()));
+        shareSink.x(ParseAccessLevel(c()));
       }
       if (await N(itemId, "CreationDate")) {
         shareSink.y(c());

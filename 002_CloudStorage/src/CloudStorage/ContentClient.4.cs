@@ -5,52 +5,52 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
   private async Task LoadItemInfoAsync(string itemId, IItemInfoSink sink) {
     // Each field is copied only when it is present in the response, so absent fields leave the
     // sink unchanged.
-    if (await SelectFieldAsync(itemId, "CreatorFirstName")) {
-      sink.SetCreatorFirstName(SelectedText());
+    if (await N(itemId, "CreatorFirstName")) {
+      sink.SetCreatorFirstName(c());
     }
-    if (await SelectFieldAsync(itemId, "CreatorLastName")) {
-      sink.SetCreatorLastName(SelectedText());
+    if (await N(itemId, "CreatorLastName")) {
+      sink.SetCreatorLastName(c());
     }
-    if (await SelectFieldAsync(itemId, "CreationDate")) {
-      sink.SetCreationDate(SelectedText());
+    if (await N(itemId, "CreationDate")) {
+      sink.SetCreationDate(c());
     }
-    if (await SelectFieldAsync(itemId, "ItemID")) {
-      sink.SetItemId(SelectedText());
+    if (await N(itemId, "ItemID")) {
+      sink.SetItemId(c());
     }
-    if (await SelectFieldAsync(itemId, "DisplayName")) {
-      sink.SetDisplayName(SelectedText());
+    if (await N(itemId, "DisplayName")) {
+      sink.SetDisplayName(c());
     }
-    if (await SelectFieldAsync(itemId, "Path")) {
-      sink.SetPath(SelectedText());
+    if (await N(itemId, "Path")) {
+      sink.SetPath(c());
     }
-    if (await SelectFieldAsync(itemId, "ItemType")) {
-      sink.SetItemType(ToItemTypeName(SelectedText()));
+    if (await N(itemId, "ItemType")) {
+      sink.SetItemType(ParseItemType(c()));
     }
-    if (await SelectFieldAsync(itemId, "Size")) {
-      sink.SetSize(((DriveClientBase)this).SelectedSize());
+    if (await N(itemId, "Size")) {
+      sink.SetSize(((DriveClientBase)this).W());
     }
-    if (await SelectFieldAsync(itemId, "ParentID")) {
-      sink.SetParentId(SelectedText());
+    if (await N(itemId, "ParentID")) {
+      sink.SetParentId(c());
     }
   }
   private async Task LoadContactFieldsAsync(string contactId, IContactSink sink) {
-    if (await SelectFieldAsync(contactId, "Id")) {
-      sink.SetId(SelectedText());
+    if (await N(contactId, "Id")) {
+      sink.SetId(c());
     }
-    if (await SelectFieldAsync(contactId, "FirstName")) {
-      sink.SetFirstName(SelectedText());
+    if (await N(contactId, "FirstName")) {
+      sink.SetFirstName(c());
     }
-    if (await SelectFieldAsync(contactId, "LastName")) {
-      sink.SetLastName(SelectedText());
+    if (await N(contactId, "LastName")) {
+      sink.SetLastName(c());
     }
-    if (await SelectFieldAsync(contactId, "Company")) {
-      sink.SetCompany(SelectedText());
+    if (await N(contactId, "Company")) {
+      sink.SetCompany(c());
     }
-    if (await SelectFieldAsync(contactId, "Email")) {
-      sink.SetEmail(SelectedText());
+    if (await N(contactId, "Email")) {
+      sink.SetEmail(c());
     }
-    if (await SelectFieldAsync(contactId, "CreatedDate")) {
-      sink.SetCreatedDate(SelectedText());
+    if (await N(contactId, "CreatedDate")) {
+      sink.SetCreatedDate(c());
     }
   }
   private async Task FetchPagedValuesAsync(string baseUrl) {
@@ -69,7 +69,7 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     }
   }
   private async Task CollectPagedItemsAsync(string baseUrl) {
-    collectedItems.Clear();
+    responseHeaders.Clear();
     TextBuffer entryPath = new TextBuffer();
     TextBuffer count = new TextBuffer();
     await ProcessResponseAsync(baseUrl, "odata.count", count);
@@ -82,7 +82,7 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     }
   }
   private async Task ReadPagedItemsAsync(string baseUrl) {
-    pagedItems.Clear();
+    formFields2.Clear();
     TextBuffer entryPath = new TextBuffer();
     TextBuffer count = new TextBuffer();
     await ProcessResponseAsync(baseUrl, "odata.count", count);
@@ -97,12 +97,12 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
   private async Task ReadResultPageAsync() {
     requestHeaders.Clear();
     TextBuffer entryPath = new TextBuffer();
-    SelectPath("/json/Results");
-    int resultCount = SelectedChildCount();
+    J("/json/Results");
+    int resultCount = ((DriveClientBase)this).p();
     // When the service reports partial results, the skip grows by this page's count so the next
     // request continues after them; otherwise it returns to zero.
-    SelectPath("/json/PartialResults");
-    if (((DriveClientBase)this).SelectedFlag())
+    J("/json/PartialResults");
+    if (((DriveClientBase)this).r())
       searchSkip += resultCount;
     else 
       searchSkip = 0;
@@ -131,19 +131,19 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     // Resuming requires both the setting and a nonzero start byte; a fresh upload with
     // ResumeEnabled still builds the temporary copy.
     bool resuming = ((ComponentSettings)this).ResumeEnabled && ((ComponentSettings)this).StartByte > (long)0;
-    fileSize = GetSourceLength(localFile);
+    fileSize = FG(contentBuffer);
     bool usedTempFile = false;
-    if (fileSize > (long)0 && ShouldTransform()) {
+    if (fileSize > (long)0 && wQ()) {
       // On resume the temporary copy from the earlier attempt is reused rather than rebuilt, so
       // its length and hash stay consistent with the bytes already sent.
       if (!resuming) {
-        PrepareTempPath(tempFilePath);
-        await PrepareUploadFileAsync(tempFilePath.Text(), true, localFile, uploadOptions);
+        FB(uploadId);
+        await M(uploadId.Text(), true, contentBuffer, ife);
       }
       usedTempFile = true;
       // Once a temporary copy is used, the size sent is the copy's length, not the source length
       // read above.
-      fileSize = GetFileLength(tempFilePath.Text());
+      fileSize = Fr(uploadId.Text());
     }
     BeginTransfer();
     transferInProgress = true;
@@ -155,9 +155,9 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
         // The hash is computed only when none is held yet, so a resumed upload keeps the value
         // from the first attempt.
         if (fileHashValue.Length() == (long)0) {
-          ComputeHash((ByteBuffer2)null, tempFilePath.Text(), fileHashValue);
+          ComputeMd5((ByteBuffer2)null, uploadId.Text(), fileHashValue);
         }
-        await UploadFileAsync(fileSize, localFile, tempFilePath.Text());
+        await UploadFileAsync(fileSize, contentBuffer, uploadId.Text());
       }
       else {
         await StartOperationAsync(8);
@@ -173,13 +173,13 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     // The temporary copy is removed only after a normal finish; if the upload throws, it stays for
     // a later resume.
     if (usedTempFile) {
-      DeleteTempFile(tempFilePath.Text());
-      tempFilePath.Clear();
+      FI(uploadId.Text());
+      uploadId.Clear();
     }
     // Per-file state is reset so the next upload starts from zero size, empty hashes and no
     // finished flag.
     ResetState();
-    progress.Reset();
+    responseBuffer.g();
     fileHash.Clear();
     fileHashValue.Clear();
     uploadFinished = false;
@@ -194,8 +194,8 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     if (!(total - ((ComponentSettings)this).StartByte > fragmentSize)) {
       uploadFinished = true;
     }
-    ComputeHash(chunk, "", fileHash);
-    progress.Add(chunk.Bytes());
+    ComputeMd5(chunk, "", fileHash);
+    responseBuffer.S(chunk.Bytes());
     await StartOperationAsync(8);
     ((ComponentSettings)this).StartByte += chunk.Length();
   }

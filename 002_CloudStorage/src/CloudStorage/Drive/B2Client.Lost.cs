@@ -40,8 +40,6 @@ namespace CloudStorage
 
         private long partOffset, partLength = -1;
         private readonly JsonWriter partHashes = new JsonWriter();
-        private bool toFile, overwriteFile;
-        private string downloadAuthorization = "";
 
         public B2Client(object owner, object context) : base(owner, context)
         {
@@ -131,8 +129,8 @@ namespace CloudStorage
             byte[] content = UploadContent(dhb);
             if (!isFile && partLength >= 0)
             {
-                long from = Math.Min(partOffset - StartByte, content.Length);
-                content = ByteSegmentFactory.c(content, (int)Math.Max(0, from), (int)Math.Min(partLength, content.Length - Math.Max(0, from)));
+                long from = Math.Min(partOffset, content.Length);
+                content = ByteSegmentFactory.c(content, (int)from, (int)Math.Min(partLength, content.Length - from));
             }
             string sha1;
             using (SHA1 hash = SHA1.Create()) sha1 = ToHex(hash.ComputeHash(content));
@@ -170,9 +168,9 @@ namespace CloudStorage
             try
             {
                 int part = 1;
-                for (partOffset = StartByte; partOffset < StartByte + fileSize; partOffset += size, part++)
+                for (partOffset = StartByte; partOffset < fileSize; partOffset += size, part++)
                 {
-                    partLength = Math.Min(size, StartByte + fileSize - partOffset);
+                    partLength = Math.Min(size, fileSize - partOffset);
                     await UploadPart(fileId, part);
                 }
             }
@@ -196,45 +194,6 @@ namespace CloudStorage
             range.T();
             if (StartByte > 0) range.O("bytes=%s-", new object[] { StartByte.ToString(CultureInfo.InvariantCulture) });
         }
-        /// <summary>The reply goes to the local file (when one is set).</summary>
-        private void Fp(bool value) => toFile = value;
-        /// <summary>An existing local file is overwritten (else it is appended to from StartByte).</summary>
-        private void Fq(bool value) => overwriteFile = value;
-        /// <summary>The download authorization the next download carries (empty: the account token).</summary>
-        private void Au(string value) => downloadAuthorization = value ?? "";
-        private void wi()
-        {
-            toFile = overwriteFile = false;
-            downloadAuthorization = "";
-        }
-
-        /// <summary>Downloads "bucketName/fileName" from the download URL.</summary>
-        private async Task T(string path, int action, string body, bool unused)
-        {
-            TextBuffer url = new TextBuffer();
-            url.E(G.x());
-            url.x("/file/");
-            url.x(path);
-            C = 0;
-            jQ(downloadAuthorization.Length > 0 ? downloadAuthorization : dhq.x());
-            try { await M(url.x(), action, body); }
-            finally { jQ(dhq.x()); }
-        }
-
-        /// <summary>The downloaded content: into the local file when one is set (and asked for), else into data.</summary>
-        private Task B(ByteBuffer2 data, bool fromReply)
-        {
-            string file = x();
-            if (toFile || file.Length == 0) data.S(responseBytes);
-            else
-            {
-                bool append = StartByte > 0 && !T();
-                using (System.IO.FileStream fs = new System.IO.FileStream(file, append ? System.IO.FileMode.Append : System.IO.FileMode.Create))
-                    fs.Write(responseBytes, 0, responseBytes.Length);
-            }
-            return Task.FromResult(0);
-        }
-
         /// <summary>Reads the file at path into info.</summary>
         private async Task L(string path, FileInfo info)
         {

@@ -19,8 +19,8 @@ namespace CloudStorage
                     TaskAwaiter awaiter;
                     if (state != 0)
                     {
-                        Owner.BeginOperation();
-                        Owner.RequireValue(FolderId, "FolderId must be set before calling this method.");
+                        Owner.RequireAccountSubdomain();
+                        Owner.oP(FolderId, "FolderId must be set before calling this method.");
                         Owner.itemId.SetValue(FolderId);
                         awaiter = Owner.StartOperationAsync(24).GetAwaiter();
                         if (!awaiter.IsCompleted)

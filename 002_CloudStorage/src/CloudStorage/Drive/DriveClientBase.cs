@@ -80,23 +80,15 @@ namespace CloudStorage
         internal long FG(ByteBuffer2 data)
         {
             string file = x();
-            if (file.Length > 0) return Math.Max(0, new System.IO.FileInfo(file).Length - StartByte);
+            if (file.Length > 0) return new System.IO.FileInfo(file).Length;
             return data.H();
         }
 
-        /// <summary>The upload content: the local file from StartByte when set, else the data.</summary>
+        /// <summary>The upload content: the local file when set, else the data.</summary>
         internal byte[] UploadContent(ByteBuffer2 data)
         {
             string file = x();
-            if (file.Length == 0) return data.v();
-            using (FileStream fs = File.OpenRead(file))
-            {
-                fs.Position = Math.Min(StartByte, fs.Length);
-                byte[] buffer = new byte[fs.Length - fs.Position];
-                int read = 0;
-                while (read < buffer.Length) read += fs.Read(buffer, read, buffer.Length - read);
-                return buffer;
-            }
+            return file.Length == 0 ? data.v() : File.ReadAllBytes(file);
         }
 
         // ---- the request ----
@@ -195,7 +187,7 @@ namespace CloudStorage
         {
             string method = action == 1 ? "GET" : action == 2 ? "POST" : action == 3 ? "HEAD" : action == 5 ? "PUT" : action == 6 ? "DELETE" : action == 7 ? "PATCH" : "GET";
             byte[] data = requestBody != null && (requestBody.Length > 0 || action == 2 || action == 5 || action == 7) ? requestBody : null;
-            await ExchangeAsync(method, requestUrl, data, followRedirects);
+            await ExchangeAsync(method, requestUrl, data, followRedirects || redirectMode != 0);
         }
 
         private async Task ExchangeAsync(string method, string url, byte[] data, bool followRedirects)
@@ -229,6 +221,48 @@ namespace CloudStorage
                 O.B("{}");
                 await O.pX();
             }
+        }
+
+        // ---- downloads ----
+
+        private bool toFile, resumeFile;
+        private int redirectMode;
+
+        /// <summary>Redirects: 0 not followed, otherwise followed.</summary>
+        internal void JG(int mode) => redirectMode = mode;
+        /// <summary>The reply goes to the local file when one is set.</summary>
+        internal void Fp(bool value) => toFile = value;
+        /// <summary>A download from StartByte goes on at the end of the local file.</summary>
+        internal void Fq(bool value) => resumeFile = value;
+        /// <summary>The Range of the next request, as given (an empty value leaves the one set).</summary>
+        internal void Au(string range)
+        {
+            if (string.IsNullOrEmpty(range)) return;
+            requestHeaders.RemoveAll(h => string.Equals(h.Key, "Range", StringComparison.OrdinalIgnoreCase));
+            of("Range", range);
+        }
+        internal void wi() => toFile = resumeFile = false;
+
+        /// <summary>A download request: the reply body is kept for B.</summary>
+        internal Task T(string url, int action, string body, bool followRedirects)
+        {
+            byte[] data = string.IsNullOrEmpty(body) ? new byte[0] : Encoding.UTF8.GetBytes(body);
+            return WriteAsync(url, action, data, data.Length, followRedirects);
+        }
+
+        /// <summary>The downloaded content: into the local file when one is set, else into data.</summary>
+        internal Task B(ByteBuffer2 data, bool fromReply)
+        {
+            string file = x();
+            byte[] content = wQ() ? Crypt(responseBytes, false) : responseBytes;
+            if (file.Length == 0) data.S(content);
+            else
+            {
+                bool append = StartByte > 0 && resumeFile;
+                using (FileStream fs = new FileStream(file, append ? FileMode.Append : FileMode.Create))
+                    fs.Write(content, 0, content.Length);
+            }
+            return Task.FromResult(0);
         }
 
         // ---- the JSON reply ----

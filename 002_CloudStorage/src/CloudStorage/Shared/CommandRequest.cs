@@ -78,9 +78,9 @@ namespace CloudStorage
     }
 
     /// <summary>A ShareFile transfer entry, found by its id (Value()).</summary>
-    public class TransferState
+    public partial class TransferState
     {
-        private readonly string value;
+        private string value;
         public TransferState(string value) { this.value = value ?? ""; }
         public string Value() => value;
     }
@@ -89,7 +89,7 @@ namespace CloudStorage
     public class FirewallSettings { }
 
     /// <summary>Engine-side OAuth settings, wrapped by the public OAuthSettings type.</summary>
-    public class OAuthData { }
+    public partial class OAuthData { }
 }
 
 namespace nsoftware.async.CloudStorage

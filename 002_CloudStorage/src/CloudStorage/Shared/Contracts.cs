@@ -9,7 +9,7 @@ namespace CloudStorage
     public interface IEventSource { }
     public interface IComponentHost { }
     public interface ICloudStorage { }
-    public interface ICloudStorageComponent { }
+    public partial interface ICloudStorageComponent { }
     public partial interface IB2Account { }
     public interface IFileSource { }
     public interface IFileOperations { }
@@ -64,7 +64,7 @@ namespace CloudStorage
         void SetItemId(string value);
         void SetDisplayName(string value);
         void SetPath(string value);
-        void SetItemType(string value);
+        void SetItemType(int value);
         void SetSize(long value);
         void SetParentId(string value);
         void W(string value);
@@ -75,7 +75,7 @@ namespace CloudStorage
         void g(string value);
         void n(string value);
         void r(string value);
-        void E(string value);
+        void E(int value);
         void F(long value);
         void v(string value);
     }

@@ -58,7 +58,7 @@ namespace CloudStorage
     }
 
     /// <summary>The set of item paths a ShareFile session has seen; Reset empties it.</summary>
-    public class PathSet
+    public partial class PathSet
     {
         private readonly HashSet<string> paths = new HashSet<string>(StringComparer.Ordinal);
         public void Reset() => paths.Clear();
