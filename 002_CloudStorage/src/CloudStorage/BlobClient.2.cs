@@ -37,7 +37,7 @@ namespace CloudStorage {
                 await M(request.x(), 5, "");
             }
             else
-                await mw(request.x(), false);
+                await CreateContainerAsync(request.x(), false);
         }
 
 		// <summary>
@@ -130,7 +130,7 @@ namespace CloudStorage {
             v(ifl.x(), destBlob, request);
             of("x-ms-lease-id", cvx.x());
             if (cwe) {
-                rM(cvb);
+                AppendMetadataHeaders(cvb);
             }
 
             // Without the flag, If-None-Match: * makes the request fail if the destination already
@@ -195,7 +195,7 @@ namespace CloudStorage {
                 // When this setting is positive the upload is handed to mm entirely and no create
                 // request is sent from here.
                 if(((ComponentSettings)this).m > 0) {
-                    await mm(blobName, dataSize);
+                    await PutPageAsync(blobName, dataSize);
                     return;
                 }
             }
@@ -203,7 +203,7 @@ namespace CloudStorage {
             TextBuffer request = new TextBuffer();
 
             v(cvj.x(), blobName, request);
-            b(blobType, ifl);
+            WriteBlobType(blobType, ifl);
 
             oo("x-ms-blob-type", ifl.x());
             of("x-ms-lease-id", cvx.x());
@@ -213,7 +213,7 @@ namespace CloudStorage {
             }
 
             if (cwd) {
-                rM(cvb);
+                AppendMetadataHeaders(cvb);
             }
 
             if (!ieu) {
@@ -235,10 +235,10 @@ namespace CloudStorage {
                 }
                 else if (dataSize <= cwh || cwh == -1) {
                     await M(request.x(), 5, "");
-                    await mm(blobName, dataSize);
+                    await PutPageAsync(blobName, dataSize);
                 }
                 else {
-                    await mw(request.x(), true);
+                    await CreateContainerAsync(request.x(), true);
                 }
             }
             else {
@@ -256,7 +256,7 @@ namespace CloudStorage {
 			v(cvj.x(), "", request);
 			oQ("restype", "container");
 			if(cwd) {
-				rM(cvb);
+				AppendMetadataHeaders(cvb);
 			}
 
 			await M(request.x(), 5, "");
@@ -277,7 +277,7 @@ namespace CloudStorage {
 			of("x-ms-lease-id", cvx.x());
 			of("If-Match", cvr.x());
 			if(cwg) {
-				rM(cvb);
+				AppendMetadataHeaders(cvb);
 			}
 
 			await M(request.x(), 5, "");
@@ -345,7 +345,7 @@ namespace CloudStorage {
 
 			NameValueList blobNames = new NameValueList();
 			TextBuffer urlBuilder = new TextBuffer();
-			k(containerName, blobNames);
+			ParseBlobList(containerName, blobNames);
 			// An empty list is rejected rather than sending a batch with no parts.
 			if (blobNames.Count == 0) {
 				throw new ApiException(202, "Batch delete at least one target blob");

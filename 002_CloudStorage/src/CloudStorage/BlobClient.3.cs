@@ -19,7 +19,7 @@ namespace CloudStorage{
 			RequireValue(copySourceUrl,"The CopySourceURL property must be set before calling this method.");
 
 			copySource.SetText(copySourceUrl);
-			await PutBlock(blockBlobName,blockId,workBuffer,null,true);
+			await ComputeSignatureAsync(blockBlobName,blockId,workBuffer,null,true);
 			copySource.SetText("");
 
 			return workBuffer.GetText();
@@ -69,7 +69,7 @@ namespace CloudStorage{
 				AddOptionalHeader("If-Match",StringLength(blockListOptions.GetTag())>0?blockListOptions.GetTag():ifMatch.GetText());
 				// Metadata set by the caller replaces the blob's existing metadata; otherwise the
 				// metadata just read is sent back so the commit keeps it.
-				AddMetadataHeaders(metadataSet?metadata:blockListHeaders);
+				AppendMetadataHeaders(metadataSet?metadata:blockListHeaders);
 				if(blockListOptions.IsDeleted()) AddOptionalHeader("x-ms-lease-id",leaseId.GetText());
 				// Existing content properties are copied forward only when the caller supplied no
 				// x-ms-blob- header of their own, so caller-supplied values are never mixed with
@@ -93,7 +93,7 @@ namespace CloudStorage{
 					block=(RetryState)(blockList[blockIndex]);
 					// The element name for each block comes from its limit value, so committed,
 					// uncommitted and latest entries can sit in one list in the order given.
-					GetBlockElementName(block.GetLimit(),false,blockHeaders);
+					WriteBlockListType(block.GetLimit(),false,blockHeaders);
 					if(encodeBlockIds){
 						block.CopyTo(workBuffer);
 						await WriteElement(blockHeaders.GetText(),workBuffer.GetText());
@@ -221,7 +221,7 @@ namespace CloudStorage{
 			}
 			// Upload.
 			else{
-				await UploadData(headers.GetText(),false);
+				await CreateContainerAsync(headers.GetText(),false);
 			}
 		}
 		public async System.Threading.Tasks.Task SendCustomRequest(System.String operation,System.String containerName,System.String ifMatchTag){

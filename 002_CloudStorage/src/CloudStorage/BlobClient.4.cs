@@ -102,7 +102,7 @@ namespace CloudStorage {
                         // A blank blob name throws here, before the lookup, so rt is never called
                         // without a name.
                         this.Client.c(this.BlobName, "Blob must be specified when calling this method.", true);
-                        this.BlobInfo = this.Client.rt(this.BlobName);
+                        this.BlobInfo = this.Client.FindBlobItem(this.BlobName);
                         // The blob must already be in the client's collection. Otherwise the call
                         // fails with code 604 before any request is sent.
                         if (this.BlobInfo == null) {
@@ -191,7 +191,7 @@ namespace CloudStorage {
                         this.Client.of("x-ms-lease-id", this.Client.cvx.x());
                         // The metadata headers are added last, after the lease header, and are
                         // built from the client's cvb collection at send time.
-                        this.Client.rM(this.Client.cvb);
+                        this.Client.AppendMetadataHeaders(this.Client.cvb);
                         awaiter = this.Client.M(this.Request.x(), 5, "").GetAwaiter();
                         if (!awaiter.IsCompleted) {
                             this.State = type = 0;
@@ -270,7 +270,7 @@ namespace CloudStorage {
                         if (!(this.NewSize == -1L))
                             this.Client.ov("x-ms-blob-content-length", this.NewSize);
                         if (this.SequenceNumAction != 0) {
-                            this.Client.L(this.SequenceNumAction, this.Client.ifl);
+                            this.Client.WritePageWriteMode(this.SequenceNumAction, this.Client.ifl);
                             // The action text is read from ifl after L fills it, so these two
                             // calls must stay in this order.
                             this.Client.oo("x-ms-sequence-number-action", this.Client.ifl.x());
@@ -487,7 +487,7 @@ namespace CloudStorage {
                         this.State = type = -1;
                     }
                     awaiter.GetResult();
-                    this.Client.p(this.ContainerName, this.Snapshot, this.Options);
+                    this.Client.ReadBlobProperties(this.ContainerName, this.Snapshot, this.Options);
                 }
                 catch (Exception ex) {
                     this.State = -2;

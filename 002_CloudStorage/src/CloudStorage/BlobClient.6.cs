@@ -10,7 +10,7 @@ namespace CloudStorage{
 		/// </summary>
 		private async Task ComputeSignatureAsync(string blobName, string blockId, TextBuffer requestBody, ByteBuffer2 blockContent, bool hasCopySource) {
 			TextBuffer blockBodyBuilder = new TextBuffer();
-			BuildBlobUrl(containerName2.x(), blobName, blockBodyBuilder);
+			BuildUrl(containerName2.x(), blobName, blockBodyBuilder);
 
 			oQ("comp", "block");
 
@@ -44,7 +44,7 @@ namespace CloudStorage{
 			}
 
 			if (enableRetries) {
-				await DownloadRangeAsync(blockId, 1);
+				AddBlockToList(blockId, 1);
 			}
 		}
 
@@ -80,7 +80,7 @@ namespace CloudStorage{
 					CurrentEntry.SetWidth(ParseLeaseState(O()));
 				}
 				if (await M(Buffer.x(), "/Properties/Last-Modified")) {
-					CurrentEntry.SetFooter(c(O(), "ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", dateFormat));
+					CurrentEntry.SetFooter(EncodeMetadataValue(O(), "ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", dateFormat));
 				}
 				if (await M(Buffer.x(), "/Name")) {
 					CurrentEntry.SetBody(O());
@@ -171,7 +171,7 @@ namespace CloudStorage{
 					await B(rangeLength, body, requestBuilder.x());
 				}
 				isIncremental = isSealed;
-				await PutContainerAsync(blobName, "");
+				await PutBlockList(blobName, "");
 				((ComponentSettings)this).m = 0L;
 			} finally {
 				isIncremental = originalFlag;

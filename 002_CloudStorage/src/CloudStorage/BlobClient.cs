@@ -136,11 +136,11 @@ namespace CloudStorage {
     }
 
     public string GetAccountName() {
-      return accountKey2.x();
+      return accountKey.x();
     }
 
     public void SetAccountName(string value) {
-      accountKey2.E(value);
+      accountKey.E(value);
     }
 
     public NameValueList GetRequestHeaders() {
@@ -148,11 +148,11 @@ namespace CloudStorage {
     }
 
     public string GetAccountKey() {
-      return accountKey.x();
+      return accountKey2.x();
     }
 
     public void SetAccountKey(string value) {
-      accountKey.E(value);
+      accountKey2.E(value);
     }
 
     public string GetApiVersion() {
@@ -192,11 +192,13 @@ namespace CloudStorage {
     }
 
     public string GetContainerName() {
-      return containerName.x();
+      return containerName2.x();
     }
 
     public void SetContainerName(string value) {
-      containerName.E(value);
+      containerName2.E(value);
+      containerName2.p("/", "");
+      containerName2.J();
     }
 
     public NameValueList GetBlockList() {
@@ -204,13 +206,11 @@ namespace CloudStorage {
     }
 
     public string GetPrefix() {
-      return containerName2.x();
+      return containerName.x();
     }
 
     public void SetPrefix(string value) {
-      containerName2.E(value);
-      containerName2.p("/", "");
-      containerName2.J();
+      containerName.E(value);
     }
 
     public NameValueList GetMetadata() {
@@ -381,7 +381,7 @@ namespace CloudStorage {
     /// The blob segment is added only when a container is given. Without a container the address
     /// ends at the host's trailing '/'.
     /// </summary>
-    private void BuildBlobUrl(string container, string blob, TextBuffer url) {
+    internal override void BuildUrl(string container, string blob, TextBuffer url) {
       if (accountKey.F() == 0)
         throw new ApiException(603, "Account must be set.");
       url.E(useHttps ? "https://" : "http://");
@@ -613,7 +613,7 @@ namespace CloudStorage {
       item.SetSource(FZ("Content-Disposition"));
       item.SetTarget(FZ("Content-Encoding"));
       item.SetOwner(FZ("Content-Language"));
-      item.SetTimestamp(v(FZ("Content-Length")));
+      item.SetTimestamp(ByteSegmentFactory.FT(FZ("Content-Length")));
       item.SetLocation(FZ("Content-MD5"));
       item.SetReference(FZ("Content-Type"));
       item.SetSummary(FZ("x-ms-creation-time"));
@@ -630,7 +630,7 @@ namespace CloudStorage {
       // The sequence number is read only for page blobs (level 1), so other blob types keep the
       // value left by Reset.
       if (item.GetLevel() == 1) {
-        item.SetDuration(v(FZ("x-ms-blob-sequence-number")));
+        item.SetDuration(ByteSegmentFactory.FT(FZ("x-ms-blob-sequence-number")));
       }
     }
   }

@@ -7,7 +7,7 @@ namespace CloudStorage
 
     public interface IStorageClient { }
     public interface IEventSource { }
-    public interface IComponentHost { }
+    public partial interface IComponentHost { }
     public interface ICloudStorage { }
     public interface ICloudStorageComponent { }
     public interface IB2Account { }

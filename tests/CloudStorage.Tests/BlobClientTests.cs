@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using CloudStorage;
+using Xunit;
+
+namespace CloudStorage.Tests
+{
+    /// <summary>
+    /// BlobClient (Azure Blob engine) on StorageClientBase: the requests it sends to a small HTTP server on
+    /// 127.0.0.1 (the process's HTTP proxy points there, so the engine keeps its real host names), the
+    /// shared-key signature, the list reply read through its XML path reader, and its state machines.
+    /// </summary>
+    public class BlobClientTests
+    {
+        const string Key = "c2VjcmV0LWtleS1mb3ItdGVzdHMtb25seQ==";
+
+        const string ListReply = "\uFEFF<?xml version=\"1.0\" encoding=\"utf-8\"?><EnumerationResults ServiceEndpoint=\"https://acct.blob.core.windows.net/\" ContainerName=\"photos\">" +
+            "<Prefix>2024/</Prefix><MaxResults>2</MaxResults><Delimiter>/</Delimiter><Blobs>" +
+            "<Blob><Name>2024/a.jpg</Name><Properties><Creation-Time>Mon, 01 Jan 2024 10:00:00 GMT</Creation-Time><Last-Modified>Tue, 02 Jan 2024 10:00:00 GMT</Last-Modified>" +
+            "<Etag>0x8DC1</Etag><Content-Length>1234</Content-Length><Content-Type>image/jpeg</Content-Type><BlobType>BlockBlob</BlobType>" +
+            "<LeaseStatus>locked</LeaseStatus><LeaseState>leased</LeaseState><LeaseDuration>infinite</LeaseDuration><AccessTier>Hot</AccessTier></Properties>" +
+            "<Metadata><owner>ann</owner><x-ms-invalid-name>x</x-ms-invalid-name></Metadata></Blob>" +
+            "<BlobPrefix><Name>2024/raw/</Name></BlobPrefix>" +
+            "<Blob><Name>2024/b.vhd</Name><Snapshot>2024-01-03T00:00:00.0000000Z</Snapshot><Deleted>true</Deleted><Properties><Content-Length>512</Content-Length>" +
+            "<BlobType>PageBlob</BlobType><x-ms-blob-sequence-number>7</x-ms-blob-sequence-number><LeaseState>available</LeaseState></Properties></Blob>" +
+            "</Blobs><NextMarker>2!72!MDAwMDA</NextMarker></EnumerationResults>";
+
+        [Fact]
+        public async Task RequestUrlAndSharedKeySignature()
+        {
+            using (var server = new StubServer())
+            {
+                BlobClient blob = NewClient(null);
+                server.Reply(201, "");
+                await blob.UndeleteBlob("dir/a b+c.txt");
+                StubServer.Request r = server.Requests.Single();
+                Assert.Equal("PUT http://acct.blob.core.windows.net/photos/dir/a%20b%2Bc.txt?comp=undelete", r.Method + " " + r.Url);
+                Assert.Equal("2023-11-03", r.Header("x-ms-version"));
+                string signed = "PUT\n\n\n\n\n\n\n\n\n\n\n\nx-ms-date:" + r.Header("x-ms-date") + "\nx-ms-version:2023-11-03\n/acct/photos/dir/a%20b%2Bc.txt\ncomp:undelete";
+                using (var h = new HMACSHA256(Convert.FromBase64String(Key)))
+                    Assert.Equal("SharedKey acct:" + Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(signed))), r.Header("Authorization"));
+
+                // A SAS replaces the signature and goes last in the URL.
+                blob.SetContinuationToken("?sv=2023-11-03&sig=abc%3D");
+                server.Reply(200, "");
+                await blob.SetContainerAcl(1);
+                r = server.Requests.Last();
+                Assert.Equal("http://acct.blob.core.windows.net/photos?sv=2023-11-03&sig=abc%3D&restype=container&comp=acl", r.Url);
+                Assert.Null(r.Header("Authorization"));
+                Assert.Equal("blob", r.Header("x-ms-blob-public-access"));
+                Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><SignedIdentifiers></SignedIdentifiers>", r.Body);
+            }
+        }
+
+        [Fact]
+        public async Task ServiceErrorsAndMissingSettingsThrow()
+        {
+            using (var server = new StubServer())
+            {
+                BlobClient blob = NewClient(null);
+                server.Reply(403, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>AuthenticationFailed</Code><Message>Signature did not match.</Message>" +
+                    "<AuthenticationErrorDetail>x</AuthenticationErrorDetail></Error>");
+                var error = await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob("a"));
+                Assert.Equal(603, error.c());
+                Assert.Equal("Server Error [AuthenticationFailed]: Signature did not match.", error.Message);
+                server.Reply(404, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>BlobNotFound</Code><Message>No blob.</Message></Error>");
+                error = await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob("a"));
+                Assert.Equal(600, error.c());
+
+                blob.SetAccountName("");
+                Assert.Equal(603, (await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob("a"))).c());
+                Assert.Equal(202, (await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob(""))).c());
+                Assert.Equal(2, server.Requests.Count);
+            }
+        }
+
+        [Fact]
+        public async Task ListReplyReadIntoItemsAndEvents()
+        {
+            using (var server = new StubServer())
+            {
+                var host = new Host();
+                BlobClient blob = NewClient(host);
+                // The lookup list (AccessPolicyStateMachine): blobs only, no events.
+                server.Reply(200, ListReply);
+                await (Task)Call(blob, "ListBlobs", "2024/");
+                Assert.Equal("GET http://acct.blob.core.windows.net/photos?restype=container&comp=list&prefix=2024%2F", server.Requests[0].Method + " " + server.Requests[0].Url);
+                var items = blob.GetBlobItems().Cast<ReportState>().ToList();
+                Assert.Equal(new[] { "2024/a.jpg", "2024/b.vhd" }, items.Select(i => i.GetCode()));
+                Assert.Equal(new long[] { 1234, 512 }, items.Select(i => i.GetTimestamp()));
+                Assert.Equal(new[] { 0, 1 }, items.Select(i => i.GetLevel()));
+                Assert.Equal(new[] { "photos", "photos" }, items.Select(i => i.GetNotes()));
+                Assert.True(items[0].IsDeleted() && items[0].IsHidden() && items[0].GetPriority() == 1 && items[0].GetTitle() == "Hot" && items[0].GetTag() == "0x8DC1");
+                Assert.True(items[1].IsLocked() && items[1].GetDuration() == 7 && items[1].GetUri() == "2024-01-03T00:00:00.0000000Z" && items[1].GetTag() == "");
+                Assert.Empty(host.Events);
+
+                // The listing read (ParseBlobListResponseAsync): events, prefixes, and metadata when recursive.
+                blob.GetBlobItems().Clear();
+                typeof(BlobClient).GetField("isRecursive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(blob, true);
+                await (Task)Call(blob, "ParseBlobListResponseAsync");
+                Assert.Equal(new[] {
+                    "blob 2024/a.jpg photos 0 1234 image/jpeg 0x8DC1 deleted=False leased=True state=1",
+                    "meta photos 2024/a.jpg owner=ann",
+                    "prefix 2024/raw/",
+                    "blob 2024/b.vhd photos 1 512   deleted=True leased=False state=0" }, host.Events);
+            }
+        }
+
+        [Fact]
+        public async Task BatchDeleteSignsEachSubrequestAndReportsFailures()
+        {
+            using (var server = new StubServer())
+            {
+                var host = new Host();
+                BlobClient blob = NewClient(host);
+                string boundary = "batchresponse_66925647-d0cb-4109-b6d3-28efe3e1e5ed";
+                server.Reply(202, "--" + boundary + "\r\nContent-Type: application/http\r\nContent-ID: 0\r\n\r\nHTTP/1.1 202 Accepted\r\nx-ms-delete-type-permanent: true\r\n\r\n" +
+                    "--" + boundary + "\r\nContent-Type: application/http\r\nContent-ID: 1\r\n\r\nHTTP/1.1 404 The specified blob does not exist.\r\nx-ms-error-code: BlobNotFound\r\n\r\n" +
+                    "--" + boundary + "--\r\n", "Content-Type", "multipart/mixed; boundary=" + boundary);
+                var error = await Assert.ThrowsAsync<ApiException>(() => (Task)Call(blob, "BatchDeleteAsync", "a.txt,dir/b.txt", 2));
+                Assert.Equal(600, error.c());
+                Assert.Equal("Failed to delete blob 'dir/b.txt'. Details: 404 The specified blob does not exist..\n", error.Message);
+                Assert.Equal(new[] { "error 404 Failed to delete blob 'dir/b.txt'. Details: 404 The specified blob does not exist..\n" }, host.Events);
+
+                StubServer.Request r = server.Requests.Single();
+                Assert.Equal("POST http://acct.blob.core.windows.net/photos?restype=container&comp=batch", r.Method + " " + r.Url);
+                Assert.StartsWith("multipart/mixed; boundary=", r.Header("Content-Type"));
+                string[] subrequests = r.Body.Split(new[] { "DELETE " }, StringSplitOptions.None).Skip(1).ToArray();
+                Assert.Equal(2, subrequests.Length);
+                Assert.StartsWith("/photos/dir/b.txt HTTP/1.1\r\nx-ms-delete-snapshots: include\r\nx-ms-date: ", subrequests[1]);
+                string date = subrequests[1].Split(new[] { "x-ms-date: " }, StringSplitOptions.None)[1].Split('\r')[0];
+                string signed = "DELETE\n\n\n\n\n\n\n\n\n\n\n\nx-ms-date:" + date + "\nx-ms-delete-snapshots:include\n/acct/photos/dir/b.txt";
+                using (var h = new HMACSHA256(Convert.FromBase64String(Key)))
+                    Assert.Contains("Authorization: SharedKey acct:" + Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(signed))) + "\r\n", subrequests[1]);
+            }
+        }
+
+        static BlobClient NewClient(object host)
+        {
+            var blob = new BlobClient(host, null);
+            blob.SetAccountName("acct");
+            blob.SetAccountKey(Key);
+            blob.SetContainerName("photos");
+            blob.SetUseHttps(false);
+            return blob;
+        }
+
+        static object Call(object target, string name, params object[] args) =>
+            target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
+
+        /// <summary>Records the events BlobClient hands to its host.</summary>
+        class Host : IComponentHost
+        {
+            public readonly List<string> Events = new List<string>();
+            public void FireBlobList(string name, string container, int blobType, string snapshot, long size, string contentType, string created, string modified, string etag, bool deleted, bool leased, int leaseState)
+                => Events.Add($"blob {name} {container} {blobType} {size} {contentType} {etag} deleted={deleted} leased={leased} state={leaseState}");
+            public void FireBlockList(string id, int blockType, int size) => Events.Add($"block {id} {blockType} {size}");
+            public void FireContainerList(string name, string modified, string etag, bool leased, int leaseState) => Events.Add($"container {name}");
+            public void FireMetadataList(string container, string blob, string snapshot, string name, string value) => Events.Add($"meta {container} {blob} {name}={value}");
+            public void FirePrefixList(string prefix) => Events.Add($"prefix {prefix}");
+            public void FireError(int code, string description) => Events.Add($"error {code} {description}");
+        }
+
+        /// <summary>
+        /// An HTTP server on 127.0.0.1 that the process's HTTP proxy points at while it runs: it records
+        /// each request (absolute URL, headers, body) and answers with the replies queued.
+        /// </summary>
+        class StubServer : IDisposable
+        {
+            public class Request
+            {
+                public string Method, Url, Body;
+                public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
+                public string Header(string name) => Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
+            }
+
+            public readonly List<Request> Requests = new List<Request>();
+            readonly Queue<string> replies = new Queue<string>();
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly IWebProxy savedProxy = WebRequest.DefaultWebProxy;
+
+            public StubServer()
+            {
+                listener.Start();
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+                Task.Run(AcceptLoop);
+            }
+
+            public void Reply(int status, string body, params string[] headers)
+            {
+                var sb = new StringBuilder("HTTP/1.1 " + status + " Status\r\n");
+                for (int i = 0; i + 1 < headers.Length; i += 2) sb.Append(headers[i]).Append(": ").Append(headers[i + 1]).Append("\r\n");
+                byte[] content = Encoding.UTF8.GetBytes(body);
+                sb.Append("Content-Length: ").Append(content.Length).Append("\r\n\r\n").Append(body);
+                lock (replies) replies.Enqueue(sb.ToString());
+            }
+
+            async Task AcceptLoop()
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = await listener.AcceptTcpClientAsync(); } catch (Exception) { return; }
+                    _ = Task.Run(() => Serve(client));
+                }
+            }
+
+            void Serve(TcpClient client)
+            {
+                using (client)
+                using (NetworkStream stream = client.GetStream())
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            string line = ReadLine(stream);
+                            if (string.IsNullOrEmpty(line)) return;
+                            string[] parts = line.Split(' ');
+                            var request = new Request { Method = parts[0], Url = parts[1] };
+                            for (string h = ReadLine(stream); h.Length > 0; h = ReadLine(stream))
+                                request.Headers.Add(new KeyValuePair<string, string>(h.Substring(0, h.IndexOf(':')), h.Substring(h.IndexOf(':') + 1).Trim()));
+                            byte[] body = new byte[int.Parse(request.Header("Content-Length") ?? "0")];
+                            for (int read = 0; read < body.Length;) read += stream.Read(body, read, body.Length - read);
+                            request.Body = Encoding.UTF8.GetString(body);
+                            string reply;
+                            lock (Requests) Requests.Add(request);
+                            lock (replies) reply = replies.Count > 0 ? replies.Dequeue() : "HTTP/1.1 500 No reply queued\r\nContent-Length: 0\r\n\r\n";
+                            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                    }
+                    catch (IOException) { }
+                }
+            }
+
+            static string ReadLine(Stream stream)
+            {
+                var sb = new StringBuilder();
+                for (int b = stream.ReadByte(); b >= 0 && b != '\n'; b = stream.ReadByte()) if (b != '\r') sb.Append((char)b);
+                return sb.ToString();
+            }
+
+            public void Dispose()
+            {
+                WebRequest.DefaultWebProxy = savedProxy;
+                listener.Stop();
+            }
+        }
+    }
+}
