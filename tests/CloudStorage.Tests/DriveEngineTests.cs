@@ -198,6 +198,115 @@ namespace CloudStorage.Tests
             }
         }
 
+        // ---- ShareFile ----
+
+        /// <summary>Sends this test's requests for https://{host}/ to the local service (the code names the host and has no URL setting).</summary>
+        sealed class ToLocal : IWebRequestCreate
+        {
+            readonly string url;
+            public ToLocal(string url) { this.url = url; }
+            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(url + uri.PathAndQuery);
+        }
+
+        static ContentClient ShareFile(LocalService service, string subdomain)
+        {
+            WebRequest.RegisterPrefix("https://" + subdomain + ".sf-api.com/", new ToLocal(service.Url));
+            var client = new ContentClient(null, null);
+            client.SetAccountSubdomain(subdomain);
+            client.SetCurrentPath("Bearer sf-token");
+            return client;
+        }
+
+        static Task RunMachine(object owner, string type, params (string Field, object Value)[] fields)
+        {
+            Type t = owner.GetType().GetNestedType(type, BindingFlags.NonPublic);
+            object machine = Activator.CreateInstance(t);
+            var builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+            Task task = builder.Task;
+            t.GetField("Builder").SetValue(machine, builder);
+            t.GetField("Owner").SetValue(machine, owner);
+            t.GetField("State").SetValue(machine, -1);
+            foreach (var f in fields) t.GetField(f.Field).SetValue(machine, f.Value);
+            ((System.Runtime.CompilerServices.IAsyncStateMachine)machine).MoveNext();
+            return task;
+        }
+
+        [Fact]
+        public void ShareFileUploadsThroughTheChunkUriTheServiceReturnsWholeAndInChunks()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("POST /sf/v3/Items(fo1)/Upload")) return (200, "{\"ChunkUri\":\"https://up1.sf-api.com/chunk/c1\"}");
+                    if (line.StartsWith("POST /chunk/c1")) return (200, "{\"value\":[{\"id\":\"new-item\"}]}");
+                    return (404, "");
+                };
+                ContentClient sf = ShareFile(service, "acme");
+                WebRequest.RegisterPrefix("https://up1.sf-api.com/", new ToLocal(service.Url));
+                sf.SetContent(Encoding.UTF8.GetBytes("hello"));
+                Assert.Equal("new-item", sf.v("a b.txt", "fo1").GetAwaiter().GetResult());
+                Assert.Equal("POST /sf/v3/Items(fo1)/Upload?method=standard&canResume=false&fileName=a%20b.txt&fileSize=5&raw=true&overwrite=false", service.Requests[0].Line);
+                Assert.Equal("Bearer sf-token", service.Requests[0].Headers["Authorization"]);
+                Assert.Equal(("POST /chunk/c1?fmt=json", "hello"), (service.Requests[1].Line, Encoding.UTF8.GetString(service.Requests[1].Body)));
+
+                // Streamed: chunks of fragmentSize with their index, offset and MD5; the last one finishes with the file's MD5.
+                sf.R = true;
+                sf.fragmentSize = 4;
+                sf.SetContent(Encoding.UTF8.GetBytes("0123456789"));
+                int before = service.Requests.Count;
+                Assert.Equal("new-item", sf.v("b.bin", "fo1").GetAwaiter().GetResult());
+                var calls = service.Requests.Skip(before).Select(r => r.Line).ToList();
+                Assert.Equal("POST /sf/v3/Items(fo1)/Upload?method=streamed&canResume=true&fileName=b.bin&fileSize=10&raw=true&overwrite=false", calls[0]);
+                Assert.Equal(new[]
+                {
+                    "POST /chunk/c1?fmt=json&index=0&byteOffset=0&hash=" + Md5("0123") + "&finish=false",
+                    "POST /chunk/c1?fmt=json&index=1&byteOffset=4&hash=" + Md5("4567") + "&finish=false",
+                    "POST /chunk/c1?fmt=json&index=2&byteOffset=8&hash=" + Md5("89") + "&finish=true&filehash=" + Md5("0123456789"),
+                }, calls.Skip(1));
+                Assert.Equal(10L, sf.StartByte);
+            }
+        }
+
+        [Fact]
+        public void ShareFileListsAccessControlsPageAndUpdatesOneRecursively()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /sf/v3/Items(fo1)/AccessControls"))
+                        return (200, "{\"odata.count\":2,\"value\":[{\"CanUpload\":true,\"CanDownload\":true,\"CanView\":true,\"Id\":\"principalid=u1,itemid=fo1\"},"
+                            + "{\"CanView\":true,\"CanDelete\":false,\"NotifyOnUpload\":true,\"Id\":\"principalid=u2,itemid=fo1\"}]}");
+                    if (line.StartsWith("PATCH /sf/v3/Items(fo1)/AccessControls")) return (200, "{}");
+                    return (404, "{\"code\":\"NotFound\",\"message\":{\"lang\":\"en-US\",\"value\":\"Item not found\"}}");
+                };
+                ContentClient sf = ShareFile(service, "perm");
+                RunMachine(sf, "FolderOpStateMachine", ("FolderId", "fo1")).GetAwaiter().GetResult();
+                var list = sf.GetFormFields().Cast<PermissionOptionsEngine>().ToList();
+                Assert.Equal(new[] { ("u1", "fo1", true), ("u2", "fo1", false) }, list.Select(p => (p.principalId, p.itemId, p.canUpload)));
+                Assert.True(list[1].notifyOnUpload);
+
+                sf.H(1, true).GetAwaiter().GetResult();
+                var patch = service.Requests.Last();
+                Assert.Equal("PATCH /sf/v3/Items(fo1)/AccessControls?recursive=true", patch.Line);
+                Assert.Equal("{\"Principal\":{\"Id\":\"u2\"},\"Id\":\"principalid=u2,itemid=fo1\",\"CanUpload\":\"false\",\"CanDownload\":\"false\",\"CanView\":\"true\",\"CanDelete\":\"false\","
+                    + "\"CanManagePermissions\":\"false\",\"NotifyOnUpload\":\"true\",\"NotifyOnDownload\":\"false\"}", Encoding.UTF8.GetString(patch.Body));
+                Assert.Equal(202, Assert.Throws<ApiException>(() => sf.H(2, false).GetAwaiter().GetResult()).c());
+
+                // A JSON error reply becomes code:message (600).
+                var e = Assert.Throws<ApiException>(() => RunMachine(sf, "DeleteItemAsync", ("ItemId", "gone")).GetAwaiter().GetResult());
+                Assert.Equal((600, "NotFound:Item not found"), (e.c(), e.Message));
+                Assert.Equal("DELETE /sf/v3/Items(gone)?forceSync=true", service.Requests.Last().Line);
+            }
+        }
+
+        static string Md5(string text)
+        {
+            using (MD5 md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
         static string Hex(string text)
         {
             using (SHA1 sha = SHA1.Create())

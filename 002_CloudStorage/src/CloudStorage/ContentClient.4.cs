@@ -178,7 +178,7 @@ internal sealed partial class ContentClient : DriveClientBase, ICloudStorageComp
     }
     // Per-file state is reset so the next upload starts from zero size, empty hashes and no
     // finished flag.
-    ResetState();
+    da();
     responseBuffer.g();
     fileHash.Clear();
     fileHashValue.Clear();

@@ -50,6 +50,49 @@ namespace CloudStorage
             eventSink?.FireUserList(id, firstName, lastName, company, email, creationDate);
         }
 
+        /// <summary>Uploads the local file or the data as fileName into the folder parentId; the new item's id is returned.</summary>
+        public async Task<string> v(string fileName, string parentId)
+        {
+            RequireAccountSubdomain();
+            oP(fileName, "File name must be set before calling this method.");
+            if (parentId == null) throw new ApiException(202, "Parent id can not be null when calling this method.");
+            this.fileName.E(fileName);
+            itemId.E(parentId);
+            await RunSyncAsync();
+            return itemStatus.x();
+        }
+
+        /// <summary>Sends the access control at index of the last listing again (its flags as they are now), recursively or not.</summary>
+        public async Task H(int index, bool recursive)
+        {
+            RequireAccountSubdomain();
+            if (index >= formFields2.Count) throw new ApiException(202, "Invalid index.");
+            recursiveAccess = recursive;
+            permissionIndex = index;
+            await StartOperationAsync(22);
+        }
+
+        /// <summary>An error reply: a JSON one as "code:message" (error 600), any other text as it is; nothing readable keeps the HTTP error.</summary>
+        protected internal override async Task ReadResponseAsync(TextBuffer body)
+        {
+            TextBuffer text = new TextBuffer();
+            string reply = body.x().Trim();
+            if (reply.StartsWith("{", StringComparison.Ordinal))
+            {
+                try
+                {
+                    O.B(reply);
+                    await O.pX();
+                    if (await I("/json/code") && c().Length > 0) { text.E(c()); text.L(':'); }
+                    if (await I("/json/message/value") || await I("/json/message")) text.x(c());
+                }
+                catch (ApiException) { text.E(reply); }
+            }
+            else text.E(reply);
+            if (text.F() == 0) await base.ReadResponseAsync(body);
+            throw new ApiException(600, text.x());
+        }
+
         /// <summary>Reads parent + key into value (cleared when absent).</summary>
         private async Task ProcessResponseAsync(string parent, string key, TextBuffer value)
         {
@@ -233,7 +276,9 @@ namespace CloudStorage
             {
                 case 2: json.Append("{\"name\":").Append(Q(folderId.x())).Append('}'); break;
                 case 33: json.Append('[').Append(string.Join(",", itemIds.ConvertAll(JsonNode.Quote))).Append(']'); break;
-                case 8: return responseBuffer.H() > 0 ? responseBuffer.v() : UploadContent(contentBuffer);
+                case 8:
+                    if (responseBuffer.H() > 0) return responseBuffer.v();
+                    return uploadId.F() > 0 && File.Exists(uploadId.x()) ? File.ReadAllBytes(uploadId.x()) : UploadContent(contentBuffer);
                 case 4:
                 {
                     TransferState item = FindItem(itemId.x());
