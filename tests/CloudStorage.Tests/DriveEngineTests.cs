@@ -301,6 +301,52 @@ namespace CloudStorage.Tests
             }
         }
 
+        // ---- WebHDFS ----
+
+        sealed class Listing : IResourceListener
+        {
+            public readonly List<string> Seen = new List<string>();
+            public void FireResourceList(string name, string path, int type, long modified, long accessed, long length, string permission, string owner, string group, int replication)
+                => Seen.Add(name + "|" + path + "|" + type + "|" + length + "|" + owner + "|" + replication);
+        }
+
+        [Fact]
+        public void HdfsListsStatusesCreatesThroughTheDataNodeAndReadsRemoteExceptions()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /webhdfs/v1/dir?op=LISTSTATUS"))
+                        return (200, "{\"FileStatuses\":{\"FileStatus\":[{\"pathSuffix\":\"a.txt\",\"type\":\"FILE\",\"length\":24930,\"owner\":\"ann\",\"replication\":3,\"modificationTime\":1320171722771},"
+                            + "{\"pathSuffix\":\"sub\",\"type\":\"DIRECTORY\",\"length\":0,\"owner\":\"bob\",\"replication\":0}]}}");
+                    if (line.StartsWith("PUT /webhdfs/v1/up.txt?op=CREATE")) return (200, "{\"Location\":\"" + service.Url + "/dn/up.txt?op=CREATE&namenoderpcaddress=nn\"}");
+                    if (line.StartsWith("PUT /dn/up.txt")) return (201, "");
+                    if (line.StartsWith("DELETE /webhdfs/v1/locked?op=DELETE&recursive=true")) return (403, "{\"RemoteException\":{\"exception\":\"AccessControlException\",\"message\":\"Permission denied\"}}");
+                    return (404, "{\"RemoteException\":{\"exception\":\"FileNotFoundException\",\"message\":\"File does not exist: /x\"}}");
+                };
+                var owner = new Listing();
+                var hdfs = new HdfsClient(owner, null);
+                hdfs.SetWorkingDirectory(service.Url + "/webhdfs/v1/");
+                hdfs.SetAuthMechanism(1);
+                hdfs.SetUserName("hdfs");
+
+                hdfs.ListStatusAsync("dir").GetAwaiter().GetResult();
+                Assert.Equal("GET /webhdfs/v1/dir?op=LISTSTATUS&user.name=hdfs", service.Requests[0].Line);
+                Assert.Equal(new[] { "a.txt|/dir/a.txt|0|24930|ann|3", "sub|/dir/sub|1|0|bob|0" }, owner.Seen);
+                Assert.Equal(2, hdfs.GetFileStatuses().Count);
+
+                hdfs.SetBuffer(Encoding.UTF8.GetBytes("data"));
+                hdfs.NormalizePathAsync("up.txt").GetAwaiter().GetResult();
+                Assert.Equal("PUT /webhdfs/v1/up.txt?op=CREATE&overwrite=false&noredirect=true&user.name=hdfs", service.Requests[1].Line);
+                Assert.Equal(("PUT /dn/up.txt?op=CREATE&namenoderpcaddress=nn", "data"), (service.Requests[2].Line, Encoding.UTF8.GetString(service.Requests[2].Body)));
+
+                var e = Assert.Throws<ApiException>(() => hdfs.GetContentSummaryAsync("/x").GetAwaiter().GetResult());
+                Assert.Equal((600, "Server Error [FileNotFoundException]: File does not exist: /x"), (e.c(), e.Message));
+                Assert.Equal(603, Assert.Throws<ApiException>(() => hdfs.DeleteAsync("locked").GetAwaiter().GetResult()).c());
+            }
+        }
+
         static string Md5(string text)
         {
             using (MD5 md5 = MD5.Create())

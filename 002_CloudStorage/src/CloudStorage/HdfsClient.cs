@@ -45,7 +45,7 @@ namespace CloudStorage
 
 			JA(3); // MessageType
 			createPermission.T(); // CreatePermission
-			contentSummary.F(); // ContentSummary
+			contentSummary.Reset(); // ContentSummary
 			address.T(); // Address
 			password.T(); // Password
 			workingDirectory.T(); // NameNode
@@ -234,7 +234,7 @@ namespace CloudStorage
 			// Retrieve information regarding the file to download
 			FileStatus downloadInfo = new FileStatus();
             await EnsureFileStatusAsync(filePath, downloadInfo);
-			if (downloadInfo.k() == 1) throw new ApiException(607, "The specified resource is a folder and cannot be downloaded");
+			if (downloadInfo.GetFileType() == 1) throw new ApiException(607, "The specified resource is a folder and cannot be downloaded");
 			// Do the download
             await OpenStreamAsync(filePath);
 		}
@@ -262,7 +262,7 @@ namespace CloudStorage
 			folderPath = new TextBuffer();
 			BuildUrl("GETCONTENTSUMMARY", dirPath, folderPath);
             await M(folderPath.x(), 1, "");
-            contentSummary.F();
+            contentSummary.Reset();
             await LoadContentSummaryAsync(contentSummary);
 		}
 
@@ -273,7 +273,7 @@ namespace CloudStorage
 			childInfo = new FileStatus();
             await GetFileStatusAsync(path, childInfo);
 			fileStatuses.Add((object)childInfo);
-			FireResourceList(childInfo.n(), childInfo.c(), childInfo.k(), childInfo.O(), childInfo.J(), childInfo.B(), childInfo.E(), childInfo.U(), childInfo.F(), childInfo.y());
+			FireResourceList(childInfo.GetPathSuffix(), childInfo.GetFullPath(), childInfo.GetFileType(), childInfo.GetModificationTime(), childInfo.GetAccessTime(), childInfo.GetLength(), childInfo.GetPermission(), childInfo.GetOwner(), childInfo.GetGroup(), childInfo.GetReplication());
 		}
 
 		public async System.Threading.Tasks.Task SetPermissionAsync(string filePath, string newPermission)
@@ -523,7 +523,7 @@ namespace CloudStorage
 			cachedResult = FindCachedStatus(iFilePath);
 			if (cachedResult != null)
 			{
-				rSearchResult.p(cachedResult);
+				rSearchResult.CopyFrom(cachedResult);
 			}
 			else
 			{
@@ -538,7 +538,7 @@ namespace CloudStorage
 			for(i = 0;i < fileStatuses.Count;i++)
 			{
 				retVal = (FileStatus) fileStatuses[i];
-				if (s(key, retVal.c()) == 0)
+				if (s(key, retVal.GetFullPath()) == 0)
 				{
 					return retVal;
 				}
@@ -567,11 +567,11 @@ namespace CloudStorage
 			BuildUrl("GETFILESTATUS", parentFolderPath.x(), queryPath);
             await M(queryPath.x(), 1, "");
             await LoadFileStatusAsync("/json/FileStatus", rSearchResults);
-			rSearchResults.E(parentFolderPath.x());
+			rSearchResults.SetFullPath(parentFolderPath.x());
 			if ((parentFolderPath.F() > 1) && ((folderDelim = parentFolderPath.mc('/')) > -1))
 			{
 				parentFolderPath.z(folderDelim + 1);
-				rSearchResults.U(parentFolderPath.x());
+				rSearchResults.SetPathSuffix(parentFolderPath.x());
 			} 
 		}
 
@@ -583,17 +583,17 @@ namespace CloudStorage
 			long numParams;
 			long nextParam;
             hasProperty = await I("/json/ContentSummary/directoryCount");
-            if (hasProperty) folderProps.U(W());
+            if (hasProperty) folderProps.SetDirectoryCount(W());
             hasProperty = await I("/json/ContentSummary/fileCount");
-            if (hasProperty) folderProps.B(W());
+            if (hasProperty) folderProps.SetFileCount(W());
             hasProperty = await I("/json/ContentSummary/quota");
-            if (hasProperty) folderProps.q(W());
+            if (hasProperty) folderProps.SetQuota(W());
             hasProperty = await I("/json/ContentSummary/length");
-            if (hasProperty) folderProps.I(W());
+            if (hasProperty) folderProps.SetLength(W());
             hasProperty = await I("/json/ContentSummary/spaceQuota");
-            if (hasProperty) folderProps.k(W());
+            if (hasProperty) folderProps.SetSpaceQuota(W());
             hasProperty = await I("/json/ContentSummary/spaceConsumed");
-            if (hasProperty) folderProps.y(W());
+            if (hasProperty) folderProps.SetSpaceConsumed(W());
             hasProperty = await I("/json/ContentSummary/typeQuota");
             if (hasProperty)
 			{
@@ -607,7 +607,7 @@ namespace CloudStorage
 					numParams = W();
 					Q("/json/ContentSummary/typeQuota", i, "/consumed");
 					nextParam = W();
-					folderProps.b(numParams, nextInProperty.x(), nextParam);
+					folderProps.AddTypeQuota(numParams, nextInProperty.x(), nextParam);
 				}
 			}
 
@@ -637,9 +637,9 @@ namespace CloudStorage
 				tmpResult = new FileStatus();
 				statusPath.O("/json/FileStatuses/FileStatus/[%d]", new object[]{ i });
                 await LoadFileStatusAsync(statusPath.x(), tmpResult);
-                tmpResult.S(folderPath.x());
+                tmpResult.BuildFullPath(folderPath.x());
 				fileStatuses.Add((object)tmpResult);
-				FireResourceList(tmpResult.n(), tmpResult.c(), tmpResult.k(), tmpResult.O(), tmpResult.J(), tmpResult.B(), tmpResult.E(), tmpResult.U(), tmpResult.F(), tmpResult.y());
+				FireResourceList(tmpResult.GetPathSuffix(), tmpResult.GetFullPath(), tmpResult.GetFileType(), tmpResult.GetModificationTime(), tmpResult.GetAccessTime(), tmpResult.GetLength(), tmpResult.GetPermission(), tmpResult.GetOwner(), tmpResult.GetGroup(), tmpResult.GetReplication());
 			}
 		}
 
@@ -648,52 +648,52 @@ namespace CloudStorage
 			bool hasProperty;
 			TextBuffer infoBuffer;
             hasProperty = await N(iFilePath, "/accessTime");
-            if (hasProperty) rFileProps.F(W());
+            if (hasProperty) rFileProps.SetAccessTime(W());
             hasProperty = await N(iFilePath, "/blockSize");
-            if (hasProperty) rFileProps.k(W());
+            if (hasProperty) rFileProps.SetBlockSize(W());
             hasProperty = await N(iFilePath, "/childrenNum");
-            if (hasProperty) rFileProps.O(W());
+            if (hasProperty) rFileProps.SetChildrenNum(W());
             hasProperty = await N(iFilePath, "/group");
-            if (hasProperty) rFileProps.T(c());
+            if (hasProperty) rFileProps.SetGroup(c());
             hasProperty = await N(iFilePath, "/modificationTime");
-            if (hasProperty) rFileProps.D(W());
+            if (hasProperty) rFileProps.SetModificationTime(W());
             hasProperty = await N(iFilePath, "/pathSuffix");
             if (hasProperty)
 			{
 				infoBuffer = new TextBuffer();
 				infoBuffer.E(c());
-				rFileProps.U(infoBuffer.x());
+				rFileProps.SetPathSuffix(infoBuffer.x());
 			}
 
 			hasProperty = await N(iFilePath, "/owner");
-            if (hasProperty) rFileProps.n(c());
+            if (hasProperty) rFileProps.SetOwner(c());
             hasProperty = await N(iFilePath, "/permission");
-            if (hasProperty) rFileProps.v(c());
+            if (hasProperty) rFileProps.SetPermission(c());
             hasProperty = await N(iFilePath, "/replication");
             if (hasProperty)
 			{
-				rFileProps.H(S());
+				rFileProps.SetReplication(S());
 			} // End If
 			hasProperty = await N(iFilePath, "/length");
-            if (hasProperty) rFileProps.W(W());
+            if (hasProperty) rFileProps.SetLength(W());
             hasProperty = await N(iFilePath, "/symlink");
-            if (hasProperty) rFileProps.r(c());
+            if (hasProperty) rFileProps.SetSymlink(c());
             hasProperty = await N(iFilePath, "/type");
             if (hasProperty)
 			{
-				if (c("DIRECTORY", c()) == 0)
+				if (s("DIRECTORY", c()) == 0)
 				{
-					rFileProps.L(1);
+					rFileProps.SetFileType(1);
 				}
 				else
 				{
-					if (c("SYMLINK", c()) == 0)
+					if (s("SYMLINK", c()) == 0)
 					{
-						rFileProps.L(2);
+						rFileProps.SetFileType(2);
 					}
 					else
 					{
-						rFileProps.L(0); // FILE
+						rFileProps.SetFileType(0); // FILE
 					}
 				}
 
@@ -718,7 +718,7 @@ namespace CloudStorage
 				BuildUrl(method, filePath, outUrl);
 				if (s(method, "CREATE") == 0)
                 {
-                    oQ("overwrite", (ieu ? "true" : "false"));
+                    oQ("overwrite", (T() ? "true" : "false"));
 					// Pass along a creation mask
                     oD("permission", createPermission.x());
 				}
@@ -775,7 +775,7 @@ namespace CloudStorage
 				ifh = false;
 				wx();
 				if (tempFileCreated) FI(tempFile.x());
-				ResetState();
+				da();
 			}
 		}
 
@@ -859,15 +859,15 @@ namespace CloudStorage
 			{
 				if (!ifh) wr();
 				wl();
-				ResetState();
+				da();
 			}
 		}
 
-		protected internal override void ResetState()
+		protected internal override void da()
 		{
             dataNodeRequest = false;
             JG(0);
-            base.ResetState();
+            base.da();
 		}
 
         protected internal override async System.Threading.Tasks.Task ReadResponseAsync(TextBuffer responseBuffer)

@@ -56,8 +56,34 @@ namespace CloudStorage
             => throw new ApiException(151, "HTTP protocol error. " + statusCode.ToString(CultureInfo.InvariantCulture) + (body.F() > 0 ? ": " + body.x() : ""));
 
         /// <summary>Config settings; the base knows none and answers empty.</summary>
-        protected internal virtual Task<string> ExecuteRequestAsync(CommandRequest request) => Task.FromResult("");
+        protected internal virtual Task<string> ExecuteRequestAsync(CommandRequest request) => BaseSetting(request);
         public Task<string> ExecuteRequestAsync(string setting) => ExecuteRequestAsync(new CommandRequest(setting));
+
+        // ---- authentication and reset ----
+
+        private int authScheme = 3;
+        private string user = "", password = "";
+
+        /// <summary>The HTTP authentication scheme: 0 Basic, 1 Digest, 3 none, 4 NTLM, 5 Negotiate, 6 the Authorization value as set.</summary>
+        internal void JA(int scheme) => authScheme = scheme;
+        internal void JN(string value) => user = value ?? "";
+        internal void Jp(string value) => password = value ?? "";
+        /// <summary>The engine's authentication mechanism (the HTTP scheme unless the engine has its own).</summary>
+        public virtual int GetAuthMechanism() => authScheme;
+
+        /// <summary>Resets the request state, the credentials and the last reply (the component's Reset).</summary>
+        public virtual Task ConnectAsync()
+        {
+            ifh = false;
+            da();
+            wr();
+            wl();
+            wi();
+            authorization = user = password = "";
+            authScheme = 3;
+            B();
+            return Task.FromResult(0);
+        }
 
         // ---- checks ----
 
@@ -79,6 +105,7 @@ namespace CloudStorage
         /// <summary>Bytes an upload sends: the local file when set, else the data.</summary>
         internal long FG(ByteBuffer2 data)
         {
+            measuredData = data;
             string file = x();
             if (file.Length > 0) return new System.IO.FileInfo(file).Length;
             return data.H();
@@ -186,14 +213,19 @@ namespace CloudStorage
         internal async Task oN(int action, bool followRedirects)
         {
             string method = action == 1 ? "GET" : action == 2 ? "POST" : action == 3 ? "HEAD" : action == 5 ? "PUT" : action == 6 ? "DELETE" : action == 7 ? "PATCH" : "GET";
-            byte[] data = requestBody != null && (requestBody.Length > 0 || action == 2 || action == 5 || action == 7) ? requestBody : null;
-            await ExchangeAsync(method, requestUrl, data, followRedirects || redirectMode != 0);
+            byte[] data = OutgoingBody(requestBody ?? new byte[0]);
+            if (data.Length == 0 && action != 2 && action != 5 && action != 7) data = null;
+            await ExchangeAsync(method, Encoded(requestUrl), data, followRedirects || redirectMode != 0);
         }
 
         private async Task ExchangeAsync(string method, string url, byte[] data, bool followRedirects)
         {
             List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>(requestHeaders);
-            if (authorization.Length > 0) headers.Add(new KeyValuePair<string, string>("Authorization", authorization));
+            if (authScheme == 0 && user.Length > 0)
+                headers.Add(new KeyValuePair<string, string>("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password))));
+            else if (authScheme == 1 || authScheme == 4 || authScheme == 5)
+                throw new ApiException(161, (authScheme == 1 ? "Digest" : authScheme == 4 ? "NTLM" : "Negotiate") + " authentication is not available on this platform.");
+            else if (authorization.Length > 0) headers.Add(new KeyValuePair<string, string>("Authorization", authorization));
             string type = contentType.Length > 0 ? contentType : defaultContentType;
             if (data != null && type.Length > 0) headers.Add(new KeyValuePair<string, string>("Content-Type", type));
             responseHeaderList.Clear();
