@@ -31,7 +31,7 @@ namespace CloudStorage {
 		    request.g(permissionId);
 		    request.n(role);
 		    request.v(2);
-		    await this.W(driveId, request).ConfigureAwait(false);
+		    await this.CreatePermissionAsync(driveId, request).ConfigureAwait(false);
 		}
 		
 		public async System.Threading.Tasks.Task UpdateDriveRestrictionsAsync(string driveId, string itemId, int restrictionFlags, int unsetFlags)

@@ -55,7 +55,7 @@ namespace CloudStorage
     /// The transfer settings every engine shares: local file, resume offset, overwrite, client-side
     /// encryption, and the path splitting the engines use.
     /// </summary>
-    public class ComponentSettings : ComponentCore
+    public partial class ComponentSettings : ComponentCore
     {
         internal string localFile = "";
         internal bool overwrite;
