@@ -21,6 +21,8 @@ namespace CloudStorage.Tests
             readonly HttpListener listener = new HttpListener();
             public readonly List<(string Line, NameValueCollectionCopy Headers, byte[] Body)> Requests = new List<(string, NameValueCollectionCopy, byte[])>();
             public Func<string, (int, string)> Answer;
+            /// <summary>A binary reply (when it gives one).</summary>
+            public Func<string, byte[]> Bytes;
             public readonly string Url;
 
             public LocalService()
@@ -44,7 +46,7 @@ namespace CloudStorage.Tests
                         lock (Requests) Requests.Add((line, new NameValueCollectionCopy(context.Request.Headers), body.ToArray()));
                         (int status, string text) = Answer(line + " " + Encoding.UTF8.GetString(body.ToArray()));
                         context.Response.StatusCode = status;
-                        byte[] data = Encoding.UTF8.GetBytes(text ?? "");
+                        byte[] data = Bytes?.Invoke(line) ?? Encoding.UTF8.GetBytes(text ?? "");
                         context.Response.ContentType = "application/json";
                         if (context.Request.HttpMethod != "HEAD") context.Response.OutputStream.Write(data, 0, data.Length);
                         context.Response.Close();
@@ -265,6 +267,36 @@ namespace CloudStorage.Tests
                     "POST /chunk/c1?fmt=json&index=2&byteOffset=8&hash=" + Md5("89") + "&finish=true&filehash=" + Md5("0123456789"),
                 }, calls.Skip(1));
                 Assert.Equal(10L, sf.StartByte);
+            }
+        }
+
+        [Fact]
+        public void ShareFileEncryptsUploadsWithThePasswordAndTheDownloadStepsDecryptThem()
+        {
+            using (var service = new LocalService())
+            {
+                byte[] stored = null;
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("POST /sf/v3/Items(fo1)/Upload")) return (200, "{\"ChunkUri\":\"https://enc.sf-api.com/chunk/e1\"}");
+                    if (line.StartsWith("POST /chunk/e1")) { stored = service.Requests.Last().Body; return (200, "{\"value\":[{\"id\":\"it1\"}]}"); }
+                    if (line.StartsWith("GET /sf/v3/Items(it1)")) return (200, "{\"FileSizeBytes\":" + stored.Length + "}");
+                    return (404, "");
+                };
+                service.Bytes = line => line.StartsWith("GET /sf/v3/Items(it1)/Download") ? stored : null;
+                ContentClient sf = ShareFile(service, "enc");
+                ((ComponentSettings)sf).I("secret");
+                sf.SetContent(Encoding.UTF8.GetBytes("hello"));
+                Assert.Equal("it1", sf.v("s.txt", "fo1").GetAwaiter().GetResult());
+                Assert.Contains("fileSize=32&", service.Requests[0].Line);
+                Assert.Equal(32, stored.Length);
+                Assert.DoesNotContain("hello", Encoding.UTF8.GetString(stored));
+
+                // Download: the size (call 28), then the content (call 9), decrypted into the data.
+                sf.SetContent(new byte[0]);
+                RunMachine(sf, "PublishItemAsync", ("ItemId", "it1")).GetAwaiter().GetResult();
+                Assert.Equal(new[] { "GET /sf/v3/Items(it1)", "GET /sf/v3/Items(it1)/Download" }, service.Requests.Skip(2).Select(r => r.Line));
+                Assert.Equal("hello", Encoding.UTF8.GetString(sf.GetContent()));
             }
         }
 

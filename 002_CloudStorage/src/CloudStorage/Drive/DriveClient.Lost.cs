@@ -79,17 +79,6 @@ namespace CloudStorage
 
         // ---- the JSON body ----
 
-        /// <summary>Writes a member when the value is not empty (type 2 a string, else as written).</summary>
-        private Task n(string name, string value, int type) => string.IsNullOrEmpty(value) ? Task.FromResult(0) : ebf.J(name, value, type);
-        /// <summary>Writes an array member of the list's items when it has any.</summary>
-        private Task S(string name, JsonWriter items, int type)
-        {
-            if (items.Count == 0) return Task.FromResult(0);
-            StringBuilder sb = new StringBuilder("[");
-            for (int i = 0; i < items.Count; i++) sb.Append(i > 0 ? "," : "").Append(type == 2 ? JsonNode.Quote(items[i]) : items[i]);
-            return ebf.J(name, sb.Append(']').ToString(), 1);
-        }
-        private Task J(string name, bool value) => ebf.J(name, value ? "true" : "false", 4);
         /// <summary>Writes a flag when no fields are named or name is one of them.</summary>
         private Task p(string name, bool value, JsonWriter fields) => fields.Count == 0 || fields.Contains(name) ? J(name, value) : Task.FromResult(0);
         /// <summary>Writes a value: with fields named, when name is one of them (even empty); else when it is not empty.</summary>

@@ -386,6 +386,20 @@ namespace CloudStorage
         internal void v() => ebf.ResetAsync();
         /// <summary>Writes a string member.</summary>
         internal Task c(string name, string value) => ebf.J(name, value, 2);
+        /// <summary>Writes a member when the value is not empty (type 2 a string, else as written).</summary>
+        internal Task n(string name, string value, int type) => string.IsNullOrEmpty(value) ? Task.FromResult(0) : ebf.J(name, value, type);
+        /// <summary>Writes an array member of the list's items when it has any.</summary>
+        internal Task S(string name, JsonWriter items, int type)
+        {
+            if (items.Count == 0) return Task.FromResult(0);
+            StringBuilder sb = new StringBuilder("[");
+            for (int i = 0; i < items.Count; i++) sb.Append(i > 0 ? "," : "").Append(type == 2 ? JsonNode.Quote(items[i]) : items[i]);
+            return ebf.J(name, sb.Append(']').ToString(), 1);
+        }
+        internal Task J(string name, bool value) => ebf.J(name, value ? "true" : "false", 4);
+
+        /// <summary>A fragment of an upload was sent (interrupt[0] set by the listener stops the upload).</summary>
+        public virtual void FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) { }
 
         // ---- the transport ----
 
