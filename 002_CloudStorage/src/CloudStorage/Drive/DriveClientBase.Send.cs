@@ -15,10 +15,24 @@ namespace CloudStorage
         /// </summary>
         internal virtual async Task<HttpReply> SendAsync(string method, string url, List<KeyValuePair<string, string>> headers, byte[] body, bool followRedirects)
         {
+            try { return await SendOnceAsync(method, url, headers, body, followRedirects, true); }
+            catch (ApiException e) when (e.InnerException is WebException w && Stale(w.Status))
+            {
+                // A kept connection the server had closed: the request goes again on a new one.
+                return await SendOnceAsync(method, url, headers, body, followRedirects, false);
+            }
+        }
+
+        static bool Stale(WebExceptionStatus s)
+            => s == WebExceptionStatus.KeepAliveFailure || s == WebExceptionStatus.ConnectionClosed || s == WebExceptionStatus.ReceiveFailure || s == WebExceptionStatus.SendFailure;
+
+        async Task<HttpReply> SendOnceAsync(string method, string url, List<KeyValuePair<string, string>> headers, byte[] body, bool followRedirects, bool keepAlive)
+        {
             HttpWebRequest request;
             try { request = (HttpWebRequest)WebRequest.Create(url); }
             catch (Exception e) when (e is UriFormatException || e is NotSupportedException) { throw new ApiException(e, 101, "Invalid URL: " + url); }
             request.Method = method;
+            request.KeepAlive = keepAlive;
             request.AllowAutoRedirect = followRedirects;
             request.Timeout = request.ReadWriteTimeout = timeoutSeconds > 0 ? timeoutSeconds * 1000 : System.Threading.Timeout.Infinite;
             foreach (KeyValuePair<string, string> h in headers)
