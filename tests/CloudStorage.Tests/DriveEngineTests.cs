@@ -135,6 +135,72 @@ namespace CloudStorage.Tests
             }
         }
 
+        sealed class B2Events : IB2Account
+        {
+            public readonly List<string> Seen = new List<string>();
+            public void FireMetadataList(string bucketId, string fileId, string name, string value) => Seen.Add("M:" + bucketId + "/" + fileId + ":" + name + "=" + value);
+            public void FirePartList(int partNumber, string multipartFileId, long size, long createdTime, string SHA1Hash) => Seen.Add("P:" + partNumber + ":" + multipartFileId + ":" + size + ":" + SHA1Hash);
+        }
+
+        [Fact]
+        public void B2ReadsBucketsKeysPartsAndFileInfoAndDownloadsARange()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line =>
+                {
+                    if (line.StartsWith("GET /b2api/v2/b2_authorize_account")) return B2Authorize(service.Url);
+                    if (line.StartsWith("GET /b2api/v2/b2_list_buckets"))
+                        return (200, "{\"buckets\":[{\"bucketId\":\"b1\",\"bucketName\":\"one\",\"bucketType\":\"allPrivate\",\"revision\":7,\"bucketInfo\":{\"team\":\"ops\"}}]}");
+                    if (line.StartsWith("GET /b2api/v2/b2_list_keys"))
+                        return (200, "{\"keys\":[{\"applicationKeyId\":\"k1\",\"keyName\":\"backup\",\"capabilities\":[\"listFiles\",\"readFiles\"],\"expirationTimestamp\":null,\"bucketId\":\"b1\"}]}");
+                    if (line.StartsWith("GET /b2api/v2/b2_list_parts?fileId=L1&maxPartCount=2"))
+                        return (200, "{\"parts\":[{\"partNumber\":1,\"fileId\":\"L1\",\"contentLength\":100,\"contentSha1\":\"aa\",\"uploadTimestamp\":5}],\"nextPartNumber\":2}");
+                    if (line.StartsWith("GET /b2api/v2/b2_get_file_info?fileId=f9"))
+                        return (200, "{\"fileId\":\"f9\",\"fileName\":\"n.txt\",\"bucketId\":\"b1\",\"contentLength\":4,\"fileInfo\":{}}");
+                    if (line.StartsWith("GET /dl/file/one/n.txt")) return (206, "5678");
+                    return (404, "");
+                };
+                var events = new B2Events();
+                var b2 = new B2Client(events, null);
+                b2.p("key-id"); b2.A("secret");
+                b2.ExecuteRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
+                Call(b2, "EnsureReady");
+                TextBuffer url = new TextBuffer();
+
+                Call(b2, "E", "b2_list_buckets", url);
+                b2.oQ("accountId", "acc1");
+                b2.M(url.x(), 1, "").GetAwaiter().GetResult();
+                Call(b2, "ListBucketsAsync", true, true);
+                var bucket = (BucketInfo)b2.dgr[0];
+                Assert.Equal(("b1", "one", "allPrivate", 7L), (bucket.I(), bucket.F(), bucket.D(), bucket.v()));
+                Assert.Equal("team", ((FileInfoEntry)b2.dgt[0]).B());
+
+                Call(b2, "E", "b2_list_keys", url);
+                b2.M(url.x(), 1, "").GetAwaiter().GetResult();
+                Call(b2, "ListKeysAsync");
+                var key = (AppKeyInfo)b2.dgq[0];
+                Assert.Equal(("k1", "backup", "b1", "listFiles,readFiles", ""), (key.H(), key.v(), key.F(), key.O(), key.T()));
+
+                var parts = new NameValueList();
+                var cursor = new TextBuffer();
+                b2.FindPartsAsync("L1", 2, false, parts, cursor).GetAwaiter().GetResult();
+                Assert.Equal(("2", 1), (cursor.x(), parts.Count));
+
+                var info = new CloudStorage.FileInfo();
+                Call(b2, "GetFileInfo", "f9", info);
+                Assert.Equal(("n.txt", 4L), (info.M(), info.D()));
+                Assert.Equal(new[] { "M:b1/:team=ops", "P:1:L1:100:aa" }, events.Seen);
+
+                // A download from StartByte asks for the rest of the file and puts it in the data.
+                b2.StartByte = 4;
+                Call(b2, "DownloadRange", b2.G.x() + "/file/one/n.txt", "");
+                var dl = service.Requests.Last();
+                Assert.Equal(("GET /dl/file/one/n.txt", "bytes=4-", "tok-1"), (dl.Line, dl.Headers["Range"], dl.Headers["Authorization"]));
+                Assert.Equal("5678", Encoding.UTF8.GetString(b2.dhb.v()));
+            }
+        }
+
         [Fact]
         public void B2ErrorRepliesMapToTheirCodesAndAnExpiredTokenIsDropped()
         {
