@@ -37,7 +37,7 @@ namespace CloudStorage
 			}
 			if (!this.jt())
 			{
-				await this.flv.F();
+				await this.flv.InitializeAsync();
 				this.V("Remote Host IP: " + this.flv.kh(), "Info");
 			}
 			bool hasUploadBody = false;
@@ -49,8 +49,8 @@ namespace CloudStorage
 				{
 					uploadSize = ((TransportBase)this).J() + this.s.Length;
 				}
-				NameValueList headers = await this.flv.c(this.j, RequestUrl, this.Z ? this.fkk : this.fkl);
-				transferId = this.flv.y();
+				NameValueList headers = await this.flv.BuildHeadersAsync(this.j, RequestUrl, this.Z ? this.fkk : this.fkl);
+				transferId = this.flv.OpenRequestStream();
 				fmd = await this.cp(RequestUrl);
 				string headerText = "";
 				for (int headerIndex = 0; headerIndex < headers.Count; headerIndex += 2)
@@ -67,7 +67,7 @@ namespace CloudStorage
 				// A body is sent when there is counted upload data or when chunked mode has a
 				// content source in fxt; otherwise the header frame is written as the final one.
 				hasUploadBody = uploadSize > 0 || (fkf && fxt != null);
-				await this.flv.J(transferId, headers, !hasUploadBody);
+				await this.flv.SendHeadersAsync(transferId, headers, !hasUploadBody);
 				if (hasUploadBody)
 				{
 					Q("Upload Size: " + uploadSize, "Info");
@@ -82,11 +82,11 @@ namespace CloudStorage
 					if (s.Length > 0)
 					{
 						Q("Preparing PostData", "Info");
-						await this.flv.F(transferId, (ConnectionSettings)new ByteArrayContent(s), true);
+						await this.flv.SendBodyAsync(transferId, (ConnectionSettings)new ByteArrayContent(s), true);
 					}
 					if (fxt != null)
 					{
-						await this.flv.F(transferId, fxt, bty);
+						await this.flv.SendBodyAsync(transferId, fxt, bty);
 						// fxt is cleared only when the send was told it owns the content, so a
 						// source the caller still owns can be sent again on a later request.
 						if (bty)
@@ -98,7 +98,7 @@ namespace CloudStorage
 					{
 						try
 						{
-							await this.flv.F(transferId, (ConnectionSettings)new StreamWrapper(new MemoryContent(fxu)), true);
+							await this.flv.SendBodyAsync(transferId, (ConnectionSettings)new StreamWrapper(new MemoryContent(fxu)), true);
 						}
 						catch (IOException ioError)
 						{
@@ -124,14 +124,14 @@ namespace CloudStorage
 			{
 				// flv.I() runs before the fault is wrapped, so any failure while sending goes
 				// through it before reaching the caller.
-				flv.I();
+				flv.ReleaseTransport();
 				throw new ApiException(fault);
 			}
 			try
 			{
 				if (transferId >= 0)
 				{
-					await this.flv.v(transferId);
+					await this.flv.DrainRequestStreamAsync(transferId);
 				}
 				if (!i)
 				{
@@ -158,7 +158,7 @@ namespace CloudStorage
 				// State 0 reads status lines; each pass sets it to 1 to read headers, so interim
 				// responses are looped over until a different state is reached.
 				fjz = 0;
-				await E(true, 0L);
+				await UpdateResponseStateAsync(true, 0L);
 				while (jt() && fjz == 0)
 				{
 					Q("Response Received", "Info");
@@ -329,15 +329,15 @@ namespace CloudStorage
 			{
 				try
 				{
-					// The buffer is sized by flu.L(), so each write passed to flu fits that limit.
-					buffer = new byte[flu.L()];
+					// The buffer is sized by flu.GetMaxFrameSize(), so each write passed to flu fits that limit.
+					buffer = new byte[flu.GetMaxFrameSize()];
 					while ((chunkLength = await content.c(buffer, 0, buffer.Length)) > 0)
 					{
 						if (fmv >= 3)
 						{
 							V(ByteSegmentFactory.FE(ByteSegmentFactory.v(8, buffer, 0, chunkLength, true)), "RequestBody");
 						}
-						await flu.k(buffer, 0, chunkLength, false);
+						await flu.SendDataAsync(buffer, 0, chunkLength, false);
 					}
 					buffer = null;
 				}

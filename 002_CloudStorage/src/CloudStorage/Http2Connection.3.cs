@@ -22,7 +22,7 @@ namespace CloudStorage
       // below.
       if (this.flb.Equals("2.0") && this.C.Equals("2.0"))
       {
-        await this.flu.F(data, length, isFinal);
+        await this.flu.WriteFrameAsync(data, length, isFinal);
       }
       else
       {
@@ -97,15 +97,15 @@ namespace CloudStorage
                 break;
               // Never ask for more than ta() bytes at once, nor past the remaining count fkc.
               if (this.fka == 1 && this.fkc < (long) this.ta())
-                await this.E(false, this.fkc);
+                await this.UpdateResponseStateAsync(false, this.fkc);
               else
-                await this.E(false, (long) this.ta());
+                await this.UpdateResponseStateAsync(false, (long) this.ta());
               break;
             }
             if (this.fka == 1 && this.fkc == 0L && this.fki)
               this.FireStartTransfer(1);
             this.fjz = 3;
-            await this.E(true, 0L);
+            await this.UpdateResponseStateAsync(true, 0L);
             break;
           case 2:
             // Framing 2 means a chunk-size line is expected.
@@ -132,7 +132,7 @@ namespace CloudStorage
                   else
                   {
                     this.fka = 3;
-                    await this.E(false, this.fkc);
+                    await this.UpdateResponseStateAsync(false, this.fkc);
                   }
                 }
                 catch (ApiException ex)
@@ -186,7 +186,7 @@ namespace CloudStorage
                 this.fmi[0] = data[0];
                 this.fmi[1] = data[1];
               }
-              await this.L();
+              await this.X();
               break;
             }
             if (this.fks.Length == 0)
@@ -204,7 +204,7 @@ namespace CloudStorage
                 // False means the decoder produced no output yet, so just keep reading.
                 if (!this.fmp.F(data, 0, length))
                 {
-                  await this.L();
+                  await this.X();
                   break;
                 }
                 data = this.fmp.y();
@@ -259,7 +259,7 @@ namespace CloudStorage
               if (this.fmv >= 3)
                 this.V(ByteSegmentFactory.cl(data, length), "ResponseBody");
             }
-            await this.L();
+            await this.X();
             break;
         }
       }
@@ -269,7 +269,7 @@ namespace CloudStorage
     /// Event form of the same handling. kind 0 is a header, 1 is the status, 2 is body bytes, 3 is
     /// the end.
     /// </summary>
-    private async System.Threading.Tasks.Task WriteResponseEvent(int kind, object value)
+    internal async System.Threading.Tasks.Task WriteResponseEvent(int kind, object value)
     {
       if (kind == 0)
       {
@@ -397,33 +397,33 @@ namespace CloudStorage
             // If fkc is at least ta(), nothing is requested here.
             if (this.fkc >= this.ta())
               break;
-            await this.E(false, this.fkc);
+            await this.UpdateResponseStateAsync(false, this.fkc);
             break;
           }
           // When a chunk's data is done, read the two bytes that follow it in state 5.
           this.fka = 5;
           this.fkc = 2L;
           this.fmi = new byte[2];
-          await this.E(false, 2L);
+          await this.UpdateResponseStateAsync(false, 2L);
           break;
         case 1:
           if (this.fkc != 0L)
           {
             if (this.fkc >= this.ta())
               break;
-            await this.E(false, this.fkc);
+            await this.UpdateResponseStateAsync(false, this.fkc);
             break;
           }
           // For framing 1, a zero count ends the body.
           this.fjz = 3;
-          await this.E(true, 0L);
+          await this.UpdateResponseStateAsync(true, 0L);
           break;
         case 5:
           if (this.fkc != 0L)
           {
             if (this.fkc >= this.ta())
               break;
-            await this.E(false, this.fkc);
+            await this.UpdateResponseStateAsync(false, this.fkc);
             break;
           }
           // The two bytes after a chunk must match ComponentCore.H. Otherwise the error is raised,
@@ -435,7 +435,7 @@ namespace CloudStorage
             this.B((Exception) error);
           }
           this.fka = 2;
-          await this.E(true, 0L);
+          await this.UpdateResponseStateAsync(true, 0L);
           break;
       }
     }

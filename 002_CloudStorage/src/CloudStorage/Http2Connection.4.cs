@@ -74,7 +74,7 @@ namespace CloudStorage
             int result;
             try
             {
-                ConnectionSettings body = await this.mm();
+                ConnectionSettings body = await this.CompressBodyAsync();
                 // Both a null body and any exception give zero, so zero does not tell an empty
                 // body from a failure.
                 result = ((body == null) ? 0 : body.ia());
@@ -170,7 +170,7 @@ namespace CloudStorage
         {
             try
             {
-                await this.cX(index);
+                await this.SendLoopAsync(index);
             }
             finally
             {
@@ -346,7 +346,7 @@ namespace CloudStorage
                         // exits through responseState 1.
                         if (this.fjy != 4)
                         {
-                            await this.JQ(true);
+                            await this.BuildAuthorizationAsync(true);
                             this.mQ();
                         }
                         // A server challenge with no credentials built records error 160 instead
@@ -369,22 +369,22 @@ namespace CloudStorage
                             switch (authMode)
                             {
                                 case 1:
-                                    await this.D("GET", false);
+                                    await this.Aa("GET", false);
                                     break;
                                 case 2:
-                                    await this.D("POST", true);
+                                    await this.Aa("POST", true);
                                     break;
                                 case 5:
-                                    await this.D("PUT", true);
+                                    await this.Aa("PUT", true);
                                     break;
                                 case 3:
-                                    await this.D("HEAD", false);
+                                    await this.Aa("HEAD", false);
                                     break;
                                 case 6:
-                                    await this.D("DELETE", false);
+                                    await this.Aa("DELETE", false);
                                     break;
                                 case 7:
-                                    await this.D("PATCH", true);
+                                    await this.Aa("PATCH", true);
                                     break;
                                 case 4:
                                     this.U();
@@ -439,7 +439,7 @@ namespace CloudStorage
                                     // On a successful cG the retry budget shrinks and fli restarts
                                     // from zero. Otherwise cR decides whether the same request is
                                     // reissued, and each reissue counts up fli.
-                                    bool authenticated = await this.cG(retries);
+                                    bool authenticated = await this.FollowRedirectAsync(retries);
                                     if (authenticated)
                                     {
                                         retries--;

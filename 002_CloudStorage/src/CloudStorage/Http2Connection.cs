@@ -226,7 +226,7 @@ namespace CloudStorage
 				string transferKind = "";
 				try {
 					if ((fmp.n ())) {
-						uploadStream = (Stream)await mm ();
+						uploadStream = (Stream)await CompressBodyAsync ();
 						disposeUploadStream = true;
 						transferKind = "DeflateStream";
 					} else {

@@ -21,7 +21,7 @@ namespace CloudStorage
 
         public int GetActiveStreamCount()
         {
-            return this.connection.hG();
+            return this.connection.fmv;
         }
 
         public int GetMaxFrameSize()
@@ -300,11 +300,11 @@ namespace CloudStorage
 
         public async System.Threading.Tasks.Task SendFrameAsync(int c, object e)
         {
-            await this.connection.r(c, e);
+            await this.connection.WriteResponseEvent(c, e);
         }
         public void LogInfo(string c, string e)
         {
-            this.connection.w(c, e);
+            this.connection.V(c, e);
         }
         public void LogFrame(string c, string e)
         {

@@ -122,9 +122,9 @@ namespace CloudStorage
 			// Runs before connecting so that ids, buffers and the QPACK state left from an earlier
 			// connection cannot match streams on the new one.
 			ResetState();
-			await P("ConnectionTimeout=" + owner.y().ToString());
+			await P("ConnectionTimeout=" + owner.jV().ToString());
 			blx = owner.jV();
-			await O(owner.wP(), owner.wM());
+			await O(owner.R, owner.flw);
 			ourControlStreamId = k();
 			NameValueList frames = new NameValueList();
 			SettingsFrame settings = new SettingsFrame();
@@ -163,7 +163,7 @@ namespace CloudStorage
 		{
 			this.qpack = new QpackCodec(this);
 			// The log level is passed on only while enabled; otherwise it is 0.
-			this.he(enabled ? owner.hG() : 0);
+			this.he(enabled ? owner.fmv : 0);
 			F((int)streamLimit);
 			this.ourControlStreamId = -1L;
 			this.peerControlStreamId = -1L;
@@ -199,7 +199,7 @@ namespace CloudStorage
 			// The port is added to :authority only when it differs from the scheme default, e.g.
 			// host:8443 for https, but bare host for https on 443.
 			int defaultPort = scheme.ToLower(CultureInfo.InvariantCulture).Equals("https") ? 443 : 80;
-			headers.Add(owner.mF() + ((owner.mY() != defaultPort) ? (":" + owner.mY().ToString()) : ""));
+			headers.Add(owner.R + ((owner.flw != defaultPort) ? (":" + owner.flw.ToString()) : ""));
 			string headerText = await owner.B(method, false);
 			string[] lines = CertificateUtils.cF(headerText, "\r\n");
 			for (int index = 0; index < lines.Length; index++)
@@ -283,7 +283,7 @@ namespace CloudStorage
 
 		public async Task SendBodyAsync(
 			long streamId,
-			RequestBody body,
+			ConnectionSettings body,
 			bool closeBody
 		)
 		{
@@ -298,7 +298,7 @@ namespace CloudStorage
 					byte[] buffer = new byte[5242880];
 					while ((count = await body.c(buffer, 0, buffer.Length)) > 0)
 					{
-						if (!(owner.hG() < 3))
+						if (!(owner.fmv < 3))
 						{
 							owner.V(CertificateUtils.FE(CertificateUtils.v(8, buffer, 0, count, true)), "RequestBody");
 						}
@@ -375,13 +375,13 @@ namespace CloudStorage
 			{
 			case 0:
 			{
-				await owner.r(2, ((DataFrame)frame).k());
+				await owner.WriteResponseEvent(2, ((DataFrame)frame).k());
 				// Completion is checked after each DATA frame, so callback 3 can fire only once
 				// the stream buffer is empty and the stream has ended or the content-length is
 				// reached.
 				if (IsResponseComplete(streamId))
 				{
-					await owner.r(3, "");
+					await owner.WriteResponseEvent(3, "");
 				}
 				break;
 			}
@@ -404,13 +404,13 @@ namespace CloudStorage
 					pair.Clear();
 					pair.Add(headers[index]);
 					pair.Add(headers[index + 1]);
-					await owner.r(0, pair);
+					await owner.WriteResponseEvent(0, pair);
 				}
 				ReadContentLength(headers);
-				await owner.r(1, "");
+				await owner.WriteResponseEvent(1, "");
 				if (IsResponseComplete(streamId))
 				{
-					await owner.r(3, "");
+					await owner.WriteResponseEvent(3, "");
 				}
 				break;
 			}
@@ -541,7 +541,7 @@ namespace CloudStorage
 			}
 			// This applies only when content-length is positive; a zero-length body relies on the
 			// end-of-stream check above.
-			if (contentLength > 0 && !(owner.xc() < contentLength))
+			if (contentLength > 0 && !(owner.h < contentLength))
 			{
 				return true;
 			}
@@ -703,7 +703,7 @@ namespace CloudStorage
 			bool[] flags
 		)
 		{
-			owner.k(data, first, second, third, flags);
+			owner.FireSSLServerAuthentication(data, first, second, third, flags);
 		}
 
 		public override async Task OnGoAwayAsync(

@@ -86,7 +86,7 @@ namespace CloudStorage
     }
 
     /// <summary>Engine-side firewall settings, wrapped by the public Firewall type.</summary>
-    public class FirewallSettings { }
+    public partial class FirewallSettings { }
 
     /// <summary>Engine-side OAuth settings, wrapped by the public OAuthSettings type.</summary>
     public class OAuthData { }
@@ -95,5 +95,5 @@ namespace CloudStorage
 namespace nsoftware.async.CloudStorage
 {
     /// <summary>Engine-side proxy settings, wrapped by the public Proxy type.</summary>
-    public class NativeProxySettings { }
+    public partial class NativeProxySettings { }
 }

@@ -9,7 +9,7 @@ namespace CloudStorage
     /// The HTTP transport layer (TransportBase/HttpProxyTunnel, issue 6) goes between it and
     /// ComponentSettings.
     /// </summary>
-    public class ComponentCore
+    public partial class ComponentCore
     {
         internal readonly object owner;
         internal readonly object context;
