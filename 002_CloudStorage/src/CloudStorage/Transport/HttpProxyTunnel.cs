@@ -136,7 +136,7 @@ namespace CloudStorage
             if (certificate == null) return false;
             byte[] encoded = certificate.GetRawCertData();
             sslServerCertEncoded = encoded;
-            if (sslAcceptServerCert != null && ByteBuffer.U(sslAcceptServerCert.A(), encoded)) return true;
+            if (sslAcceptServerCert != null && ByteBuffer.U(sslAcceptServerCert.GetEncoded(), encoded)) return true;
             bool[] accept = { errors == SslPolicyErrors.None };
             string status = "OK";
             if (errors != SslPolicyErrors.None)

@@ -251,12 +251,9 @@ namespace CloudStorage
         }
     }
 
-    /// <summary>An engine-side certificate: its DER encoding.</summary>
-    public class CertificateHandle
+    /// <summary>An engine-side certificate: its DER encoding (the rest of the class is in Forms/CertificateHandle.Forms.cs).</summary>
+    public partial class CertificateHandle
     {
-        internal readonly byte[] encoded;
-        public CertificateHandle(byte[] encoded) { this.encoded = encoded ?? new byte[0]; }
-        public byte[] A() => encoded;
-        public byte[] GetEncoded() => encoded;
+        public byte[] GetEncoded() => encodedCertificate;
     }
 }
