@@ -199,7 +199,7 @@ namespace CloudStorage
         internal long J()
         {
             if (fxt != null) return fxt.CanSeek ? fxt.Length - fxt.Position : 0;
-            if (!ByteSegmentFactory.Fp(fxu) && File.Exists(fxu)) return new FileInfo(fxu).Length;
+            if (!ByteSegmentFactory.Fp(fxu) && File.Exists(fxu)) return new System.IO.FileInfo(fxu).Length;
             return 0;
         }
 
