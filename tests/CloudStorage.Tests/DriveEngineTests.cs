@@ -82,12 +82,21 @@ namespace CloudStorage.Tests
 
         // ---- B2 ----
 
-        static B2Client B2(LocalService service)
+        /// <summary>The B2 authorization host (named in the code, no setting) goes to the test's local service.</summary>
+        sealed class ToCurrent : IWebRequestCreate
         {
-            var b2 = new B2Client(null, null);
+            internal static string Url;
+            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(Url + uri.PathAndQuery);
+        }
+        static bool b2Mapped;
+
+        static B2Client B2(LocalService service, object owner = null)
+        {
+            ToCurrent.Url = service.Url;
+            if (!b2Mapped) b2Mapped = WebRequest.RegisterPrefix("https://api.backblazeb2.com/", new ToCurrent());
+            var b2 = new B2Client(owner, null);
             b2.p("key-id");
             b2.A("secret");
-            b2.ExecuteRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
             return b2;
         }
 
@@ -162,9 +171,7 @@ namespace CloudStorage.Tests
                     return (404, "");
                 };
                 var events = new B2Events();
-                var b2 = new B2Client(events, null);
-                b2.p("key-id"); b2.A("secret");
-                b2.ExecuteRequestAsync(new CommandRequest("AuthURL=" + service.Url)).GetAwaiter().GetResult();
+                var b2 = B2(service, events);
                 Call(b2, "EnsureReady");
                 TextBuffer url = new TextBuffer();
 

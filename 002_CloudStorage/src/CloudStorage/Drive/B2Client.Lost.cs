@@ -15,8 +15,6 @@ namespace CloudStorage
     {
         private readonly IB2Account eventSink;
         private string applicationKeyId = "", applicationKey = "";
-        /// <summary>Where the account is authorized (Config "AuthURL").</summary>
-        private string authUrl = "https://api.backblazeb2.com";
 
         /// <summary>The authorized account.</summary>
         internal AccountInfo t = new AccountInfo();
@@ -56,16 +54,6 @@ namespace CloudStorage
 
         protected internal override Task ReadResponseAsync(TextBuffer body) => ParseErrorAsync(body);
 
-        protected internal override Task<string> ExecuteRequestAsync(CommandRequest request)
-        {
-            if (request.F("AuthURL"))
-            {
-                if (!request.H()) authUrl = request.U().TrimEnd('/');
-                return Task.FromResult(authUrl);
-            }
-            return base.ExecuteRequestAsync(request);
-        }
-
         /// <summary>Authorizes the account: Basic credentials of the application key id and key.</summary>
         private async Task GD()
         {
@@ -75,7 +63,7 @@ namespace CloudStorage
             jQ("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(applicationKeyId + ":" + applicationKey)));
             try
             {
-                await M(authUrl + "/b2api/v2/b2_authorize_account", 1, "");
+                await M("https://api.backblazeb2.com/b2api/v2/b2_authorize_account", 1, "");
                 await AuthorizeAccountAsync();
             }
             finally
