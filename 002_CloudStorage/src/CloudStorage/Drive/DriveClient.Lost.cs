@@ -56,6 +56,25 @@ namespace CloudStorage
                 hostUrl = request.U().TrimEnd('/');
                 return Task.FromResult("");
             }
+            TextBuffer text = request.F("ClientCreatedTime") ? X : request.F("ClientModifiedTime") ? ejh : request.F("RevisionId") ? eji : null;
+            if (text != null)
+            {
+                if (request.H()) return Task.FromResult(text.x());
+                text.E(request.U());
+                return Task.FromResult("");
+            }
+            if (request.F("TransferOwnership"))
+            {
+                if (request.H()) return Task.FromResult(eje ? "True" : "False");
+                eje = request.J();
+                return Task.FromResult("");
+            }
+            if (request.F("UseDomainAdminAccess"))
+            {
+                if (request.H()) return Task.FromResult(ejf ? "True" : "False");
+                ejf = request.J();
+                return Task.FromResult("");
+            }
             if (request.F("IncludeFolderProperties"))
             {
                 if (request.H()) return Task.FromResult(eip ? "True" : "False");
