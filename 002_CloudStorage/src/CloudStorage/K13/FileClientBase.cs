@@ -12,7 +12,7 @@ namespace CloudStorage
     /// next request, the exchange itself, and the XML reply that L/I/U read by element path
     /// ("/Root/Child/Leaf", names compared without their namespace).
     /// </summary>
-    internal abstract class FileClientBase : ReplaceFlag
+    internal abstract partial class FileClientBase : ReplaceFlag
     {
         internal readonly NameValueList queryParams = new NameValueList();
         internal readonly NameValueList requestHeaders = new NameValueList();
@@ -125,6 +125,7 @@ namespace CloudStorage
                 {
                     string key = header.F();
                     if (key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) request.ContentType = header.E();
+                    else if (key.Equals("Range", StringComparison.OrdinalIgnoreCase)) AddRange(request, header.E());
                     else if (!key.Equals("Host", StringComparison.OrdinalIgnoreCase)) request.Headers[key] = header.E();
                 }
                 if (body.Length > 0 || method == 3 || method == 5)
@@ -136,6 +137,7 @@ namespace CloudStorage
                 try { response = (HttpWebResponse)request.GetResponse(); }
                 catch (WebException e) when (e.Response is HttpWebResponse failed) { response = failed; }
                 byte[] content;
+                string description = response.StatusDescription;
                 using (response)
                 using (MemoryStream buffer = new MemoryStream())
                 {
@@ -144,10 +146,11 @@ namespace CloudStorage
                     response.GetResponseStream()?.CopyTo(buffer);
                     content = buffer.ToArray();
                 }
+                replyBytes = content;
                 ReadReply(content);
                 if (statusCode >= 300)
                 {
-                    string text = L("/Error/Code") ? I() : response.StatusDescription;
+                    string text = L("/Error/Code") ? I() : description;
                     if (L("/Error/Message")) text += ": " + I();
                     throw new ApiException2(statusCode, text);
                 }

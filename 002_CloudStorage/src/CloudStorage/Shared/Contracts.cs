@@ -148,7 +148,7 @@ namespace CloudStorage
 namespace nsoftware.async.CloudStorage
 {
     public interface ICloudComponentCore { }
-    public interface ICloudEventSource { }
-    public interface ICloudStorageClient { }
+    public partial interface ICloudEventSource { }
+    public partial interface ICloudStorageClient { }
     public interface IStorageComponent { }
 }

@@ -12,7 +12,7 @@ namespace CloudStorage
     /// AWS Signature Version 4 signer and the SHA-256 helpers of the tree-hash code. Text buffers
     /// here hold bytes, one character per byte.
     /// </summary>
-    public class HeaderUtil
+    public partial class HeaderUtil
     {
         internal readonly object settings;
         private string accessKey = "", secretKey = "", service = "";
