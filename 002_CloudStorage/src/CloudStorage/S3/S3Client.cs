@@ -142,7 +142,7 @@ namespace CloudStorage
         public Task<string> Y(string configuration, CancellationToken ct) => Run(ct, () =>
         {
             RequestArgs request = new RequestArgs(configuration);
-            if (request.F("CopyPartRange"))
+            if (request.F("CopyPartRange") && conn.providerId != ProviderGoogle)
             {
                 if (request.H()) return copyPartRange;
                 copyPartRange = request.U();
