@@ -251,4 +251,39 @@ namespace CloudStorage.Tests
             Assert.Equal("https://examplebucket.s3.amazonaws.com/test.txt?X-Amz-Algorithm=AWS4-HMAC-SHA256&X-Amz-Credential=AKIAIOSFODNN7EXAMPLE%2F20130524%2Fus-east-1%2Fs3%2Faws4_request&X-Amz-Date=20130524T000000Z&X-Amz-Expires=86400&X-Amz-SignedHeaders=host&X-Amz-Signature=aeeed9bbccd4d02ee5c0109b86d86835f995330da4c265957d157751f604d404", url);
         }
     }
+
+    public class AmazonS3Tests : IClassFixture<S3Server>
+    {
+        readonly S3Server server;
+        public AmazonS3Tests(S3Server server) { this.server = server; }
+
+        [Fact]
+        public async Task Values_set_through_the_component_reach_the_engine_and_its_events_come_back()
+        {
+            var amazon = new nsoftware.async.CloudStorage.AmazonS3();
+            amazon.AccessKey = "S3RVER";
+            amazon.Bucket = "bkt-amazon";
+            amazon.ContentType = "text/csv";
+            amazon.ObjectData = "a,b\n1,2";
+            amazon.Metadata.Add(new nsoftware.async.CloudStorage.S3Metadata("origin", "component"));
+            var transferred = new System.Collections.Generic.List<string>();
+            amazon.OnTransfer += (sender, e) => transferred.Add(e.Direction + ":" + e.Text);
+            var s3 = (S3Client)typeof(nsoftware.async.CloudStorage.AmazonS3).GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(amazon);
+            s3.FO("S3RVER");
+            s3.FG(false);
+            s3.FU(false);
+            await s3.Y("URL=" + server.Url, CancellationToken.None);
+            await s3.QV(CancellationToken.None);
+            await s3.QZ("table.csv", CancellationToken.None);
+            amazon.ObjectData = "";
+            await s3.QJ("table.csv", CancellationToken.None);
+            Assert.Equal("component", amazon.Metadata.Single(m => m.Name == "origin").Value);
+            await s3.QI("table.csv", CancellationToken.None);
+            Assert.Equal("a,b\n1,2", amazon.ObjectData);
+            Assert.Equal(new[] { "0:a,b\n1,2", "1:a,b\n1,2" }, transferred);
+            await s3.QD(CancellationToken.None);
+            Assert.Contains("bkt-amazon", amazon.Buckets.Select(b => b.Name));
+            Assert.Throws<NotSupportedException>(() => amazon.Buckets.Clear());
+        }
+    }
 }
