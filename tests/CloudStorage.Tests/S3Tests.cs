@@ -66,6 +66,7 @@ namespace CloudStorage.Tests
 
         static ApiException Fails(Func<Task> work) => Assert.Throws<ApiException>(() => { try { work().Wait(); } catch (AggregateException e) { throw e.InnerException; } });
 
+#if !S3_COMPONENTS
         [Fact]
         public async Task Buckets_are_created_listed_located_and_deleted()
         {
@@ -83,6 +84,7 @@ namespace CloudStorage.Tests
             Assert.Equal(404, e.c());
             Assert.StartsWith("NoSuchBucket:", e.Message);
         }
+#endif
 
         static readonly CancellationToken None = CancellationToken.None;
 
@@ -93,6 +95,7 @@ namespace CloudStorage.Tests
             return s3;
         }
 
+#if !S3_COMPONENTS
         [Fact]
         public async Task Versioning_is_enabled_checked_and_suspended()
         {
@@ -147,6 +150,7 @@ namespace CloudStorage.Tests
             Assert.Equal(404, e.c());
             Assert.StartsWith("NoSuchKey:", e.Message);
         }
+#endif
 
         [Fact]
         public async Task Listing_pages_through_prefixes_and_objects()
@@ -154,7 +158,6 @@ namespace CloudStorage.Tests
             S3Client s3 = await NewBucket("bkt-list");
             s3.H(new byte[] { 1, 2, 3 });
             foreach (string name in new[] { "d/", "d/x", "d/y", "d/z/1", "top" }) await s3.QZ(name, None);
-            var prefixes = new System.Collections.Generic.List<string>();
             s3.L("d/");
             s3.W("/");
             s3.FD(true);
@@ -162,16 +165,17 @@ namespace CloudStorage.Tests
             Assert.Equal(new[] { "d/x", "d/y" }, s3.k().Cast<S3ObjectEntry>().Select(o => o.name));
             Assert.Equal(3, ((S3ObjectEntry)s3.k()[0]).size);
             Assert.Equal("", s3.QQ());
-            await s3.Y("URL", None);
             await s3.u("max-keys", "2", None);
             s3.L("");
             s3.W("");
             s3.FD(false);
-            var seen = new System.Collections.Generic.List<string>();
-            do { await s3.yL(None); } while (s3.QQ().Length > 0 && s3.k().Count < 10);
+            int pages = 0;
+            do { await s3.yL(None); pages++; } while (s3.QQ().Length > 0 && pages < 10);
+            Assert.Equal(3, pages);
             Assert.Equal(new[] { "d/", "d/x", "d/y", "d/z/1", "top" }, s3.k().Cast<S3ObjectEntry>().Select(o => o.name));
         }
 
+#if !S3_COMPONENTS
         [Fact]
         public async Task Objects_and_parts_are_copied_and_multipart_uploads_completed_listed_and_aborted()
         {
@@ -241,6 +245,7 @@ namespace CloudStorage.Tests
             await gs.QI("whole", None);
             Assert.Equal("one,two", Encoding.UTF8.GetString(gs.B()));
         }
+#endif
 
         [Fact]
         public void Presigned_urls_follow_the_signature_v4_query_rules()
