@@ -248,6 +248,47 @@ namespace CloudStorage.Tests
 #endif
 
         [Fact]
+        public async Task The_request_on_the_wire_is_the_one_signed()
+        {
+            var listener = new HttpListener();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add(url + "/");
+            listener.Start();
+            HttpListenerRequest seen = null;
+            Task serve = listener.GetContextAsync().ContinueWith(t => { seen = t.Result.Request; new StreamReader(seen.InputStream).ReadToEnd(); t.Result.Response.Close(); });
+            var s3 = new S3Client(null, S3Client.ProviderGeneric);
+            s3.F("AKID");
+            s3.FO("secret");
+            s3.FY("eu-west-2");
+            s3.FU(false);
+            await s3.Y("URL=" + url, None);
+            s3.D("bkt");
+            s3.c("x-amz-date: 20240102T030405Z");
+            s3.H(Encoding.UTF8.GetBytes("abc"));
+            await s3.t("Note", "a  b", None);
+            await s3.u("x y", "1/2", None);
+            await s3.QZ("dir/a b+c.txt", None);
+            await serve;
+            listener.Close();
+
+            string[] signedNames = { "host", "x-amz-content-sha256", "x-amz-date", "x-amz-meta-note" };
+            string[] raw = seen.RawUrl.Split('?');
+            string canonical = "PUT\n" + raw[0] + "\n" + raw[1] + "\n" +
+                string.Concat(signedNames.Select(n => n + ":" + (n == "x-amz-meta-note" ? "a b" : seen.Headers[n]) + "\n")) + "\n" + string.Join(";", signedNames) + "\n" + seen.Headers["x-amz-content-sha256"];
+            Assert.Equal(new[] { "/bkt/dir/a%20b%2Bc.txt", "x%20y=1%2F2" }, raw);
+            Func<byte[], string, byte[]> hmac = (key, text) => new System.Security.Cryptography.HMACSHA256(key).ComputeHash(Encoding.UTF8.GetBytes(text));
+            Func<byte[], string> hex = bytes => BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
+            string scope = "20240102/eu-west-2/s3/aws4_request";
+            string toSign = "AWS4-HMAC-SHA256\n20240102T030405Z\n" + scope + "\n" + hex(System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(canonical)));
+            byte[] signingKey = hmac(hmac(hmac(hmac(Encoding.UTF8.GetBytes("AWS4secret"), "20240102"), "eu-west-2"), "s3"), "aws4_request");
+            Assert.Equal(hex(System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("abc"))), seen.Headers["x-amz-content-sha256"]);
+            Assert.Equal("AWS4-HMAC-SHA256 Credential=AKID/" + scope + ", SignedHeaders=" + string.Join(";", signedNames) + ", Signature=" + hex(hmac(signingKey, toSign)), seen.Headers["Authorization"]);
+        }
+
+        [Fact]
         public void Presigned_urls_follow_the_signature_v4_query_rules()
         {
             var signer = new HeaderUtil(null);
