@@ -93,6 +93,10 @@ namespace CloudStorage.Tests
                 case "/close": a = "HTTP/1.1 200 OK\r\nConnection: close\r\n\r\nread to the end"; break;
                 case "/redirect": a = "HTTP/1.1 302 Found\r\nLocation: /plain\r\nContent-Length: 3\r\n\r\nmov"; break;
                 case "/missing": a = "HTTP/1.1 404 Not Found\r\nContent-Length: 4\r\n\r\nnope"; break;
+                case "/token":
+                    string json = "{\"access_token\":\"h.eyJzdWIiOiJ1c2VyIn0.s\",\"refresh_token\":\"r2\",\"token_type\":\"Bearer\",\"expires_in\":3600}";
+                    a = "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + json.Length + "\r\n\r\n" + json; break;
+                case "/badtoken": a = "HTTP/1.1 400 Bad Request\r\nContent-Length: 25\r\n\r\n{\"error\":\"invalid_grant\"}"; break;
                 case "/auth":
                     a = request.Contains("Authorization: Basic dXNlcjpwYXNz") ? "HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nin"
                         : "HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Basic realm=\"r\"\r\nContent-Length: 0\r\n\r\n"; break;

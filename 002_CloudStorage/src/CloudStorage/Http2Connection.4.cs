@@ -166,7 +166,7 @@ namespace CloudStorage
             return outcome[0];
         }
 
-        private async Task ResetRetriesAsync(int index)
+        internal async Task ResetRetriesAsync(int index)
         {
             try
             {

@@ -134,8 +134,8 @@ namespace CloudStorage {
             try {
                 await iR();
                 jQ("Bearer " + ByteSegmentFactory.y(3, this.IdToken));
-                co("https://api.office.com/discovery/v2.0/me/services");
-                await cW(1);
+                g("https://api.office.com/discovery/v2.0/me/services", false);
+                await ResetRetriesAsync(1);
             }
             catch (ApiException exc) {
                 retryException = exc;
@@ -204,8 +204,8 @@ namespace CloudStorage {
             try {
                 Jc(ByteSegmentFactory.FH(requestBody));
                 JJ("application/x-www-form-urlencoded");
-                co(actionUri);
-                await cW(2);
+                g(actionUri, false);
+                await ResetRetriesAsync(2);
             }
             catch (ApiException exc) {
                 retryException = exc;

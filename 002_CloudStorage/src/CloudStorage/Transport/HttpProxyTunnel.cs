@@ -122,6 +122,17 @@ namespace CloudStorage
             lastActivity = Clock.D();
         }
 
+        /// <summary>Takes an accepted socket as this connection.</summary>
+        internal void Attach(Socket socket)
+        {
+            wire = new NetworkStream(socket, true);
+            remoteAddress = ThreadWaiter.u(socket);
+            remotePort = ThreadWaiter.L(socket);
+            pending = new byte[0];
+            read = null;
+            lastActivity = Clock.D();
+        }
+
         static SslProtocols ToProtocols(int mask)
         {
             SslProtocols p = SslProtocols.None;

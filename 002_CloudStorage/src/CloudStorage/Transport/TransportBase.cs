@@ -100,6 +100,11 @@ namespace CloudStorage
         internal virtual void FireEndTransfer(int direction) { }
         internal virtual void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text) { }
         internal virtual void FireRedirect(string location, bool[] accept) { }
+        /// <summary>A client connected to / disconnected from the local web server.</summary>
+        internal virtual Task FireConnected(int Port, string Address) => Task.FromResult(0);
+        internal virtual Task FireDisconnected(int Port, string Address) => Task.FromResult(0);
+        /// <summary>A request came to the local web server (its URL and query).</summary>
+        internal virtual Task cq(string ConnectionId, string RawUrl, string Query) => Task.FromResult(0);
 
         /// <summary>Info log (level 2).</summary>
         internal void Q(string message, string logType) { if (fmv >= 2) FireLog(2, message, logType); }

@@ -91,6 +91,8 @@ namespace CloudStorage
         internal string charset = "ISO-8859-1";
         public string p() => charset;
         public byte[] S(string text) => TextCodec.M(text, charset);
+        /// <summary>Bytes as text in this charset.</summary>
+        public string E(byte[] data) => TextCodec.T(data, charset);
     }
 
     /// <summary>
