@@ -39,7 +39,7 @@ namespace CloudStorage
         Exception eventError;
         Stream uploadStream, downloadStream;
         FirewallSettings firewall = new FirewallSettings();
-        NativeProxySettings proxy;
+        global::nsoftware.async.CloudStorage.NativeProxySettings proxy;
         CertificateHandle sslCert, sslAcceptServerCert;
         OAuthData oauth = new OAuthData();
 
@@ -114,8 +114,8 @@ namespace CloudStorage
 
         public FirewallSettings wy() => firewall;
         public void JK(FirewallSettings value) => firewall = value;
-        public NativeProxySettings mG() => proxy;
-        public void Js(NativeProxySettings value) => proxy = value;
+        public global::nsoftware.async.CloudStorage.NativeProxySettings mG() => proxy;
+        public void Js(global::nsoftware.async.CloudStorage.NativeProxySettings value) => proxy = value;
         public int xO() => followRedirects;
         public void JG(int value) => followRedirects = value;
         public bool mR() => idle;
