@@ -160,10 +160,7 @@ namespace CloudStorage
         public Task QD(CancellationToken ct) => Run(ct, () =>
         {
             buckets.Clear();
-            conn.qB();
-            ProjectHeader();
-            conn.BU();
-            KeepHeaders();
+            Send("", "", 1, null, ProjectHeader);
             foreach (XmlNode list in FileClientBase.Children(conn.reply?.DocumentElement, "Buckets"))
                 foreach (XmlNode node in FileClientBase.Children(list, "Bucket"))
                     buckets.Add(new S3BucketEntry { name = FileClientBase.Child(node, "Name"), creationDate = FileClientBase.Child(node, "CreationDate") });
