@@ -23,6 +23,7 @@ case "${1:-test}" in
     stubs/pve/start.sh   # the stand-in Proxmox VE host the tests run the jobs against (/tmp/pvestub.env)
     trap stubs/pve/stop.sh EXIT
     dotnet test tests/RalraVel.Tests/RalraVel.Tests.csproj -c Release --no-build
+    [ -d stubs/s3/node_modules/s3rver ] || npm ci --prefix stubs/s3 --no-audit --no-fund   # s3rver, the S3 stand-in the tests start
     bash tests/CloudStorage.Tests/run.sh   # the net48 library and its tests, under Mono (and Xvfb)
     dotnet build examples/CertificateEditor/CertificateEditor.csproj -c Release
     ;;
