@@ -49,12 +49,12 @@ namespace CloudStorage.Tests
                 using (var h = new HMACSHA256(Convert.FromBase64String(Key)))
                     Assert.Equal("SharedKey acct:" + Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(signed))), r.Header("Authorization"));
 
-                // A SAS replaces the signature and goes last in the URL.
+                // A SAS replaces the signature and joins the query.
                 blob.SetContinuationToken("?sv=2023-11-03&sig=abc%3D");
                 server.Reply(200, "");
                 await blob.SetContainerAcl(1);
                 r = server.Requests.Last();
-                Assert.Equal("http://acct.blob.core.windows.net/photos?sv=2023-11-03&sig=abc%3D&restype=container&comp=acl", r.Url);
+                Assert.Equal("http://acct.blob.core.windows.net/photos?restype=container&comp=acl&sv=2023-11-03&sig=abc%3D", r.Url);
                 Assert.Null(r.Header("Authorization"));
                 Assert.Equal("blob", r.Header("x-ms-blob-public-access"));
                 Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><SignedIdentifiers></SignedIdentifiers>", r.Body);

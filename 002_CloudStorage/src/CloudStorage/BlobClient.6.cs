@@ -36,9 +36,9 @@ namespace CloudStorage{
 					oo("x-ms-source-range", rangeBuilder.x());
 				}
 
-				await WriteBlockAsync(blockBodyBuilder.x(), 5, null, 0, false);
+				await WriteChunkAsync(blockBodyBuilder.x(), 5, null, 0, false);
 			} else if (blockContent != null) {
-				await WriteBlockAsync(blockBodyBuilder.x(), 5, blockContent.v(), blockContent.H(), false);
+				await WriteChunkAsync(blockBodyBuilder.x(), 5, blockContent.v(), blockContent.H(), false);
 			} else {
 				await CreateContainerAsync(blockBodyBuilder.x(), false);
 			}
@@ -134,7 +134,7 @@ namespace CloudStorage{
 			try {
 				FN(byteCount);
 				if (hasContent) {
-					await WriteBlockAsync(blobName, 5, body.v(), body.H(), false);
+					await WriteChunkAsync(blobName, 5, body.v(), body.H(), false);
 				} else {
 					pathEncoder.x(byteCount);
 					await M(blobName, 5, "");
@@ -178,11 +178,11 @@ namespace CloudStorage{
 				ifh = false;
 				stringBuffer.T();
 				if (started) FI(requestBuilder.x());
-				ResetState();
+				ResetRequest();
 			}
 		}
 
-		private async Task UploadFragmentAsync(ByteBuffer2 chunkContent, long chunkOffset) {
+		protected internal override async Task AppendBytesAsync(ByteBuffer2 chunkContent, long chunkOffset) {
 			bool savedFlagA = enableRetries;
 			bool savedFlagB = encodeBlockIds;
 			// Both flags are forced on for this chunk and restored afterwards.
@@ -199,7 +199,7 @@ namespace CloudStorage{
 			}
 		}
 
-		private async Task WriteBlockAsync(string blobName, int blockCount, byte[] data, int dataLength, bool compressed) {
+		protected internal override async Task WriteChunkAsync(string blobName, int blockCount, byte[] data, int dataLength, bool compressed) {
 			// A negative length means the whole array.
 			if (dataLength < 0) {
 				dataLength = data.Length;
@@ -228,7 +228,7 @@ namespace CloudStorage{
 				// set.
 				if (ifh==false) wr();
 				wl();
-				ResetState();
+				ResetRequest();
 			}
 		}
 	}

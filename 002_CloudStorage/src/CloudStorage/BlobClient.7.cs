@@ -13,7 +13,7 @@ namespace CloudStorage
         /// Builds a message from the service's error reply and always ends by throwing, except when
         /// reading the reply fails, in which case it returns quietly.
         /// </summary>
-        public async Task ReportError(TextBuffer context)
+        protected internal override async Task ParseErrorResponseAsync(TextBuffer context)
         {
             var message = new TextBuffer();
             ((StorageClientBase)this).T();

@@ -381,7 +381,7 @@ namespace CloudStorage {
     /// The blob segment is added only when a container is given. Without a container the address
     /// ends at the host's trailing '/'.
     /// </summary>
-    internal override void BuildUrl(string container, string blob, TextBuffer url) {
+    internal void BuildUrl(string container, string blob, TextBuffer url) {
       if (accountKey.F() == 0)
         throw new ApiException(603, "Account must be set.");
       url.E(useHttps ? "https://" : "http://");

@@ -75,24 +75,92 @@ namespace CloudStorage {
     }
 
     /// <summary>
-    /// Adds x-ms-date (and x-ms-version to a request of its own) and writes the shared-key
-    /// Authorization when an access key is set and no SAS is used.
+    /// Signs a request of its own or a batch subrequest (subrequest: true): the shared-key
+    /// Authorization (adding x-ms-date when headers have none) when an access key is set and no SAS
+    /// is used; otherwise authorization is left empty.
     /// </summary>
-    internal override void N(int method, string url, NameValueList queryParams, NameValueList headers, bool subrequest, TextBuffer authorization) {
-      headers.Add(new NameValuePair("x-ms-date", DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture)));
-      if (!subrequest)
-        headers.Add(new NameValuePair("x-ms-version", apiVersion.x()));
-      if (accountKey2.F() == 0 || continuationToken.F() > 0) {
-        authorization.T();
+    private void N(int method, string url, NameValueList queryParams, NameValueList headers, bool subrequest, TextBuffer authorization) {
+      authorization.T();
+      if (accountKey2.F() == 0 || continuationToken.F() > 0)
         return;
-      }
       pathEncoder.SetCredentials(accountKey.x(), accountKey2.x());
-      if (!subrequest)
-        pathEncoder.x(sendLength);
       pathEncoder.Sign(GetVerbName(method), url, queryParams, headers, authorization);
     }
 
-    internal override Task ParseErrorResponseAsync(TextBuffer body) => ReportError(body);
+    /// <summary>The URL of a blob (BuildUrl), under the name the request files use.</summary>
+    internal void v(string container, string blob, TextBuffer url) => BuildUrl(container, blob, url);
+
+    // ---- the steps of WriteChunkAsync ----
+
+    /// <summary>Adds the caller's query parameters (skipExisting: not those the request already has).</summary>
+    private void ApplyHeaders(bool skipExisting) {
+      foreach (NameValuePair param in pageRanges) {
+        bool present = false;
+        foreach (NameValuePair existing in queryParameters)
+          present |= s(existing.GetName(), param.GetName()) == 0;
+        if (!(skipExisting && present))
+          oQ(param.GetName(), param.GetValue());
+      }
+    }
+
+    /// <summary>
+    /// The request URL: a query already in url (the SAS) joins the query parameters, and all of them
+    /// are written back encoded.
+    /// </summary>
+    private void ParseUriQuery(string url, TextBuffer result) {
+      string address = url ?? "";
+      int question = address.IndexOf('?');
+      if (question >= 0) {
+        foreach (string part in address.Substring(question + 1).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)) {
+          int equals = part.IndexOf('=');
+          oQ(Uri.UnescapeDataString(equals < 0 ? part : part.Substring(0, equals)), equals < 0 ? "" : Uri.UnescapeDataString(part.Substring(equals + 1)));
+        }
+        address = address.Substring(0, question);
+      }
+      result.E(address);
+      for (int index = 0; index < queryParameters.Count; index++) {
+        NameValuePair param = (NameValuePair)queryParameters[index];
+        result.L(index > 0 ? '&' : '?');
+        result.x(Uri.EscapeDataString(param.GetName()));
+        result.L('=');
+        result.x(Uri.EscapeDataString(param.GetValue()));
+      }
+    }
+
+    /// <summary>x-ms-version, then the caller's header lines (OtherHeaders), join the request's headers.</summary>
+    private void ParseResponseHeaders() {
+      oo("x-ms-version", apiVersion.x());
+      foreach (string line in otherHeaders.x().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)) {
+        int colon = line.IndexOf(':');
+        if (colon > 0)
+          oo(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+      }
+    }
+
+    /// <summary>Signs the request for method and url once its query and headers are final (a SAS or token needs none).</summary>
+    private void SendRequest(int method, string url) {
+      TextBuffer authorization = new TextBuffer();
+      N(method, url, queryParameters, base.requestHeaders, false, authorization);
+      if (authorization.F() > 0)
+        SetAuthorization(authorization.x());
+    }
+
+    /// <summary>The request's headers as the header lines sent.</summary>
+    private void WriteResponseHeaders() {
+      System.Text.StringBuilder text = new System.Text.StringBuilder();
+      foreach (NameValuePair header in base.requestHeaders)
+        text.Append(header.GetName()).Append(": ").Append(header.GetValue()).Append("\r\n");
+      SetOtherHeaders(text.ToString());
+    }
+
+    private void SetRawContent(string url) => SetResourcePath(url);
+
+    /// <summary>After a request nothing of it (query, headers, Authorization) goes with the next.</summary>
+    protected internal override void ResetRequest() {
+      base.ResetRequest();
+      SetAuthorization("");
+      SetOtherHeaders("");
+    }
 
     /// <summary>Reads the copy id and state a copy request answered.</summary>
     private void Bn() {
@@ -124,17 +192,6 @@ namespace CloudStorage {
 
     /// <summary>The next block id of an upload: its offset, so ids sort and are all one length.</summary>
     private void mK(TextBuffer blockId) => blockId.E(((ComponentSettings)this).m.ToString("D20", CultureInfo.InvariantCulture));
-
-    /// <summary>Uploads the data from StartByte to total in blocks of iet bytes.</summary>
-    private async Task B(long total, ByteBuffer2 data, string unused) {
-      while (((ComponentSettings)this).m < total) {
-        long offset = ((ComponentSettings)this).m;
-        ByteBuffer2 chunk = new ByteBuffer2();
-        chunk.S(ReadUpload(data, offset, (int)Math.Min(iet, total - offset)));
-        if (chunk.H() == 0) break;
-        await UploadFragmentAsync(chunk, offset);
-      }
-    }
 
     /// <summary>Lists the blobs of the container whose names start with prefix into blobList, without events.</summary>
     private async Task ListBlobs(string prefix) {

@@ -17,24 +17,24 @@ namespace CloudStorage
     {
         // ---- the request being built ----
         internal NameValueList queryParameters = new NameValueList();
-        internal NameValueList headerList = new NameValueList();
-        /// <summary>Extra header lines the caller set ("Name: value" a line, the OtherHeaders setting).</summary>
+        internal NameValueList requestHeaders = new NameValueList();
+        /// <summary>Extra header lines the caller set ("Name: value" a line; BlobClient's OtherHeaders).</summary>
         internal TextBuffer otherHeaders = new TextBuffer();
+        /// <summary>The Range setting (FileShareClient's "Range" config).</summary>
+        internal TextBuffer rangeHeader = new TextBuffer();
         /// <summary>A scratch buffer the engines format values into.</summary>
         internal TextBuffer workBuffer = new TextBuffer();
         internal TextBuffer ifl => workBuffer;
-        /// <summary>A user-set Authorization value (Bearer token), sent when the engine does not sign.</summary>
-        internal TextBuffer authorizationValue = new TextBuffer();
-        /// <summary>Body and method of the request set up piecewise (SendRequest, g, oN).</summary>
-        private byte[] pendingBody;
-        private string pendingUrl = "";
-        /// <summary>Body bytes of the request being sent (what its signature states as Content-Length).</summary>
-        internal long sendLength;
-        /// <summary>Bytes a request's body is cut into when an upload goes in blocks (100 MiB).</summary>
+        /// <summary>What ExecuteAsync sends: header lines, Authorization, Content-Type, URL and body.</summary>
+        private string headerText = "", authorization = "", contentType = "", resourcePath = "";
+        private byte[] body = new byte[0];
+        /// <summary>Bytes a request's body is cut into when an upload goes in chunks.</summary>
         internal int iet;
         internal int chunkSize { get => iet; set => iet = value; }
         /// <summary>An operation (begun with BeginOperation) is running.</summary>
         internal bool inProgress;
+        /// <summary>Credentials are reset with the other settings.</summary>
+        internal bool resetCredentials;
 
         // ---- the response ----
         internal int statusCode;
@@ -42,33 +42,50 @@ namespace CloudStorage
         internal NameValueList responseHeaders = new NameValueList();
         internal byte[] responseBody = new byte[0];
         internal XmlResponse ihk = new XmlResponse();
+        internal XmlResponse xmlParser => ihk;
 
         protected StorageClientBase(object owner, object context) : base(owner, context) { iet = 104857600; }
 
         // ---- what the engine supplies ----
 
-        /// <summary>The URL of a container (or share) and a name in it, with the engine's fixed query (a SAS).</summary>
-        internal abstract void BuildUrl(string container, string name, TextBuffer url);
-        internal void v(string container, string name, TextBuffer url) => BuildUrl(container, name, url);
-
         /// <summary>
-        /// Signs a request: adds the headers the service wants (date, version unless subrequest) to
-        /// headers and writes the Authorization value (empty when the request is not signed).
+        /// Sends data (length bytes; none: the upload stream, if open) to url with the method code: the
+        /// engine adds its query parameters and headers, signs, then calls ExecuteAsync.
         /// </summary>
-        internal abstract void N(int method, string url, NameValueList queryParams, NameValueList headers, bool subrequest, TextBuffer authorization);
+        protected internal abstract Task WriteChunkAsync(string url, int verb, byte[] data, int length, bool flag);
+
+        /// <summary>Sends one chunk of an upload (UploadInChunksAsync) at position.</summary>
+        protected internal abstract Task AppendBytesAsync(ByteBuffer2 data, long position);
 
         /// <summary>Reads the service's error reply; throws the error it describes.</summary>
-        internal virtual Task ParseErrorResponseAsync(TextBuffer body) => Task.FromResult(0);
+        protected internal virtual Task ParseErrorResponseAsync(TextBuffer response) => Task.FromResult(0);
+
+        /// <summary>Throws the error a response without a body reports in its headers, if the engine knows how.</summary>
+        protected internal virtual void ThrowOnError() { }
+
+        /// <summary>A chunk of an upload was sent.</summary>
+        public virtual void FireFragmentComplete(int completedFragment, int remainingFragments, bool[] completedTransfers) { }
+
+        public virtual string GetRangeHeader() => rangeHeader.x();
+        public virtual void SetRangeHeader(string value) => rangeHeader.E(value);
+
+        /// <summary>Back to the state after construction: no request, response or upload in progress.</summary>
+        public virtual Task InitializeAsync()
+        {
+            ResetRequest();
+            ResetState();
+            ClearBody();
+            return Task.FromResult(0);
+        }
+
+        /// <summary>A Config setting the engine does not handle itself.</summary>
+        protected internal virtual Task<string> GetPropertyAsync(CommandRequest request)
+            => throw new ApiException(201, "Unknown configuration setting: " + (request.ToText()));
 
         // ---- checks ----
 
         /// <summary>Starts an operation: the query parameters and headers of the last one are dropped.</summary>
-        internal void BB()
-        {
-            queryParameters.Clear();
-            headerList.Clear();
-            pendingBody = null;
-        }
+        internal void BB() => ResetRequest();
         internal void BeginRequest() => BB();
 
         /// <summary>Throws message when value is empty (and, with checkName, when it holds a control character).</summary>
@@ -109,7 +126,7 @@ namespace CloudStorage
         internal void SetOptionalQueryParameter(string name, string value) => oD(name, value);
         internal void I(bool condition, string name, string value) { if (condition) oQ(name, value); }
 
-        internal void oo(string name, string value) => headerList.Add(new NameValuePair(name, value));
+        internal void oo(string name, string value) => requestHeaders.Add(new NameValuePair(name, value));
         internal void AddHeader(string name, string value) => oo(name, value);
         internal void of(string name, string value) { if (W(value) > 0) oo(name, value); }
         internal void AddOptionalHeader(string name, string value) => of(name, value);
@@ -122,18 +139,6 @@ namespace CloudStorage
                 foreach (NameValuePair pair in list)
                     if (s(pair.GetName(), name) == 0) { pair.SetValue(value); return; }
             list.Add(new NameValuePair(name, value));
-        }
-
-        /// <summary>url followed by the query parameters of the request, each encoded.</summary>
-        internal void ParseUriQuery(string url, TextBuffer result)
-        {
-            var sb = new StringBuilder(url ?? "");
-            foreach (NameValuePair pair in queryParameters)
-            {
-                sb.Append(sb.ToString().IndexOf('?') < 0 ? '?' : '&');
-                sb.Append(Uri.EscapeDataString(pair.GetName())).Append('=').Append(Uri.EscapeDataString(pair.GetValue()));
-            }
-            result.E(sb.ToString());
         }
 
         /// <summary>The method name of a method code (1 GET, 2 POST, 3 HEAD, 5 PUT, 6 DELETE, 7 PATCH).</summary>
@@ -149,7 +154,8 @@ namespace CloudStorage
                 default: return "GET";
             }
         }
-        /// <summary>The code of a method name (fallback when the name is none of them).</summary>
+        internal void GetVerbName(int method, TextBuffer name) => name.E(GetVerbName(method));
+        /// <summary>The code of a method name (fallback when the name is empty, 0 when it is none of them).</summary>
         internal int ParseHttpMethod(string name, int fallback)
         {
             switch ((name ?? "").Trim().ToUpperInvariant())
@@ -167,46 +173,78 @@ namespace CloudStorage
 
         // ---- sending ----
 
-        /// <summary>Sends the request built so far to url with method and body (text) and reads the response.</summary>
-        internal Task M(string url, int method, string body) => ExecuteAsync(url, false, method, W(body) == 0 ? null : Encoding.UTF8.GetBytes(body));
-        internal Task SendRequest(string url, int method, string body) => M(url, method, body);
-
-        /// <summary>Piecewise form: method and URL (its query already in it, ParseUriQuery), then the body (g), then oN sends.</summary>
-        internal void SendRequest(int method, string url) => pendingUrl = url;
-        internal void g(byte[] data, int offset, int count) => pendingBody = ByteSegmentFactory.c(data ?? new byte[0], offset, count);
-        internal Task oN(int method, bool unused) => ExecuteAsync(pendingUrl, true, method, pendingBody);
-
-        private async Task ExecuteAsync(string url, bool queryIncluded, int method, byte[] body)
+        /// <summary>Sends the request built so far to url with the method code and a text body.</summary>
+        internal Task M(string url, int verb, string text)
         {
-            TextBuffer full = new TextBuffer();
-            if (queryIncluded) full.E(url);
-            else ParseUriQuery(url, full);
+            byte[] data = W(text) == 0 ? new byte[0] : Encoding.UTF8.GetBytes(text);
+            return WriteChunkAsync(url, verb, data, data.Length, false);
+        }
+        internal Task SendAsync(string url, int verb, string text) => M(url, verb, text);
+        internal Task SendRequest(string url, int verb, string text) => M(url, verb, text);
+        internal Task SendHttpRequest(string url, int verb, string text, bool unused) => M(url, verb, text);
+
+        internal void SetAuthorization(string value) => authorization = value ?? "";
+        /// <summary>The header lines ("Name: value", CRLF-separated) of the request.</summary>
+        internal void SetOtherHeaders(string value) => headerText = value ?? "";
+        internal void SetContentType(string value) => contentType = value ?? "";
+        internal void SetResourcePath(string url) => resourcePath = url ?? "";
+        internal void SetBody(byte[] data, int offset, int count) => body = ByteSegmentFactory.c(data ?? new byte[0], offset, count);
+        internal void g(byte[] data, int offset, int count) => SetBody(data, offset, count);
+        internal void ClearBody() => body = new byte[0];
+        /// <summary>Sets the Authorization value (a token the engine got).</summary>
+        internal void oK(string value) => SetAuthorization(value);
+        internal void AppendRawText(string value) => SetAuthorization(value);
+
+        /// <summary>Drops the query parameters and headers of the request.</summary>
+        protected internal virtual void ResetRequest()
+        {
+            queryParameters.Clear();
+            requestHeaders.Clear();
+        }
+        /// <summary>
+        /// Starts the byte count of a transfer over (after each request, or once at the start of a
+        /// chunked upload, whose requests then count on).
+        /// </summary>
+        internal void ResetState() => transferred = 0;
+        /// <summary>Body bytes sent since ResetState.</summary>
+        internal long transferred;
+        internal void wr() => ResetState();
+        internal void wl() => ClearBody();
+
+        /// <summary>
+        /// Sends the request set up (URL, header lines, Authorization, Content-Type, body, or the upload
+        /// stream when there is no body) and reads the response; an error status throws the error the
+        /// engine reads from the reply.
+        /// </summary>
+        internal async Task ExecuteAsync(int verb, bool unused)
+        {
             NameValueList headers = new NameValueList();
-            foreach (NameValuePair pair in headerList) headers.Add(pair);
-            foreach (string line in otherHeaders.x().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in headerText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int colon = line.IndexOf(':');
                 if (colon > 0) headers.Add(new NameValuePair(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim()));
             }
-            TextBuffer authorization = new TextBuffer();
-            sendLength = body?.Length ?? 0;
-            N(method, full.x(), queryParameters, headers, false, authorization);
-            if (authorization.F() == 0) authorization.E(authorizationValue.x());
-            if (authorization.F() > 0) headers.Add(new NameValuePair("Authorization", authorization.x()));
-            queryParameters.Clear();
-            headerList.Clear();
-            pendingBody = null;
+            if (authorization.Length > 0) headers.Add(new NameValuePair("Authorization", authorization));
+            if (contentType.Length > 0) headers.Add(new NameValuePair("Content-Type", contentType));
+            byte[] data = body;
+            if (data.Length == 0 && ife != null && uploadLength > 0) data = ReadUpload(null, ife.Position, (int)uploadLength);
 
-            await ExchangeAsync(GetVerbName(method), full.x(), headers, body ?? new byte[0]);
+            await ExchangeAsync(GetVerbName(verb), resourcePath, headers, data);
+            transferred += data.Length;
             ihk.iw(ByteSegmentFactory.Fn(responseBody));
             if (statusCode < 200 || statusCode > 299)
             {
-                TextBuffer reply = new TextBuffer();
-                reply.E(ByteSegmentFactory.Fn(responseBody));
-                await ParseErrorResponseAsync(reply);
+                if (responseBody.Length > 0)
+                {
+                    TextBuffer reply = new TextBuffer();
+                    reply.E(ByteSegmentFactory.Fn(responseBody));
+                    await ParseErrorResponseAsync(reply);
+                }
+                ThrowOnError();
                 throw new ApiException(600, "Server Error: " + statusCode + " " + statusText);
             }
         }
+        internal Task oN(int verb, bool flag) => ExecuteAsync(verb, flag);
 
         // ---- the response ----
 
