@@ -1,7 +1,7 @@
 namespace CloudStorage
 {
     /// <summary>Build-A name set of the shared mutable string (TextBufferCore).</summary>
-    public class TextBuffer : TextBufferCore
+    public partial class TextBuffer : TextBufferCore
     {
         // read
         public string x() => ToString();

@@ -49,8 +49,8 @@ namespace CloudStorage {
     internal bool cwm;
     /// <summary>Deletes are permanent (deletetype=permanent).</summary>
     internal bool cwn;
-    /// <summary>An existing blob may be overwritten (else If-None-Match: *).</summary>
-    internal bool ieu;
+    /// <summary>An existing blob may be overwritten (the Overwrite setting; else If-None-Match: *).</summary>
+    internal bool ieu => ((ComponentSettings)this).T();
     /// <summary>Reset also resets the OAuth settings.</summary>
     internal bool ifa;
     internal bool ifk;

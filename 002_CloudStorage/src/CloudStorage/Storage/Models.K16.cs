@@ -12,10 +12,11 @@ namespace CloudStorage
     }
 
     /// <summary>A metadata name and value of a blob, container, file or share: c() the name, J() the value.</summary>
-    public class MetadataEntry
+    public class MetadataEntry : NameValuePair
     {
-        private readonly string name, value;
-        public MetadataEntry(string name, string value) { this.name = name ?? ""; this.value = value ?? ""; }
+        public MetadataEntry() { }
+        public MetadataEntry(string name, string value) : base(name, value) { }
+        public void SetName(string value) => name = value ?? "";
         public string c() => name;
         public string J() => value;
     }
@@ -33,6 +34,7 @@ namespace CloudStorage
         private string lastWriteTime = "";
         private string changeTime = "";
         private string lastAccessTime = "";
+        private string contentMD5 = "";
         private int resourceType;
         private long size;
         private bool temporaryFlag;
@@ -62,6 +64,8 @@ namespace CloudStorage
         public void SetLastWriteTime(string value) => lastWriteTime = value ?? "";
         public string GetChangeTime() => changeTime;
         public void SetChangeTime(string value) => changeTime = value ?? "";
+        public string GetContentMD5() => contentMD5;
+        public void SetContentMD5(string value) => contentMD5 = value ?? "";
         public string GetLastAccessTime() => lastAccessTime;
         public void SetLastAccessTime(string value) => lastAccessTime = value ?? "";
         public int GetResourceType() => resourceType;

@@ -331,6 +331,8 @@ namespace CloudStorage
 
             /// <summary>Sets the text to read.</summary>
             public void iw(string value) { text = value ?? ""; document = null; current = null; }
+            public void SetInput(string value) => iw(value);
+            public Task ParseAsync() => S();
             /// <summary>Parses the text set.</summary>
             public Task S()
             {
