@@ -144,6 +144,37 @@ namespace CloudStorage.Tests
             }
         }
 
+        [Fact]
+        public async Task UploadGoesInBlocksAndIsCommitted()
+        {
+            using (var server = new StubServer())
+            {
+                BlobClient blob = NewClient(null);
+                blob.SetBody(Encoding.ASCII.GetBytes("hello"));
+                blob.chunkSize = 3;
+                server.Reply(201, "");
+                server.Reply(201, "");
+                server.Reply(201, "");
+                server.Reply(200, "", "ETag", "\"0x1\"", "x-ms-blob-type", "BlockBlob", "Content-Type", "text/plain");
+                server.Reply(201, "", "ETag", "\"0x2\"");
+                await (Task)Call(blob, "CreateBlobAsync", "up/h.txt", 0, 0L);
+                Assert.Equal(new[] {
+                    "PUT http://acct.blob.core.windows.net/photos/up/h.txt ",
+                    "PUT http://acct.blob.core.windows.net/photos/up/h.txt?comp=block&blockid=00000000000000000000 hel",
+                    "PUT http://acct.blob.core.windows.net/photos/up/h.txt?comp=block&blockid=00000000000000000003 lo",
+                    "HEAD http://acct.blob.core.windows.net/photos/up/h.txt ",
+                    "PUT http://acct.blob.core.windows.net/photos/up/h.txt?comp=blocklist <?xml version=\"1.0\" encoding=\"utf-8\"?><BlockList>" +
+                        "<Uncommitted>00000000000000000000</Uncommitted><Uncommitted>00000000000000000003</Uncommitted></BlockList>" },
+                    server.Requests.Select(r => r.Method + " " + r.Url + " " + r.Body));
+                Assert.Equal("BlockBlob", server.Requests[0].Header("x-ms-blob-type"));
+                Assert.Equal("*", server.Requests[0].Header("If-None-Match"));
+                Assert.Equal("\"0x1\"", server.Requests[4].Header("If-Match"));
+                Assert.Equal("text/plain", server.Requests[4].Header("x-ms-blob-content-type"));
+                Assert.Equal("\"0x2\"", blob.cvq.x());
+                Assert.Equal(0, ((ComponentSettings)blob).m);
+            }
+        }
+
         static BlobClient NewClient(object host)
         {
             var blob = new BlobClient(host, null);

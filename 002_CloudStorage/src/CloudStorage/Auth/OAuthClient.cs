@@ -12,7 +12,7 @@ namespace CloudStorage
     {
         private readonly object owner, context, host;
         private OAuthData settings = new OAuthData();
-        private string authorization = "";
+        private string authorization = "", authUrl = "", tokenUrl = "", scope = "";
 
         public OAuthClient(object owner, object context, object host)
         {
@@ -21,9 +21,12 @@ namespace CloudStorage
             this.host = host;
         }
 
-        /// <summary>Resets the client id, secret and scope (all empty at the engine's reset).</summary>
-        public void B(string clientId, string clientSecret, string scope)
+        /// <summary>Sets the authorization and token URLs and the default scope of the service (empty: none), dropping any token.</summary>
+        public void B(string authorizationUrl, string tokenRequestUrl, string defaultScope)
         {
+            authUrl = authorizationUrl ?? "";
+            tokenUrl = tokenRequestUrl ?? "";
+            scope = defaultScope ?? "";
             settings = new OAuthData();
             authorization = "";
         }
