@@ -89,7 +89,7 @@ namespace CloudStorage
     public class FirewallSettings { }
 
     /// <summary>Engine-side OAuth settings, wrapped by the public OAuthSettings type.</summary>
-    public class OAuthData { }
+    public partial class OAuthData { }
 }
 
 namespace nsoftware.async.CloudStorage

@@ -15,11 +15,11 @@ using Xunit;
 namespace CloudStorage.Tests
 {
     /// <summary>
-    /// BlobClient (Azure Blob engine) on StorageClientBase: the requests it sends to a small HTTP server on
+    /// BlobClient and FileShareClient (Azure Blob and Files engines) on StorageClientBase: the requests they send to a small HTTP server on
     /// 127.0.0.1 (the process's HTTP proxy points there, so the engine keeps its real host names), the
     /// shared-key signature, the list reply read through its XML path reader, and its state machines.
     /// </summary>
-    public class BlobClientTests
+    public class AzureStorageEngineTests
     {
         const string Key = "c2VjcmV0LWtleS1mb3ItdGVzdHMtb25seQ==";
 
@@ -172,6 +172,50 @@ namespace CloudStorage.Tests
                 Assert.Equal("text/plain", server.Requests[4].Header("x-ms-blob-content-type"));
                 Assert.Equal("\"0x2\"", blob.cvq.x());
                 Assert.Equal(0, ((ComponentSettings)blob).m);
+            }
+        }
+
+        const string DirectoryReply = "<?xml version=\"1.0\" encoding=\"utf-8\"?><EnumerationResults ServiceEndpoint=\"https://acct.file.core.windows.net/\" ShareName=\"docs\" DirectoryPath=\"dir\">" +
+            "<Entries><File><FileId>1</FileId><Name Encoded=\"true\">a%20b.txt</Name><Properties><Content-Length>42</Content-Length><CreationTime>2024-01-01T10:00:00.0000000Z</CreationTime><LastAccessTime>2024-01-02T10:00:00.0000000Z</LastAccessTime><LastWriteTime>2024-01-02T10:00:00.0000000Z</LastWriteTime><ChangeTime>2024-01-02T10:00:00.0000000Z</ChangeTime>" +
+            "<Last-Modified>Tue, 02 Jan 2024 10:00:00 GMT</Last-Modified><Etag>\"0x1\"</Etag></Properties><Attributes>ReadOnly | Archive</Attributes></File>" +
+            "<Directory><FileId>2</FileId><Name>sub</Name><Properties><CreationTime>2024-01-01T10:00:00.0000000Z</CreationTime><LastAccessTime>2024-01-02T10:00:00.0000000Z</LastAccessTime><LastWriteTime>2024-01-02T10:00:00.0000000Z</LastWriteTime><ChangeTime>2024-01-02T10:00:00.0000000Z</ChangeTime><Last-Modified>Tue, 02 Jan 2024 10:00:00 GMT</Last-Modified><Etag>\"0x2\"</Etag></Properties><Attributes>Directory</Attributes></Directory></Entries>" +
+            "<NextMarker>2!16!c3Vi</NextMarker></EnumerationResults>";
+
+        [Fact]
+        public async Task FileShareRequestsListingPagesAndErrors()
+        {
+            using (var server = new StubServer())
+            {
+                var files = new FileShareClient(null, null);
+                files.SetAccountName("acct");
+                files.SetAccountKey(Key);
+                files.SetShareName(" /docs/ ");
+                files.SetUseHttps(false);
+                server.Reply(201, "");
+                Assert.Equal("/new dir", await files.CreateDirectoryAsync("new dir/"));
+                StubServer.Request r = server.Requests[0];
+                Assert.Equal("PUT http://acct.file.core.windows.net/docs/new%20dir?restype=directory", r.Method + " " + r.Url);
+                string signed = "PUT\n\n\n\n\n\n\n\n\n\n\n\nx-ms-date:" + r.Header("x-ms-date") + "\nx-ms-version:2022-11-02\n/acct/docs/new%20dir\nrestype:directory";
+                using (var h = new HMACSHA256(Convert.FromBase64String(Key)))
+                    Assert.Equal("SharedKey acct:" + Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(signed))), r.Header("Authorization"));
+
+                // A page of a listing, then the next one asked for with the marker it gave.
+                server.Reply(200, DirectoryReply);
+                await files.ListDirectoryAsync("dir");
+                Assert.Equal("http://acct.file.core.windows.net/docs/dir?restype=directory&comp=list&include=Timestamps%2CETag%2CAttributes", server.Requests[1].Url);
+                var entries = files.GetResources().Cast<FileProperties>().ToList();
+                Assert.Equal(new[] { "/dir/a b.txt 0 42 True True", "/dir/sub 1 0 False False" },
+                    entries.Select(e => $"{e.GetPath()} {e.GetResourceType()} {e.GetSize()} {e.IsReadOnly()} {e.IsArchive()}"));
+                Assert.Equal("2!16!c3Vi", files.GetDirectoryMarker());
+                server.Reply(200, DirectoryReply.Replace("<NextMarker>2!16!c3Vi</NextMarker>", "<NextMarker />"));
+                await files.ListDirectoryAsync("dir");
+                Assert.EndsWith("&marker=2%2116%21c3Vi", server.Requests[2].Url);
+                Assert.Equal("", files.GetDirectoryMarker());
+                Assert.Equal(2, files.GetResources().Count);
+
+                server.Reply(404, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>ShareNotFound</Code><Message>The specified share does not exist.</Message></Error>");
+                var error = await Assert.ThrowsAsync<ApiException>(() => files.DeleteDirectoryAsync("dir"));
+                Assert.Equal("600 Server Error [ShareNotFound]: The specified share does not exist.", error.c() + " " + error.Message);
             }
         }
 
