@@ -266,7 +266,8 @@ namespace CloudStorage.Tests
             public StubServer()
             {
                 listener.Start();
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+                // Requests to this machine (other tests' servers) do not go through it.
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/", true);
                 Task.Run(AcceptLoop);
             }
 
