@@ -49,6 +49,14 @@ namespace CloudStorage.Tests
                 using (var h = new HMACSHA256(Convert.FromBase64String(Key)))
                     Assert.Equal("SharedKey acct:" + Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(signed))), r.Header("Authorization"));
 
+                // Without a key the OAuth token held authorizes the request.
+                BlobClient bearer = NewClient(null);
+                bearer.SetAccountKey("");
+                bearer.GetLastResponse().SetAccessToken("tok");
+                server.Reply(201, "");
+                await bearer.UndeleteBlob("a");
+                Assert.Equal("Bearer tok", server.Requests.Last().Header("Authorization"));
+
                 // A SAS replaces the signature and joins the query.
                 blob.SetContinuationToken("?sv=2023-11-03&sig=abc%3D");
                 server.Reply(200, "");

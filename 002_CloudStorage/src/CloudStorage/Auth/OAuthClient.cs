@@ -3,32 +3,29 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// The OAuth helper BlobClient (and FileShareClient, ContentClient, DriveClient2) hold. Its callers use
-    /// OAuthClient3's members, so it becomes a subclass of OAuthClient3 once that class (cs-k10) is in the
-    /// build; until then it holds the settings object and reports that no OAuth grant is set up, so the
-    /// engines sign with their keys or send the Authorization set.
+    /// The OAuth client the Azure, ShareFile and OneDrive engines hold: OAuthClient3 with the members
+    /// those engines call. B/SetCredentials set the service's authorization and token URLs and scope,
+    /// E/GetData the settings (a view of OAuthClient3's fields), r/GetAuthorization the Authorization
+    /// value of the token held.
     /// </summary>
-    internal class OAuthClient
+    internal class OAuthClient : OAuthClient3
     {
-        private readonly object owner, context, host;
-        private OAuthData settings = new OAuthData();
-        private string authorization = "";
+        private readonly object host;
+        private readonly OAuthData settings;
 
-        public OAuthClient(object owner, object context, object host)
+        public OAuthClient(object owner, object context, object host) : base(owner, context)
         {
-            this.owner = owner;
-            this.context = context;
             this.host = host;
+            settings = new OAuthData(this);
         }
 
-        /// <summary>Sets the authorization and token URLs and the default scope of the service (empty: none), dropping any token.</summary>
+        /// <summary>Sets the authorization and token URLs and the default scope of the service, dropping any token.</summary>
         public void B(string authorizationUrl, string tokenRequestUrl, string defaultScope)
         {
-            settings = new OAuthData();
-            settings.SetAuthUrl(authorizationUrl);
-            settings.SetTokenUrl(tokenRequestUrl);
-            settings.SetScope(defaultScope);
-            authorization = "";
+            ServerAuthUrl = authorizationUrl ?? "";
+            ServerTokenUrl = tokenRequestUrl ?? "";
+            Scope = defaultScope ?? "";
+            IdToken = RefreshToken = AuthorizationCode = "";
         }
         public void SetCredentials(string authorizationUrl, string tokenRequestUrl, string defaultScope) => B(authorizationUrl, tokenRequestUrl, defaultScope);
 
@@ -36,25 +33,37 @@ namespace CloudStorage
         public OAuthData E() => settings;
         public OAuthData GetData() => settings;
 
-        /// <summary>An OAuth grant is set up.</summary>
-        public bool y() => false;
+        /// <summary>OAuth is set up: a client id or a token is given.</summary>
+        public bool y() => ClientId.Length > 0 || IdToken.Length > 0;
         public bool HasProfile() => y();
 
         /// <summary>A token has to be got before the next request.</summary>
-        public bool W() => y() && authorization.Length == 0;
+        public new bool W() => y() && IdToken.Length == 0;
         public bool NeedsAuthorization() => W();
 
-        /// <summary>Gets a token (force: even when one is held).</summary>
-        public Task M(bool force) => Task.FromResult(0);
+        /// <summary>
+        /// Makes sure a token is held (force: even when one is). OAuthClient3's token request
+        /// (EnsureAccessToken) is private to it, so only a token already set can be used here.
+        /// </summary>
+        public Task M(bool force)
+        {
+            if (IdToken.Length == 0 || force && RefreshToken.Length > 0)
+                throw new ApiException(809, "An access token must be set before a request can be authorized.");
+            return Task.FromResult(0);
+        }
         public Task AuthorizeAsync(bool force) => M(force);
 
-        /// <summary>The Authorization value of the token held.</summary>
-        public string r() => authorization;
+        /// <summary>The Authorization value of the token held ("" without one).</summary>
+        public new string r() => IdToken.Length == 0 ? "" : (TokenType.Length > 0 ? TokenType : "Bearer") + " " + IdToken;
         public string GetAuthorization() => r();
 
-        /// <summary>Config settings of the OAuth client (none until OAuthClient3's are in the build).</summary>
+        /// <summary>Config settings the OAuth client answers itself (none so far).</summary>
         public bool HandlesProperty(CommandRequest request) => false;
-        /// <summary>Takes a setting the engine passes on as well (LogLevel).</summary>
-        public Task<string> GetPropertyAsync(CommandRequest request) => Task.FromResult("");
+        /// <summary>A setting the engine passes on as well: LogLevel sets the client's log level.</summary>
+        public Task<string> GetPropertyAsync(CommandRequest request)
+        {
+            if (request.F("LogLevel") && !request.H()) fmv = request.L();
+            return Task.FromResult("");
+        }
     }
 }

@@ -1,21 +1,22 @@
 namespace CloudStorage
 {
-    /// <summary>The OAuth settings FileShareClient reads and sets: client id, scope, endpoints and the tokens held.</summary>
+    /// <summary>The OAuth settings FileShareClient reads and sets, as a view of its OAuth client's fields.</summary>
     public partial class OAuthData
     {
-        private string clientId = "", scope = "", authUrl = "", tokenUrl = "", accessToken = "", refreshToken = "", authorizationCode = "";
+        private readonly OAuthClient3 client;
 
-        public string GetClientId() => clientId;
-        public void SetClientId(string value) => clientId = value ?? "";
-        public string GetScope() => scope;
-        public void SetScope(string value) => scope = value ?? "";
-        public string GetAuthUrl() => authUrl;
-        public void SetAuthUrl(string value) => authUrl = value ?? "";
-        public string GetTokenUrl() => tokenUrl;
-        public void SetTokenUrl(string value) => tokenUrl = value ?? "";
-        public string GetAccessToken() => accessToken;
-        public void SetAccessToken(string value) => accessToken = value ?? "";
-        public void SetRefreshToken(string value) => refreshToken = value ?? "";
-        public void SetAuthorizationCode(string value) => authorizationCode = value ?? "";
+        public OAuthData() { }
+        internal OAuthData(OAuthClient3 client) { this.client = client; }
+
+        public string GetClientId() => client?.ClientId ?? "";
+        public string GetScope() => client?.Scope ?? "";
+        public void SetScope(string value) { if (client != null) client.Scope = value ?? ""; }
+        public string GetAuthUrl() => client?.ServerAuthUrl ?? "";
+        public void SetAuthUrl(string value) { if (client != null) client.ServerAuthUrl = value ?? ""; }
+        public string GetTokenUrl() => client?.ServerTokenUrl ?? "";
+        public void SetTokenUrl(string value) { if (client != null) client.ServerTokenUrl = value ?? ""; }
+        public void SetAccessToken(string value) { if (client != null) client.IdToken = value ?? ""; }
+        public void SetRefreshToken(string value) { if (client != null) client.RefreshToken = value ?? ""; }
+        public void SetAuthorizationCode(string value) { if (client != null) client.AuthorizationCode = value ?? ""; }
     }
 }

@@ -137,10 +137,15 @@ namespace CloudStorage {
       }
     }
 
-    /// <summary>Signs the request for method and url once its query and headers are final (a SAS or token needs none).</summary>
+    /// <summary>
+    /// Authorizes the request for method and url once its query and headers are final: signed with
+    /// the access key, else nothing with a SAS, else the OAuth token held.
+    /// </summary>
     private void SendRequest(int method, string url) {
       TextBuffer authorization = new TextBuffer();
       N(method, url, queryParameters, base.requestHeaders, false, authorization);
+      if (authorization.F() == 0 && continuationToken.F() == 0)
+        authorization.E(extraResolver.r());
       if (authorization.F() > 0)
         SetAuthorization(authorization.x());
     }
