@@ -10,12 +10,10 @@ namespace CloudStorage
     /// </summary>
     internal class OAuthClient : OAuthClient3
     {
-        private readonly object host;
         private readonly OAuthData settings;
 
         public OAuthClient(object owner, object context, object host) : base(owner, context)
         {
-            this.host = host;
             settings = new OAuthData(this);
         }
 
