@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Runtime.InteropServices;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -29,6 +31,24 @@ namespace CloudStorage
         protected internal abstract Task RefreshAsync();
         public abstract Task ParseResponseAsync(byte[] data, string remoteHost, int remotePort);
         public abstract void FireError(int code, string description);
+        /// <summary>Protocol log level.</summary>
+        internal int bkf = 1;
+        /// <summary>Sets the socket options (reuse of the local address: none to set for a client socket).</summary>
+        public void L(bool reuse) { }
+        /// <summary>One step: waits a moment for replies.</summary>
+        public Task jj() => SendRequestAsync(50);
+        /// <summary>Drops replies to an earlier query still waiting in the socket.</summary>
+        public void dw()
+        {
+            if (receive != null && receive.IsCompleted) receive = null;
+            while (receive == null && socket != null && socket.Available > 0) { IPEndPoint from = null; socket.Receive(ref from); }
+        }
+        /// <summary>Reports an error that happened while handling a reply.</summary>
+        public void B(ApiException error) => FireError(error.c(), error.J());
+        public virtual Task ExchangeAsync() => Task.FromResult(0);
+        /// <summary>Waits at most ms for replies on the socket.</summary>
+        internal virtual Task SendRequestAsync(int ms) => hC(ms);
+        protected internal virtual Task<string> ProcessRequestAsync(CommandRequest request) => Task.FromResult("");
 
         public void hY(int seconds) => blx = seconds;
         internal int jV() => blx;
@@ -120,6 +140,56 @@ namespace CloudStorage
             }
         }
 
+        /// <summary>Queries name (of type) through the Windows DNS API; each record's fields go to callback.</summary>
+        public static void I(string name, int type, nsoftware.Sys.Internal.Public.CDNSAPIDLL.DNSEntryCallback callback)
+        {
+            IntPtr list;
+            int status = nsoftware.Sys.Internal.Public.CDNSAPIDLL.DnsQuery(name, (ushort)type, 0, IntPtr.Zero, out list, IntPtr.Zero);
+            if (status != 0) throw new ApiException(status, "DnsQuery failed with error " + status + ".");
+            try
+            {
+                for (IntPtr r = list; r != IntPtr.Zero; r = System.Runtime.InteropServices.Marshal.ReadIntPtr(r))
+                {
+                    int ptr = IntPtr.Size;
+                    string owner = System.Runtime.InteropServices.Marshal.PtrToStringUni(System.Runtime.InteropServices.Marshal.ReadIntPtr(r, ptr));
+                    int rtype = (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(r, 2 * ptr);
+                    int length = (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(r, 2 * ptr + 2);
+                    int flags = System.Runtime.InteropServices.Marshal.ReadInt32(r, 2 * ptr + 4);
+                    int ttl = System.Runtime.InteropServices.Marshal.ReadInt32(r, 2 * ptr + 8);
+                    IntPtr data = r + 2 * ptr + 16;
+                    System.Collections.ArrayList fields = new System.Collections.ArrayList();
+                    switch (rtype)
+                    {
+                        case 1: fields.Add(new[] { "address", new IPAddress(BitConverter.GetBytes(System.Runtime.InteropServices.Marshal.ReadInt32(data))).ToString() }); break;
+                        case 2: fields.Add(new[] { "nsdname", System.Runtime.InteropServices.Marshal.PtrToStringUni(System.Runtime.InteropServices.Marshal.ReadIntPtr(data)) }); break;
+                        case 5: fields.Add(new[] { "cname", System.Runtime.InteropServices.Marshal.PtrToStringUni(System.Runtime.InteropServices.Marshal.ReadIntPtr(data)) }); break;
+                        case 12: fields.Add(new[] { "ptrdname", System.Runtime.InteropServices.Marshal.PtrToStringUni(System.Runtime.InteropServices.Marshal.ReadIntPtr(data)) }); break;
+                        case 15:
+                            fields.Add(new[] { "preference", ((ushort)System.Runtime.InteropServices.Marshal.ReadInt16(data, ptr)).ToString() });
+                            fields.Add(new[] { "exchange", System.Runtime.InteropServices.Marshal.PtrToStringUni(System.Runtime.InteropServices.Marshal.ReadIntPtr(data)) });
+                            break;
+                        case 28:
+                            byte[] v6 = new byte[16];
+                            System.Runtime.InteropServices.Marshal.Copy(data, v6, 0, 16);
+                            fields.Add(new[] { "address", new IPAddress(v6).ToString() });
+                            break;
+                        default:
+                            byte[] raw = new byte[length];
+                            System.Runtime.InteropServices.Marshal.Copy(data, raw, 0, length);
+                            fields.Add(new[] { "data", CertificateUtils.FD(raw) });
+                            break;
+                    }
+                    string section = (flags & 3) == 2 ? "authority" : (flags & 3) == 3 ? "additional" : "answer";
+                    string[] first = (string[])fields[0];
+                    callback(owner, rtype, ttl, length, section, first[0], first[1], fields);
+                }
+            }
+            finally
+            {
+                nsoftware.Sys.Internal.Public.CDNSAPIDLL.DnsRecordListFree(list, 1);
+            }
+        }
+
         /// <summary>The first IPv4 DNS server of an adapter that is up (null when none).</summary>
         public static string B()
         {
@@ -131,5 +201,20 @@ namespace CloudStorage
             }
             return null;
         }
+    }
+}
+
+namespace nsoftware.Sys.Internal.Public
+{
+    /// <summary>The Windows DNS API (dnsapi.dll), as the DNS client uses it.</summary>
+    public static class CDNSAPIDLL
+    {
+        /// <summary>One record: owner name, type, TTL, data length, section, a field and its value, and all its fields (string[] name/value pairs).</summary>
+        public delegate void DNSEntryCallback(string name, int recordType, int ttl, int dataLength, string section, string field, string value, ArrayList fields);
+
+        [DllImport("dnsapi.dll", EntryPoint = "DnsQuery_W", CharSet = CharSet.Unicode)]
+        internal static extern int DnsQuery(string name, ushort type, uint options, IntPtr extra, out IntPtr results, IntPtr reserved);
+        [DllImport("dnsapi.dll")]
+        internal static extern void DnsRecordListFree(IntPtr list, int freeType);
     }
 }
