@@ -96,6 +96,9 @@ namespace CloudStorage.Tests
                 case "/token":
                     string json = "{\"access_token\":\"h.eyJzdWIiOiJ1c2VyIn0.s\",\"refresh_token\":\"r2\",\"token_type\":\"Bearer\",\"expires_in\":3600}";
                     a = "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: " + json.Length + "\r\n\r\n" + json; break;
+                case "/digest":
+                    a = DigestOk(request) ? "HTTP/1.1 200 OK\r\nContent-Length: 9\r\n\r\ndigest ok"
+                        : "HTTP/1.1 401 Unauthorized\r\nWWW-Authenticate: Digest realm=\"r\", nonce=\"n1\", qop=\"auth\"\r\nContent-Length: 0\r\n\r\n"; break;
                 case "/badtoken": a = "HTTP/1.1 400 Bad Request\r\nContent-Length: 25\r\n\r\n{\"error\":\"invalid_grant\"}"; break;
                 case "/auth":
                     a = request.Contains("Authorization: Basic dXNlcjpwYXNz") ? "HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nin"
@@ -113,6 +116,18 @@ namespace CloudStorage.Tests
                     a = "HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\n\r\n" + body; break;
             }
             return Encoding.ASCII.GetBytes(a);
+        }
+
+        /// <summary>Checks an RFC 2617 (qop=auth) answer for user/pass on realm r, nonce n1.</summary>
+        static bool DigestOk(string request)
+        {
+            int at = request.IndexOf("Authorization: Digest ", StringComparison.Ordinal);
+            if (at < 0) return false;
+            string h = request.Substring(at, request.IndexOf('\n', at) - at);
+            Func<string, string> f = n => { var m = System.Text.RegularExpressions.Regex.Match(h, n + "=\"?([^\",]*)"); return m.Groups[1].Value; };
+            Func<string, string> md5 = s => BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "").ToLowerInvariant();
+            string expected = md5(md5("user:r:pass") + ":n1:" + f("nc") + ":" + f("cnonce") + ":auth:" + md5("GET:" + f("uri")));
+            return f("username") == "user" && f("uri") == "/digest" && f("response") == expected;
         }
 
         public void Dispose()
@@ -251,6 +266,11 @@ namespace CloudStorage.Tests
                 // Basic credentials go with the request.
                 client.fkt = "user"; client.fku = "pass";
                 Assert.Equal("in", client.Get(baseUrl + "/auth"));
+
+                // Digest: the 401 challenge is answered by a second request.
+                ((TransportBase)client).h = 1;
+                Assert.Equal("digest ok", client.Get(baseUrl + "/digest"));
+                Assert.Equal(2, server.Requests.FindAll(r => r.StartsWith("GET /digest")).Count);
             }
         }
 
