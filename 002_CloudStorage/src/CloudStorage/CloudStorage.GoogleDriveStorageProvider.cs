@@ -13,7 +13,7 @@ namespace CloudStorage
 			{
 				RequireResourceSelected();
 				
-				ResourceInfo item = T(remoteId.x(), remotePath.x());
+				ResourceInfo item = FindDriveEntry(remoteId.x(), remotePath.x());
 				
 				if (item == null)
 				{
@@ -27,14 +27,14 @@ namespace CloudStorage
 					throw new ApiException(604, message.x());
 				}
 				
-				await jc(item);
+				await UpdateItem(item);
 				
 				if (item.FT() == 0)
 				{
 					ResourceInfo payload = new ResourceInfo();
 					
-					await H("/json", payload);
-					await J(payload, false);
+					await ItemDetailLoader("/json", payload);
+					await UploadContent(payload, false);
 				}
 			}
 
@@ -46,7 +46,7 @@ namespace CloudStorage
 				
 				item.cJ(fileName);
 				
-				await this.J(item, true);
+				await this.UploadContent(item, true);
 				this.J("/json/id");
 				
 				return c();
@@ -77,7 +77,7 @@ namespace CloudStorage
 					headers.x("Prefer: respond-async\r\n");
 				}
 				
-				this.S(copy ? "copy": "", "", path);
+				this.BuildSelectedItemPath(copy ? "copy": "", "", path);
 				this.SetConflictBehavior();
 				this.v();
 				
@@ -110,7 +110,7 @@ namespace CloudStorage
 
 					try
 					{
-						await jr(parentRef);
+						await ResolveRootId(parentRef);
 					}
 					finally
 					{
@@ -155,7 +155,7 @@ namespace CloudStorage
 				
 				try
 				{
-					this.S("content", "", path);
+					this.BuildSelectedItemPath("content", "", path);
 					
 					this.Fp(true);
 					
@@ -203,14 +203,14 @@ namespace CloudStorage
 			private async global::System.Threading.Tasks.Task LoadItemDetails(string prefix, string filter, string fields, bool includeVersions, bool expandListItem, ResourceInfo item)
 			{
 				TextBuffer path = new TextBuffer();
-				this.s("", prefix, filter, fields, "", path);
+				this.BuildItemPath("", prefix, filter, fields, "", path);
 				
 				if (includeVersions) path.x("/versions");
 				
 				if (expandListItem) this.oQ("expand", "listItem");
 				
 				await this.M(path.x(), 1, "");
-				await this.H("/json", item);
+				await this.ItemDetailLoader("/json", item);
 			}
 
 			private async global::System.Threading.Tasks.Task ListSites(TextBuffer result)

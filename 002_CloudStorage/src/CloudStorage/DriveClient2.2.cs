@@ -8,29 +8,29 @@ namespace CloudStorage
 		{
 			RequireResourceSelected();
 			TextBuffer uri = new TextBuffer();
-			BuildItemUrl("", "", uri);
+			BuildSelectedItemPath("", "", uri);
 			// Without a version id, the request goes to the item URL itself.
 			if (driveType.GetLength() > 0) {
 				uri.Append("/versions/");
 				uri.Append(driveType.GetText());
 			}
-			await SendRequest(uri.GetText(), 6, "");
+			await M(uri.GetText(), 6, "");
 		}
 
 		private async Task Download()
 		{
 			RequireResourceSelected();
 			ResourceInfo item = new ResourceInfo();
-			await LoadItemInfo(GetRemoteId(), GetRemotePath(), rootItemId.GetText(), item);
+			await LoadItem(GetRemoteId(), GetRemotePath(), rootItemId.GetText(), item);
 			// Only resources of kind 0 have content to download.
-			if (item.GetKind() != 0) throw new ApiException(607, "The currently selected resource is a folder and cannot be downloaded.");
-			await DownloadItem(item.GetContentLocation());
+			if (item.FT() != 0) throw new ApiException(607, "The currently selected resource is a folder and cannot be downloaded.");
+			await ResumeUpload(item.FO());
 		}
 
 		private async Task FetchLatest()
 		{
 			SetUserId("latest");
-			await FetchItem();
+			await LoadPageAsync(0, "");
 		}
 
 		private async Task LoadDriveInfo()
@@ -38,26 +38,26 @@ namespace CloudStorage
 			TextBuffer url = new TextBuffer();
 			RequestOptions drive = new RequestOptions();
 			AppendDriveSegment(url);
-			await SendRequest(url.GetText(), 1, "");
-			await ParseDrive("/json", drive);
+			await M(url.GetText(), 1, "");
+			await LoadDriveInfoAsync("/json", drive);
 			ClearListeners();
 			AddListener(drive);
-			NotifyDriveList(drive.GetId(), drive.GetName(), drive.GetDriveType(), drive.GetQuotaState(), drive.GetOwnerId(), drive.GetOwnerName());
+			NotifyDriveList(drive.S(), drive.D(), drive.v(), drive.r(), drive.x(), drive.n());
 		}
 
 		private async Task Refresh()
 		{
 			RequireResourceSelected();
 			ResourceInfo item = new ResourceInfo();
-			await LoadResource(GetRemoteId(), GetRemotePath(), rootItemId.GetText(), ParentIdValue, ExtraParameter, item);
+			await LoadItemDetails(GetRemoteId(), GetRemotePath(), rootItemId.GetText(), getVersions, eqw, item);
 			ClearDriveEntries();
 			AddDriveEntry(item);
-			FireResourceList(item.GetId(), item.GetName(), item.GetParentReference(), item.GetSize(), item.GetKind(), item.GetCreated(), item.GetModified(), item.GetContentLocation(), item.GetMimeType(), item.GetETag());
+			FireResourceList(item.r(), item.c(), item.FF(), item.E(), item.FT(), item.U(), item.p(), item.FO(), item.v(), item.n());
 		}
 
 		private async Task ListRoot()
 		{
-			await LoadListing(0, "");
+			await LoadPageAsync(0, "");
 		}
 
 		private async Task ListDrives()
@@ -97,18 +97,18 @@ namespace CloudStorage
 					break;
 				} // end switch
 				if (maxResults > 0)
-					AddQueryParameter("$top", maxResults);
+					ol("$top", maxResults);
 			} // end if
-			await SendRequest(uri.GetText(), 1, "");
-			// Earlier results are kept only when accumulateDrives is set and this call continues
+			await M(uri.GetText(), 1, "");
+			// Earlier results are kept only when b (pages add up) is set and this call continues
 			// from a stored link, so successive pages add up instead of replacing each other.
-			if (!accumulateDrives || driveRoot.GetLength() == 0)
+			if (!b || driveRoot.GetLength() == 0)
 				ClearListeners();
-			await ReadDriveList();
+			await LoadValueItemsAsync();
 			// Storing the next link in driveRoot makes the next call fetch the following page;
 			// clearing it makes the next call start a fresh listing.
-			if (await HasJsonPath("/json/@odata.nextLink")) {
-			    SetDriveRoot(GetNextLink());
+			if (await I("/json/@odata.nextLink")) {
+			    SetDriveRoot(c());
 			} else {
 			    SetDriveRoot("");
 			}
@@ -116,33 +116,33 @@ namespace CloudStorage
 
 		private async Task ListSelection()
 		{
-			await LoadListing(isConnected ? 3 : 1, "");
+			await LoadPageAsync(isConnected ? 3 : 1, "");
 		}
 
 		private async Task ListChildren(string parentId)
 		{
 			RequireResourceSelected();
-			ValidateIdentifier(parentId, "ParentId must be specified when calling this method.", true);
-			await LoadChildren(parentId, "", false);
+			c(parentId, "ParentId must be specified when calling this method.", true);
+			await CopyOrMoveItem(parentId, "", false);
 		}
 
 		private async Task CheckCopyStatus()
 		{
-			RequireNotEmpty(refreshToken.GetText(), "CopyStatusURL must be set before calling this method.");
+			oP(refreshToken.GetText(), "CopyStatusURL must be set before calling this method.");
 			isResumable = useCustomBase = encodeQueryValues = true;
-			await SendRequest(refreshToken.GetText(), 1, "");
+			await M(refreshToken.GetText(), 1, "");
 			// The progress is read from percentageComplete, then from percentComplete, and falls
 			// back to "0.0" when neither exists.
-			bool notFound = !await ReadJsonString("/json/percentageComplete", sdkVersion);
+			bool notFound = !await I("/json/percentageComplete", sdkVersion);
 			if (notFound)
-				notFound = !await ReadJsonString("/json/percentComplete", sdkVersion);
+				notFound = !await I("/json/percentComplete", sdkVersion);
 			if (notFound)
 				sdkVersion.Set("0.0");
 
-			if (!await ReadJsonString("/json/status", redirectUri)) {
+			if (!await I("/json/status", redirectUri)) {
 				redirectUri.Clear();
 			}
-			if (!await ReadJsonString("/json/resourceId", tenantId)) {
+			if (!await I("/json/resourceId", tenantId)) {
 				tenantId.Clear();
 			}
 			// A returned resourceId marks the copy as completed even when the status text says
@@ -155,28 +155,28 @@ namespace CloudStorage
 
 		private async Task Resume()
 		{
-			RequireNotEmpty(mimeType.GetText(), "ResumeURL must be set before calling this method.");
+			oP(mimeType.GetText(), "ResumeURL must be set before calling this method.");
 			isResumable = useCustomBase = encodeQueryValues = true;
-			await SendRequest(mimeType.GetText(), 1, "");
+			await M(mimeType.GetText(), 1, "");
 			ParseUploadResponse();
 		}
 
 		private async Task ListPath(string path)
 		{
-			await LoadListing(2, path);
+			await LoadPageAsync(2, path);
 		}
 
 		private async Task SendCustomRequest(string httpMethod, string requestPath, string requestBody)
 		{
-			int method = ParseHttpMethod(httpMethod, 1);
+			int method = E(httpMethod, 1);
 			if (method != 1 && method != 3 && method != 2 && method != 5 && method != 7 && method != 6)
 				throw new ApiException(202, "HttpMethod must be GET, HEAD, POST, PUT, PATCH, or DELETE.");
-			if (TextLength(requestPath) == 0)
+			if (W(requestPath) == 0)
 				throw new ApiException(202, "RequestPath must not be empty.");
 			TextBuffer uri = new TextBuffer();
 			// A path that already starts with graphBaseUrl is sent unchanged as a full URL; any
 			// other path is made relative with a leading slash.
-			if (TextLength(requestPath) >= graphBaseUrl.GetLength() && ComparePrefix(graphBaseUrl.GetText(), requestPath, graphBaseUrl.GetLength()) == 0) {
+			if (W(requestPath) >= graphBaseUrl.GetLength() && B(graphBaseUrl.GetText(), requestPath, graphBaseUrl.GetLength()) == 0) {
 				uri.Set(requestPath);
 				useCustomBase = encodeQueryValues = true;
 			} else {
@@ -185,13 +185,13 @@ namespace CloudStorage
 					uri.AppendChar('/');
 				uri.Append(requestPath);
 			}
-			PrepareRequest(false, -1L, false);
-			await SendRawRequest(uri.GetText(), method, requestBody, false);
-			await ReadResponse(contentBytes, false);
-			if (HasFollowUp()) {
+			J(false, -1L);
+			await T(uri.GetText(), method, requestBody, false);
+			await B(contentBytes, false);
+			if (y()) {
 				TextBuffer followUp = new TextBuffer();
-				BuildFollowUpUrl(followUp);
-				await SendFollowUp(followUp);
+				FO(followUp);
+				await jN(followUp);
 			}
 		}
 	}

@@ -25,7 +25,7 @@ else if (this.parentId.F () > 0)
 requestBuilder.E (this.parentId.x ());
 else
 {
-this.w ("delta", "", "", requestBuilder);
+this.BuildItemPathById ("delta", "", "", requestBuilder);
 fromCache = false;
 }
 break;
@@ -34,7 +34,7 @@ if (this.uploadUrl.F () > 0)
 requestBuilder.E (this.uploadUrl.x ());
 else
 {
-this.S ("children", "", requestBuilder);
+this.BuildSelectedItemPath ("children", "", requestBuilder);
 fromCache = false;
 }
 break;
@@ -55,7 +55,7 @@ if (this.description.F () > 0)
 requestBuilder.E (this.description.x ());
 else
 {
-this.S ("search", "", requestBuilder);
+this.BuildSelectedItemPath ("search", "", requestBuilder);
 requestBuilder.x ("(q='");
 requestBuilder.mU (searchText);
 requestBuilder.x ("')");
@@ -74,7 +74,7 @@ await this.M (requestBuilder.x (), 1, "");
 // stored link; a new listing or a switch of mode starts from an empty list.
 if (!(this.b && this.retryCount == mode) || !fromCache)
 this.ClearDriveEntries ();
-await this.Cg ();
+await this.LoadRemoteItemsAsync ();
 
 switch (mode)
 {
@@ -111,7 +111,7 @@ for (int index = 1; index <= lastIndex; index++)
 {
 DriveInfoRecord item = new DriveInfoRecord ();
 requestBuilder.O ("/json/value/[%d]", index);
-await this.c (requestBuilder.x (), item);
+await this.LoadDriveInfoAsync (requestBuilder.x (), item);
 this.AddListener (item);
 this.NotifyDriveList (item.S (), item.D (), item.v (), item.r (), item.x (), item.n ());
 }
@@ -140,11 +140,11 @@ target.U (this.c ());
 if (await ((DriveClientBase) this).N (itemId, "/quota/remaining"))
 target.n (((DriveClientBase) this).W ());
 if (await ((DriveClientBase) this).N (itemId, "/quota/state"))
-target.E (this.jv (this.c ()));
+target.E (this.ParseQuotaState (this.c ()));
 if (await ((DriveClientBase) this).N (itemId, "/quota/total"))
 target.S (((DriveClientBase) this).W ());
 if (await ((DriveClientBase) this).N (itemId, "/driveType"))
-target.v (this.jU (this.c ()));
+target.v (this.ParseDriveType (this.c ()));
 if (await ((DriveClientBase) this).N (itemId, "/quota/used"))
 target.H (((DriveClientBase) this).W ());
 }
@@ -161,7 +161,7 @@ DriveItemRecord item = new DriveItemRecord ();
 // When connected, the fields are read from each entry's remoteItem object instead of the entry
 // itself.
 requestBuilder.O ((this.isConnected) ? "/json/value/[%d]/remoteItem" : "/json/value/[%d]", index);
-await this.H (requestBuilder.x (), item);
+await this.ItemDetailLoader (requestBuilder.x (), item);
 this.AddDriveEntry (item);
 this.FireResourceList (item.r (), item.c (), item.FF (), item.E (), item.FT (), item.U (), item.p (), item.FO (), item.v (), item.n ());
 }

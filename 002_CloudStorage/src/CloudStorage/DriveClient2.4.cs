@@ -138,7 +138,7 @@ internal partial class DriveClient2 : CloudStorage.DriveClientBase, CloudStorage
       }
     }
 
-    var ExpandChildren = eqo;
+    var ExpandChildren = getVersions;
 
     if ((ExpandChildren) && (await ((CloudStorage.DriveClientBase)this).N(ItemId, "/value")))
     {
@@ -180,8 +180,8 @@ internal partial class DriveClient2 : CloudStorage.DriveClientBase, CloudStorage
 
       for (var ListItemIndex = 0; ListItemIndex < ListItemCount; ListItemIndex++)
       {
-        requestHeaders.ed(H()[ListItemIndex].F());
-        requestHeaders.ed(H()[ListItemIndex].cJ());
+        requestHeaders.ed(O.q().cs(ListItemIndex).F());
+        requestHeaders.ed(O.q().cs(ListItemIndex).cJ());
       }
 
       if (await ((CloudStorage.DriveClientBase)this).N(ItemId, "/listItem/id"))

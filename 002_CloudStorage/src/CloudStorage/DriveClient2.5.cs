@@ -28,11 +28,11 @@ namespace CloudStorage
             }
             if (IsPending)
             {
-                S("createUploadSession", Sink.c(), PathBuilder);
+                BuildSelectedItemPath("createUploadSession", Sink.c(), PathBuilder);
             }
             else
             {
-                w("createUploadSession", "", Sink.FF(), PathBuilder);
+                BuildItemPathById("createUploadSession", "", Sink.FF(), PathBuilder);
             }
             SetConflictBehavior();
             v();
@@ -125,7 +125,7 @@ namespace CloudStorage
                         }
                         else
                         {
-                            await E(UploadedBytes, ResumeHeaders.x());
+                            await UploadRange(UploadedBytes, ResumeHeaders.x());
                             // The finally block still restores headers and state on this return.
                             return;
                         }
@@ -133,7 +133,7 @@ namespace CloudStorage
                     else
                     {
                         TextBuffer BodyHeaders = new TextBuffer();
-                        S("content", Item.c(), BodyHeaders);
+                        BuildSelectedItemPath("content", Item.c(), BodyHeaders);
                         SetConflictBehavior();
                         oQ("@microsoft.graph.conflictBehavior", conflictBehavior.x());
                         JJ("application/octet-stream");

@@ -11,7 +11,7 @@ namespace CloudStorage
             // The end of the range is inclusive, so it is the start plus the length minus one. For
             // example, start 0 with 320 bytes gives 0-319, with nextOffset as the total.
             SetContentRangeHeader(m, m + stream.H() - 1, nextOffset);
-            await s(mimeType.x(), 5, stream.v(), stream.H(), true);
+            await SendContent(mimeType.x(), 5, stream.v(), stream.H(), true);
             // The offset moves forward only after the send returns. If the send throws, the same
             // chunk is retried from the old offset.
             m = nextOffset;
@@ -76,7 +76,7 @@ namespace CloudStorage
                     headers.k("If-Match: %s\r\n", item.v());
                 }
 
-                w("", item.r(), item.FF(), query);
+                BuildItemPathById("", item.r(), item.FF(), query);
                 SetConflictBehavior();
                 v();
                 await ebf.pY();
@@ -84,7 +84,7 @@ namespace CloudStorage
                 await ebf.J("name", item.c(), 2);
                 await n("description", item.E(), 2);
                 fields.E(item.x());
-                await jr(fields);
+                await ResolveRootId(fields);
 
                 // A resolved parent id takes precedence. The path form is used only when no id was
                 // resolved.
@@ -162,7 +162,7 @@ namespace CloudStorage
 
                 if (exists)
                 {
-                    await s(mimeType.x(), 5, contentBytes.v(), contentBytes.H(), true);
+                    await SendContent(mimeType.x(), 5, contentBytes.v(), contentBytes.H(), true);
                 }
                 else
                 {
@@ -183,9 +183,9 @@ namespace CloudStorage
                 length = content.Length;
             }
 
-            if (!isResumable && (accessToken.F() > 0) && (yj().Length == 0))
+            if (!isResumable && (accessToken.F() > 0) && (base.df().Length == 0))
             {
-                jz(accessToken.x());
+                base.jQ(accessToken.x());
             }
 
             if (authClient.y() && !isResumable && (accessToken.F() == 0))
@@ -195,7 +195,7 @@ namespace CloudStorage
                     await authClient.M(false);
                 }
 
-                jz(authClient.r());
+                base.jQ(authClient.r());
             }
 
             var headerBuffer = new TextBuffer();
@@ -207,8 +207,8 @@ namespace CloudStorage
                 // here and put back in finally only if it was non-empty.
                 if (isResumable)
                 {
-                    savedText.E(yj());
-                    jz("");
+                    savedText.E(base.df());
+                    base.jQ("");
                 }
 
                 BuildRequestUrl(name, headerBuffer);
@@ -220,7 +220,7 @@ namespace CloudStorage
             {
                 if (savedText.F() > 0)
                 {
-                    jz(savedText.x());
+                    base.jQ(savedText.x());
                 }
 
                 if (!ifh)

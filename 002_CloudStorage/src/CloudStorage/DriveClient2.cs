@@ -40,10 +40,10 @@ namespace CloudStorage {
 		/// Nested state machines cannot use base access on owner, so these wrappers expose the base
 		/// members they need.
 		/// </summary>
-		private System.Threading.Tasks.Task GetBaseTask() {return base.ResetAsync();}
-		private System.Threading.Tasks.Task<string> ReadPropertyAsync(CommandRequest request) {return base.ProcessRequestAsync(request);}
-		private void ApplyDownloadUrl(string url) {base.SetDownloadUrl(url);}
-		private string GetBaseValue() {return base.GetValueCore();}
+		private System.Threading.Tasks.Task GetBaseTask() {return base.ConnectAsync();}
+		private System.Threading.Tasks.Task<string> ReadPropertyAsync(CommandRequest request) {return base.ExecuteRequestAsync(request);}
+		private void ApplyDownloadUrl(string url) {base.jQ(url);}
+		private string GetBaseValue() {return base.df();}
 		
 		#region Async State Machines
 		/// <summary>
@@ -247,7 +247,7 @@ namespace CloudStorage {
 								}
 							} else if (this.reader.Matches("SubSites") && this.reader.IsGet()) {
 								this.subSitesBody = new TextBuffer();
-								pending = this.owner.LoadSubSitesAsync(this.subSitesBody).GetAwaiter();
+								pending = this.owner.ListSites(this.subSitesBody).GetAwaiter();
 								step = 0;
 							} else if (this.reader.Matches("UploadExpDate")) {
 								if (this.reader.IsGet()) {
@@ -258,13 +258,13 @@ namespace CloudStorage {
 								}
 							} else if (this.reader.Matches("UsersGroups") && this.reader.IsGet()) {
 								this.usersGroupsBody = new TextBuffer();
-								pending = this.owner.LoadUsersGroupsAsync(this.usersGroupsBody).GetAwaiter();
+								pending = this.owner.ListGroups(this.usersGroupsBody).GetAwaiter();
 								step = 1;
 							} else if (this.reader.Matches("Range")) {
 								if (this.reader.IsGet()) {
-									result = this.owner.rangeValue.GetValue();
+									result = this.owner.iew.GetValue();
 								} else {
-									this.owner.rangeValue.SetValue(this.reader.GetRawValue());
+									this.owner.iew.SetValue(this.reader.GetRawValue());
 									result = "";
 								}
 							} else if (this.reader.Matches("UserId")) {
@@ -297,15 +297,15 @@ namespace CloudStorage {
 									this.owner.driveType.SetValue(this.reader.GetRawValue());
 									result = "";
 								}
-							} else if (this.owner.authClient == null ? false : this.owner.authClient.HandlesSetting(this.reader)) {
-								pendingText = this.owner.authClient.ConfigAsync(this.reader).GetAwaiter();
+							} else if (this.owner.authClient == null ? false : this.owner.authClient.HandlesProperty(this.reader)) {
+								pendingText = this.owner.authClient.GetPropertyAsync(this.reader).GetAwaiter();
 								step = 2;
 							} else if (this.reader.Matches("LogLevel")) {
 								if (this.reader.IsGet()) {
 									pendingText = this.owner.ReadPropertyAsync(this.reader).GetAwaiter();
 									step = 3;
 								} else {
-									pendingText = this.owner.authClient.ConfigAsync(this.reader).GetAwaiter();
+									pendingText = this.owner.authClient.GetPropertyAsync(this.reader).GetAwaiter();
 									step = 4;
 								}
 							} else {
@@ -404,12 +404,12 @@ namespace CloudStorage {
 					if (num != 0) {
 						// mimeType holds the URL the request is sent to. It must be non-empty
 						// before any flag below changes.
-						this.owner.RequireValue(this.owner.mimeType.GetValue(), "ResumeURL must be set before calling this method.");
+						this.owner.oP(this.owner.mimeType.GetValue(), "ResumeURL must be set before calling this method.");
 						// All three flags are set true before the send and are not reset
 						// afterwards, whether the send succeeds or fails.
 						this.owner.encodeQueryValues = this.owner.useCustomBase = true;
 						this.owner.isResumable = this.owner.useCustomBase;
-						pending = this.owner.SendRequestAsync(this.owner.mimeType.GetValue(), 6, "", false).GetAwaiter();
+						pending = this.owner.T(this.owner.mimeType.GetValue(), 6, "", false).GetAwaiter();
 						if (!pending.IsCompleted) {
 							this.state = num = 0;
 							this.awaiter = pending;
@@ -453,7 +453,7 @@ namespace CloudStorage {
 					// This runs synchronously on the caller's thread. An exception from
 					// BindResource is placed on the returned task instead of being thrown by the
 					// call.
-					this.owner.BindResource(this.owner.driveItems, this.name, this.value, false);
+					this.owner.I(this.owner.driveItems, this.name, this.value, false);
 				} catch (Exception ex) {
 					this.state = -2;
 					this.builder.SetException(ex);
@@ -478,7 +478,7 @@ namespace CloudStorage {
 				try {
 					TaskAwaiter pending;
 					if (num != 0) {
-						pending = this.owner.authClient.RefreshAsync(true).GetAwaiter();
+						pending = this.owner.authClient.M(true).GetAwaiter();
 						if (!pending.IsCompleted) {
 							this.state = num = 0;
 							this.awaiter = pending;
@@ -494,7 +494,7 @@ namespace CloudStorage {
 					// The access token is read only after the forced refresh completes. If the
 					// refresh throws, ApplyDownloadUrl is not called.
 					pending.GetResult();
-					this.owner.ApplyDownloadUrl(this.owner.authClient.GetAccessToken());
+					this.owner.ApplyDownloadUrl(this.owner.authClient.r());
 				} catch (Exception ex) {
 					this.state = -2;
 					this.builder.SetException(ex);
@@ -531,7 +531,7 @@ namespace CloudStorage {
 						// when one is empty.
 						if ((this.newName == null || ((ComponentCore)this.owner).GetLength(this.newName) == 0) && (this.parentId == null || ((ComponentCore)this.owner).GetLength(this.parentId) == 0))
 							throw new ApiException(604, "At least one of NewName or ParentId must be specified when calling this method.");
-						pending = this.owner.UpdateItemAsync(this.parentId, this.newName, true).GetAwaiter();
+						pending = this.owner.CopyOrMoveItem(this.parentId, this.newName, true).GetAwaiter();
 						if (!pending.IsCompleted) {
 							this.state = num = 0;
 							this.awaiter = pending;
@@ -573,28 +573,28 @@ namespace CloudStorage {
 			private TaskAwaiter StartStep(int step) {
 				switch (step) {
 					case 0:
-						return this.owner.jsonWriter.WriteStartObjectAsync().GetAwaiter();
+						return this.owner.ebf.pY().GetAwaiter();
 					case 1:
 						// The value is "rename" when renameOnConflict is set, otherwise "fail".
-						return this.owner.jsonWriter.WritePropertyAsync("@microsoft.graph.conflictBehavior", this.owner.renameOnConflict ? "rename" : "fail", 2).GetAwaiter();
+						return this.owner.ebf.J("@microsoft.graph.conflictBehavior", this.owner.renameOnConflict ? "rename" : "fail", 2).GetAwaiter();
 					case 2:
-						return this.owner.jsonWriter.WritePropertyAsync("name", this.folderName, 2).GetAwaiter();
+						return this.owner.ebf.J("name", this.folderName, 2).GetAwaiter();
 					case 3:
-						return this.owner.jsonWriter.WritePropertyNameAsync("fileSystemInfo").GetAwaiter();
+						return this.owner.ebf.r("fileSystemInfo").GetAwaiter();
 					case 4:
-						return this.owner.jsonWriter.WriteStartObjectAsync().GetAwaiter();
+						return this.owner.ebf.pY().GetAwaiter();
 					case 5:
-						return ((DriveClientBase)this.owner).WriteJsonPropertyAsync("createdDateTime", this.owner.createdBy.GetValue(), 2).GetAwaiter();
+						return ((DriveClientBase)this.owner).n("createdDateTime", this.owner.createdBy.GetValue(), 2).GetAwaiter();
 					case 6:
-						return ((DriveClientBase)this.owner).WriteJsonPropertyAsync("lastModifiedDateTime", this.owner.lastModified.GetValue(), 2).GetAwaiter();
+						return ((DriveClientBase)this.owner).n("lastModifiedDateTime", this.owner.lastModified.GetValue(), 2).GetAwaiter();
 					case 7:
-						return this.owner.jsonWriter.WriteEndObjectAsync().GetAwaiter();
+						return this.owner.ebf.pD().GetAwaiter();
 					case 8:
-						return this.owner.jsonWriter.WritePropertyAsync("folder", "{}", 0).GetAwaiter();
+						return this.owner.ebf.J("folder", "{}", 0).GetAwaiter();
 					case 9:
-						return this.owner.jsonWriter.WriteEndObjectAsync().GetAwaiter();
+						return this.owner.ebf.pD().GetAwaiter();
 					default:
-						return this.owner.SendJsonRequestAsync(this.childrenBody.GetValue(), 2, this.owner.jsonWriter.GetJson()).GetAwaiter();
+						return this.owner.M(this.childrenBody.GetValue(), 2, this.owner.ebf.J()).GetAwaiter();
 				}
 			}
 			void IAsyncStateMachine.MoveNext() {
@@ -607,11 +607,11 @@ namespace CloudStorage {
 					// including a fresh start, runs the validation and URL setup, so they happen
 					// once per call.
 					if (num < 0 || num > 10) {
-						this.owner.RequireValue(this.folderName, "FolderName must be specified when calling this method.");
+						this.owner.oP(this.folderName, "FolderName must be specified when calling this method.");
 						this.childrenBody = new TextBuffer();
-						this.owner.BuildItemUrl("children", "", this.childrenBody);
+						this.owner.BuildSelectedItemPath("children", "", this.childrenBody);
 						this.owner.SetConflictBehavior();
-						this.owner.BeginJsonBody();
+						this.owner.v();
 						step = 0;
 						pending = this.StartStep(step);
 					} else {
@@ -644,8 +644,8 @@ namespace CloudStorage {
 					}
 					// The new folder's id is read from the response. If any step throws, nothing
 					// is selected and the exception goes to the task.
-					this.owner.SelectJsonPath("/json/id");
-					result = this.owner.GetSelectedValue();
+					this.owner.J("/json/id");
+					result = this.owner.c();
 				} catch (Exception ex) {
 					this.state = -2;
 					// childrenBody is dropped on both exits, so a finished machine holds no URL
@@ -677,17 +677,17 @@ namespace CloudStorage {
 			private TaskAwaiter StartStep(int step) {
 				switch (step) {
 					case 0:
-						return this.owner.jsonWriter.WriteStartObjectAsync().GetAwaiter();
+						return this.owner.ebf.pY().GetAwaiter();
 					case 1:
 						// The body is {"type": "view" or "edit", "scope": linkScope}, and step 4
 						// posts it to the createLink URL.
-						return this.owner.jsonWriter.WritePropertyAsync("type", this.viewOnly ? "view" : "edit", 2).GetAwaiter();
+						return this.owner.ebf.J("type", this.viewOnly ? "view" : "edit", 2).GetAwaiter();
 					case 2:
-						return this.owner.jsonWriter.WritePropertyAsync("scope", this.owner.linkScope.GetValue(), 2).GetAwaiter();
+						return this.owner.ebf.J("scope", this.owner.linkScope.GetValue(), 2).GetAwaiter();
 					case 3:
-						return this.owner.jsonWriter.WriteEndObjectAsync().GetAwaiter();
+						return this.owner.ebf.pD().GetAwaiter();
 					default:
-						return this.owner.SendJsonRequestAsync(this.linkBody.GetValue(), 2, this.owner.jsonWriter.GetJson()).GetAwaiter();
+						return this.owner.M(this.linkBody.GetValue(), 2, this.owner.ebf.J()).GetAwaiter();
 				}
 			}
 			void IAsyncStateMachine.MoveNext() {
@@ -701,8 +701,8 @@ namespace CloudStorage {
 					if (num < 0 || num > 4) {
 						this.owner.RequireResourceSelected();
 						this.linkBody = new TextBuffer();
-						this.owner.BuildItemUrl("createLink", "", this.linkBody);
-						this.owner.BeginJsonBody();
+						this.owner.BuildSelectedItemPath("createLink", "", this.linkBody);
+						this.owner.v();
 						step = 0;
 						pending = this.StartStep(step);
 					} else {
@@ -726,8 +726,8 @@ namespace CloudStorage {
 						pending = this.StartStep(step);
 					}
 					// The result is the sharing link's webUrl from the response.
-					this.owner.SelectJsonPath("/json/link/webUrl");
-					result = this.owner.GetSelectedValue();
+					this.owner.J("/json/link/webUrl");
+					result = this.owner.c();
 				} catch (Exception ex) {
 					this.state = -2;
 					this.linkBody = null;
