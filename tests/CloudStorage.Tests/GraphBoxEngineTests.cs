@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
+using CloudStorage;
+using Xunit;
+using LocalService = CloudStorage.Tests.DriveEngineTests.LocalService;
+
+namespace CloudStorage.Tests
+{
+    /// <summary>The Microsoft Graph engine (DriveClient2) against an HTTP endpoint on 127.0.0.1.</summary>
+    public class GraphBoxEngineTests
+    {
+        static object Call(object target, string name, params object[] args)
+        {
+            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(x => x.Name == name && x.GetParameters().Length == args.Length
+                    && x.GetParameters().Select(p => p.ParameterType).Zip(args, (t, a) => a == null || t.IsInstanceOfType(a) || t.IsValueType && a.GetType() == t).All(ok => ok));
+            try
+            {
+                object result = m.Invoke(target, args);
+                if (result is Task t) t.GetAwaiter().GetResult();
+                return result;
+            }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        /// <summary>Runs one of the engine's state machines (a nested class) with the given fields; returns its task.</summary>
+        static Task Run(object owner, string machine, params (string, object)[] fields)
+        {
+            Type type = owner.GetType().GetNestedType(machine, BindingFlags.NonPublic);
+            object sm = Activator.CreateInstance(type, true);
+            type.GetField("owner").SetValue(sm, owner);
+            type.GetField("state").SetValue(sm, -1);
+            foreach (var (name, value) in fields) type.GetField(name).SetValue(sm, value);
+            ((IAsyncStateMachine)sm).MoveNext();
+            object builder = type.GetField("builder").GetValue(sm);
+            return (Task)builder.GetType().GetProperty("Task").GetValue(builder);
+        }
+
+        static DriveClient2 Graph(LocalService service)
+        {
+            var graph = new DriveClient2(null, null);
+            graph.SetGraphBaseUrl(service.Url + "/");
+            graph.jQ("Bearer tok");
+            return graph;
+        }
+
+        static string Drive(string id, string type) => "{\"id\":\"" + id + "\",\"name\":\"N" + id + "\",\"driveType\":\"" + type + "\",\"owner\":{\"user\":{\"id\":\"u1\",\"displayName\":\"Ann\"}},\"quota\":{\"total\":100,\"used\":5}}";
+
+        [Fact]
+        public void ListDrivesPagesThroughNextLinkAndAddsUp()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => line.Contains("skiptoken")
+                    ? (200, "{\"value\":[" + Drive("d3", "documentLibrary") + "]}")
+                    : (200, "{\"value\":[" + Drive("d1", "personal") + "," + Drive("d2", "business") + "],\"@odata.nextLink\":\"" + service.Url + "/v1.0/me/drives?$skiptoken=X\"}");
+                var graph = Graph(service);
+                graph.SetMaxResults(2);
+                graph.b = true;
+                Call(graph, "ListDrives");
+                Assert.Equal(service.Url + "/v1.0/me/drives?$skiptoken=X", graph.GetDriveRoot());
+                Call(graph, "ListDrives");
+                Assert.Equal("", graph.GetDriveRoot());
+                Assert.Equal(new[] { "GET /v1.0/me/drives?$top=2", "GET /v1.0/me/drives?$skiptoken=X" }, service.Requests.Select(r => r.Line));
+                Assert.All(service.Requests, r => Assert.Equal("Bearer tok", r.Headers["Authorization"]));
+                var drives = graph.GetListeners().Cast<DriveInfoRecord>().ToList();
+                Assert.Equal(new[] { "d1", "d2", "d3" }, drives.Select(d => d.S()));
+                Assert.Equal(new[] { 0, 1, 2 }, drives.Select(d => d.r()));
+                Assert.Equal(("u1", "Ann", 100L, 5L), (drives[1].x(), drives[1].n(), drives[1].quotaTotal, drives[1].quotaUsed));
+            }
+        }
+
+        [Fact]
+        public void ChildrenOfAPathAreListedWithTheirFields()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => (200, "{\"value\":[{\"id\":\"f1\",\"name\":\"a.txt\",\"size\":12,\"eTag\":\"e1\",\"file\":{\"mimeType\":\"text/plain\"},\"parentReference\":{\"id\":\"p\",\"path\":\"/drive/root:/docs\"}},"
+                    + "{\"id\":\"f2\",\"name\":\"sub\",\"folder\":{\"childCount\":3},\"parentReference\":{\"path\":\"/drive/root:/docs\"}}],\"@odata.nextLink\":\"" + service.Url + "/v1.0/next\"}");
+                var graph = Graph(service);
+                graph.SetRemotePath("docs");
+                Call(graph, "ListSelection");
+                Assert.Equal("GET /v1.0/me/drive/root:/docs:/children", service.Requests[0].Line);
+                Assert.Equal(service.Url + "/v1.0/next", graph.GetUploadUrl());
+                DriveItemRecord file = graph.GetDriveEntry(0), folder = graph.GetDriveEntry(1);
+                Assert.Equal(("f1", "/docs/a.txt", 12L, 0, "e1", "p"), (file.r(), file.FF(), file.FO(), file.FT(), file.v(), file.x()));
+                Assert.Equal(("sub", 1, 3), (folder.c(), folder.FT(), folder.childCount));
+            }
+        }
+
+        [Fact]
+        public void ErrorRepliesBecomeApiExceptions()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => line.Contains("/drive ")
+                    ? (401, "{\"error\":{\"code\":\"unauthenticated\",\"message\":\"expired\"}}")
+                    : (404, "{\"error\":{\"code\":\"itemNotFound\",\"message\":\"gone\"}}");
+                var graph = Graph(service);
+                var e = Assert.Throws<ApiException>(() => Call(graph, "LoadDriveInfo"));
+                Assert.Equal((603, "Server Error [unauthenticated]: expired"), (e.GetCode(), e.Message));
+                graph.SetRemoteId("x1");
+                e = Assert.Throws<ApiException>(() => Call(graph, "Download"));
+                Assert.Equal((600, "Server Error [itemNotFound]: gone"), (e.GetCode(), e.Message));
+                Assert.Equal(604, Assert.Throws<ApiException>(() => { graph.SetRemoteId(""); Call(graph, "Download"); }).GetCode());
+            }
+        }
+
+        [Fact]
+        public void UploadSessionSendsFragmentsFromTheNextExpectedRange()
+        {
+            using (var service = new LocalService())
+            {
+                int n = 0;
+                service.Answer = line => ++n < 3 ? (202, "{\"expirationDateTime\":\"2030\",\"nextExpectedRanges\":[\"" + 4 * n + "-\"]}") : (201, "{\"id\":\"new\"}");
+                var graph = Graph(service);
+                graph.SetMimeType(service.Url + "/upload/s1");
+                graph.iet = 4;
+                var data = new ByteBuffer2();
+                data.S(Encoding.ASCII.GetBytes("0123456789"));
+                Call(graph, "B", 10L, data, "");
+                Assert.Equal(new[] { "bytes 0-3/10", "bytes 4-7/10", "bytes 8-9/10" }, service.Requests.Select(r => r.Headers["Content-Range"]));
+                Assert.Equal("PUT /upload/s1 89", service.Requests[2].Line + " " + Encoding.ASCII.GetString(service.Requests[2].Body));
+                Assert.All(service.Requests, r => Assert.Null(r.Headers["Authorization"]));
+                Assert.Equal(10L, graph.m);
+            }
+        }
+
+        [Fact]
+        public void StateMachinesRunTheirSteps()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => (201, "{\"id\":\"fo1\",\"link\":{\"webUrl\":\"https://x/l\"}}");
+                var graph = Graph(service);
+                graph.SetRemoteId("i1");
+                Task<string> created = (Task<string>)Run(graph, "CreateFolderStateMachine", ("folderName", "New"));
+                Assert.Equal("fo1", created.GetAwaiter().GetResult());
+                Assert.Equal("POST /v1.0/me/drive/items/i1/children", service.Requests[0].Line);
+                Assert.Equal("{\"@microsoft.graph.conflictBehavior\":\"fail\",\"name\":\"New\",\"folder\":{}}", Encoding.UTF8.GetString(service.Requests[0].Body));
+                Assert.Equal("https://x/l", ((Task<string>)Run(graph, "CreateLinkStateMachine", ("viewOnly", true))).GetAwaiter().GetResult());
+                graph.ExecuteRequestAsync("DeleteVersion=v7").GetAwaiter().GetResult();
+                Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult();
+                Assert.Equal("DELETE /v1.0/me/drive/items/i1/versions/v7", service.Requests[2].Line);
+                Assert.Equal("5", graph.ExecuteRequestAsync("MaxResults=5").ContinueWith(_ => graph.ExecuteRequestAsync("MaxResults").Result).Result);
+                graph.ConnectAsync().GetAwaiter().GetResult();
+                Assert.Equal(("", -1), (graph.GetRemoteId(), graph.GetMaxResults()));
+                Assert.Throws<ApiException>(() => Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult());
+            }
+        }
+    }
+}
