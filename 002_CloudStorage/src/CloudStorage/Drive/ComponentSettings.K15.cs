@@ -2,7 +2,7 @@ using System.IO;
 
 namespace CloudStorage
 {
-    public partial class ComponentSettings
+    internal partial class ComponentSettings
     {
         private LocalFileName localFileName;
         /// <summary>The local file's name, as the downloads that change its extension use it.</summary>

@@ -55,7 +55,7 @@ namespace CloudStorage
     /// The transfer settings every engine shares: local file, resume offset, overwrite, client-side
     /// encryption, and the path splitting the engines use.
     /// </summary>
-    public partial class ComponentSettings : ComponentCore
+    internal partial class ComponentSettings : Http2Connection
     {
         internal string localFile = "";
         internal bool overwrite;
