@@ -1,6 +1,3 @@
-// Compiled once S3 and GoogleStorage are in the library (they cast their engine to the transport's
-// HttpProxyTunnel, issue 6): define S3_COMPONENTS; the engine-level twins in S3Tests.cs then drop out.
-#if S3_COMPONENTS
 using System;
 using System.IO;
 using System.Linq;
@@ -210,4 +207,3 @@ namespace CloudStorage.Tests
         }
     }
 }
-#endif

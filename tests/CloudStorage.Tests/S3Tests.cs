@@ -66,26 +66,6 @@ namespace CloudStorage.Tests
 
         static ApiException Fails(Func<Task> work) => Assert.Throws<ApiException>(() => { try { work().Wait(); } catch (AggregateException e) { throw e.InnerException; } });
 
-#if !S3_COMPONENTS
-        [Fact]
-        public async Task Buckets_are_created_listed_located_and_deleted()
-        {
-            S3Client s3 = Engine("bkt-eng-1");
-            Assert.False(await s3.QP(CancellationToken.None));
-            await s3.QV(CancellationToken.None);
-            Assert.True(await s3.QP(CancellationToken.None));
-            await s3.QD(CancellationToken.None);
-            Assert.Contains("bkt-eng-1", s3.W().Cast<S3BucketEntry>().Select(b => b.name));
-            Assert.NotEqual("", s3.W().Cast<S3BucketEntry>().First(b => b.name == "bkt-eng-1").creationDate);
-            Assert.Equal("", await s3.QA(CancellationToken.None));
-            await s3.QB(CancellationToken.None);
-            Assert.False(await s3.QP(CancellationToken.None));
-            ApiException e = Fails(() => s3.QB(CancellationToken.None));
-            Assert.Equal(404, e.c());
-            Assert.StartsWith("NoSuchBucket:", e.Message);
-        }
-#endif
-
         static readonly CancellationToken None = CancellationToken.None;
 
         async Task<S3Client> NewBucket(string bucket)
@@ -94,63 +74,6 @@ namespace CloudStorage.Tests
             await s3.QV(None);
             return s3;
         }
-
-#if !S3_COMPONENTS
-        [Fact]
-        public async Task Versioning_is_enabled_checked_and_suspended()
-        {
-            S3Client s3 = await NewBucket("bkt-ver");
-            Assert.False(await s3.QQ(None));
-            await s3.QY(None);
-            Assert.True(await s3.QQ(None));
-            await s3.QM(None);
-            Assert.False(await s3.QQ(None));
-        }
-
-        [Fact]
-        public async Task Objects_are_uploaded_from_data_file_and_stream_with_metadata_and_read_back()
-        {
-            S3Client s3 = await NewBucket("bkt-up");
-            s3.H(Encoding.UTF8.GetBytes("hello data"));
-            s3.E("text/plain");
-            await s3.t("color", "blue", None);
-            await s3.QZ("a/data.txt", None);
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "from a file");
-            ((ComponentSettings)s3).r(file);
-            await s3.QZ("file.txt", None);
-            ((ComponentSettings)s3).r("");
-            s3.SetUploadStream(new MemoryStream(Encoding.UTF8.GetBytes("from a stream")));
-            await s3.QZ("stream.txt", None);
-            s3.SetUploadStream(null);
-
-            await s3.QJ("a/data.txt", None);
-            Assert.Equal("color", ((NameValuePair)s3.F()[0]).F());
-            Assert.Equal("blue", ((NameValuePair)s3.F()[0]).E());
-            Assert.Equal(10, ((S3ObjectEntry)s3.k()[0]).size);
-            Assert.Contains(s3.xT().Cast<NameValuePair>(), h => h.F() == "Content-Type" && h.E() == "text/plain");
-
-            await s3.QI("file.txt", None);
-            Assert.Equal("from a file", Encoding.UTF8.GetString(s3.B()));
-            s3.FF("bytes=5-10");
-            await s3.QI("stream.txt", None);
-            Assert.Equal("a stre", Encoding.UTF8.GetString(s3.B()));
-            s3.FF("");
-            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            ((ComponentSettings)s3).r(target);
-            await s3.QI("a/data.txt", None);
-            Assert.Equal("hello data", File.ReadAllText(target));
-            Assert.Equal(118, Fails(() => s3.QI("a/data.txt", None)).c());
-            ((ComponentSettings)s3).q(true);
-            await s3.QI("a/data.txt", None);
-            ((ComponentSettings)s3).r("");
-
-            await s3.QC("file.txt", None);
-            ApiException e = Fails(() => s3.QI("file.txt", None));
-            Assert.Equal(404, e.c());
-            Assert.StartsWith("NoSuchKey:", e.Message);
-        }
-#endif
 
         [Fact]
         public async Task Listing_pages_through_prefixes_and_objects()
@@ -174,78 +97,6 @@ namespace CloudStorage.Tests
             Assert.Equal(3, pages);
             Assert.Equal(new[] { "d/", "d/x", "d/y", "d/z/1", "top" }, s3.k().Cast<S3ObjectEntry>().Select(o => o.name));
         }
-
-#if !S3_COMPONENTS
-        [Fact]
-        public async Task Objects_and_parts_are_copied_and_multipart_uploads_completed_listed_and_aborted()
-        {
-            S3Client s3 = await NewBucket("bkt-mp");
-            s3.H(Encoding.UTF8.GetBytes("0123456789"));
-            await s3.QZ("src", None);
-            await s3.QR("src", "bkt-mp", "copy", None);
-            await s3.QI("copy", None);
-            Assert.Equal("0123456789", Encoding.UTF8.GetString(s3.B()));
-
-            string id = await s3.StartMultipartUpload("joined", None);
-            s3.H(Encoding.UTF8.GetBytes("first-"));
-            Assert.NotEqual("", await s3.UploadPart("joined", 1, id, None));
-            await s3.Y("CopyPartRange=bytes=2-5", None);
-            await s3.QU("src", "bkt-mp", "joined", 2, id, None);
-            string other = await s3.StartMultipartUpload("dropped", None);
-            await s3.ListMultipartUploads(None);
-            Assert.Equal(new[] { id, other }.OrderBy(x => x), s3.k().Cast<S3ObjectEntry>().Select(o => o.uploadId).OrderBy(x => x));
-            await s3.ListParts("joined", id, None);
-            Assert.Equal(new[] { 1, 2 }, s3.QL().Cast<S3PartEntry>().Select(p => p.partNumber));
-            Assert.Equal(4, ((S3PartEntry)s3.QL()[1]).size);
-            await s3.QS("joined", id, None);
-            await s3.QI("joined", None);
-            Assert.Equal("first-2345", Encoding.UTF8.GetString(s3.B()));
-            await s3.QK("dropped", other, None);
-            await s3.ListMultipartUploads(None);
-            Assert.Equal(0, s3.k().Count);
-            Assert.StartsWith("NoSuchUpload:", Fails(() => s3.QK("dropped", other, None)).Message);
-        }
-
-        [Fact]
-        public async Task A_presigned_link_is_fetched_with_a_plain_get_and_an_unknown_key_is_refused()
-        {
-            S3Client s3 = await NewBucket("bkt-link");
-            s3.H(Encoding.UTF8.GetBytes("linked bytes"));
-            await s3.QZ("dir/file name.txt", None);
-            string link = await s3.l("dir/file name.txt", 300, None);
-            Assert.Contains("X-Amz-Signature=", link);
-            using (var client = new WebClient())
-                Assert.Equal("linked bytes", client.DownloadString(link));
-            s3.F("UNKNOWN");
-            ApiException e = Fails(() => s3.QI("dir/file name.txt", None));
-            Assert.Equal(403, e.c());
-            Assert.StartsWith("InvalidAccessKeyId:", e.Message);
-            using (var client = new WebClient())
-                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)Assert.Throws<WebException>(() => client.DownloadString(s3.l("dir/file name.txt", 300, None).Result)).Response).StatusCode);
-        }
-
-        [Fact]
-        public async Task Google_composes_the_listed_objects_with_its_hmac_keys()
-        {
-            var gs = new S3Client(null, S3Client.ProviderGoogle);
-            await gs.Y("AccessKey=S3RVER", None);
-            await gs.Y("SecretKey=S3RVER", None);
-            await gs.Y("URL=" + server.Url, None);
-            gs.FU(false);
-            gs.D("bkt-gs");
-            Assert.Equal(202, Fails(() => gs.Y("CopyPartRange=bytes=0-1", None)).c());
-            await gs.QV(None);
-            gs.H(Encoding.UTF8.GetBytes("one,"));
-            await gs.QZ("p1", None);
-            gs.H(Encoding.UTF8.GetBytes("two"));
-            await gs.QZ("p2", None);
-            gs.k().Add(new S3ObjectEntry { name = "p1" });
-            gs.k().Add(new S3ObjectEntry { name = "p2" });
-            await gs.ComposeObjects("whole", None);
-            await gs.QI("whole", None);
-            Assert.Equal("one,two", Encoding.UTF8.GetString(gs.B()));
-        }
-#endif
 
         [Fact]
         public async Task The_request_on_the_wire_is_the_one_signed()

@@ -30,17 +30,13 @@ namespace CloudStorage
         readonly ICloudEventSource events;
         readonly ICloudStorageClient objectEvents;
 
-        int accessPolicy, compressionMethod, serviceProvider, followRedirects, sslProvider, timeout = 60;
+        int accessPolicy, compressionMethod, serviceProvider, followRedirects;
         string contentDisposition = "", contentType = "", objectDelimiter = "", objectMarker = "", objectPrefix = "";
         string otherHeaders = "", partMarker = "", range = "", versionId = "", versionMarker = "", projectId = "";
-        string localHost = "", copyPartRange = "";
+        string copyPartRange = "";
         byte[] objectData = new byte[0];
         bool idle = true, skipPrefixEntry;
-        Exception eventError;
         Stream uploadStream, downloadStream;
-        FirewallSettings firewall = new FirewallSettings();
-        global::nsoftware.async.CloudStorage.NativeProxySettings proxy;
-        CertificateHandle sslCert, sslAcceptServerCert;
         OAuthData oauth = new OAuthData();
 
         readonly ResultList buckets = new ResultList(), objects = new ResultList(), parts = new ResultList();
@@ -112,25 +108,10 @@ namespace CloudStorage
         /// <summary>Leaves the object named like the prefix itself (a folder marker) out of listings.</summary>
         public void FD(bool value) => skipPrefixEntry = value;
 
-        public FirewallSettings wy() => firewall;
-        public void JK(FirewallSettings value) => firewall = value;
-        public global::nsoftware.async.CloudStorage.NativeProxySettings mG() => proxy;
-        public void Js(global::nsoftware.async.CloudStorage.NativeProxySettings value) => proxy = value;
         public int xO() => followRedirects;
         public void JG(int value) => followRedirects = value;
         public bool mR() => idle;
-        public string jf() => localHost;
-        public void hw(string value) => localHost = value ?? "";
-        public int jV() => timeout;
-        public void hY(int value) => timeout = value;
-        public int wt() => sslProvider;
-        public CertificateHandle wk() => sslAcceptServerCert;
-        public void JJ(CertificateHandle value) => sslAcceptServerCert = value;
-        public void JD(CertificateHandle value) => sslCert = value;
         public void X(object value) => syncRoot = value;
-
-        /// <summary>A failure of an event handler: the running operation ends with it.</summary>
-        public void B(Exception error) => eventError = error;
 
         /// <summary>Where a download is written instead of ObjectData / what an upload sends.</summary>
         public void SetDownloadStream(Stream stream) => downloadStream = stream;
@@ -506,14 +487,14 @@ namespace CloudStorage
         {
             ct.ThrowIfCancellationRequested();
             idle = false;
-            eventError = null;
+            bci = null;
             T result;
             try { result = await Task.Run(work, ct); }
             catch (ApiException2 e) { throw new ApiException(e, e.F(), e.Message); }
             catch (WebException e) { throw new ApiException(e, 151, "Request failed: " + ApiException.x(e)); }
             catch (IOException e) { throw new ApiException(e, 151, ApiException.x(e)); }
             finally { idle = true; }
-            if (eventError != null) throw eventError as ApiException ?? new ApiException(eventError);
+            V();
             return result;
         }
     }

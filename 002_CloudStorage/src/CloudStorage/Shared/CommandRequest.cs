@@ -91,9 +91,3 @@ namespace CloudStorage
     /// <summary>Engine-side OAuth settings, wrapped by the public OAuthSettings type.</summary>
     public partial class OAuthData { }
 }
-
-namespace nsoftware.async.CloudStorage
-{
-    /// <summary>Engine-side proxy settings, wrapped by the public Proxy type.</summary>
-    public partial class NativeProxySettings { }
-}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
@@ -34,8 +35,11 @@ namespace CloudStorage
         internal string remoteAddress = "";
         internal int remotePort;
         internal string lastTunnelMessage = "";
-        internal CertificateHandle sslAcceptServerCert;
+        internal CertificateHandle sslAcceptServerCert, sslCert;
         internal byte[] sslServerCertEncoded;
+        internal int sslProvider;
+        /// <summary>The local address connections are made from (empty: any).</summary>
+        internal string localHost = "";
         /// <summary>Seconds a read may wait (0 = no limit).</summary>
         internal int readTimeoutSeconds = 60;
 
@@ -70,6 +74,20 @@ namespace CloudStorage
         /// <summary>The accepted server certificate (SSLAcceptServerCert).</summary>
         internal CertificateHandle wk() => sslAcceptServerCert;
         internal void JJ(CertificateHandle value) => sslAcceptServerCert = value;
+        /// <summary>The client certificate (SSLCert).</summary>
+        internal CertificateHandle ww() => sslCert;
+        internal void JD(CertificateHandle value) => sslCert = value;
+        /// <summary>The TLS implementation (SSLProvider).</summary>
+        internal int wt() => sslProvider;
+        internal void JF(int value) => sslProvider = value;
+        /// <summary>The server certificate of the last TLS connection (SSLServerCert; null before one).</summary>
+        internal CertificateHandle wi() => sslServerCertEncoded == null ? null : new CertificateHandle(sslServerCertEncoded);
+        /// <summary>The firewall settings (Firewall).</summary>
+        internal FirewallSettings wy() => Q;
+        internal void JK(FirewallSettings value) => Q = value ?? new FirewallSettings();
+        /// <summary>The local address (LocalHost).</summary>
+        internal string jf() => localHost;
+        internal void hw(string value) => localHost = value ?? "";
 
         /// <summary>Data received, as a line (isFinal: the whole line was there) or a piece.</summary>
         internal virtual Task FireDataIn(bool isFinal, int size, byte[] data) => Task.FromResult(0);
@@ -80,7 +98,7 @@ namespace CloudStorage
         /// <summary>Opens the connection; with tls the framework's SslStream negotiates, the certificate decision going through ValidateServer.</summary>
         internal async Task OpenAsync(string host, int port, bool tls, int protocolMask)
         {
-            TcpClient client = new TcpClient();
+            TcpClient client = localHost.Length > 0 ? new TcpClient(new IPEndPoint(IPAddress.Parse(localHost), 0)) : new TcpClient();
             try
             {
                 Task connect = client.ConnectAsync(host, port);

@@ -188,6 +188,10 @@ namespace CloudStorage
         internal string BS() => bch.p();
         /// <summary>Timeout in seconds.</summary>
         internal int jV() => readTimeoutSeconds;
+        internal void hY(int seconds) => readTimeoutSeconds = seconds;
+        /// <summary>The proxy settings (Proxy).</summary>
+        internal NativeProxySettings mG() => fmj;
+        internal void Js(NativeProxySettings value) => fmj = value ?? new NativeProxySettings();
         /// <summary>The allowed SSL/TLS protocol bits.</summary>
         internal int wQ() => sslProtocols;
         internal int mp() => h;
