@@ -111,6 +111,23 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void DownloadReadsTheItemThenItsContentFromTheRange()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => (200, "{\"id\":\"i1\",\"name\":\"a.bin\",\"size\":6,\"file\":{}}");
+                service.Bytes = line => line.EndsWith("/content") ? Encoding.ASCII.GetBytes("cdef") : null;
+                var graph = Graph(service);
+                graph.SetRemotePath("dir/a.bin");
+                graph.m = 2;
+                Call(graph, "Download");
+                Assert.Equal(new[] { "GET /v1.0/me/drive/root:/dir/a.bin", "GET /v1.0/me/drive/root:/dir/a.bin:/content" }, service.Requests.Select(r => r.Line));
+                Assert.Equal("bytes=2-", service.Requests[1].Headers["Range"]);
+                Assert.Equal("cdef", Encoding.ASCII.GetString(graph.GetContentBytes()));
+            }
+        }
+
+        [Fact]
         public void UploadSessionSendsFragmentsFromTheNextExpectedRange()
         {
             using (var service = new LocalService())
