@@ -5,7 +5,7 @@ namespace CloudStorage
 
     internal partial class DriveClient2 : DriveClientBase, IDriveListener, IEventSource, IStorageClient
     {
-        public async Task UploadChunk(ByteBuffer2 stream, long nextOffset)
+        public override async Task UploadChunk(ByteBuffer2 stream, long nextOffset)
         {
             isResumable = useCustomBase = encodeQueryValues = true;
             // The end of the range is inclusive, so it is the start plus the length minus one. For

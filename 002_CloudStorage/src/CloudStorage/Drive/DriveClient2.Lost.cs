@@ -9,7 +9,7 @@ namespace CloudStorage
     /// DriveClient2's lost part: the settings its files read (GetVersions, Range, replace on conflict,
     /// list item fields), the engine hooks of DriveClientBase pointed at the members doing the work
     /// (SendContent sends, RaiseServerError reads an error reply, the Reset and Config state machines),
-    /// the chunked upload loop, and PlaceholderStateMachine's MoveNext.
+    /// and PlaceholderStateMachine's MoveNext.
     /// </summary>
     internal partial class DriveClient2
     {
@@ -62,28 +62,6 @@ namespace CloudStorage
 
         /// <summary>A download goes on at the end of the local file (resume) or starts it anew; length is the size expected.</summary>
         private void J(bool resume, long length) => Fq(resume);
-
-        /// <summary>
-        /// Sends the content from StartByte to total through the upload session in fragments
-        /// (FragmentSize, else 10 MiB: a multiple of 320 KiB as Graph asks), one FragmentComplete per fragment.
-        /// </summary>
-        private async Task B(long total, ByteBuffer2 data, string file)
-        {
-            byte[] content = file.Length > 0 && File.Exists(file) ? File.ReadAllBytes(file) : UploadContent(data);
-            long size = iet > 0 ? iet : 10485760;
-            int count = (int)((total - m + size - 1) / size), number = 0;
-            bool[] interrupt = new bool[1];
-            while (m < total && !interrupt[0])
-            {
-                int length = (int)Math.Min(size, total - m);
-                byte[] part = new byte[length];
-                Array.Copy(content, m, part, 0, length);
-                ByteBuffer2 chunk = new ByteBuffer2();
-                chunk.S(part);
-                await UploadChunk(chunk, total);
-                FireFragmentComplete(++number, count, interrupt);
-            }
-        }
 
         /// <summary>
         /// Deletes the selected resource's version named by DeleteVersion (the resource itself

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace CloudStorage
 {
@@ -36,5 +38,32 @@ namespace CloudStorage
         internal string ma() => defaultContentType;
         /// <summary>The redirect mode (JG sets it).</summary>
         internal int xO() => redirectMode;
+
+        /// <summary>
+        /// Sends the content (the file when one is given, else data) from StartByte to total in
+        /// fragments of FragmentSize (else 10 MiB, a multiple of the 320 KiB Graph asks for) through
+        /// the engine's UploadChunk, which moves StartByte on; FragmentComplete follows each one.
+        /// Used by the upload sessions of DriveClient2 and BoxApiClient.
+        /// </summary>
+        internal async Task B(long total, ByteBuffer2 data, string file)
+        {
+            byte[] content = file.Length > 0 && File.Exists(file) ? File.ReadAllBytes(file) : UploadContent(data);
+            long size = iet > 0 ? iet : 10485760;
+            int count = (int)((total - StartByte + size - 1) / size), number = 0;
+            bool[] interrupt = new bool[1];
+            while (StartByte < total && !interrupt[0])
+            {
+                int length = (int)Math.Min(size, total - StartByte);
+                byte[] part = new byte[length];
+                Array.Copy(content, StartByte, part, 0, length);
+                ByteBuffer2 chunk = new ByteBuffer2();
+                chunk.S(part);
+                await UploadChunk(chunk, total);
+                FireFragmentComplete(++number, count, interrupt);
+            }
+        }
+
+        /// <summary>Sends one fragment of an upload session at StartByte (the engines with sessions override it).</summary>
+        public virtual Task UploadChunk(ByteBuffer2 stream, long total) => throw new NotSupportedException("This service has no upload sessions.");
     }
 }
