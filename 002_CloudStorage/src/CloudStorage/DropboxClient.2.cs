@@ -195,7 +195,7 @@ namespace CloudStorage {
 								if (!tempParent.mx(this.tempPath.x())) {
 									((ComponentSettings)Owner).K.F(".");
 									((ComponentSettings)Owner).K.F(listing.FileId());
-									Owner.dh(((ComponentSettings)Owner).K);
+									Owner.r(((ComponentSettings)Owner).K.g());
 								}
 								this.tempPath = null;
 								tempParent = null;
@@ -285,7 +285,7 @@ namespace CloudStorage {
 							Owner.wr();
 							// ecp is reset before the account is loaded. mJ and then mh fill it
 							// from the two responses, in this order.
-							Owner.ecp.k();
+							Owner.ecp.Reset();
 							Owner.HasPendingHeaders = true;
 							current = Owner.M("https://api.dropboxapi.com/2/users/get_current_account", 2, "").GetAwaiter();
 						}
@@ -306,7 +306,7 @@ namespace CloudStorage {
 							return;
 						}
 						if (num < 0) {
-							current = Owner.mh(Owner.ecp).GetAwaiter();
+							current = Owner.ParseAllocationAsync(Owner.ecp).GetAwaiter();
 						}
 						if (!Advance(3, ref num, ref current)) {
 							return;

@@ -60,7 +60,7 @@ namespace CloudStorage
 			{
 				UploadSession entry = new UploadSession();
 				helper.O(useMatchPath ? "/json/matches/[%d]/metadata/metadata" : "/json/entries/[%d]", index);
-				await J(helper.x(), entry);
+				await ParseFileMetadataAsync(helper.x(), entry);
 				if (shouldFire)
 				{
 					entry.IsFinal(true);
@@ -76,18 +76,18 @@ namespace CloudStorage
 			// isFolder stays true when there is no tag and becomes false only when the tag matches
 			// "folder"; the later branches follow this flag as it is.
 			bool isFolder = true;
-			if (await N(path, "/.tag"))
+			if (await base.N(path, "/.tag"))
 			{
 				helper.E(c());
 				result.IsFinal(helper.mw("deleted"));
 				isFolder = !helper.mw("folder");
 			}
 			result.AttemptCount(isFolder ? 0 : 1);
-			if (await N(path, "/name"))
+			if (await base.N(path, "/name"))
 			{
 				result.ServerPath(c());
 			}
-			if (await N(path, "/path_lower"))
+			if (await base.N(path, "/path_lower"))
 			{
 				result.SessionId(c());
 			}
@@ -97,19 +97,19 @@ namespace CloudStorage
 			{
 				return;
 			}
-			if (await N(path, "/id"))
+			if (await base.N(path, "/id"))
 			{
 				result.RevText(c());
 			}
 			// ChunkIndex is reset before the sharing checks. The order sets the priority:
 			// traverse-only gives 2, then no-access gives 3, then read-only gives 1.
 			result.ChunkIndex(0);
-			if (await N(path, "/sharing_info"))
+			if (await base.N(path, "/sharing_info"))
 			{
 				bool traverseOnly = !isFolder;
 				if (traverseOnly)
 				{
-					traverseOnly = await N(path, "/sharing_info/traverse_only");
+					traverseOnly = await base.N(path, "/sharing_info/traverse_only");
 				}
 				if (traverseOnly && r())
 				{
@@ -120,13 +120,13 @@ namespace CloudStorage
 					bool noAccess = !isFolder;
 					if (noAccess)
 					{
-						noAccess = await N(path, "/sharing_info/no_access");
+						noAccess = await base.N(path, "/sharing_info/no_access");
 					}
 					if (noAccess && r())
 					{
 						result.ChunkIndex(3);
 					}
-					else if (await N(path, "/sharing_info/read_only") && r())
+					else if (await base.N(path, "/sharing_info/read_only") && r())
 					{
 						result.ChunkIndex(1);
 					}
@@ -134,14 +134,14 @@ namespace CloudStorage
 				bool hasSharedFolder = !isFolder;
 				if (hasSharedFolder)
 				{
-					hasSharedFolder = await N(path, "/sharing_info/shared_folder_id");
+					hasSharedFolder = await base.N(path, "/sharing_info/shared_folder_id");
 				}
 				if (hasSharedFolder)
 				{
 					result.TagText(c());
 				}
 				// The parent shared folder id is read whatever isFolder holds.
-				if (await N(path, "/sharing_info/parent_shared_folder_id"))
+				if (await base.N(path, "/sharing_info/parent_shared_folder_id"))
 				{
 					result.ContentHash(c());
 				}
@@ -150,23 +150,23 @@ namespace CloudStorage
 			{
 				return;
 			}
-			if (await N(path, "/client_modified"))
+			if (await base.N(path, "/client_modified"))
 			{
 				result.FileName(K(c(), "yyyy-MM-ddTHH:mm:ssZ", ecx.x()));
 			}
-			if (await N(path, "/export_info/export_as"))
+			if (await base.N(path, "/export_info/export_as"))
 			{
 				result.FileId(c());
 			}
-			if (await N(path, "/content_hash"))
+			if (await base.N(path, "/content_hash"))
 			{
 				result.RootPath(c());
 			}
-			if (await N(path, "/server_modified"))
+			if (await base.N(path, "/server_modified"))
 			{
 				result.ClientModified(K(c(), "yyyy-MM-ddTHH:mm:ssZ", ecx.x()));
 			}
-			if (await N(path, "/rev"))
+			if (await base.N(path, "/rev"))
 			{
 				// The buffer starts with the four-character prefix "rev:", and ErrorText is set
 				// only when F() is above 4.
@@ -177,7 +177,7 @@ namespace CloudStorage
 					result.ErrorText(helper.x());
 				}
 			}
-			if (await N(path, "/size"))
+			if (await base.N(path, "/size"))
 			{
 				result.SessionOffset(W());
 			}
@@ -192,7 +192,7 @@ namespace CloudStorage
 			{
 				RetryState2 entry = new RetryState2();
 				helper.O("/json/links/[%d]", index);
-				await F(helper.x(), entry);
+				await ParseSharedLinkMetadataAsync(helper.x(), entry);
 				ecr.Add(entry);
 				FireSharedLinkList(entry.StatusText(), entry.ResponseText(), entry.BodyBuffer(), entry.ErrorMessage(), entry.Attempts(), entry.MaxAttempts(), entry.HeaderText());
 			}
@@ -201,36 +201,36 @@ namespace CloudStorage
 		internal async Task ParseSharedLinkMetadataAsync(string path, RetryState2 link)
 		{
 			// A link without a tag cannot be typed, so parsing stops with error 600.
-			if (!await N(path, "/.tag"))
+			if (!await base.N(path, "/.tag"))
 			{
 				throw new ApiException(600, "Cannot parse shared link.");
 			}
 			link.Attempts((s("file", c()) != 0) ? 1 : 0);
-			if (await N(path, "/link_permissions/can_revoke"))
+			if (await base.N(path, "/link_permissions/can_revoke"))
 			{
 				link.IsDirty(r());
 			}
-			if (await N(path, "/expires"))
+			if (await base.N(path, "/expires"))
 			{
 				link.HeaderText(c());
 			}
-			if (await N(path, "/id"))
+			if (await base.N(path, "/id"))
 			{
 				link.BodyBuffer(c());
 			}
-			if (await N(path, "/name"))
+			if (await base.N(path, "/name"))
 			{
 				link.ResponseText(c());
 			}
-			if (await N(path, "/path_lower"))
+			if (await base.N(path, "/path_lower"))
 			{
 				link.ErrorMessage(c());
 			}
-			if (await N(path, "/url"))
+			if (await base.N(path, "/url"))
 			{
 				link.StatusText(c());
 			}
-			if (await N(path, "/link_permissions/resolved_visibility/.tag"))
+			if (await base.N(path, "/link_permissions/resolved_visibility/.tag"))
 			{
 				link.MaxAttempts(mm(c()));
 			}

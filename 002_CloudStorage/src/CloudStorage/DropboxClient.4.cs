@@ -29,9 +29,9 @@ namespace CloudStorage {
       args = new TextBuffer();
 
       offset = FG(UploadOptions);
-      if ((offset > 0 || ClientModified != null) && wQ()) {
+      if ((offset > 0 || ife != null) && wQ()) {
         FB(args);
-        await M(args.x(), true, UploadOptions, ClientModified);
+        await M(args.x(), true, UploadOptions, ife);
         sessionOpened = true;
         offset = Fr(args.x());
       }
@@ -87,7 +87,7 @@ namespace CloudStorage {
         wx();
       }
     }
-    public async Task UploadChunk(ByteBuffer2 chunk, long offset) {
+    public override async Task UploadChunk(ByteBuffer2 chunk, long offset) {
       bool isStart;
       TextBuffer cursorBuffer;
       // An empty SessionId marks the first chunk. That chunk goes to upload_session/start and
@@ -118,9 +118,9 @@ namespace CloudStorage {
       TextBuffer errorText = new TextBuffer();
       B();
       try {
-        ErrorReader.B(errorBody.x());
-        await ErrorReader.pX();
-        ErrorReader.q("/json/error/.tag");
+        base.O.B(errorBody.x());
+        await base.O.pX();
+        base.O.q("/json/error/.tag");
         errorText.O("Server Error [%s]", c());
         var hasUserMessage = await I("/json/user_message");
         if (hasUserMessage) {
@@ -206,7 +206,7 @@ namespace CloudStorage {
           headerBuffer.k("Dropbox-API-Select-User: %s", SelectUserBuffer.x());
           Jb(headerBuffer.x());
         }
-        z(apiUrl, bodyBuffer);
+        bodyBuffer.E(BuildUrl(apiUrl));
         co(bodyBuffer.x());
         g(bodyData, 0, bodyLength);
         await oN(chunkSize, isFinalChunk);

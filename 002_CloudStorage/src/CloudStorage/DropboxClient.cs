@@ -5,7 +5,7 @@ namespace CloudStorage
 {
     internal partial class DropboxClient : DriveClientBase, IFileOperations, IEventSource, IStorageClient
     {
-        private Task<string> ReadOptionAsync(CommandRequest option) => base.P(option);
+        private Task<string> ReadOptionAsync(CommandRequest option) => base.ExecuteRequestAsync(option);
 
         private void SetAccountPath(string path) => base.jQ(path);
 
@@ -26,11 +26,11 @@ namespace CloudStorage
             // The three account values are read-only and answer only when H() is true; a set
             // request falls through to the later branches.
             if (option.F("AccountHomeNamespace") && option.H())
-                return this.ecp.x();
+                return this.ecp.NamespaceId();
             else if (option.F("AccountHomePath") && option.H())
-                return this.ecp.n();
+                return this.ecp.PathText();
             else if (option.F("AccountRootNamespace") && option.H())
-                return this.ecp.M();
+                return this.ecp.ArgText();
             else if (option.F("AllowCopySharedFolders"))
             {
                 if (!option.H())
@@ -127,7 +127,7 @@ namespace CloudStorage
                 if (!option.H())
                     base.g(option.L());
                 else
-                    return this.v().ToString() ?? "";
+                    return this.maxRevisionResults.ToString() ?? "";
             }
             else if (option.F("MaxSearchResults"))
             {
@@ -213,14 +213,14 @@ namespace CloudStorage
                 else
                     return this.SelectUserBuffer.x();
             }
-            else if ((this.ContentReader != null) && this.ContentReader.B(option))
+            else if ((this.ContentReader != null) && this.ContentReader.HandlesProperty(option))
             {
-                return await this.ContentReader.H(option);
+                return await this.ContentReader.GetPropertyAsync(option);
             }
             else if (option.F("LogLevel"))
             {
                 if (!option.H())
-                    await this.ContentReader.H(option);
+                    await this.ContentReader.GetPropertyAsync(option);
                 return await this.ReadOptionAsync(option);
             }
             else
@@ -246,13 +246,13 @@ namespace CloudStorage
             if (this.SelectUserBuffer.F() > 0)
             {
                 TextBuffer headerBuffer = new TextBuffer();
-                headerBuffer.E(((Http2Connection)this.ContentReader).mz());
+                headerBuffer.E(this.mz());
                 // A CRLF is added only when existing headers do not already end with one, so the
                 // new header starts on its own line without leaving an empty line between headers.
                 if ((headerBuffer.F() > 0) && !headerBuffer.mx("\r\n"))
                     headerBuffer.x("\r\n");
                 headerBuffer.k("Dropbox-API-Select-User: %s", new object[] { this.SelectUserBuffer.x() });
-                this.ContentReader.Jb(headerBuffer.x());
+                this.Jb(headerBuffer.x());
             }
 
             await this.ContentReader.M(true);
@@ -280,7 +280,7 @@ namespace CloudStorage
         {
             TextBuffer pathBuffer = new TextBuffer();
             this.V("NewFolderPath", folderPath, true, true, false, false, false, pathBuffer);
-            await this.mv(pathBuffer);
+            await this.ResolveUploadPath(pathBuffer);
             // Resets the request state before the JSON body is started, so values from an earlier
             // call are not carried into this body.
             base.v();

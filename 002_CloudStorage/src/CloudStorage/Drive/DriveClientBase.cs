@@ -221,6 +221,7 @@ namespace CloudStorage
         private async Task ExchangeAsync(string method, string url, byte[] data, bool followRedirects)
         {
             List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>(requestHeaders);
+            AddHeaderLines(headers);
             if (authScheme == 0 && user.Length > 0)
                 headers.Add(new KeyValuePair<string, string>("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password))));
             else if (authScheme == 1 || authScheme == 4 || authScheme == 5)
