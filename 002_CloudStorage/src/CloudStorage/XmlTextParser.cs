@@ -167,7 +167,7 @@ namespace CloudStorage
 			await n(name.Trim(), content);
 			if (iqu && name.Equals("CDATA") && ird != null)
 			{
-				ird.U(content);
+				ird.AppendText(content);
 			}
 			irl = irm;
 			iro = irk;

@@ -572,7 +572,7 @@ namespace CloudStorage
 	{
 		public string Text;
 
-		internal TextNode(DocumentNode parent, string text, int lineNumber, int linePosition) : base(parent, null, null, null, lineNumber, linePosition)
+		internal TextNode(DocumentNode parent, string text, int lineNumber, int linePosition) : base(parent, new QualifiedName(), null, null, lineNumber, linePosition)
 		{
 			Text = text;
 		}
@@ -593,7 +593,7 @@ namespace CloudStorage
 	{
 		public string CommentText;
 
-		internal CommentNode(DocumentNode parent, string text, int lineNumber, int linePosition) : base(parent, null, null, null, lineNumber, linePosition)
+		internal CommentNode(DocumentNode parent, string text, int lineNumber, int linePosition) : base(parent, new QualifiedName(), null, null, lineNumber, linePosition)
 		{
 			CommentText = text;
 		}
