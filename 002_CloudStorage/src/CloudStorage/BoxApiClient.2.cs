@@ -725,11 +725,11 @@ namespace CloudStorage {
 						step++;
 						if (step == 1) {
 							this.request = new MetadataSink();
-							awaiter = Client.p("/json", this.request).GetAwaiter();
+							awaiter = Client.FetchItemAsync("/json", this.request).GetAwaiter();
 						}
 						else {
 							// Step 2 applies the request filled during step 1.
-							awaiter = Client.z(request, true).GetAwaiter();
+							awaiter = Client.UploadAsync(request, true).GetAwaiter();
 						}
 						if (!awaiter.IsCompleted) {
 							State = state = step;

@@ -22,7 +22,7 @@ namespace CloudStorage
         private async Task FetchItemAsync(String resourceId, MetadataSink sink)
         {
             var responder = new TextBuffer();
-            y(resourceId, "/type");
+            J(resourceId + "/type");
             responder.E(c());
 
             // Remembers whether the type is "file_version", because the "/id" step below branches
@@ -196,7 +196,7 @@ namespace CloudStorage
                 // contents as the offset.
                 if (destination.F() > 0) oQ("offset", destination.x());
                 await M(resumer.x(), 1, "");
-                ((DriveClientBase)this).O.k(true);
+                ((DriveClientBase)this).O.U(true);
 
                 if (!await I("/json/entries", destination)) throw new ApiException(600, "Failed to commit resumable upload.");
 

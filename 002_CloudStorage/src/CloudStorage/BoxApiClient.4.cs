@@ -119,7 +119,7 @@ namespace CloudStorage
 					if (num9)
 					{
 						UrlBuilder.x("/upload_sessions");
-						await U(UrlBuilder.x(), RequestBody.x());
+						await SendJsonAsync(UrlBuilder.x(), RequestBody.x());
 					}
 					// Checkpoint stays -1 unless wg() ran, so cV(false) only applies when a
 					// checkpoint was taken.
@@ -133,7 +133,7 @@ namespace CloudStorage
 					DigestHeader = new TextBuffer();
 					DigestValue = new TextBuffer();
 					FA(Checkpoint);
-					w((ByteBuffer2)null, Body.x(), ChecksumEnabled, true, DigestValue);
+					y("sha1", Body.x(), (ByteBuffer2)null, dma, ChecksumEnabled, true, DigestValue);
 					DigestHeader.O("Digest: sha=%s\r\n", new object[] { DigestValue.x() });
 					// If-Match is added only for updates whose dN() value is non-empty.
 					bool num12 = IsUpdate && ((ComponentCore)this).W(Item.dN()) > 0;
@@ -145,7 +145,7 @@ namespace CloudStorage
 					Jb(DigestHeader.x());
 					JJ("application/json");
 
-					await Rv(DigestValue);
+					await CommitResumableUploadAsync(DigestValue);
 
 					v();
 					await ebf.pY();
@@ -188,7 +188,7 @@ namespace CloudStorage
 				JJ(SavedContentType.x());
 				Jb(SavedHeaders.x());
 				ifh = false;
-				ResetState();
+				da();
 				cV(ChecksumEnabled);
 			}
 		}

@@ -3,7 +3,7 @@ using System;
 namespace CloudStorage {
 	internal partial class BoxApiClient : DriveClientBase, IFileSource, IEventSource, IStorageClient {
 
-        private System.Threading.Tasks.Task AuthenticateAsync() { return base.ja(); }
+        private System.Threading.Tasks.Task AuthenticateAsync() { return base.ConnectAsync(); }
 
         /// <summary>
         /// Authentication must finish before the follow-up step runs; any failure propagates and
@@ -14,7 +14,7 @@ namespace CloudStorage {
 			this.B();
 		}
 
-        private System.Threading.Tasks.Task<string> GetPropertyAsync(CommandRequest c) { return base.P(c); }
+        private System.Threading.Tasks.Task<string> GetPropertyAsync(CommandRequest c) { return base.ExecuteRequestAsync(c); }
 
         /// <summary>
         /// A setting is read when the request is a query and written otherwise; every write returns
@@ -226,8 +226,8 @@ namespace CloudStorage {
 					return "";
 				}
 			}
-			else if (this.dmk != null && this.dmk.B(k)) {
-				return_value = await this.dmk.H(k);
+			else if (this.dmk != null && this.dmk.HandlesProperty(k)) {
+				return_value = await this.dmk.GetPropertyAsync(k);
 			}
 			else if (k.F("LogLevel")) {
 				// A write is applied through the helper object and then read back, so the caller
@@ -236,7 +236,7 @@ namespace CloudStorage {
 					return_value = await GetPropertyAsync(k);
 				}
 				else {
-					await dmk.H(k);
+					await dmk.GetPropertyAsync(k);
 					return_value = await GetPropertyAsync(k);
 				}
 			}
@@ -306,7 +306,7 @@ namespace CloudStorage {
 			await ebf.pD();
 
 			await M(requestBody.x(), 2, ebf.J());
-			String rUrl = await RF(hasVersion);
+			String rUrl = await ResolveResourceIdAsync(hasVersion);
 			return rUrl;
 		}
 
@@ -363,13 +363,13 @@ namespace CloudStorage {
 		}
 
 		/* Reset */
-		protected internal override void ResetState() {
+		protected internal override void da() {
 			// After disposal, reset does nothing, including the base reset.
 			if (!isDisposed) {
 				isActive = false;
 				isResumed = false;
 
-				base.ResetState();
+				base.da();
 			}
 		}
 

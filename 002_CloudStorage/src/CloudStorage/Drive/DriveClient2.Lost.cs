@@ -63,30 +63,8 @@ namespace CloudStorage
         /// <summary>A download goes on at the end of the local file (resume) or starts it anew; length is the size expected.</summary>
         private void J(bool resume, long length) => Fq(resume);
 
-        /// <summary>
-        /// Sends the content (the file when one is given, else data) from StartByte to total through
-        /// the upload session in fragments of FragmentSize (else 10 MiB, a multiple of the 320 KiB
-        /// Graph asks for), one FragmentComplete per fragment. UploadChunk takes the total size (its
-        /// Content-Range end) and moves StartByte on, so this loop is the engine's own rather than
-        /// DriveClientBase's, whose UploadChunk takes the fragment's offset.
-        /// </summary>
-        private new async Task B(long total, ByteBuffer2 data, string file)
-        {
-            byte[] content = file.Length > 0 && File.Exists(file) ? File.ReadAllBytes(file) : UploadContent(data);
-            long size = iet > 0 ? iet : 10485760;
-            int count = (int)((total - m + size - 1) / size), number = 0;
-            bool[] interrupt = new bool[1];
-            while (m < total && !interrupt[0])
-            {
-                int length = (int)Math.Min(size, total - m);
-                byte[] part = new byte[length];
-                Array.Copy(content, m, part, 0, length);
-                ByteBuffer2 chunk = new ByteBuffer2();
-                chunk.S(part);
-                await UploadChunk(chunk, total);
-                FireFragmentComplete(++number, count, interrupt);
-            }
-        }
+        /// <summary>Sends the upload from StartByte to total through the upload session (UploadChunk takes the total size).</summary>
+        private new Task B(long total, ByteBuffer2 data, string file) => SendFragmentsAsync(total, data, file, UploadChunk);
 
         /// <summary>
         /// Deletes the selected resource's version named by DeleteVersion (the resource itself

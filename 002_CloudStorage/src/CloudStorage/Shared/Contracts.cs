@@ -11,7 +11,7 @@ namespace CloudStorage
     public interface ICloudStorage { }
     public partial interface ICloudStorageComponent { }
     public partial interface IB2Account { }
-    public interface IFileSource { }
+    public partial interface IFileSource { }
     public interface IFileOperations { }
     public interface IFileOperations2 { }
     public interface IStorageSession { }
