@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -168,6 +169,140 @@ namespace CloudStorage.Tests
                 Assert.Equal(("", -1), (graph.GetRemoteId(), graph.GetMaxResults()));
                 Assert.Throws<ApiException>(() => Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult());
             }
+        }
+            // ---- Box (fixed hosts api.box.com and upload.box.com, mapped to the test's service) ----
+
+        sealed class ToLocal : IWebRequestCreate
+        {
+            internal static string Url;
+            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(Url + uri.PathAndQuery);
+        }
+        static bool boxMapped;
+
+        static BoxApiClient Box(LocalService service)
+        {
+            ToLocal.Url = service.Url;
+            if (!boxMapped) boxMapped = WebRequest.RegisterPrefix("https://api.box.com/", new ToLocal()) & WebRequest.RegisterPrefix("https://upload.box.com/", new ToLocal());
+            var box = new BoxApiClient(null, null);
+            box.jQ("Bearer bx");
+            return box;
+        }
+
+        const string BoxFile = "{\"type\":\"file\",\"id\":\"11\",\"name\":\"a.txt\",\"size\":5,\"etag\":\"2\",\"sha1\":\"ab\",\"parent\":{\"id\":\"0\"},\"item_status\":\"trashed\",\"shared_link\":{\"url\":\"https://l\",\"effective_access\":\"company\"}}";
+
+        [Fact]
+        public void BoxFolderItemsPageByMarkerAndSkipWebLinks()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => line.Contains("marker=m2")
+                    ? (200, "{\"entries\":[{\"type\":\"folder\",\"id\":\"7\",\"name\":\"sub\",\"sync_state\":\"synced\"}]}")
+                    : (200, "{\"entries\":[" + BoxFile + ",{\"type\":\"web_link\",\"id\":\"9\"}],\"next_marker\":\"m2\"}");
+                var box = Box(service);
+                box.b = true;
+                box.resources.Add(new NameValuePair("sort", "name"));
+                box.D(2);
+                Call(box, "k", 0, "d:0");
+                Call(box, "k", 0, "d:0");
+                Assert.StartsWith("GET /2.0/folders/0/items?limit=2&usemarker=true&fields=content_created_at,", service.Requests[0].Line);
+                Assert.EndsWith(",type&sort=name", service.Requests[0].Line);
+                Assert.Contains("&marker=m2&", service.Requests[1].Line);
+                Assert.All(service.Requests, r => Assert.Equal("Bearer bx", r.Headers["Authorization"]));
+                var items = box.dls.Cast<MetadataSink>().ToList();
+                Assert.Equal(new[] { "f:11", "d:7" }, items.Select(i => i.dV()));
+                MetadataSink file = items[0];
+                Assert.Equal(("a.txt", "d:0", 5L, "2", 1, true), (file.io(), file.ij(), file.size, file.dN(), file.linkAccess, file.trashed));
+                Assert.Equal((1, 1), (items[1].it(), items[1].syncState));
+            }
+        }
+
+        [Fact]
+        public void BoxErrorsAndTrashedItems()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => line.Contains("/trash") ? (200, BoxFile)
+                    : line.Contains("/files/5") ? (404, "{\"type\":\"error\",\"code\":\"trashed\",\"message\":\"Item is trashed\"}")
+                    : (401, "{\"code\":\"unauthorized\",\"message\":\"no\"}");
+                var box = Box(service);
+                Call(box, "WriteStateAsync", "f:5", true);
+                Assert.Equal("GET /2.0/files/5/trash", service.Requests[1].Line.Split('?')[0]);
+                Assert.Equal("f:11", ((MetadataSink)box.dls[0]).dV());
+                var e = Assert.Throws<ApiException>(() => Call(box, "WriteStateAsync", "d:3", true));
+                Assert.Equal((603, "Server Error [unauthorized]: no"), (e.GetCode(), e.Message));
+                Assert.Equal(604, Assert.Throws<ApiException>(() => Call(box, "WriteStateAsync", "3", true)).GetCode());
+            }
+        }
+
+        [Fact]
+        public void BoxUploadSessionSendsPartsThenCommitsWithTheDigest()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => line.StartsWith("POST /api/2.0/files/upload_sessions ")
+                        ? (201, "{\"session_endpoints\":{\"status\":\"https://upload.box.com/api/2.0/files/upload_sessions/S1\"},\"part_size\":4,\"num_parts_processed\":0,\"session_expires_at\":\"x\"}")
+                    : line.StartsWith("PUT") ? (200, "{\"part\":{}}")
+                    : line.StartsWith("GET") ? (200, "{\"entries\":[{\"part_id\":\"A\"},{\"part_id\":\"B\"},{\"part_id\":\"C\"}],\"total_count\":3,\"limit\":100,\"offset\":0}")
+                    : (201, "{\"entries\":[{\"type\":\"file\",\"id\":\"77\"}]}");
+                var box = Box(service);
+                box.R = true;
+                box.dma.S(Encoding.ASCII.GetBytes("0123456789"));
+                var item = new MetadataSink();
+                item.cs("big.bin");
+                item.cJ("d:12");
+                Call(box, "UploadAsync", item, false);
+                Assert.Equal(new[] { "POST /api/2.0/files/upload_sessions", "PUT /api/2.0/files/upload_sessions/S1", "PUT /api/2.0/files/upload_sessions/S1",
+                    "PUT /api/2.0/files/upload_sessions/S1", "GET /api/2.0/files/upload_sessions/S1/parts", "POST /api/2.0/files/upload_sessions/S1/commit" }, service.Requests.Select(r => r.Line));
+                Assert.Equal("{\"file_name\":\"big.bin\",\"file_size\":10,\"folder_id\":\"12\"}", Encoding.UTF8.GetString(service.Requests[0].Body));
+                Assert.Equal(new[] { "bytes 0-3/10", "bytes 4-7/10", "bytes 8-9/10" }, service.Requests.Skip(1).Take(3).Select(r => r.Headers["Content-Range"]));
+                string sha = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes("89")));
+                Assert.Equal("sha=" + sha, service.Requests[3].Headers["Digest"]);
+                sha = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes("0123456789")));
+                Assert.Equal("sha=" + sha, service.Requests[5].Headers["Digest"]);
+                Assert.Equal("{\"parts\":[{\"part_id\":\"A\"},{\"part_id\":\"B\"},{\"part_id\":\"C\"}]}", Encoding.UTF8.GetString(service.Requests[5].Body));
+                Assert.Equal("f:77", box.ResolveResourceIdAsync(true).Result);
+            }
+        }
+
+        [Fact]
+        public void BoxStateMachinesUploadAFileAndLockIt()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = line => (201, "{\"entries\":[{\"type\":\"file\",\"id\":\"88\"}]}");
+                var box = Box(service);
+                box.dma.S(Encoding.ASCII.GetBytes("hello"));
+                box.ExecuteRequestAsync("HashSimpleUploads=true").GetAwaiter().GetResult();
+                Task<string> uploaded = (Task<string>)RunBox(box, "TextResultRunner", ("Name", "h.txt"), ("Path", "d:4"));
+                Assert.Equal("f:88", uploaded.GetAwaiter().GetResult());
+                var upload = service.Requests[0];
+                string body = Encoding.UTF8.GetString(upload.Body);
+                Assert.Equal("POST /api/2.0/files/content", upload.Line);
+                Assert.StartsWith("multipart/form-data; boundary=", upload.Headers["Content-Type"]);
+                Assert.Contains("name=\"attributes\"\r\nContent-Type: application/json\r\n\r\n{\"name\":\"h.txt\",\"parent\":{\"id\":\"4\"}}\r\n", body);
+                Assert.Contains("filename=\"h.txt\"\r\nContent-Type: application/octet-stream\r\n\r\nhello\r\n", body);
+                Assert.Equal("aaf4c61ddcc5e8a2dabede0f3b482cd9aea9434d", upload.Headers["Content-MD5"]);
+                RunBox(box, "FileLockCreator", ("FileId", "f:88"), ("ExpiresAt", "2030-01-01"), ("PreventDownload", true)).GetAwaiter().GetResult();
+                Assert.Equal("PUT /2.0/files/88", service.Requests[1].Line);
+                Assert.Equal("{\"lock\":{\"type\":\"lock\",\"expires_at\":\"2030-01-01\",\"is_download_prevented\":false}}", Encoding.UTF8.GetString(service.Requests[1].Body));
+                Assert.Equal(604, Assert.Throws<ApiException>(() => RunBox(box, "FileLockCreator", ("FileId", "d:1")).GetAwaiter().GetResult()).GetCode());
+                Assert.Equal("3", box.ExecuteRequestAsync("MaxResults=3").ContinueWith(_ => box.ExecuteRequestAsync("MaxResults").Result).Result);
+                box.ConnectAsync().GetAwaiter().GetResult();
+                Assert.Equal((-1, ""), (box.M(), box.df()));
+            }
+        }
+
+        /// <summary>Runs one of BoxApiClient's state machines (fields Client, State, Builder).</summary>
+        static Task RunBox(object owner, string machine, params (string, object)[] fields)
+        {
+            Type type = owner.GetType().GetNestedType(machine, BindingFlags.NonPublic);
+            object sm = Activator.CreateInstance(type, true);
+            type.GetField("Client").SetValue(sm, owner);
+            type.GetField("State").SetValue(sm, -1);
+            foreach (var (name, value) in fields) type.GetField(name).SetValue(sm, value);
+            ((IAsyncStateMachine)sm).MoveNext();
+            object builder = type.GetField("Builder").GetValue(sm);
+            return (Task)builder.GetType().GetProperty("Task").GetValue(builder);
         }
     }
 }
