@@ -16,7 +16,7 @@ namespace CloudStorage.Tests
 {
     /// <summary>
     /// BlobClient and FileShareClient (Azure Blob and Files engines) on StorageClientBase: the requests they send to a small HTTP server on
-    /// 127.0.0.1 (the process's HTTP proxy points there, so the engine keeps its real host names), the
+    /// 127.0.0.1 (the engine's Proxy setting points there, so the engine keeps its real host names), the
     /// shared-key signature, the list reply read through its XML path reader, and its state machines.
     /// </summary>
     public class AzureStorageEngineTests
@@ -195,6 +195,7 @@ namespace CloudStorage.Tests
             using (var server = new StubServer())
             {
                 var files = new FileShareClient(null, null);
+                files.Js(server.Proxy);
                 files.SetAccountName("acct");
                 files.SetAccountKey(Key);
                 files.SetShareName(" /docs/ ");
@@ -234,6 +235,7 @@ namespace CloudStorage.Tests
             blob.SetAccountKey(Key);
             blob.SetContainerName("photos");
             blob.SetUseHttps(false);
+            blob.Js(StubServer.Current?.Proxy);
             return blob;
         }
 
@@ -254,7 +256,7 @@ namespace CloudStorage.Tests
         }
 
         /// <summary>
-        /// An HTTP server on 127.0.0.1 that the process's HTTP proxy points at while it runs: it records
+        /// An HTTP proxy on 127.0.0.1 that the engines' Proxy setting points at: it records
         /// each request (absolute URL, headers, body) and answers with the replies queued.
         /// </summary>
         class StubServer : IDisposable
@@ -269,13 +271,14 @@ namespace CloudStorage.Tests
             public readonly List<Request> Requests = new List<Request>();
             readonly Queue<string> replies = new Queue<string>();
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            readonly IWebProxy savedProxy = WebRequest.DefaultWebProxy;
+            /// <summary>The server of the test running; NewClient points engines at it.</summary>
+            internal static StubServer Current;
+            internal NativeProxySettings Proxy => new NativeProxySettings { server = "127.0.0.1", port = ((IPEndPoint)listener.LocalEndpoint).Port };
 
             public StubServer()
             {
                 listener.Start();
-                // Requests to this machine (other tests' servers) do not go through it.
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/", true);
+                Current = this;
                 Task.Run(AcceptLoop);
             }
 
@@ -336,7 +339,7 @@ namespace CloudStorage.Tests
 
             public void Dispose()
             {
-                WebRequest.DefaultWebProxy = savedProxy;
+                Current = null;
                 listener.Stop();
             }
         }

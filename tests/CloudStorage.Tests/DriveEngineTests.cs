@@ -54,7 +54,101 @@ namespace CloudStorage.Tests
                 });
             }
 
-            public void Dispose() => listener.Close();
+            /// <summary>An HTTP proxy in front of this service (made on first use): engines reach the hosts the code names through it.</summary>
+            public LocalProxy Proxy => proxy ?? (proxy = new LocalProxy(new IPEndPoint(IPAddress.Loopback, new Uri(Url).Port)));
+            LocalProxy proxy;
+
+            public void Dispose() { listener.Close(); proxy?.Dispose(); }
+        }
+
+        /// <summary>
+        /// An HTTP proxy on 127.0.0.1 that sends every request to one local service: a CONNECT tunnel
+        /// ends in TLS with a self-signed certificate (the engine pins it as SSLAcceptServerCert), and
+        /// requests in absolute form are passed on in origin form.
+        /// </summary>
+        internal sealed class LocalProxy : IDisposable
+        {
+            static readonly Lazy<System.Security.Cryptography.X509Certificates.X509Certificate2> cert = new Lazy<System.Security.Cryptography.X509Certificates.X509Certificate2>(TransportTests.SelfSigned);
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly IPEndPoint service;
+
+            public LocalProxy(IPEndPoint service)
+            {
+                this.service = service;
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        TcpClient c;
+                        try { c = await listener.AcceptTcpClientAsync(); } catch (Exception) { return; }
+                        _ = Task.Run(() => Serve(c));
+                    }
+                });
+            }
+
+            /// <summary>Points an engine at this proxy and makes it accept the tunnel's certificate.</summary>
+            internal T Route<T>(T engine) where T : TransportBase
+            {
+                engine.Js(new NativeProxySettings { server = "127.0.0.1", port = ((IPEndPoint)listener.LocalEndpoint).Port });
+                engine.JJ(new CertificateHandle(cert.Value.GetRawCertData()));
+                return engine;
+            }
+
+            void Serve(TcpClient client)
+            {
+                using (client)
+                using (var target = new TcpClient())
+                {
+                    try
+                    {
+                        Stream down = client.GetStream();
+                        string first = Line(down);
+                        if (first.StartsWith("CONNECT ", StringComparison.Ordinal))
+                        {
+                            while (Line(down).Length > 0) { }
+                            byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                            down.Write(ok, 0, ok.Length);
+                            var ssl = new System.Net.Security.SslStream(down);
+                            ssl.AuthenticateAsServer(cert.Value, false, System.Security.Authentication.SslProtocols.Tls12, false);
+                            down = ssl;
+                            first = Line(down);
+                        }
+                        target.Connect(service);
+                        Stream up = target.GetStream();
+                        Task back = up.CopyToAsync(down).ContinueWith(t => { });
+                        for (; first.Length > 0; first = Line(down))
+                        {
+                            string[] parts = first.Split(' ');
+                            if (parts[1].StartsWith("http", StringComparison.Ordinal)) parts[1] = new Uri(parts[1]).PathAndQuery;
+                            var head = new StringBuilder(string.Join(" ", parts) + "\r\n");
+                            int length = 0;
+                            for (string h = Line(down); h.Length > 0; h = Line(down))
+                            {
+                                if (h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(h.Substring(15).Trim());
+                                if (h.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) h = "Host: 127.0.0.1:" + service.Port;
+                                if (!h.StartsWith("Proxy-", StringComparison.OrdinalIgnoreCase)) head.Append(h).Append("\r\n");
+                            }
+                            byte[] bytes = Encoding.ASCII.GetBytes(head.Append("\r\n").ToString());
+                            up.Write(bytes, 0, bytes.Length);
+                            byte[] body = new byte[length];
+                            for (int read = 0, n; read < length && (n = down.Read(body, read, length - read)) > 0; read += n) { }
+                            up.Write(body, 0, length);
+                        }
+                    }
+                    catch (Exception) { }
+                }
+            }
+
+            static string Line(Stream s)
+            {
+                var sb = new StringBuilder();
+                var one = new byte[1];
+                while (s.Read(one, 0, 1) == 1 && one[0] != '\n') if (one[0] != '\r') sb.Append((char)one[0]);
+                return sb.ToString();
+            }
+
+            public void Dispose() => listener.Stop();
         }
 
         internal sealed class NameValueCollectionCopy
@@ -82,19 +176,10 @@ namespace CloudStorage.Tests
 
         // ---- B2 ----
 
-        /// <summary>The B2 authorization host (named in the code, no setting) goes to the test's local service.</summary>
-        sealed class ToCurrent : IWebRequestCreate
-        {
-            internal static string Url;
-            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(Url + uri.PathAndQuery);
-        }
-        static bool b2Mapped;
-
+        /// <summary>The B2 authorization host (named in the code, no setting) is reached through the Proxy setting.</summary>
         static B2Client B2(LocalService service, object owner = null)
         {
-            ToCurrent.Url = service.Url;
-            if (!b2Mapped) b2Mapped = WebRequest.RegisterPrefix("https://api.backblazeb2.com/", new ToCurrent());
-            var b2 = new B2Client(owner, null);
+            var b2 = service.Proxy.Route(new B2Client(owner, null));
             b2.p("key-id");
             b2.A("secret");
             return b2;
@@ -275,18 +360,10 @@ namespace CloudStorage.Tests
 
         // ---- ShareFile ----
 
-        /// <summary>Sends this test's requests for https://{host}/ to the local service (the code names the host and has no URL setting).</summary>
-        sealed class ToLocal : IWebRequestCreate
-        {
-            readonly string url;
-            public ToLocal(string url) { this.url = url; }
-            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(url + uri.PathAndQuery);
-        }
-
+        /// <summary>The engine reaches https://{subdomain}.sf-api.com/ (the code names the host and has no URL setting) through the Proxy setting.</summary>
         static ContentClient ShareFile(LocalService service, string subdomain)
         {
-            WebRequest.RegisterPrefix("https://" + subdomain + ".sf-api.com/", new ToLocal(service.Url));
-            var client = new ContentClient(null, null);
+            var client = service.Proxy.Route(new ContentClient(null, null));
             client.SetAccountSubdomain(subdomain);
             client.SetCurrentPath("Bearer sf-token");
             return client;
@@ -318,7 +395,6 @@ namespace CloudStorage.Tests
                     return (404, "");
                 };
                 ContentClient sf = ShareFile(service, "acme");
-                WebRequest.RegisterPrefix("https://up1.sf-api.com/", new ToLocal(service.Url));
                 sf.SetContent(Encoding.UTF8.GetBytes("hello"));
                 Assert.Equal("new-item", sf.v("a b.txt", "fo1").GetAwaiter().GetResult());
                 Assert.Equal("POST /sf/v3/Items(fo1)/Upload?method=standard&canResume=false&fileName=a%20b.txt&fileSize=5&raw=true&overwrite=false", service.Requests[0].Line);

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
-using System.Net;
 using System.Text;
 
 namespace CloudStorage
@@ -113,24 +111,10 @@ namespace CloudStorage
         private void PostTokenRequest(string url, string form)
         {
             byte[] data = Encoding.UTF8.GetBytes(form);
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            request.Accept = "application/json";
-            request.ContentLength = data.Length;
-            using (Stream stream = request.GetRequestStream()) stream.Write(data, 0, data.Length);
-            HttpWebResponse response;
-            try { response = (HttpWebResponse)request.GetResponse(); }
-            catch (WebException e) when (e.Response is HttpWebResponse failed) { response = failed; }
-            int status;
-            string statusText, text;
-            using (response)
-            using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                status = (int)response.StatusCode;
-                statusText = response.StatusDescription;
-                text = reader.ReadToEnd().Trim();
-            }
+            Http2Connection http = new Http2Connection(null, null) { i = false };
+            http.SendHttpAsync("POST", url, "Accept: application/json\r\n", "application/x-www-form-urlencoded", data, false).GetAwaiter().GetResult();
+            int status = ((TransportBase)http).statusCode;
+            string statusText = http.statusReason, text = Encoding.UTF8.GetString(http.xF()).Trim();
             JsonNode reply = null;
             if (text.StartsWith("{", StringComparison.Ordinal))
             {

@@ -37,7 +37,6 @@ namespace CloudStorage
         private string requestUrl = "";
         private byte[] requestBody;
         private string selectedPath = "/json";
-        internal int timeoutSeconds = 60;
         internal int statusCode;
         internal byte[] responseBytes = new byte[0];
         internal readonly NameValueList responseHeaderList = new NameValueList();

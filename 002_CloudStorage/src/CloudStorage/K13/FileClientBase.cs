@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Net;
 using System.Text;
 using System.Xml;
@@ -19,6 +18,8 @@ namespace CloudStorage
         internal int statusCode;
         internal WebHeaderCollection responseHeaders = new WebHeaderCollection();
         internal XmlDocument reply;
+        /// <summary>The connection requests go through (the S3 engine sets itself; else one of its own).</summary>
+        internal Http2Connection http;
         private XmlNode selected;
 
         protected FileClientBase(object owner, object settings) : base(owner, settings) { }
@@ -119,38 +120,25 @@ namespace CloudStorage
                 string name = MethodName(method);
                 body = body ?? new byte[0];
                 Authorize(name, url, body);
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RequestUrl(url));
-                request.Method = name;
+                StringBuilder lines = new StringBuilder();
+                string type = "";
                 foreach (NameValuePair header in requestHeaders)
                 {
                     string key = header.F();
-                    if (key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) request.ContentType = header.E();
-                    else if (key.Equals("Range", StringComparison.OrdinalIgnoreCase)) AddRange(request, header.E());
-                    else if (!key.Equals("Host", StringComparison.OrdinalIgnoreCase)) request.Headers[key] = header.E();
+                    if (key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) type = header.E();
+                    else if (!key.Equals("Host", StringComparison.OrdinalIgnoreCase)) lines.Append(key).Append(": ").Append(header.E()).Append("\r\n");
                 }
-                if (body.Length > 0 || method == 3 || method == 5)
-                {
-                    request.ContentLength = body.Length;
-                    using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-                }
-                HttpWebResponse response;
-                try { response = (HttpWebResponse)request.GetResponse(); }
-                catch (WebException e) when (e.Response is HttpWebResponse failed) { response = failed; }
-                byte[] content;
-                string description = response.StatusDescription;
-                using (response)
-                using (MemoryStream buffer = new MemoryStream())
-                {
-                    statusCode = (int)response.StatusCode;
-                    responseHeaders = response.Headers;
-                    response.GetResponseStream()?.CopyTo(buffer);
-                    content = buffer.ToArray();
-                }
+                if (http == null) http = new Http2Connection(null, null);
+                http.SendHttpAsync(name, RequestUrl(url), lines.ToString(), type, body, false).GetAwaiter().GetResult();
+                statusCode = ((TransportBase)http).statusCode;
+                responseHeaders = new WebHeaderCollection();
+                foreach (HeaderEntry header in http.fmo) responseHeaders.Add(header.J(), header.U());
+                byte[] content = http.xF();
                 replyBytes = content;
                 ReadReply(content);
                 if (statusCode >= 300)
                 {
-                    string text = L("/Error/Code") ? I() : description;
+                    string text = L("/Error/Code") ? I() : http.statusReason;
                     if (L("/Error/Message")) text += ": " + I();
                     throw new ApiException2(statusCode, text);
                 }

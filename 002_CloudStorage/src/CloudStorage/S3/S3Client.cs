@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -48,6 +47,7 @@ namespace CloudStorage
             objectEvents = owner as ICloudStorageClient;
             if (providerId == ProviderGoogle) conn = new GoogleStorageCore(null, null);
             else conn = new GenericStorageClient(null, null);
+            conn.http = this;
         }
 
         // ---- properties ----
@@ -491,7 +491,6 @@ namespace CloudStorage
             T result;
             try { result = await Task.Run(work, ct); }
             catch (ApiException2 e) { throw new ApiException(e, e.F(), e.Message); }
-            catch (WebException e) { throw new ApiException(e, 151, "Request failed: " + ApiException.x(e)); }
             catch (IOException e) { throw new ApiException(e, 151, ApiException.x(e)); }
             finally { idle = true; }
             V();

@@ -47,7 +47,9 @@ namespace CloudStorage
             head.Append("\r\n");
             if (fke) head.Append("Accept-Encoding: gzip, deflate\r\n");
             if (e.Length > 0) head.Append("Authorization: ").Append(e).Append("\r\n");
-            if (!string.IsNullOrEmpty(fmj.hcf)) head.Append("Proxy-Authorization: ").Append(fmj.hcf).Append("\r\n");
+            if (Z && !string.IsNullOrEmpty(fmj.hcf)) head.Append("Proxy-Authorization: ").Append(fmj.hcf).Append("\r\n");
+            foreach (string line in otherHeaders.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+                head.Append(line.Trim()).Append("\r\n");
             if (J())
             {
                 if (fma.Length > 0) head.Append("Content-Type: ").Append(fma).Append("\r\n");
@@ -75,10 +77,17 @@ namespace CloudStorage
         {
             jl = method;
             string requestUrl = mT();
+            // Through the proxy (Proxy): a plain request goes to it in absolute form, a TLS one
+            // through a CONNECT tunnel; its user and password go as Basic credentials.
+            bool viaProxy = !ByteSegmentFactory.Fp(fmj.x());
+            Z = viaProxy && !BC();
+            if (viaProxy && !ByteSegmentFactory.Fp(fmj.H()))
+                fmj.hcf = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(fmj.H() + ":" + fmj.S()));
             if (!jt())
             {
                 cQ(requestUrl);
-                await OpenAsync(R, flw, BC(), wQ());
+                if (viaProxy) await OpenAsync(R, flw, BC(), wQ(), fmj.x(), fmj.D(), fmj.hcf);
+                else await OpenAsync(R, flw, BC(), wQ());
                 V("Remote Host IP: " + remoteAddress, "Info");
             }
             else
@@ -137,6 +146,26 @@ namespace CloudStorage
             }
             // Nothing more of this response may stay behind on a kept connection.
             if (fjz != 3 && !(fjy == 3 && fjz == 2)) await O(false, false);
+        }
+
+        /// <summary>
+        /// One request of an engine through this connection: method, URL, the engine's header lines
+        /// (OtherHeaders), content type and body; redirects followed when asked. The status
+        /// (statusCode, statusReason), headers (fmo) and body (xF) stay for the caller, an error
+        /// status too: only a failure to get an answer is thrown.
+        /// </summary>
+        internal async Task SendHttpAsync(string method, string url, string headerLines, string contentType, byte[] body, bool followRedirects)
+        {
+            int action = Array.IndexOf(new[] { "", "GET", "POST", "HEAD", "", "PUT", "DELETE", "PATCH" }, method);
+            if (action <= 0) throw new ApiException(222, "Unknown request method " + method + ".");
+            g(url, false);
+            otherHeaders = headerLines ?? "";
+            fma = contentType ?? "";
+            s = body ?? new byte[0];
+            fkr = followRedirects ? 1 : 0;
+            try { await ResetRetriesAsync(action); }
+            catch (ApiException e) when (e.c() == 151 && ((TransportBase)this).statusCode > 0) { }
+            finally { otherHeaders = ""; s = new byte[0]; }
         }
 
         /// <summary>HTTP/3: the request goes through the QUIC connection of flv.</summary>

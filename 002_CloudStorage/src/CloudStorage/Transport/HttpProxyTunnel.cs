@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
@@ -95,13 +96,26 @@ namespace CloudStorage
         internal virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
         internal virtual void FireSSLStatus(string message) { }
 
-        /// <summary>Opens the connection; with tls the framework's SslStream negotiates, the certificate decision going through ValidateServer.</summary>
-        internal async Task OpenAsync(string host, int port, bool tls, int protocolMask)
+        /// <summary>
+        /// Opens the connection; with tls the framework's SslStream negotiates, the certificate decision
+        /// going through ValidateServer. A firewall of type 1 (an HTTP tunnel), or the proxy given for a
+        /// TLS connection, is connected to instead and asked to CONNECT to host:port.
+        /// </summary>
+        internal async Task OpenAsync(string host, int port, bool tls, int protocolMask, string proxyHost = "", int proxyPort = 0, string proxyAuthorization = "")
         {
+            if (Q.r() > 1) throw new ApiException(118, "Only HTTP tunnel firewalls are supported.");
+            bool firewall = Q.r() == 1 && Q.U().Length > 0;
+            if (firewall)
+            {
+                proxyHost = Q.U();
+                proxyPort = Q.T() > 0 ? Q.T() : 80;
+                proxyAuthorization = Q.B().Length > 0 ? "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Q.B() + ":" + Q.x())) : "";
+            }
+            bool via = !string.IsNullOrEmpty(proxyHost);
             TcpClient client = localHost.Length > 0 ? new TcpClient(new IPEndPoint(IPAddress.Parse(localHost), 0)) : new TcpClient();
             try
             {
-                Task connect = client.ConnectAsync(host, port);
+                Task connect = via ? client.ConnectAsync(proxyHost, proxyPort) : client.ConnectAsync(host, port);
                 if (readTimeoutSeconds > 0 && await Task.WhenAny(connect, Task.Delay(readTimeoutSeconds * 1000)) != connect)
                 {
                     client.Close();
@@ -115,6 +129,23 @@ namespace CloudStorage
                 throw new ApiException(e, (int)e.SocketErrorCode, "Cannot connect to " + host + ":" + port + ": " + e.Message);
             }
             Stream stream = client.GetStream();
+            if (firewall || via && tls)
+            {
+                wire = stream;
+                pending = new byte[0];
+                read = null;
+                await Bk(Encoding.ASCII.GetByteCount(Tunnel(host, port, proxyAuthorization)), Encoding.ASCII.GetBytes(Tunnel(host, port, proxyAuthorization)));
+                string status = await ReadLineAsync("ASCII");
+                while ((await ReadLineAsync("ASCII")).Length > 0) { }
+                wire = null;
+                lastTunnelMessage = status;
+                string[] parts = status.Split(' ');
+                if (parts.Length < 2 || !parts[1].StartsWith("2", StringComparison.Ordinal))
+                {
+                    client.Close();
+                    throw new ApiException(151, "Cannot tunnel to " + host + ":" + port + " through the proxy: " + status);
+                }
+            }
             if (tls)
             {
                 SslStream ssl = new SslStream(stream, false, ValidateServer);
@@ -139,6 +170,10 @@ namespace CloudStorage
             read = null;
             lastActivity = Clock.D();
         }
+
+        static string Tunnel(string host, int port, string authorization)
+            => "CONNECT " + host + ":" + port + " HTTP/1.1\r\nHost: " + host + ":" + port + "\r\n"
+               + (string.IsNullOrEmpty(authorization) ? "" : "Proxy-Authorization: " + authorization + "\r\n") + "\r\n";
 
         /// <summary>Takes an accepted socket as this connection.</summary>
         internal void Attach(Socket socket)

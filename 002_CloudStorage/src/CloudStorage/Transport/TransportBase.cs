@@ -61,6 +61,8 @@ namespace CloudStorage
         internal bool bty;
         internal string fxu = "";
         internal string fma = "";
+        /// <summary>Header lines the request carries as they are ("Name: value", CRLF-separated; OtherHeaders).</summary>
+        internal string otherHeaders = "";
         internal bool fkf;
         internal int fmr;
         internal byte[] fmd;
@@ -189,6 +191,8 @@ namespace CloudStorage
         /// <summary>Timeout in seconds.</summary>
         internal int jV() => readTimeoutSeconds;
         internal void hY(int seconds) => readTimeoutSeconds = seconds;
+        internal string mz() => otherHeaders;
+        internal void Jb(string value) => otherHeaders = value ?? "";
         /// <summary>The proxy settings (Proxy).</summary>
         internal NativeProxySettings mG() => fmj;
         internal void Js(NativeProxySettings value) => fmj = value ?? new NativeProxySettings();
