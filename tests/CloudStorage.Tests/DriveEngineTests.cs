@@ -87,10 +87,12 @@ namespace CloudStorage.Tests
                 });
             }
 
+            internal int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
             /// <summary>Points an engine at this proxy and makes it accept the tunnel's certificate.</summary>
             internal T Route<T>(T engine) where T : TransportBase
             {
-                engine.Js(new NativeProxySettings { server = "127.0.0.1", port = ((IPEndPoint)listener.LocalEndpoint).Port });
+                engine.Js(new NativeProxySettings { server = "127.0.0.1", port = Port });
                 engine.JJ(new CertificateHandle(cert.Value.GetRawCertData()));
                 return engine;
             }

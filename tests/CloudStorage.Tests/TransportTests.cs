@@ -310,6 +310,23 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void FirewallTunnelFromTheLocalHost()
+        {
+            using (var server = new TestHttpServer())
+            using (var tunnel = new DriveEngineTests.LocalProxy(new IPEndPoint(IPAddress.Loopback, server.Port)))
+            {
+                var client = tunnel.Route(new RecordingClient());
+                client.Js(null);
+                client.JK(new FirewallSettings { firewallType = 1, host = "127.0.0.1", port = tunnel.Port });
+                client.hw("127.0.0.1");
+                Assert.Equal("hello", client.Get("https://storage.example/plain"));
+                Assert.StartsWith("GET /plain HTTP/1.1\nHost: 127.0.0.1:" + server.Port, server.Requests[0]);
+                client.wy().firewallType = 2;
+                Assert.Equal(118, Assert.Throws<ApiException>(() => client.Get("https://other.example/plain")).c());
+            }
+        }
+
+        [Fact]
         public void Http3HasNoQuicHere()
         {
             var client = new RecordingClient { flb = "3.0" };
