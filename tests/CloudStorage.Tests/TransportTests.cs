@@ -327,6 +327,35 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void AKeptConnectionTheServerClosedIsOpenedAgain()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                // Answers one request per connection, then closes it without saying so.
+                while (true)
+                {
+                    TcpClient c;
+                    try { c = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    using (c)
+                    {
+                        c.GetStream().Read(new byte[4096], 0, 4096);
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nok");
+                        c.GetStream().Write(reply, 0, reply.Length);
+                        Thread.Sleep(100);
+                    }
+                }
+            });
+            var client = new RecordingClient();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            Assert.Equal("ok", client.Get(url));
+            Thread.Sleep(300);
+            Assert.Equal("ok", client.Get(url));
+            listener.Stop();
+        }
+
+        [Fact]
         public void Http3HasNoQuicHere()
         {
             var client = new RecordingClient { flb = "3.0" };

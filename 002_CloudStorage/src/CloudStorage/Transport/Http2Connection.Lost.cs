@@ -83,7 +83,8 @@ namespace CloudStorage
             Z = viaProxy && !BC();
             if (viaProxy && !ByteSegmentFactory.Fp(fmj.H()))
                 fmj.hcf = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(fmj.H() + ":" + fmj.S()));
-            if (!jt())
+            bool reused = jt();
+            if (!reused)
             {
                 cQ(requestUrl);
                 if (viaProxy) await OpenAsync(R, flw, BC(), wQ(), fmj.x(), fmj.D(), fmj.hcf);
@@ -94,50 +95,60 @@ namespace CloudStorage
             {
                 Fc("Already Connected. Sending Request: " + requestUrl + " (HTTP " + flb + ")");
             }
-            fmd = await cp(method);
-            Q("Sending Headers", "Info");
-            if (fmv >= 3) V(dm(TextCodec.T(fmd, bch.p())), "RequestHeaders");
-            await C(fmd, 1);
-            long uploadSize = hasBody ? s.Length + ((TransportBase)this).J() : 0;
-            bool sendsBody = hasBody && (uploadSize > 0 || fkf && fxt != null || fmp.n());
-            if (sendsBody)
+            try
             {
-                Q("Upload Size: " + uploadSize, "Info");
-                fxy[0].U = uploadSize;
-                fxx = 0L;
-                if (uploadSize > 0 || fki) FireStartTransfer(0);
-                if (fmp.n())
+                fmd = await cp(method);
+                Q("Sending Headers", "Info");
+                if (fmv >= 3) V(dm(TextCodec.T(fmd, bch.p())), "RequestHeaders");
+                await C(fmd, 1);
+                long uploadSize = hasBody ? s.Length + ((TransportBase)this).J() : 0;
+                bool sendsBody = hasBody && (uploadSize > 0 || fkf && fxt != null || fmp.n());
+                if (sendsBody)
                 {
-                    ConnectionSettings packed = await CompressBodyAsync();
-                    if (packed != null) await WriteBodyAsync(packed, "PostData", true);
+                    Q("Upload Size: " + uploadSize, "Info");
+                    fxy[0].U = uploadSize;
+                    fxx = 0L;
+                    if (uploadSize > 0 || fki) FireStartTransfer(0);
+                    if (fmp.n())
+                    {
+                        ConnectionSettings packed = await CompressBodyAsync();
+                        if (packed != null) await WriteBodyAsync(packed, "PostData", true);
+                    }
+                    else
+                    {
+                        if (s.Length > 0) await WriteBodyAsync(new ByteArrayContent(s), "PostData", true);
+                        if (fxt != null)
+                        {
+                            await WriteBodyAsync(fxt, "UploadStream", bty);
+                            if (bty) fxt = null;
+                        }
+                        else if (!ByteSegmentFactory.Fp(fxu))
+                        {
+                            ConnectionSettings file;
+                            try { file = new StreamWrapper(new MemoryContent(fxu)); }
+                            catch (System.IO.IOException ioError) { throw new ApiException(ioError, 151, "Cannot open AttachedFile: " + ApiException.x(ioError)); }
+                            await WriteBodyAsync(file, "AttachedFile", true);
+                        }
+                    }
+                    // The last chunk: size 0 and the empty line.
+                    if (fkf) await I("0\r\n\r\n", 1);
+                    if (uploadSize > 0 || fki) FireEndTransfer(0);
                 }
-                else
+                else if (fki)
                 {
-                    if (s.Length > 0) await WriteBodyAsync(new ByteArrayContent(s), "PostData", true);
-                    if (fxt != null)
-                    {
-                        await WriteBodyAsync(fxt, "UploadStream", bty);
-                        if (bty) fxt = null;
-                    }
-                    else if (!ByteSegmentFactory.Fp(fxu))
-                    {
-                        ConnectionSettings file;
-                        try { file = new StreamWrapper(new MemoryContent(fxu)); }
-                        catch (System.IO.IOException ioError) { throw new ApiException(ioError, 151, "Cannot open AttachedFile: " + ApiException.x(ioError)); }
-                        await WriteBodyAsync(file, "AttachedFile", true);
-                    }
+                    FireStartTransfer(0);
+                    FireEndTransfer(0);
                 }
-                // The last chunk: size 0 and the empty line.
-                if (fkf) await I("0\r\n\r\n", 1);
-                if (uploadSize > 0 || fki) FireEndTransfer(0);
+                Q("Request Sent", "Info");
+                await ReadResponseAsync(null);
             }
-            else if (fki)
+            catch (ApiException) when (reused && fla.Length == 0 && fxt == null)
             {
-                FireStartTransfer(0);
-                FireEndTransfer(0);
+                // A kept connection the server had closed: the request goes again on a new one.
+                await O(false, false);
+                await x(method, hasBody);
+                return;
             }
-            Q("Request Sent", "Info");
-            await ReadResponseAsync(null);
             int code = statusCode;
             try { code = int.Parse(cb(fla).Trim(), CultureInfo.InvariantCulture); } catch (Exception) { }
             if (code < 200 || code > 299)

@@ -112,7 +112,7 @@ namespace CloudStorage
                 proxyAuthorization = Q.B().Length > 0 ? "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Q.B() + ":" + Q.x())) : "";
             }
             bool via = !string.IsNullOrEmpty(proxyHost);
-            TcpClient client = localHost.Length > 0 ? new TcpClient(new IPEndPoint(IPAddress.Parse(localHost), 0)) : new TcpClient();
+            TcpClient client = localHost.Length > 0 ? new TcpClient(new IPEndPoint(IPAddress.TryParse(localHost, out IPAddress local) ? local : Dns.GetHostAddresses(localHost)[0], 0)) : new TcpClient();
             try
             {
                 Task connect = via ? client.ConnectAsync(proxyHost, proxyPort) : client.ConnectAsync(host, port);
