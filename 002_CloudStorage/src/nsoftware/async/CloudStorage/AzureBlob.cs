@@ -450,7 +450,7 @@ namespace nsoftware.@async.CloudStorage {
 			// "AzureBlob". Callers therefore only need to catch the public exception type.
 			get {
 				try {
-					return obj.T();
+					return obj.GetAccountKey();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -458,7 +458,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.A(value);
+					obj.SetAccountKey(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -475,7 +475,7 @@ namespace nsoftware.@async.CloudStorage {
 				try {
 					// Each read builds a new list wrapper around what obj returns. Holding one
 					// instance does not hold a snapshot made at that moment.
-					return new AzureAccessPolicyList(obj.B(), false);
+					return new AzureAccessPolicyList(obj.accessPolicies, false);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -491,7 +491,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string Account {
 			get {
 				try {
-					return obj.M();
+					return obj.GetAccountName();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -499,7 +499,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.r(value);
+					obj.SetAccountName(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -515,7 +515,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string Authorization {
 			get {
 				try {
-					return obj.S();
+					return obj.cwq.r();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -523,7 +523,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.g(value);
+					obj.SetOAuthAuthorization(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -539,7 +539,7 @@ namespace nsoftware.@async.CloudStorage {
 			get {
 				try {
 					// The getter returns whatever obj.W() gives back, without taking a copy here.
-					return obj.W();
+					return obj.GetBody();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -549,7 +549,7 @@ namespace nsoftware.@async.CloudStorage {
 			// not alter the data queued for upload. A null value is passed through as null.
 			set {
 				try {
-					obj.v((value != null ? (byte[])value.Clone() : null));
+					obj.SetBody((value != null ? (byte[])value.Clone() : null));
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -567,7 +567,7 @@ namespace nsoftware.@async.CloudStorage {
 			// BlobData reads back as that same string.
 			get {
 				try {
-					return global::CloudStorage.TextCodec.T(obj.W(), ((global::CloudStorage.ComponentCore)obj).k());
+					return global::CloudStorage.TextCodec.T(obj.GetBody(), ((global::CloudStorage.ComponentCore)obj).k());
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -578,7 +578,7 @@ namespace nsoftware.@async.CloudStorage {
 					// The string is encoded to bytes with the component's charset before it is
 					// stored. Non-ASCII text therefore depends on that charset for its byte
 					// length.
-					obj.v(global::CloudStorage.TextCodec.M(value, ((global::CloudStorage.ComponentCore)obj).k()));
+					obj.SetBody(global::CloudStorage.TextCodec.M(value, ((global::CloudStorage.ComponentCore)obj).k()));
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -592,7 +592,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// </summary>
 		public void SetBlobData(byte[] value, int offset, int length) {
 			try {
-				obj.v(global::CloudStorage.ByteSegmentFactory.c(value, offset, length));
+				obj.SetBody(global::CloudStorage.ByteSegmentFactory.c(value, offset, length));
 			}
 			catch (global::CloudStorage.ApiException ex) {
 				throw new CloudStorageException(ex, "AzureBlob");
@@ -608,7 +608,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string BlobDelimiter {
 			get {
 				try {
-					return obj.q();
+					return obj.blobDelimiter.x();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -616,7 +616,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.n(value);
+					obj.blobDelimiter.E(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -632,7 +632,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string BlobMarker {
 			get {
 				try {
-					return obj.H();
+					return obj.GetMarker();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -640,7 +640,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.M(value);
+					obj.SetMarker(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -655,7 +655,7 @@ namespace nsoftware.@async.CloudStorage {
 		public AzureBlobBlobList Blobs {
 			get {
 				try {
-					return new AzureBlobBlobList(obj.I(), false);
+					return new AzureBlobBlobList(obj.GetBlobItems(), false);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -670,7 +670,7 @@ namespace nsoftware.@async.CloudStorage {
 		public AzureBlobBlockList Blocks {
 			get {
 				try {
-					return new AzureBlobBlockList(obj.c(), false);
+					return new AzureBlobBlockList(obj.GetBlockList(), false);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -686,7 +686,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string Container {
 			get {
 				try {
-					return obj.k();
+					return obj.GetContainerName();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -694,7 +694,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.L(value);
+					obj.SetContainerName(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -710,7 +710,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string ContainerMarker {
 			get {
 				try {
-					return obj.U();
+					return obj.containerMarker.x();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -718,7 +718,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.z(value);
+					obj.containerMarker.E(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -736,7 +736,7 @@ namespace nsoftware.@async.CloudStorage {
 					// Unlike the other collection getters, this passes true to the list wrapper.
 					// Containers is also marked Visible for designer serialization, while Blobs
 					// and Blocks use Content.
-					return new AzureBlobContainerList(obj.A(), true);
+					return new AzureBlobContainerList(obj.GetMetadata(), true);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -858,7 +858,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string LeaseId {
 			get {
 				try {
-					return obj.TT();
+					return obj.GetLeaseId();
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");
@@ -866,7 +866,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					obj.rr(value);
+					obj.SetLeaseId(value);
 				}
 				catch (global::CloudStorage.ApiException ex) {
 					throw new CloudStorageException(ex, "AzureBlob");

@@ -405,7 +405,7 @@ namespace nsoftware.@async.CloudStorage {
     public B2Account Account {
       get {
         try {
-          AccountInfo val = this.obj.v();
+          AccountInfo val = this.obj.t;
           // A null value from the core stays null. Otherwise, each read returns a new wrapper.
           return (val == null) ? null : new B2Account(val);
         } catch (ApiException e) {
@@ -432,14 +432,14 @@ namespace nsoftware.@async.CloudStorage {
         try {
           // This reads the same core member that supplies the event charset in the Fire methods.
           // Changing what it returns affects both this marker and charset handling.
-          return this.obj.k();
+          return this.obj.appKeyMarker.x();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
       } 
       set {
         try {
-          this.obj.F(value);
+          this.obj.appKeyMarker.E(value);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -455,7 +455,7 @@ namespace nsoftware.@async.CloudStorage {
         try {
           // Each read builds a new list wrapper around the core's collection. Code that reads the
           // property more than once gets separate wrapper objects.
-          return new B2AppKeyList(this.obj.M(), true);
+          return new B2AppKeyList(this.obj.dgq, true);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -511,7 +511,7 @@ namespace nsoftware.@async.CloudStorage {
     public B2BucketList Buckets {
       get {
         try {
-          return new B2BucketList(this.obj.D(), true);
+          return new B2BucketList(this.obj.dgr, true);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -525,14 +525,14 @@ namespace nsoftware.@async.CloudStorage {
     public string ContentType {
       get {
         try {
-          return this.obj.H();
+          return this.obj.dgz.x();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
       } 
       set {
         try {
-          this.obj.T(value);
+          this.obj.dgz.E(value);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -546,14 +546,14 @@ namespace nsoftware.@async.CloudStorage {
     public string Delimiter {
       get {
         try {
-          return this.obj.U();
+          return this.obj.dha.x();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
       } 
       set {
         try {
-          this.obj.S(value);
+          this.obj.dha.E(value);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -613,7 +613,7 @@ namespace nsoftware.@async.CloudStorage {
         try {
           // The getter returns the core's array as it is, with no clone. Changes made to it are
           // not isolated the way the setter isolates them.
-          return this.obj.I();
+          return this.obj.dhb.v();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -622,7 +622,7 @@ namespace nsoftware.@async.CloudStorage {
         try {
           // The array is cloned, so later changes to the caller's array do not change the data
           // held for upload. Null is passed through unchanged.
-          this.obj.y(value == null ? null : (byte[])value.Clone());
+          this.obj.dhb.S(value == null ? null : (byte[])value.Clone());
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -638,14 +638,14 @@ namespace nsoftware.@async.CloudStorage {
         try {
           // The text form uses the component's charset to convert both ways. Binary data that does
           // not fit that charset may not survive a read and write back through this property.
-          return TextCodec.T(this.obj.I(), ((ComponentCore) this.obj).k());
+          return TextCodec.T(this.obj.dhb.v(), ((ComponentCore) this.obj).k());
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
       } 
       set {
         try {
-          this.obj.y(TextCodec.M(value, ((ComponentCore) this.obj).k()));
+          this.obj.dhb.S(TextCodec.M(value, ((ComponentCore) this.obj).k()));
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -658,7 +658,7 @@ namespace nsoftware.@async.CloudStorage {
     /// </summary>
     public void SetFileData(byte[] value, int offset, int length) {
       try {
-        this.obj.y(ByteSegmentFactory.c(value, offset, length));
+        this.obj.dhb.S(ByteSegmentFactory.c(value, offset, length));
       } catch (ApiException e) {
         throw new CloudStorageException(e, "BackblazeB2");
       }
@@ -672,14 +672,14 @@ namespace nsoftware.@async.CloudStorage {
     public string FileMarker {
       get {
         try {
-          return this.obj.E();
+          return this.obj.dhc.x();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
       } 
       set {
         try {
-          this.obj.r(value);
+          this.obj.dhc.E(value);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }
@@ -693,7 +693,7 @@ namespace nsoftware.@async.CloudStorage {
     public B2FileList Files {
       get {
         try {
-          return new B2FileList(this.obj.p(), true);
+          return new B2FileList(this.obj.dgs, true);
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
         }

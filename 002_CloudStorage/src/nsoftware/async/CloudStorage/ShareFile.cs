@@ -340,7 +340,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string AccountSubdomain {
 			get {
 				try {
-					return this.obj.r();
+					return this.obj.GetAccountSubdomain();
 				}
 				catch (ApiException ce) {
 					// Every core failure is rethrown as CloudStorageException tagged "ShareFile",
@@ -350,7 +350,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					this.obj.v(value);
+					this.obj.SetAccountSubdomain(value);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -366,7 +366,7 @@ namespace nsoftware.@async.CloudStorage {
 		public string Authorization {
 			get {
 				try {
-					return this.obj.q();
+					return this.obj.GetCurrentPath();
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -374,7 +374,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					this.obj.S(value);
+					this.obj.SetCurrentPath(value);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -389,7 +389,7 @@ namespace nsoftware.@async.CloudStorage {
 		public ShareFileLink CreateLinkOptions {
 			get {
 				try {
-					LinkOptionsEngine v = this.obj.S(  );
+					LinkOptionsEngine v = this.obj.GetAccount();
 					// A new wrapper is built over the core's options object on each read. Returns
 					// null when the core has none.
 					return v == null ? null : new ShareFileLink(v);
@@ -401,7 +401,7 @@ namespace nsoftware.@async.CloudStorage {
 			set {
 				try {
 					// Assigning null passes null to the core rather than an empty options object.
-					this.obj.k(  value == null ? null : value.Unwrap(  )  );
+					this.obj.SetAccount(  value == null ? null : value.Unwrap(  )  );
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -425,7 +425,7 @@ namespace nsoftware.@async.CloudStorage {
 		public ShareFilePermission CreatePermissionOptions {
 			get {
 				try {
-					PermissionOptionsEngine v = this.obj.O(  );
+					PermissionOptionsEngine v = this.obj.GetUser();
 					return v == null ? null : new ShareFilePermission(v);
 				}
 				catch (ApiException ce) {
@@ -434,7 +434,7 @@ namespace nsoftware.@async.CloudStorage {
 			}
 			set {
 				try {
-					this.obj.B(  value == null ? null : value.Unwrap(  )  );
+					this.obj.SetUser(  value == null ? null : value.Unwrap(  )  );
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -556,7 +556,7 @@ namespace nsoftware.@async.CloudStorage {
 		public byte[] ItemDataB {
 			get {
 				try {
-					return this.obj.k(  );
+					return this.obj.GetContent();
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -566,7 +566,7 @@ namespace nsoftware.@async.CloudStorage {
 				try {
 					// The array is cloned before it is handed to the core, so a caller who changes
 					// its buffer after assignment does not change the pending upload.
-					this.obj.H(  value == null ? null : (byte[]) value.Clone(  )  );
+					this.obj.SetContent(  value == null ? null : (byte[]) value.Clone(  )  );
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -585,7 +585,7 @@ namespace nsoftware.@async.CloudStorage {
 					// Decodes the stored bytes with the component's charset. Reading ItemData and
 					// then writing it back is lossless only if the bytes are valid in that
 					// charset.
-					return TextCodec.T(this.obj.k(  ), ((ComponentCore) this.obj).k(  ));
+					return TextCodec.T(this.obj.GetContent(), ((ComponentCore) this.obj).k(  ));
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -595,7 +595,7 @@ namespace nsoftware.@async.CloudStorage {
 				try {
 					// Encodes with the same charset the getter uses, so a string set here reads
 					// back unchanged.
-					this.obj.H(  TextCodec.M(value, ((ComponentCore) this.obj).k(  )));
+					this.obj.SetContent(  TextCodec.M(value, ((ComponentCore) this.obj).k(  )));
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -612,7 +612,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// </summary>
 		public void SetItemData(byte[] value, int offset, int length) {
 			try {
-				this.obj.H(  ByteSegmentFactory.c(  value, offset, length )  );
+				this.obj.SetContent(  ByteSegmentFactory.c(  value, offset, length )  );
 			}
 			catch (ApiException ce) {
 				throw new CloudStorageException(ce, "ShareFile");
@@ -634,7 +634,7 @@ namespace nsoftware.@async.CloudStorage {
 					// A new wrapper is built on every read, so cache the result rather than
 					// calling Items repeatedly in a loop. The false flag is passed to the list
 					// wrapper as given.
-					return new ShareFileItemList(this.obj.J(  ), false);
+					return new ShareFileItemList(this.obj.GetRequestHeaders(), false);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -653,7 +653,7 @@ namespace nsoftware.@async.CloudStorage {
 		public ShareFileLinkList Links {
 			get {
 				try {
-					return new ShareFileLinkList(this.obj.U(  ), false);
+					return new ShareFileLinkList(this.obj.GetResponseHeaders(), false);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -721,7 +721,7 @@ namespace nsoftware.@async.CloudStorage {
 		public OAuthSettings OAuth {
 			get {
 				try {
-					OAuthData v = this.obj.x(  );
+					OAuthData v = this.obj.GetHttpClient();
 					return v == null ? null : new OAuthSettings(v);
 				}
 				catch (ApiException ce) {
@@ -818,7 +818,7 @@ namespace nsoftware.@async.CloudStorage {
 		public ShareFilePermissionList Permissions {
 			get {
 				try {
-					return new ShareFilePermissionList(this.obj.B(  ), false);
+					return new ShareFilePermissionList(this.obj.GetFormFields(), false);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
@@ -870,7 +870,7 @@ namespace nsoftware.@async.CloudStorage {
 		public QueryParamList QueryParams {
 			get {
 				try {
-					return new QueryParamList(this.obj.A(  ), false);
+					return new QueryParamList(this.obj.GetExtraParameters(), false);
 				}
 				catch (ApiException ce) {
 					throw new CloudStorageException(ce, "ShareFile");
