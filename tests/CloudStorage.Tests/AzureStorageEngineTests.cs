@@ -19,7 +19,7 @@ namespace CloudStorage.Tests
     /// 127.0.0.1 (the process's HTTP proxy points there, so the engine keeps its real host names), the
     /// shared-key signature, the list reply read through its XML path reader, and its state machines.
     /// </summary>
-    public class AzureStorageEngineTests
+    public partial class AzureStorageEngineTests
     {
         const string Key = "c2VjcmV0LWtleS1mb3ItdGVzdHMtb25seQ==";
 

@@ -7,7 +7,7 @@ namespace nsoftware.@async.CloudStorage {
 	// AzureBlob's part that was not in the first commit: its engine (BlobClient), event fields, the
 	// Error event, construction and disposal, and the host events BlobClient raises that the component
 	// has no event for (its lists are read through Blobs, Blocks and Containers).
-	public partial class AzureBlob {
+	public partial class AzureBlob : ITransportEvents {
 		private BlobClient obj;
 		private SynchronizationContext invoker;
 		private readonly object syncObj = new object();

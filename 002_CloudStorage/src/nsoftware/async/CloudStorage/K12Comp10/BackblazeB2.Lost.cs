@@ -6,7 +6,7 @@ using CloudStorage;
 namespace nsoftware.@async.CloudStorage {
 	// BackblazeB2's part that was not in the first commit: its engine (B2Client), event fields, the
 	// Error event, construction and disposal.
-	public partial class BackblazeB2 {
+	public partial class BackblazeB2 : ITransportEvents {
 		private B2Client obj;
 		private SynchronizationContext invoker;
 		private readonly object syncObj = new object();

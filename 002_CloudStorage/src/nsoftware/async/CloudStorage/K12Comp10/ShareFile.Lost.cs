@@ -8,7 +8,7 @@ namespace nsoftware.@async.CloudStorage {
 	// the Error event, construction and disposal, one guard per method, the licence check the methods
 	// begin with (RTKCheck, through ShareFileExtraValues) and the cancellation check of their errors.
 	[LicenseProvider(typeof(ShareFileExtraValues))]
-	public partial class ShareFile {
+	public partial class ShareFile : ITransportEvents {
 		private ContentClient obj;
 		private SynchronizationContext invoker;
 		private readonly object syncObj = new object();
