@@ -208,6 +208,7 @@ namespace CloudStorage.Tests
                 var az = new nsoftware.async.CloudStorage.AzureBlob { Account = "compacct", AccessKey = Key, Container = "docs" };
                 BlobClient blob = ComponentEngine.Of<BlobClient>(az);
                 blob.SetUseHttps(false);
+                blob.Js(server.Proxy);
                 server.Reply(201, "");
                 await blob.UndeleteBlob("r.txt");
                 StubServer.Request r = server.Requests.Single();
@@ -235,15 +236,14 @@ namespace CloudStorage.Tests
             using (var service = new LocalService())
             {
                 service.Answer = line => line.StartsWith("GET /b2api/v2/b2_authorize_account") ? B2Authorize(service.Url) : (404, "");
-                B2(service);
                 var component = new BackblazeB2 { ApplicationKeyId = "comp-id", ApplicationKey = "comp-secret" };
-                B2Client b2 = ComponentEngine.Of<B2Client>(component);
+                B2Client b2 = service.Proxy.Route(ComponentEngine.Of<B2Client>(component));
                 Call(b2, "EnsureReady");
                 Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("comp-id:comp-secret")), service.Requests.Single().Headers["Authorization"]);
                 Assert.Equal("tok-1", b2.dhq.x());
 
                 var unset = new BackblazeB2 { ApplicationKey = "comp-secret" };
-                Assert.Equal(202, Assert.Throws<ApiException>(() => Call(ComponentEngine.Of<B2Client>(unset), "EnsureReady")).c());
+                Assert.Equal(202, Assert.Throws<ApiException>(() => Call(service.Proxy.Route(ComponentEngine.Of<B2Client>(unset)), "EnsureReady")).c());
                 Assert.Single(service.Requests);
             }
         }
