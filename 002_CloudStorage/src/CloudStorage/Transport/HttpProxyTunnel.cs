@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
@@ -34,8 +36,11 @@ namespace CloudStorage
         internal string remoteAddress = "";
         internal int remotePort;
         internal string lastTunnelMessage = "";
-        internal CertificateHandle sslAcceptServerCert;
+        internal CertificateHandle sslAcceptServerCert, sslCert;
         internal byte[] sslServerCertEncoded;
+        internal int sslProvider;
+        /// <summary>The local address connections are made from (empty: any).</summary>
+        internal string localHost = "";
         /// <summary>Seconds a read may wait (0 = no limit).</summary>
         internal int readTimeoutSeconds = 60;
 
@@ -70,6 +75,20 @@ namespace CloudStorage
         /// <summary>The accepted server certificate (SSLAcceptServerCert).</summary>
         internal CertificateHandle wk() => sslAcceptServerCert;
         internal void JJ(CertificateHandle value) => sslAcceptServerCert = value;
+        /// <summary>The client certificate (SSLCert).</summary>
+        internal CertificateHandle ww() => sslCert;
+        internal void JD(CertificateHandle value) => sslCert = value;
+        /// <summary>The TLS implementation (SSLProvider).</summary>
+        internal int wt() => sslProvider;
+        internal void JF(int value) => sslProvider = value;
+        /// <summary>The server certificate of the last TLS connection (SSLServerCert; null before one).</summary>
+        internal CertificateHandle wi() => sslServerCertEncoded == null ? null : new CertificateHandle(sslServerCertEncoded);
+        /// <summary>The firewall settings (Firewall).</summary>
+        internal FirewallSettings wy() => Q;
+        internal void JK(FirewallSettings value) => Q = value ?? new FirewallSettings();
+        /// <summary>The local address (LocalHost).</summary>
+        internal string jf() => localHost;
+        internal void hw(string value) => localHost = value ?? "";
 
         /// <summary>Data received, as a line (isFinal: the whole line was there) or a piece.</summary>
         internal virtual Task FireDataIn(bool isFinal, int size, byte[] data) => Task.FromResult(0);
@@ -77,13 +96,26 @@ namespace CloudStorage
         internal virtual void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) { }
         internal virtual void FireSSLStatus(string message) { }
 
-        /// <summary>Opens the connection; with tls the framework's SslStream negotiates, the certificate decision going through ValidateServer.</summary>
-        internal async Task OpenAsync(string host, int port, bool tls, int protocolMask)
+        /// <summary>
+        /// Opens the connection; with tls the framework's SslStream negotiates, the certificate decision
+        /// going through ValidateServer. A firewall of type 1 (an HTTP tunnel), or the proxy given for a
+        /// TLS connection, is connected to instead and asked to CONNECT to host:port.
+        /// </summary>
+        internal async Task OpenAsync(string host, int port, bool tls, int protocolMask, string proxyHost = "", int proxyPort = 0, string proxyAuthorization = "")
         {
-            TcpClient client = new TcpClient();
+            if (Q.r() > 1) throw new ApiException(118, "Only HTTP tunnel firewalls are supported.");
+            bool firewall = Q.r() == 1 && Q.U().Length > 0;
+            if (firewall)
+            {
+                proxyHost = Q.U();
+                proxyPort = Q.T() > 0 ? Q.T() : 80;
+                proxyAuthorization = Q.B().Length > 0 ? "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Q.B() + ":" + Q.x())) : "";
+            }
+            bool via = !string.IsNullOrEmpty(proxyHost);
+            TcpClient client = localHost.Length > 0 ? new TcpClient(new IPEndPoint(IPAddress.Parse(localHost), 0)) : new TcpClient();
             try
             {
-                Task connect = client.ConnectAsync(host, port);
+                Task connect = via ? client.ConnectAsync(proxyHost, proxyPort) : client.ConnectAsync(host, port);
                 if (readTimeoutSeconds > 0 && await Task.WhenAny(connect, Task.Delay(readTimeoutSeconds * 1000)) != connect)
                 {
                     client.Close();
@@ -97,6 +129,23 @@ namespace CloudStorage
                 throw new ApiException(e, (int)e.SocketErrorCode, "Cannot connect to " + host + ":" + port + ": " + e.Message);
             }
             Stream stream = client.GetStream();
+            if (firewall || via && tls)
+            {
+                wire = stream;
+                pending = new byte[0];
+                read = null;
+                await Bk(Encoding.ASCII.GetByteCount(Tunnel(host, port, proxyAuthorization)), Encoding.ASCII.GetBytes(Tunnel(host, port, proxyAuthorization)));
+                string status = await ReadLineAsync("ASCII");
+                while ((await ReadLineAsync("ASCII")).Length > 0) { }
+                wire = null;
+                lastTunnelMessage = status;
+                string[] parts = status.Split(' ');
+                if (parts.Length < 2 || !parts[1].StartsWith("2", StringComparison.Ordinal))
+                {
+                    client.Close();
+                    throw new ApiException(151, "Cannot tunnel to " + host + ":" + port + " through the proxy: " + status);
+                }
+            }
             if (tls)
             {
                 SslStream ssl = new SslStream(stream, false, ValidateServer);
@@ -121,6 +170,10 @@ namespace CloudStorage
             read = null;
             lastActivity = Clock.D();
         }
+
+        static string Tunnel(string host, int port, string authorization)
+            => "CONNECT " + host + ":" + port + " HTTP/1.1\r\nHost: " + host + ":" + port + "\r\n"
+               + (string.IsNullOrEmpty(authorization) ? "" : "Proxy-Authorization: " + authorization + "\r\n") + "\r\n";
 
         /// <summary>Takes an accepted socket as this connection.</summary>
         internal void Attach(Socket socket)

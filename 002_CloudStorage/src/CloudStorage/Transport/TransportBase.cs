@@ -61,6 +61,8 @@ namespace CloudStorage
         internal bool bty;
         internal string fxu = "";
         internal string fma = "";
+        /// <summary>Header lines the request carries as they are ("Name: value", CRLF-separated; OtherHeaders).</summary>
+        internal string otherHeaders = "";
         internal bool fkf;
         internal int fmr;
         internal byte[] fmd;
@@ -188,6 +190,12 @@ namespace CloudStorage
         internal string BS() => bch.p();
         /// <summary>Timeout in seconds.</summary>
         internal int jV() => readTimeoutSeconds;
+        internal void hY(int seconds) => readTimeoutSeconds = seconds;
+        internal string mz() => otherHeaders;
+        internal void Jb(string value) => otherHeaders = value ?? "";
+        /// <summary>The proxy settings (Proxy).</summary>
+        internal NativeProxySettings mG() => fmj;
+        internal void Js(NativeProxySettings value) => fmj = value ?? new NativeProxySettings();
         /// <summary>The allowed SSL/TLS protocol bits.</summary>
         internal int wQ() => sslProtocols;
         internal int mp() => h;
