@@ -310,6 +310,23 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task S3ComponentDecidesOnTheServerCertificateOfItsConnection()
+        {
+            using (var cert = SelfSigned())
+            using (var server = new TestHttpServer(cert))
+            {
+                var s3 = new nsoftware.async.CloudStorage.S3 { AccessKey = "k", SecretKey = "s" };
+                await s3.Config("URL=https://127.0.0.1:" + server.Port);
+                var seen = new List<string>();
+                s3.OnSSLServerAuthentication += (sender, e) => { seen.Add(e.CertSubject + ":" + e.Accept); e.Accept = true; };
+                await s3.ListBuckets();
+                Assert.Equal(new[] { "CN=127.0.0.1:False" }, seen);
+                Assert.StartsWith("GET / HTTP/1.1", server.Requests[0]);
+                Assert.Equal(cert.GetRawCertData(), s3.SSLServerCert.Unwrap().GetEncoded());
+            }
+        }
+
+        [Fact]
         public void FirewallTunnelFromTheLocalHost()
         {
             using (var server = new TestHttpServer())

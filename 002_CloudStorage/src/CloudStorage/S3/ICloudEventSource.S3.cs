@@ -9,6 +9,8 @@ namespace nsoftware.async.CloudStorage
         void FireProgress(int direction, long bytesTransferred, long totalBytes, int percentDone);
         void FireStartTransfer(int direction);
         void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text);
+        void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept);
+        void FireSSLStatus(string message);
     }
 
     /// <summary>Only GoogleStorage carries the object listing event.</summary>

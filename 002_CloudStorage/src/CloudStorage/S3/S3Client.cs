@@ -113,6 +113,11 @@ namespace CloudStorage
         public bool mR() => idle;
         public void X(object value) => syncRoot = value;
 
+        /// <summary>The TLS events of its connection go to the component.</summary>
+        internal override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+            => events?.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+        internal override void FireSSLStatus(string message) => events?.FireSSLStatus(message);
+
         /// <summary>Where a download is written instead of ObjectData / what an upload sends.</summary>
         public void SetDownloadStream(Stream stream) => downloadStream = stream;
         public void SetUploadStream(Stream stream) => uploadStream = stream;
