@@ -151,7 +151,7 @@ namespace CloudStorage
         {
             // The text is turned into bytes with k() and goes through the input path, not the
             // direct write used by WriteBytesAsync.
-            await ProcessInputAsync(connectionId, ByteSegmentFactory.ct(text, k()));
+            await ProcessInputAsync(connectionId, ByteSegmentFactory.ct(text, bcn));
         }
 
         public async Task UpdateAsync(object connectionId, ConnectionSettings settings)
@@ -758,7 +758,7 @@ namespace CloudStorage
                 connection.cV(BQ());
                 connection.FM(tj());
                 connection.E(U());
-                connection.l(k());
+                connection.l(bcn);
                 connection.L(jl());
                 connection.q(jN());
                 connection.Fl(tf());
@@ -770,7 +770,7 @@ namespace CloudStorage
                 connection.Jp(wQ());
                 connection.W(M());
                 connection.cc(g());
-                connection.cs(E());
+                connection.cs(cs());
                 connection.z(r());
                 connection.JA(wu());
                 connection.cG(BH());

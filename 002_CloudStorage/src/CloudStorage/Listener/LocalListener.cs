@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>A listening TCP socket on a local address: started, stopped, and whether it listens.</summary>
-    internal abstract class LocalListener
+    internal abstract partial class LocalListener
     {
         protected TcpListener socket;
         internal string localHost = "localhost";
@@ -41,20 +41,20 @@ namespace CloudStorage
     }
 
     /// <summary>One accepted connection: the received data goes to its server (line by line while in line mode).</summary>
-    internal class ServerConnection : HttpProxyTunnel
+    internal partial class ServerConnection : HttpProxyTunnel
     {
         /// <summary>The connection id.</summary>
         internal readonly string w;
-        internal readonly zT server;
+        internal readonly LocalListener server;
 
-        internal ServerConnection(zT server, Socket socket, object state, string name) : base(null, state)
+        internal ServerConnection(LocalListener server, Socket socket, object state, string name) : base(null, state)
         {
             this.server = server;
             w = name;
             Attach(socket);
         }
 
-        internal override Task FireDataIn(bool isFinal, int size, byte[] data) => server.OnData(this, data, isFinal);
+        internal override Task FireDataIn(bool isFinal, int size, byte[] data) { received++; return server.OnData(this, data, isFinal); }
     }
 
     /// <summary>
@@ -69,7 +69,7 @@ namespace CloudStorage
         private bool ssl;
         private int nextId;
 
-        internal zT(TransportBase owner) { this.owner = owner; }
+        internal zT(TransportBase owner) : base(null, null) { this.owner = owner; }
 
         /// <summary>The port it listens on.</summary>
         public int jP() => localPort;
@@ -81,7 +81,7 @@ namespace CloudStorage
         public bool BC() => ssl;
 
         /// <summary>One step: accepts a waiting client, and moves each connection's data on.</summary>
-        public async Task jj()
+        public new async Task jj()
         {
             if (socket != null && listening && socket.Pending())
             {
@@ -100,7 +100,7 @@ namespace CloudStorage
             if (connections.Count == 0) await Task.Delay(10);
         }
 
-        internal Task OnData(ServerConnection c, byte[] data, bool isLine) => ((HttpConnection)c).ProcessDataAsync(data, true);
+        internal override Task OnData(ServerConnection c, byte[] data, bool isLine) => ((HttpConnection)c).ProcessDataAsync(data, true);
 
         /// <summary>A request arrived: its URL (or "/" and the body) goes to the OAuth client.</summary>
         internal Task D(string connectionId, string rawUrl, string query) => owner.cq(connectionId, rawUrl, query);

@@ -23,7 +23,7 @@ namespace CloudStorage
     /// write, and the receive side that hands data on as lines (line mode, cl/Fs) or as pieces of
     /// at most a set size, through FireDataIn while data events are on (Jo).
     /// </summary>
-    internal class HttpProxyTunnel : ApiSessionBase
+    internal partial class HttpProxyTunnel : ApiSessionBase
     {
         /// <summary>The firewall (tunnel/SOCKS) settings.</summary>
         internal FirewallSettings Q = new FirewallSettings();
