@@ -149,7 +149,7 @@ namespace CloudStorage
 
         public async virtual Task SendStringAsync(object connectionId, string text)
         {
-            // The text is turned into bytes with k() and goes through the input path, not the
+            // The text is turned into bytes with bcn and goes through the input path, not the
             // direct write used by WriteBytesAsync.
             await ProcessInputAsync(connectionId, ByteSegmentFactory.ct(text, bcn));
         }
