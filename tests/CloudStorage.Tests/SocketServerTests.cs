@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -94,6 +97,56 @@ namespace CloudStorage.Tests
                 }
             }
             finally { server.StopAsync().Wait(); }
+        }
+    
+        static string MakePfx()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "socketserver-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string args in new[] {
+                "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 2 -subj /CN=127.0.0.1",
+                "pkcs12 -export -legacy -inkey key.pem -in cert.pem -out server.pfx -passout pass:secret" })
+            {
+                var tool = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true });
+                tool.StandardError.ReadToEnd();
+                tool.WaitForExit();
+                Assert.Equal(0, tool.ExitCode);
+            }
+            return Path.Combine(dir, "server.pfx");
+        }
+
+        [Fact]
+        public void SslServerAnswersWithItsCertificateAndNeedsOne()
+        {
+            var events = new Events();
+            var server = new SocketServer(events, null) { localHost = "127.0.0.1", localPort = 0, sslEnabled = true };
+            Assert.Equal(282, Assert.Throws<AggregateException>(() => server.StartAsync().Wait()).InnerException is ApiException a ? a.c() : 0);
+            string pfx = MakePfx();
+            var certificate = new CertificateHandle(2, pfx, "secret", "*");
+            server.JD(certificate);
+            server.StartAsync().Wait();
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", server.localPort))
+                using (var ssl = new SslStream(client.GetStream(), false, (o, c, ch, e) => c != null && ByteBuffer.U(c.GetRawCertData(), certificate.GetEncoded())))
+                {
+                    ssl.AuthenticateAsClient("127.0.0.1");
+                    string id = events.Next("connected").Substring(10);
+                    ssl.Write(Encoding.ASCII.GetBytes("over tls"), 0, 8);
+                    Assert.Equal("data " + id + " over tls", events.Next("data"));
+                    server.SendStringAsync(id, "ok").Wait();
+                    var buffer = new byte[2];
+                    int got = 0;
+                    while (got < 2) got += ssl.Read(buffer, got, 2 - got);
+                    Assert.Equal("ok", Encoding.ASCII.GetString(buffer));
+                }
+                events.Next("disconnected");
+            }
+            finally
+            {
+                server.StopAsync().Wait();
+                Directory.Delete(Path.GetDirectoryName(pfx), true);
+            }
         }
     }
 }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Security;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
@@ -113,6 +116,23 @@ namespace CloudStorage
             if (graceful && owner != null)
             {
                 server.Track(this, true);
+                if (server.BC())
+                {
+                    // SSL: the framework's SslStream answers the client with the server's certificate.
+                    try
+                    {
+                        SslStream ssl = new SslStream(wire, false);
+                        await ssl.AuthenticateAsServerAsync(ServerCertificate(ww()), false, (SslProtocols)(wQ() & (192 | 768 | 3072)), false);
+                        wire = ssl;
+                    }
+                    catch (Exception e) when (e is AuthenticationException || e is IOException || e is ApiException || e is CryptographicException)
+                    {
+                        await base.O(false, false);
+                        server.Track(this, false);
+                        await owner.RemoveConnectionAsync(w, e is ApiException a ? a.c() : 270, "SSL handshake failed: " + ApiException.x(e));
+                        return;
+                    }
+                }
                 await Jo(true);
                 await owner.RemoveConnectionAsync(w, 0, "");
                 long last = Clock.D();
@@ -130,6 +150,28 @@ namespace CloudStorage
                 return;
             }
             await base.O(graceful, fireEvent);
+        }
+    }
+
+    internal partial class ServerConnection
+    {
+        /// <summary>The certificate with its private key that a handle names (PFX file, or user/machine store).</summary>
+        private static X509Certificate2 ServerCertificate(CertificateHandle handle)
+        {
+            X509Certificate2Collection candidates = new X509Certificate2Collection();
+            if (handle.n() == 2) candidates.Import(ByteSegmentFactory.FU(handle.A()), handle.M(), X509KeyStorageFlags.Exportable);
+            else if (handle.n() == 0 || handle.n() == 1)
+            {
+                X509Store store = new X509Store(ByteSegmentFactory.FU(handle.A()), handle.n() == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadOnly);
+                candidates.AddRange(store.Certificates);
+                store.Close();
+            }
+            foreach (X509Certificate2 candidate in candidates)
+            {
+                if (candidate.HasPrivateKey && ByteBuffer.U(candidate.RawData, handle.GetEncoded())) return candidate;
+            }
+            throw new ApiException(282, "The certificate's private key is not available.");
         }
     }
 
