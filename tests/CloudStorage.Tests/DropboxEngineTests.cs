@@ -57,6 +57,31 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task FolderPagesGoOnFromTheCursorUntilItBecomesTheChangeMarker()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => r.Contains("\"cursor\"")
+                    ? (200, "{\"entries\":[{\".tag\":\"folder\",\"name\":\"sub\",\"path_lower\":\"/docs/sub\",\"id\":\"id:2\"}],\"has_more\":false,\"cursor\":\"c-end\"}")
+                    : (200, "{\"entries\":[{\".tag\":\"file\",\"name\":\"a.txt\",\"path_lower\":\"/docs/a.txt\",\"id\":\"id:1\",\"rev\":\"0a\",\"size\":5}],\"has_more\":true,\"cursor\":\"c-1\"}");
+                var db = Dropbox(service);
+                Assert.Equal("", await db.L(new CommandRequest("MaxResults=5")));
+                Assert.Equal("5", await db.L(new CommandRequest("MaxResults")));
+                await db.ListFolderPage("/docs");
+                Assert.Equal(("c-1", ""), (db.folderCursor.x(), db.changeMarker.x()));
+                await db.ListFolderPage("/docs");
+                Assert.Equal(("", "c-end"), (db.folderCursor.x(), db.changeMarker.x()));
+
+                Assert.Equal("{\"path\":\"/docs\",\"recursive\":false,\"include_deleted\":false,\"include_mounted_folders\":true,\"limit\":5}", Encoding.UTF8.GetString(service.Requests[0].Body));
+                Assert.Equal(("POST /2/files/list_folder/continue", "{\"cursor\":\"c-1\"}"), (service.Requests[1].Line, Encoding.UTF8.GetString(service.Requests[1].Body)));
+                var entries = db.ecq.Cast<UploadSession>().ToList();
+                Assert.Equal(new[] { "/docs/a.txt", "/docs/sub" }, entries.Select(e => e.SessionId()));
+                Assert.Equal((5L, "rev:0a", 0), (entries[0].SessionOffset(), entries[0].ErrorText(), entries[0].AttemptCount()));
+                Assert.Equal(1, entries[1].AttemptCount());
+            }
+        }
+
+        [Fact]
         public async Task DownloadSendsTheApiArgAndARangeFromTheStartByte()
         {
             using (var service = new LocalService())

@@ -120,7 +120,7 @@ namespace CloudStorage
                 if (!option.H())
                     base.p(option.L());
                 else
-                    return base.k().ToString() ?? "";
+                    return base.eda.ToString() ?? "";
             }
             else if (option.F("MaxRevisionResults"))
             {
@@ -134,7 +134,7 @@ namespace CloudStorage
                 if (!option.H())
                     base.B(option.L());
                 else
-                    return base.T().ToString() ?? "";
+                    return base.maxSearchResults.ToString() ?? "";
             }
             else if (option.F("MuteFileUploads"))
             {
