@@ -128,6 +128,29 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task FoldersAndLinksAreCreatedWithTheirSettingsAndTheExtraParameters()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => r.StartsWith("POST /2/files/create_folder_v2", StringComparison.Ordinal)
+                    ? (200, "{\"metadata\":{\"id\":\"id:new\"}}") : (200, "{\"url\":\"https://db/s/x\"}");
+                var db = Dropbox(service);
+                await db.KO("team", "t 1", false);
+                await db.L(new CommandRequest("RenameIfExists=true"));
+                Assert.Equal("id:new", await db.O("new"));
+                await db.L(new CommandRequest("CreateLinkVisibility=2"));
+                Assert.Equal(202, (await Assert.ThrowsAsync<ApiException>(() => db.P("/new"))).c());
+                await db.L(new CommandRequest("CreateLinkPassword=pw"));
+                await db.L(new CommandRequest("CreateLinkExpiration=2030-01-01T00:00:00Z"));
+                Assert.Equal("https://db/s/x", await db.P("/new"));
+
+                Assert.Equal(("POST /2/files/create_folder_v2?team=t%201", "{\"path\":\"/new\",\"autorename\":true}"), (service.Requests[0].Line, Encoding.UTF8.GetString(service.Requests[0].Body)));
+                Assert.Equal("{\"path\":\"/new\",\"settings\":{\"requested_visibility\":\"password\",\"link_password\":\"pw\",\"expires\":\"2030-01-01T00:00:00Z\"}}", Encoding.UTF8.GetString(service.Requests[1].Body));
+                Assert.Equal(2, service.Requests.Count);
+            }
+        }
+
+        [Fact]
         public async Task ErrorRepliesBecomeServerErrorsAndTokenErrorsCode603()
         {
             using (var service = new LocalService())

@@ -206,7 +206,7 @@ namespace CloudStorage {
           headerBuffer.k("Dropbox-API-Select-User: %s", SelectUserBuffer.x());
           Jb(headerBuffer.x());
         }
-        bodyBuffer.E(BuildUrl(apiUrl));
+        z(apiUrl, bodyBuffer);
         co(bodyBuffer.x());
         g(bodyData, 0, bodyLength);
         await oN(chunkSize, isFinalChunk);

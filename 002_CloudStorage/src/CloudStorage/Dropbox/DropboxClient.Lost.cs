@@ -128,6 +128,13 @@ namespace CloudStorage
             return time.ToString(format, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The request URL: url with the extra parameters (KO) and the query parameters added.</summary>
+        private void z(string url, TextBuffer result)
+        {
+            foreach (object p in j) ifg.Add(p);
+            result.E(BuildUrl(url));
+        }
+
         /// <summary>A number member of the JSON body.</summary>
         private Task F(string name, int value) => ebf.J(name, value.ToString(CultureInfo.InvariantCulture), 1);
 
