@@ -124,6 +124,14 @@ namespace CloudStorage.Tests
                 Assert.Equal("{\"cursor\":{\"session_id\":\"s-1\",\"offset\":10},\"commit\":{\"path\":\"/up.bin\",\"mode\":\"add\",\"autorename\":false,\"mute\":false}}", Arg(service.Requests[3].Line));
                 Assert.StartsWith("POST /2/files/upload_session/finish", service.Requests[3].Line);
                 Assert.Equal("", db.SessionId.x());
+
+                db.ResumeEnabled = false;
+                db.StartByte = 0;
+                await db.L(new CommandRequest("IfRevision=0f1"));
+                await db.UploadFile("/w.bin", "");
+                Assert.Equal(("POST", "0123456789"), (service.Requests[4].Line.Substring(0, 4), Encoding.UTF8.GetString(service.Requests[4].Body)));
+                Assert.Equal("{\"path\":\"/w.bin\",\"mode\":{\".tag\":\"update\",\"update\":\"0f1\"},\"autorename\":false,\"mute\":false}", Arg(service.Requests[4].Line));
+                Assert.StartsWith("POST /2/files/upload?", service.Requests[4].Line);
             }
         }
 
