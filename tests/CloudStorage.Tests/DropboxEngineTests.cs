@@ -66,7 +66,7 @@ namespace CloudStorage.Tests
                     : (200, "{\"entries\":[{\".tag\":\"file\",\"name\":\"a.txt\",\"path_lower\":\"/docs/a.txt\",\"id\":\"id:1\",\"rev\":\"0a\",\"size\":5}],\"has_more\":true,\"cursor\":\"c-1\"}");
                 var db = Dropbox(service);
                 Assert.Equal("", await db.L(new CommandRequest("MaxResults=5")));
-                Assert.Equal("5", await db.L(new CommandRequest("MaxResults")));
+                Assert.Equal(("5", "True"), (await db.ExecuteRequestAsync("MaxResults"), await db.ExecuteRequestAsync("IncludeMounted")));
                 await db.ListFolderPage("/docs");
                 Assert.Equal(("c-1", ""), (db.folderCursor.x(), db.changeMarker.x()));
                 await db.ListFolderPage("/docs");

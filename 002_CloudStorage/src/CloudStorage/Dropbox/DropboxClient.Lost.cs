@@ -52,6 +52,9 @@ namespace CloudStorage
         protected internal override Task WriteAsync(string path, int action, byte[] data, int length, bool followRedirects)
             => SendRequest(path, action, data, length, followRedirects);
 
+        /// <summary>Config settings are answered by L.</summary>
+        protected internal override Task<string> ExecuteRequestAsync(CommandRequest request) => L(request);
+
         /// <summary>An error reply is read by ParseErrorResponse.</summary>
         protected internal override Task ReadResponseAsync(TextBuffer body) => ParseErrorResponse(body);
 
