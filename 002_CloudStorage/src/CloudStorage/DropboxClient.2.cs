@@ -183,7 +183,7 @@ namespace CloudStorage {
 							// This extra step runs only for an exported file, when K is non-empty
 							// and ifd is null. If the text from K.g does not already contain "."
 							// followed by the FileId, that suffix is appended to K and passed to
-							// dh. For example, a FileId of abc adds ".abc".
+							// the local file setting. For example, a FileId of abc adds ".abc".
 							if (this.hasChildren && ((ComponentSettings)Owner).K.E() > 0 && Owner.ifd == null) {
 								this.tempPath = new TextBuffer();
 								tempParent = new TextBuffer();
