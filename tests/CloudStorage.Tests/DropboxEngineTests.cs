@@ -57,6 +57,31 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task FolderPagesGoOnFromTheCursorUntilItBecomesTheChangeMarker()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => r.Contains("\"cursor\"")
+                    ? (200, "{\"entries\":[{\".tag\":\"folder\",\"name\":\"sub\",\"path_lower\":\"/docs/sub\",\"id\":\"id:2\"}],\"has_more\":false,\"cursor\":\"c-end\"}")
+                    : (200, "{\"entries\":[{\".tag\":\"file\",\"name\":\"a.txt\",\"path_lower\":\"/docs/a.txt\",\"id\":\"id:1\",\"rev\":\"0a\",\"size\":5}],\"has_more\":true,\"cursor\":\"c-1\"}");
+                var db = Dropbox(service);
+                Assert.Equal("", await db.L(new CommandRequest("MaxResults=5")));
+                Assert.Equal(("5", "True"), (await db.ExecuteRequestAsync("MaxResults"), await db.ExecuteRequestAsync("IncludeMounted")));
+                await db.ListFolderPage("/docs");
+                Assert.Equal(("c-1", ""), (db.folderCursor.x(), db.changeMarker.x()));
+                await db.ListFolderPage("/docs");
+                Assert.Equal(("", "c-end"), (db.folderCursor.x(), db.changeMarker.x()));
+
+                Assert.Equal("{\"path\":\"/docs\",\"recursive\":false,\"include_deleted\":false,\"include_mounted_folders\":true,\"limit\":5}", Encoding.UTF8.GetString(service.Requests[0].Body));
+                Assert.Equal(("POST /2/files/list_folder/continue", "{\"cursor\":\"c-1\"}"), (service.Requests[1].Line, Encoding.UTF8.GetString(service.Requests[1].Body)));
+                var entries = db.ecq.Cast<UploadSession>().ToList();
+                Assert.Equal(new[] { "/docs/a.txt", "/docs/sub" }, entries.Select(e => e.SessionId()));
+                Assert.Equal((5L, "rev:0a", 0), (entries[0].SessionOffset(), entries[0].ErrorText(), entries[0].AttemptCount()));
+                Assert.Equal(1, entries[1].AttemptCount());
+            }
+        }
+
+        [Fact]
         public async Task DownloadSendsTheApiArgAndARangeFromTheStartByte()
         {
             using (var service = new LocalService())
@@ -99,6 +124,37 @@ namespace CloudStorage.Tests
                 Assert.Equal("{\"cursor\":{\"session_id\":\"s-1\",\"offset\":10},\"commit\":{\"path\":\"/up.bin\",\"mode\":\"add\",\"autorename\":false,\"mute\":false}}", Arg(service.Requests[3].Line));
                 Assert.StartsWith("POST /2/files/upload_session/finish", service.Requests[3].Line);
                 Assert.Equal("", db.SessionId.x());
+
+                db.ResumeEnabled = false;
+                db.StartByte = 0;
+                await db.L(new CommandRequest("IfRevision=0f1"));
+                await db.UploadFile("/w.bin", "");
+                Assert.Equal(("POST", "0123456789"), (service.Requests[4].Line.Substring(0, 4), Encoding.UTF8.GetString(service.Requests[4].Body)));
+                Assert.Equal("{\"path\":\"/w.bin\",\"mode\":{\".tag\":\"update\",\"update\":\"0f1\"},\"autorename\":false,\"mute\":false}", Arg(service.Requests[4].Line));
+                Assert.StartsWith("POST /2/files/upload?", service.Requests[4].Line);
+            }
+        }
+
+        [Fact]
+        public async Task FoldersAndLinksAreCreatedWithTheirSettingsAndTheExtraParameters()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => r.StartsWith("POST /2/files/create_folder_v2", StringComparison.Ordinal)
+                    ? (200, "{\"metadata\":{\"id\":\"id:new\"}}") : (200, "{\"url\":\"https://db/s/x\"}");
+                var db = Dropbox(service);
+                await db.KO("team", "t 1", false);
+                await db.L(new CommandRequest("RenameIfExists=true"));
+                Assert.Equal("id:new", await db.O("new"));
+                await db.L(new CommandRequest("CreateLinkVisibility=2"));
+                Assert.Equal(202, (await Assert.ThrowsAsync<ApiException>(() => db.P("/new"))).c());
+                await db.L(new CommandRequest("CreateLinkPassword=pw"));
+                await db.L(new CommandRequest("CreateLinkExpiration=2030-01-01T00:00:00Z"));
+                Assert.Equal("https://db/s/x", await db.P("/new"));
+
+                Assert.Equal(("POST /2/files/create_folder_v2?team=t%201", "{\"path\":\"/new\",\"autorename\":true}"), (service.Requests[0].Line, Encoding.UTF8.GetString(service.Requests[0].Body)));
+                Assert.Equal("{\"path\":\"/new\",\"settings\":{\"requested_visibility\":\"password\",\"link_password\":\"pw\",\"expires\":\"2030-01-01T00:00:00Z\"}}", Encoding.UTF8.GetString(service.Requests[1].Body));
+                Assert.Equal(2, service.Requests.Count);
             }
         }
 

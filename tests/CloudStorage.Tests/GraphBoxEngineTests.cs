@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -170,20 +169,11 @@ namespace CloudStorage.Tests
                 Assert.Throws<ApiException>(() => Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult());
             }
         }
-            // ---- Box (fixed hosts api.box.com and upload.box.com, mapped to the test's service) ----
-
-        sealed class ToLocal : IWebRequestCreate
-        {
-            internal static string Url;
-            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(Url + uri.PathAndQuery);
-        }
-        static bool boxMapped;
+            // ---- Box (fixed hosts api.box.com and upload.box.com, reached through a proxy on 127.0.0.1) ----
 
         static BoxApiClient Box(LocalService service)
         {
-            ToLocal.Url = service.Url;
-            if (!boxMapped) boxMapped = WebRequest.RegisterPrefix("https://api.box.com/", new ToLocal()) & WebRequest.RegisterPrefix("https://upload.box.com/", new ToLocal());
-            var box = new BoxApiClient(null, null);
+            var box = service.Proxy.Route(new BoxApiClient(null, null));
             box.jQ("Bearer bx");
             return box;
         }

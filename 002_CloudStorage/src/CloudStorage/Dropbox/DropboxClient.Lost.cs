@@ -52,6 +52,9 @@ namespace CloudStorage
         protected internal override Task WriteAsync(string path, int action, byte[] data, int length, bool followRedirects)
             => SendRequest(path, action, data, length, followRedirects);
 
+        /// <summary>Config settings are answered by L.</summary>
+        protected internal override Task<string> ExecuteRequestAsync(CommandRequest request) => L(request);
+
         /// <summary>An error reply is read by ParseErrorResponse.</summary>
         protected internal override Task ReadResponseAsync(TextBuffer body) => ParseErrorResponse(body);
 
@@ -126,6 +129,13 @@ namespace CloudStorage
             if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(format)) return value;
             if (!DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime time)) return value;
             return time.ToString(format, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The request URL: url with the extra parameters (KO) and the query parameters added.</summary>
+        private void z(string url, TextBuffer result)
+        {
+            foreach (object p in j) ifg.Add(p);
+            result.E(BuildUrl(url));
         }
 
         /// <summary>A number member of the JSON body.</summary>

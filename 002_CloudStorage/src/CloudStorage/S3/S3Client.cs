@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -48,6 +47,7 @@ namespace CloudStorage
             objectEvents = owner as ICloudStorageClient;
             if (providerId == ProviderGoogle) conn = new GoogleStorageCore(null, null);
             else conn = new GenericStorageClient(null, null);
+            conn.http = this;
         }
 
         // ---- properties ----
@@ -112,6 +112,11 @@ namespace CloudStorage
         public void JG(int value) => followRedirects = value;
         public bool mR() => idle;
         public void X(object value) => syncRoot = value;
+
+        /// <summary>The TLS events of its connection go to the component.</summary>
+        internal override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+            => events?.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+        internal override void FireSSLStatus(string message) => events?.FireSSLStatus(message);
 
         /// <summary>Where a download is written instead of ObjectData / what an upload sends.</summary>
         public void SetDownloadStream(Stream stream) => downloadStream = stream;
@@ -491,7 +496,6 @@ namespace CloudStorage
             T result;
             try { result = await Task.Run(work, ct); }
             catch (ApiException2 e) { throw new ApiException(e, e.F(), e.Message); }
-            catch (WebException e) { throw new ApiException(e, 151, "Request failed: " + ApiException.x(e)); }
             catch (IOException e) { throw new ApiException(e, 151, ApiException.x(e)); }
             finally { idle = true; }
             V();
