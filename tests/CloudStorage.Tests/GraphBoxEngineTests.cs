@@ -155,8 +155,7 @@ namespace CloudStorage.Tests
                 service.Answer = line => (201, "{\"id\":\"fo1\",\"link\":{\"webUrl\":\"https://x/l\"}}");
                 var graph = Graph(service);
                 graph.SetRemoteId("i1");
-                Task<string> created = (Task<string>)Run(graph, "CreateFolderStateMachine", ("folderName", "New"));
-                Assert.Equal("fo1", created.GetAwaiter().GetResult());
+                Assert.Equal("fo1", graph.jE("New").GetAwaiter().GetResult());
                 Assert.Equal("POST /v1.0/me/drive/items/i1/children", service.Requests[0].Line);
                 Assert.Equal("{\"@microsoft.graph.conflictBehavior\":\"fail\",\"name\":\"New\",\"folder\":{}}", Encoding.UTF8.GetString(service.Requests[0].Body));
                 Assert.Equal("https://x/l", ((Task<string>)Run(graph, "CreateLinkStateMachine", ("viewOnly", true))).GetAwaiter().GetResult());
@@ -164,6 +163,9 @@ namespace CloudStorage.Tests
                 Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult();
                 Assert.Equal("DELETE /v1.0/me/drive/items/i1/versions/v7", service.Requests[2].Line);
                 Assert.Equal("5", graph.ExecuteRequestAsync("MaxResults=5").ContinueWith(_ => graph.ExecuteRequestAsync("MaxResults").Result).Result);
+                var copy = Assert.Throws<ApiException>(() => graph.x("p9", "Copy").GetAwaiter().GetResult());
+                Assert.Equal((600, "POST /v1.0/me/drive/items/i1/copy", "respond-async"), (copy.GetCode(), service.Requests[3].Line, service.Requests[3].Headers["Prefer"]));
+                Assert.Equal("{\"@microsoft.graph.conflictBehavior\":\"fail\",\"name\":\"Copy\",\"parentReference\":{\"id\":\"p9\"}}", Encoding.UTF8.GetString(service.Requests[3].Body));
                 graph.ConnectAsync().GetAwaiter().GetResult();
                 Assert.Equal(("", -1), (graph.GetRemoteId(), graph.GetMaxResults()));
                 Assert.Throws<ApiException>(() => Run(graph, "PlaceholderStateMachine").GetAwaiter().GetResult());

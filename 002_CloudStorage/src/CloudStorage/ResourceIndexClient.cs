@@ -20,10 +20,10 @@ namespace CloudStorage
 
         private async Task<string> CallBaseProcessRequestAsync(CommandRequest ad)
         {
-            return await base.ProcessRequestAsync(ad);
+            return await base.ExecuteRequestAsync(ad);
         }
 
-        protected internal override async Task<string> ProcessRequestAsync(CommandRequest ad)
+        protected internal override async Task<string> ExecuteRequestAsync(CommandRequest ad)
         {
             // Only the "OneDriveResourceIndex" command is handled here; all other commands go to
             // the base client.

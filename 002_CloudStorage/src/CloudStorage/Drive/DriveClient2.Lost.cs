@@ -41,6 +41,39 @@ namespace CloudStorage
             return machine.builder.Task;
         }
 
+        // ---- the engine's operations as its users call them (the OneDrive adapter of DirectorySyncer) ----
+
+        /// <summary>DeleteVersion (the selected resource itself without a version id).</summary>
+        internal Task CP() => CreateFileVersion();
+        /// <summary>DownloadFile of the selected resource.</summary>
+        internal Task Cu() => Download();
+        /// <summary>ListChanges (shared resources when ListSharedResources is on); the next page's link stays in the upload URL.</summary>
+        internal Task Cx() => ListSelection();
+        /// <summary>UpdateResource: the resource of the list with the selected id or path.</summary>
+        internal Task CS() => ResolveItem();
+        /// <summary>UploadFile: a new file named fileName at the selected location; its id.</summary>
+        internal Task<string> jx(string fileName) => CreateItem(fileName);
+        /// <summary>GetResourceInfo into item: by id, else by path (relative to the id when both).</summary>
+        internal Task x(string id, string path, string relativePath, DriveItemRecord item) => LoadItem(id, path, relativePath, item);
+        /// <summary>An existing item is replaced on a name conflict.</summary>
+        internal void T(bool replace) => ieu = replace;
+
+        /// <summary>CreateFolder: a folder named folderName in the selected folder; its id.</summary>
+        internal Task<string> jE(string folderName)
+        {
+            CreateFolderStateMachine machine = new CreateFolderStateMachine { owner = this, folderName = folderName, builder = AsyncTaskMethodBuilder<string>.Create(), state = -1 };
+            machine.builder.Start(ref machine);
+            return machine.builder.Task;
+        }
+
+        /// <summary>CopyResource: the selected item into parentId and/or under newName.</summary>
+        internal Task x(string parentId, string newName)
+        {
+            RenameStateMachine machine = new RenameStateMachine { owner = this, parentId = parentId, newName = newName, builder = AsyncTaskMethodBuilder.Create(), state = -1 };
+            machine.builder.Start(ref machine);
+            return machine.builder.Task;
+        }
+
         /// <summary>The status code of the last reply as text.</summary>
         private string xw() => statusCode.ToString(System.Globalization.CultureInfo.InvariantCulture);
 

@@ -21,6 +21,8 @@ namespace CloudStorage
         public string Fi() => parentPath;
         public string x() => parentId;
         public string E() => description;
+        /// <summary>The id of the drive the item is on.</summary>
+        public string S() => driveId;
         /// <summary>0 file, 1 folder.</summary>
         public int FT() => kind;
         public string U() => created;
