@@ -9,22 +9,12 @@ using LocalService = CloudStorage.Tests.DriveEngineTests.LocalService;
 
 namespace CloudStorage.Tests
 {
-    /// <summary>The Dropbox engine (DropboxClient) against an HTTP service on 127.0.0.1 the Dropbox hosts are mapped to.</summary>
+    /// <summary>The Dropbox engine (DropboxClient) against an HTTP service on 127.0.0.1, reached through the engine's Proxy setting.</summary>
     public class DropboxEngineTests
     {
-        /// <summary>The code names the Dropbox hosts and has no URL setting: this test's requests for them go to the local service.</summary>
-        sealed class ToLocal : IWebRequestCreate
-        {
-            internal static string Url;
-            public WebRequest Create(Uri uri) => WebRequest.CreateHttp(Url + uri.PathAndQuery);
-        }
-        static readonly bool mapped = WebRequest.RegisterPrefix("https://api.dropboxapi.com/", new ToLocal()) & WebRequest.RegisterPrefix("https://content.dropboxapi.com/", new ToLocal());
-
         static DropboxClient Dropbox(LocalService service)
         {
-            Assert.True(mapped);
-            ToLocal.Url = service.Url;
-            var client = new DropboxClient(null, null);
+            var client = service.Proxy.Route(new DropboxClient(null, null));
             client.jQ("Bearer db-token");
             return client;
         }
