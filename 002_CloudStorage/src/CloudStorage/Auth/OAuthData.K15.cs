@@ -8,6 +8,8 @@ namespace CloudStorage
         public OAuthData() { }
         internal OAuthData(OAuthClient3 client) { this.client = client; }
 
+        /// <summary>The token is got with an authorization code the user grants (the flow a consent prompt applies to).</summary>
+        public bool n() => client != null && client.GrantType == 0;
         public string GetClientId() => client?.ClientId ?? "";
         public string GetScope() => client?.Scope ?? "";
         public void SetScope(string value) { if (client != null) client.Scope = value ?? ""; }

@@ -133,6 +133,16 @@ namespace CloudStorage
         /// <summary>The grant type is g.</summary>
         internal bool Eo(int g) => GrantType == g;
         /// <summary>A parameter of this name is among the extra ones.</summary>
+        /// <summary>The value of the extra authorization parameter name ("" when absent).</summary>
+        internal string EN(string name) { int k = ExtraParameterNames.FindIndex(p => n(p, name)); return k < 0 ? "" : ExtraParameterValues.eh(k); }
+        /// <summary>The extra authorization parameters, taking fields added to them.</summary>
+        internal ExtraParameterList r() => new ExtraParameterList(this);
+        internal sealed class ExtraParameterList
+        {
+            readonly OAuthClient3 client;
+            internal ExtraParameterList(OAuthClient3 client) { this.client = client; }
+            public void Add(ResponseField field) { client.ExtraParameterNames.ed(field.B()); client.ExtraParameterValues.ed(field.L()); }
+        }
         internal bool EQ(string name) { foreach (string p in ExtraParameterNames) if (n(p, name)) return true; return false; }
         /// <summary>A field of the token response ("" when absent).</summary>
         internal string Ev(string name)
