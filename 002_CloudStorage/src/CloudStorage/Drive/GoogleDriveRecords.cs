@@ -48,3 +48,36 @@ namespace CloudStorage
         public bool I() => allowFileDiscovery;
     }
 }
+
+namespace CloudStorage
+{
+    /// <summary>A change of the changes list: the resource (or shared drive) changed, whether it was removed, when.</summary>
+    public class DriveChangeEntry
+    {
+        internal string resourceId = "", sharedDriveId = "", time = "", changeType = "";
+        internal bool removed;
+        internal DriveFileEntry resource;
+    }
+
+    /// <summary>A permission of a resource or shared drive as the Drive API gives it.</summary>
+    public class DrivePermissionEntry
+    {
+        internal string id = "", role = "", type = "", emailAddress = "", domain = "", displayName = "";
+        internal bool allowFileDiscovery;
+    }
+
+    /// <summary>A shared drive: restrictions 1 adminManagedRestrictions, 2 copyRequiresWriterPermission, 4 domainUsersOnly, 8 driveMembersOnly.</summary>
+    public class SharedDriveEntry
+    {
+        internal string id = "", name = "", createdTime = "";
+        internal bool hidden;
+        internal int restrictions;
+    }
+
+    /// <summary>The user's account and storage quota (the Drive API's about resource).</summary>
+    public class DriveAccountInfo
+    {
+        internal string displayName = "", emailAddress = "", permissionId = "";
+        internal long limit = -1, usage, usageInDrive, usageInDriveTrash;
+    }
+}

@@ -487,60 +487,12 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Adds the given parent identifiers to the given resource's list of parents.
-        ///</summary>
-        /// <param name="resourceId"> Id of the resource.</param>
-        /// <param name="parentIds"> Comma separated list of parent Ids to be added.</param>
-        public async Task AddParents(string resourceId, string parentIds, CancellationToken cancellationToken) {
-            // The token is checked before the operation starts, so an already-cancelled token
-            // throws OperationCanceledException and nothing is sent. Cancellation after this point
-            // does not throw; it only interrupts the running operation, and the outcome comes from
-            // the awaited task.
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                // The operation is started before the cancellation callback is registered. If the
-                // token is cancelled in between, Register runs the callback at once, so Interrupt
-                // is still called for this operation.
-                Task t = obj.addParentsAsync(resourceId, parentIds);
-                // The registration is disposed when the await finishes, so a later cancellation of
-                // the same token cannot interrupt an operation started afterwards on the same
-                // underlying object.
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                // ApiException is rewrapped with the method name as its source. Any other
-                // exception, including one from cancellation, passes through unchanged.
-                throw new CloudStorageException(e, "AddParents");
-            }
-        }
-
-        ///<summary>
         ///   Adds a query parameter to the service call.
         ///</summary>
         /// <param name="name"> The name of the query parameter.</param>
         /// <param name="value"> The value of the query parameter.</param>
         public Task AddQueryParam(string name, string value) {
             return AddQueryParam(name, value, CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Adds a query parameter to the service call.
-        ///</summary>
-        /// <param name="name"> The name of the query parameter.</param>
-        /// <param name="value"> The value of the query parameter.</param>
-        public async Task AddQueryParam(string name, string value, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.addQueryParamAsync(name, value);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "AddQueryParam");
-            }
         }
 
         ///<summary>
@@ -555,45 +507,10 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Add a member to a shared drive.
-        ///</summary>
-        /// <param name="sharedDriveId"> The shared drive to add the member to.</param>
-        /// <param name="role"> The role for the new member.</param>
-        /// <param name="permissionType"> The permission type of the shared drive member.</param>
-        /// <param name="email"> The email address of the new member.</param>
-        public async Task<string> AddSharedDriveMember(string sharedDriveId, int role, int permissionType, string email, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task<string> t = obj.addSharedDriveMemberAsync(sharedDriveId, role, permissionType, email);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    return await t.ConfigureAwait(false);
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "AddSharedDriveMember");
-            }
-        }
-
-        ///<summary>
         ///   Authorizes access to the Google Drive service.
         ///</summary>
         public Task Authorize() {
             return Authorize(CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Authorizes access to the Google Drive service.
-        ///</summary>
-        public async Task Authorize(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.authorizeAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "Authorize");
-            }
         }
 
         ///<summary>
@@ -603,38 +520,8 @@ namespace nsoftware.@async.CloudStorage {
             return CalcAuthorization(CancellationToken.None);
         }
 
-        ///<summary>
-        ///   Calculates a URL to request consent to access from the appropriate OAuth 2.0 end-point.
-        ///</summary>
-        public async Task CalcAuthorization(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.calcAuthorizationAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "CalcAuthorization");
-            }
-        }
-
         public Task<string> Config(string configurationString) {
             return Config(configurationString, CancellationToken.None);
-        }
-
-        public async Task<string> Config(string configurationString, CancellationToken cancellationToken) {
-            // Config follows the same cancel and wrap pattern as the other operations, and it
-            // reports errors under the name "Config".
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task<string> t = obj.configAsync(configurationString);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    return await t.ConfigureAwait(false);
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "Config");
-            }
         }
 
         ///<summary>
@@ -648,47 +535,12 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Copies the given resource in Google Drive.
-        ///</summary>
-        /// <param name="resourceId"> Id of the resource to be copied.</param>
-        /// <param name="newName"> The new name for the file being copied.</param>
-        /// <param name="parentIds"> Comma separated list of parent Ids for the new file.</param>
-        public async Task<string> CopyResource(string resourceId, string newName, string parentIds, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task<string> t = obj.copyResourceAsync(resourceId, newName, parentIds);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    return await t.ConfigureAwait(false);
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "CopyResource");
-            }
-        }
-
-        ///<summary>
         ///   Create a folder with the given name.
         ///</summary>
         /// <param name="name"> The name to give the created folder.</param>
         /// <param name="parentIds"> Comma separated list of parent Ids to which the folder should be added.</param>
         public Task<string> CreateFolder(string name, string parentIds) {
             return CreateFolder(name, parentIds, CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Create a folder with the given name.
-        ///</summary>
-        /// <param name="name"> The name to give the created folder.</param>
-        /// <param name="parentIds"> Comma separated list of parent Ids to which the folder should be added.</param>
-        public async Task<string> CreateFolder(string name, string parentIds, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task<string> t = obj.createFolderAsync(name, parentIds);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    return await t.ConfigureAwait(false);
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "CreateFolder");
-            }
         }
 
         ///<summary>
@@ -701,23 +553,6 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Create a shared drive.
-        ///</summary>
-        /// <param name="name"> The name of the shared drive to be created.</param>
-        /// <param name="requestId"> The request id for the creation of the shared drive.</param>
-        public async Task<string> CreateSharedDrive(string name, string requestId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task<string> t = obj.createSharedDriveAsync(name, requestId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    return await t.ConfigureAwait(false);
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "CreateSharedDrive");
-            }
-        }
-
-        ///<summary>
         ///   Deletes the given resource from Google Drive.
         ///</summary>
         /// <param name="resourceId"> The Id of resource to delete.</param>
@@ -726,45 +561,11 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Deletes the given resource from Google Drive.
-        ///</summary>
-        /// <param name="resourceId"> The Id of resource to delete.</param>
-        public async Task DeleteResource(string resourceId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.deleteResourceAsync(resourceId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "DeleteResource");
-            }
-        }
-
-        ///<summary>
         ///   Deletes a shared drive.
         ///</summary>
         /// <param name="sharedDriveId"> The shared drive.</param>
         public Task DeleteSharedDrive(string sharedDriveId) {
             return DeleteSharedDrive(sharedDriveId, CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Deletes a shared drive.
-        ///</summary>
-        /// <param name="sharedDriveId"> The shared drive.</param>
-        public async Task DeleteSharedDrive(string sharedDriveId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.deleteSharedDriveAsync(sharedDriveId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "DeleteSharedDrive");
-            }
         }
 
         ///<summary>
@@ -777,44 +578,10 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Downloads the contents of a resource from Google Drive.
-        ///</summary>
-        /// <param name="resourceId"> The id of the resource to download.</param>
-        /// <param name="mimeType"> The MIME type of the downloaded resource.</param>
-        public async Task DownloadFile(string resourceId, string mimeType, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.downloadFileAsync(resourceId, mimeType);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "DownloadFile");
-            }
-        }
-
-        ///<summary>
         ///   Permanently deletes all trashed resources in the user account.
         ///</summary>
         public Task EmptyTrash() {
             return EmptyTrash(CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Permanently deletes all trashed resources in the user account.
-        ///</summary>
-        public async Task EmptyTrash(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.emptyTrashAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "EmptyTrash");
-            }
         }
 
         ///<summary>
@@ -825,42 +592,10 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Retrieves the account information for the current user.
-        ///</summary>
-        public async Task GetAccountInfo(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getAccountInfoAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetAccountInfo");
-            }
-        }
-
-        ///<summary>
         ///   Retrieve the current change marker.
         ///</summary>
         public Task GetCurrentChangeMarker() {
             return GetCurrentChangeMarker(CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Retrieve the current change marker.
-        ///</summary>
-        public async Task GetCurrentChangeMarker(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getCurrentChangeMarkerAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetCurrentChangeMarker");
-            }
         }
 
         ///<summary>
@@ -873,46 +608,11 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Retrieves information about the given permission set.
-        ///</summary>
-        /// <param name="resourceId"> The Id of the resource whose permissions are to be retrieved.</param>
-        /// <param name="permissionId"> The Id of the permission record to retrieve.</param>
-        public async Task GetPermissionInfo(string resourceId, string permissionId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getPermissionInfoAsync(resourceId, permissionId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetPermissionInfo");
-            }
-        }
-
-        ///<summary>
         ///   Retrieves information for a specified resource.
         ///</summary>
         /// <param name="resourceIds"> Comma separated list of resources to be retrieved.</param>
         public Task GetResourceInfo(string resourceIds) {
             return GetResourceInfo(resourceIds, CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Retrieves information for a specified resource.
-        ///</summary>
-        /// <param name="resourceIds"> Comma separated list of resources to be retrieved.</param>
-        public async Task GetResourceInfo(string resourceIds, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getResourceInfoAsync(resourceIds);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetResourceInfo");
-            }
         }
 
         ///<summary>
@@ -924,43 +624,10 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Retrieves information for a specified shared drive.
-        ///</summary>
-        /// <param name="sharedDriveId"> The shared drive id.</param>
-        public async Task GetSharedDriveInfo(string sharedDriveId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getSharedDriveInfoAsync(sharedDriveId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetSharedDriveInfo");
-            }
-        }
-
-        ///<summary>
         ///   Retrieve the upload status of a resource uploaded to Google Drive.
         ///</summary>
         public Task GetUploadStatus() {
             return GetUploadStatus(CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Retrieve the upload status of a resource uploaded to Google Drive.
-        ///</summary>
-        public async Task GetUploadStatus(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.getUploadStatusAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "GetUploadStatus");
-            }
         }
 
         ///<summary>
@@ -971,44 +638,10 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   This method interrupts the current action.
-        ///</summary>
-        public async Task Interrupt(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.interruptAsync();
-                // Cancelling this token calls Interrupt synchronously, on top of the interrupt
-                // that is already in progress.
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "Interrupt");
-            }
-        }
-
-        ///<summary>
         ///   Get all of the changes for an account.
         ///</summary>
         public Task ListChanges() {
             return ListChanges(CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Get all of the changes for an account.
-        ///</summary>
-        public async Task ListChanges(CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.listChangesAsync();
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "ListChanges");
-            }
         }
 
         ///<summary>
@@ -1020,23 +653,6 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Get all of the children resources of a folder resource.
-        ///</summary>
-        /// <param name="folderIds"> The Ids of folders to be listed.</param>
-        public async Task ListChildren(string folderIds, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.listChildrenAsync(folderIds);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "ListChildren");
-            }
-        }
-
-        ///<summary>
         ///   Get the parents of a resource.
         ///</summary>
         /// <param name="resourceId"> The Id of the resource.</param>
@@ -1045,45 +661,11 @@ namespace nsoftware.@async.CloudStorage {
         }
 
         ///<summary>
-        ///   Get the parents of a resource.
-        ///</summary>
-        /// <param name="resourceId"> The Id of the resource.</param>
-        public async Task ListParents(string resourceId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.listParentsAsync(resourceId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "ListParents");
-            }
-        }
-
-        ///<summary>
         ///   Get the permission sets for a resource.
         ///</summary>
         /// <param name="resourceId"> The Id of the resource to get permissions for.</param>
         public Task ListPermissions(string resourceId) {
             return ListPermissions(resourceId, CancellationToken.None);
-        }
-
-        ///<summary>
-        ///   Get the permission sets for a resource.
-        ///</summary>
-        /// <param name="resourceId"> The Id of the resource to get permissions for.</param>
-        public async Task ListPermissions(string resourceId, CancellationToken cancellationToken) {
-            cancellationToken.ThrowIfCancellationRequested();
-            try {
-                Task t = obj.listPermissionsAsync(resourceId);
-                using (cancellationToken.Register(() => obj.Interrupt()))
-                    await t.ConfigureAwait(false);
-                return;
-            }
-            catch (ApiException e) {
-                throw new CloudStorageException(e, "ListPermissions");
-            }
         }
 
         ///<summary>

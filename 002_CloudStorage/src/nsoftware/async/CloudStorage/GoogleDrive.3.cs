@@ -7,7 +7,7 @@ namespace nsoftware.@async.CloudStorage {
 	/// <summary>
 	///   The GoogleDrive class is used to interact with the Google Drive service from a client program.
 	/// </summary>
-	public unsafe partial class GoogleDrive : System.ComponentModel.Component, global::CloudStorage.ICloudStorage, global::CloudStorage.IEventSource, global::CloudStorage.IStorageClient {
+	public partial class GoogleDrive : System.ComponentModel.Component, global::CloudStorage.ICloudStorage, global::CloudStorage.IEventSource, global::CloudStorage.IStorageClient {
 		/// <summary>
 		///   Sets or retrieves a configuration setting.
 		/// </summary>
@@ -16,7 +16,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task<string> ConfigAsync(string configurationString, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task<string> Config(string configurationString, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			// These fixed queries are answered here, before RTKCheck and before any guard is
 			// taken, so they never wait behind another ConfigAsync call and the cancellation token
 			// has no effect on them.
@@ -74,7 +74,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task<string> CopyResourceAsync(string resourceId, string newName, string parentIds, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task<string> CopyResource(string resourceId, string newName, string parentIds, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			// Every operation below follows the same order as ConfigAsync: RTKCheck, then this
 			// operation's own guard, then the caller's token on the core, then the core call.
 			RTKCheck();
@@ -106,7 +106,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task<string> CreateFolderAsync(string name, string parentIds, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task<string> CreateFolder(string name, string parentIds, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// Folder creations queue on their own guard, CreateFolderGuard.
@@ -132,7 +132,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task<string> CreateSharedDriveAsync(string name, string requestId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task<string> CreateSharedDrive(string name, string requestId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// Shared drive creations queue on CreateSharedDriveGuard. requestId is passed to
@@ -158,7 +158,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task DeleteResourceAsync(string resourceId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task DeleteResource(string resourceId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// Deletion returns no value, so success is shown only by the absence of an
@@ -183,7 +183,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task DeleteSharedDriveAsync(string sharedDriveId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task DeleteSharedDrive(string sharedDriveId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// Shared drive deletion queues on DeleteSharedDriveGuard, apart from resource
@@ -209,7 +209,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task DownloadFileAsync(string resourceId, string mimeType, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task DownloadFile(string resourceId, string mimeType, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// The download produces no return value here. mimeType is passed to the core
@@ -233,7 +233,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task EmptyTrashAsync(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task EmptyTrash(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// Emptying the trash takes no arguments; only the guard and the token apply.
@@ -256,7 +256,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task GetAccountInfoAsync(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task GetAccountInfo(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// The account details come back through no return value of this method.
@@ -279,7 +279,7 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">A CancellationToken that can be used to cancel the async operation.</param>
 		///
 		/// <exception cref="CloudStorageException"></exception>
-		public async global::System.Threading.Tasks.Task GetCurrentChangeMarkerAsync(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
+		public async global::System.Threading.Tasks.Task GetCurrentChangeMarker(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
 			try {
 				// The change marker is not returned by this method either. Errors are wrapped as

@@ -887,21 +887,6 @@ namespace nsoftware.@async.CloudStorage {
 						  void System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(System.Runtime.CompilerServices.IAsyncStateMachine stateMachine) {}
 					}
 			
-					  private sealed partial class ToggleSharedDriveHiddenStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine {
-						  public int State;
-						  public System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;
-						  public System.Threading.CancellationToken cancellationToken;
-						  public GoogleDrive Owner;
-						  private global::CloudStorage.ApiException Error;
-						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
-				
-						  /// <summary>
-						  /// Arguments live in fields so they outlast any suspension between
-						  /// MoveNext calls.
-						  /// </summary>
-						  public string sharedDriveId;
-						  public bool hidden;
-					}
 			#endregion
 		}
 	}
