@@ -223,7 +223,7 @@ namespace CloudStorage
         {
             if (R && StartByte > 0 && resumeUrl.F() == 0) throw new ApiException(609, "ResumeURL must be set before attempting to resume an upload.");
             long length = FG(uploadData);
-            string mimeType = entry != null ? entry.mimeType : "";
+            string mimeType = entry != null && entry.mimeType.Length > 0 ? entry.mimeType : uploadMimeType;
             if (parentId != null && entry == null)
             {
                 entry = new DriveFileEntry();

@@ -6,7 +6,7 @@ namespace CloudStorage
     /// </summary>
     public class DriveFileEntry
     {
-        internal string id = "", name = "", mimeType = "", description = "", createdTime = "", modifiedTime = "", parents = "";
+        internal string id = "", name = "", mimeType = "", description = "", createdTime = "", modifiedTime = "", parents = "", driveId = "";
         internal long size = -1;
         internal bool starred, trashed, copyRequiresWriterPermission;
 
@@ -64,6 +64,8 @@ namespace CloudStorage
     {
         internal string id = "", role = "", type = "", emailAddress = "", domain = "", displayName = "";
         internal bool allowFileDiscovery;
+        /// <summary>What UpdatePermissions does with it: 0 nothing, 1 create, 2 update the role, 3 delete.</summary>
+        internal int action;
     }
 
     /// <summary>A shared drive: restrictions 1 adminManagedRestrictions, 2 copyRequiresWriterPermission, 4 domainUsersOnly, 8 driveMembersOnly.</summary>

@@ -76,7 +76,7 @@ namespace nsoftware.@async.CloudStorage {
                 try {
                         // The bytes are decoded with the current Encoding. If Encoding changes
                         // between set and get, the same bytes give a different string.
-                        return TextCodec.GetString(obj.getResourceDataB(), obj.getEncoding());
+                        return TextCodec.GetString(obj.getResourceDataB(), ((ComponentCore)obj).k());
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -86,7 +86,7 @@ namespace nsoftware.@async.CloudStorage {
                 try {
                     // The string is stored as bytes, so ResourceData and ResourceDataB share one
                     // value and setting either replaces the other.
-                    obj.setResourceDataB(TextCodec.GetBytes(value, obj.getEncoding()));
+                    obj.setResourceDataB(TextCodec.GetBytes(value, ((ComponentCore)obj).k()));
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -266,7 +266,7 @@ namespace nsoftware.@async.CloudStorage {
         public Certificate SSLAcceptServerCert {
             get {
                 try {
-                        CertificateHandle c_retVal = obj.getSSLAcceptServerCert();
+                        CertificateHandle c_retVal = obj.wk();
                         // A null handle maps to null, so an unset certificate reads as null rather
                         // than as an empty Certificate.
                         return (c_retVal != null) ? new Certificate(c_retVal) : null;
@@ -278,7 +278,7 @@ namespace nsoftware.@async.CloudStorage {
             set {
                 try {
                         // Setting null clears the accepted certificate.
-                        obj.setSSLAcceptServerCert((value != null) ? value.Unwrap() : null);
+                        obj.JJ((value != null) ? value.Unwrap() : null);
                 }
                 catch (ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -305,7 +305,7 @@ namespace nsoftware.@async.CloudStorage {
         public Certificate SSLCert {
             get {
                 try {
-                        CertificateHandle c_retVal = obj.getSSLCert();
+                        CertificateHandle c_retVal = obj.ww();
                         return (c_retVal != null) ? new Certificate(c_retVal) : null;
                 }
                 catch(ApiException e) {
@@ -314,7 +314,7 @@ namespace nsoftware.@async.CloudStorage {
             }
             set {
                 try {
-                        obj.setSSLCert((value != null) ? value.Unwrap() : null);
+                        obj.JD((value != null) ? value.Unwrap() : null);
                 }
                 catch (ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -342,7 +342,7 @@ namespace nsoftware.@async.CloudStorage {
                 try {
                         // The integer is cast without a range check, so a value outside the enum
                         // comes back as an undefined GoogleDriveSSLProviders member.
-                        return (GoogleDriveSSLProviders) obj.getSSLProvider();
+                        return (GoogleDriveSSLProviders) obj.wt();
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -352,7 +352,7 @@ namespace nsoftware.@async.CloudStorage {
                 try {
                         // The enum is passed as its underlying integer, so enum member values must
                         // match what setSSLProvider expects.
-                        obj.setSSLProvider((int) value);
+                        obj.JF((int) value);
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -375,7 +375,7 @@ namespace nsoftware.@async.CloudStorage {
         public Certificate SSLServerCert {
             get {
                 try {
-                        CertificateHandle c_retVal = obj.getSSLServerCert();
+                        CertificateHandle c_retVal = ((HttpProxyTunnel)obj).wi();
                         return (c_retVal != null) ? new Certificate(c_retVal) : null;
                 }
                 catch(ApiException e) {
@@ -401,7 +401,7 @@ namespace nsoftware.@async.CloudStorage {
        public long StartByte {
            get {
                try {
-                       return obj.getStartByte();
+                       return obj.StartByte;
                }
                catch(ApiException e) {
                    throw new CloudStorageException(e, "GoogleDrive");
@@ -411,7 +411,7 @@ namespace nsoftware.@async.CloudStorage {
                try {
                        // The offset is passed through unchecked. Any validation, such as rejecting
                        // negative values, happens in setStartByte.
-                       obj.setStartByte(value);
+                       obj.StartByte = value;
                }
                catch(ApiException e) {
                    throw new CloudStorageException(e, "GoogleDrive");
@@ -458,7 +458,7 @@ namespace nsoftware.@async.CloudStorage {
        public bool UseResumableUpload {
            get {
                try {
-                       return obj.getUseResumableUpload();
+                       return obj.R;
                }
                catch(ApiException e) {
                    throw new CloudStorageException(e, "GoogleDrive");
@@ -468,7 +468,7 @@ namespace nsoftware.@async.CloudStorage {
                try {
                        // This is designer-hidden, so it has to be set in code before an upload
                        // starts.
-                       obj.setUseResumableUpload(value);
+                       obj.R = value;
                }
                catch(ApiException e) {
                    throw new CloudStorageException(e, "GoogleDrive");

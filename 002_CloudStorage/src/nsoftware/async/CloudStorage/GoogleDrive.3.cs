@@ -47,7 +47,7 @@ namespace nsoftware.@async.CloudStorage {
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				// The token is set on the core only after the guard is held, so a call still
 				// waiting cannot replace the token of the call that is running.
-				var res = await obj.ConfigAsync(configurationString);
+				var res = await obj.ExecuteRequestAsync(configurationString);
 				return res;
 			} catch (global::CloudStorage.ApiException pe) {
 			 	// CheckCancelException sees the failure first. Any ApiException it lets through is
@@ -82,7 +82,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!disposed) await CopyResourceGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				// The string from the core is returned as given.
-				var res = await obj.CopyResourceAsync(resourceId, newName, parentIds);
+				var res = await obj.L(resourceId, newName, parentIds);
 				return res;
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
@@ -112,7 +112,7 @@ namespace nsoftware.@async.CloudStorage {
 				// Folder creations queue on their own guard, CreateFolderGuard.
 				if (!disposed) await CreateFolderGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				var res = await obj.CreateFolderAsync(name, parentIds);
+				var res = await obj.w(name, parentIds);
 				return res;
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
@@ -139,7 +139,7 @@ namespace nsoftware.@async.CloudStorage {
 				// the core unchanged.
 				if (!disposed) await CreateSharedDriveGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				var res = await obj.CreateSharedDriveAsync(name, requestId);
+				var res = await obj.o(name, requestId);
 				return res;
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
@@ -165,7 +165,7 @@ namespace nsoftware.@async.CloudStorage {
 				// exception.
 				if (!disposed) await DeleteResourceGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				await obj.DeleteResourceAsync(resourceId);
+				await obj.c(resourceId);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
@@ -190,7 +190,7 @@ namespace nsoftware.@async.CloudStorage {
 				// deletion.
 				if (!disposed) await DeleteSharedDriveGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				await obj.DeleteSharedDriveAsync(sharedDriveId);
+				await obj.Q(sharedDriveId);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
@@ -216,7 +216,7 @@ namespace nsoftware.@async.CloudStorage {
 				// unchanged.
 				if (!disposed) await DownloadFileGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				await obj.DownloadFileAsync(resourceId, mimeType);
+				await obj.DownloadFile(resourceId, mimeType);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
@@ -239,7 +239,7 @@ namespace nsoftware.@async.CloudStorage {
 				// Emptying the trash takes no arguments; only the guard and the token apply.
 				if (!disposed) await EmptyTrashGuard.WaitAsync(cancellationToken);
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
-				await obj.EmptyTrashAsync();
+				await obj.o();
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");

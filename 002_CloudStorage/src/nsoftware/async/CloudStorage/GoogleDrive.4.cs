@@ -22,7 +22,7 @@ namespace nsoftware.@async.CloudStorage
 				// each other. Once disposed is set, the wait is skipped and the call goes straight
 				// to obj.
 				if (!disposed) await GetPermissionInfoGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.GetPermissionInfo(resourceId, permissionId);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -36,7 +36,7 @@ namespace nsoftware.@async.CloudStorage
 			finally {
 				// Passes CancellationToken.None so the caller's token, which may already be
 				// cancelled, cannot stop this final DoEvents call.
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				// Release is skipped under the same disposed test as the wait.
 				if(!disposed) GetPermissionInfoGuard.Release();
 			}
@@ -48,7 +48,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await GetResourceInfoGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.GetResourceInfo(resourceIds);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -57,7 +57,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) GetResourceInfoGuard.Release();
 			}
 		}
@@ -68,7 +68,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await GetSharedDriveInfoGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.GetSharedDriveInfo(sharedDriveId);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -77,7 +77,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) GetSharedDriveInfoGuard.Release();
 			}
 		}
@@ -88,7 +88,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await GetUploadStatusGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.GetUploadStatus();
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -97,7 +97,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) GetUploadStatusGuard.Release();
 			}
 		}
@@ -110,7 +110,7 @@ namespace nsoftware.@async.CloudStorage
 				// Interrupt has its own guard, so it does not wait behind a running List or Get
 				// call.
 				if (!disposed) await InterruptGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.Interrupt();
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -119,7 +119,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) InterruptGuard.Release();
 			}
 		}
@@ -130,7 +130,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await ListChangesGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.ListChanges();
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -139,7 +139,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) ListChangesGuard.Release();
 			}
 		}
@@ -150,7 +150,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await ListChildrenGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.ListChildren(folderIds);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -159,7 +159,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) ListChildrenGuard.Release();
 			}
 		}
@@ -170,7 +170,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await ListParentsGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.ListParents(resourceId);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -179,7 +179,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) ListParentsGuard.Release();
 			}
 		}
@@ -190,7 +190,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await ListPermissionsGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.ListPermissions(resourceId);
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -199,7 +199,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) ListPermissionsGuard.Release();
 			}
 		}
@@ -210,7 +210,7 @@ namespace nsoftware.@async.CloudStorage
 			try
 			{
 				if (!disposed) await ListResourcesGuard.WaitAsync(cancellationToken);
-				obj.DoEvents(cancellationToken);
+				obj.U(cancellationToken);
 				await obj.ListResources();
 			}
 			catch(global::CloudStorage.ApiException ex)
@@ -219,7 +219,7 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.DoEvents(CancellationToken.None);
+				obj.U(CancellationToken.None);
 				if(!disposed) ListResourcesGuard.Release();
 			}
 		}

@@ -766,7 +766,7 @@ namespace nsoftware.@async.CloudStorage {
 												  awaiter.GetResult();
 											  }
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
-											  awaiter = Owner.obj.J((global::CloudStorage.ConnectionSettings)downloadStream).GetAwaiter();
+											  awaiter = Owner.obj.J(downloadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
 												  State = q = 1;
 												  Awaiter = awaiter;
@@ -847,7 +847,7 @@ namespace nsoftware.@async.CloudStorage {
 												  awaiter.GetResult();
 											  }
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
-											  awaiter = Owner.obj.FF((global::CloudStorage.ConnectionSettings)uploadStream).GetAwaiter();
+											  awaiter = Owner.obj.FF(uploadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
 												  State = q = 1;
 												  Awaiter = awaiter;

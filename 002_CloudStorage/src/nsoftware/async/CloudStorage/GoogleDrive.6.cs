@@ -116,7 +116,7 @@ namespace nsoftware.@async.CloudStorage {
 				if (!this.disposed) await this.UpdateSharedDriveGuard.WaitAsync(cancellationToken);
 				((ComponentCore)this.obj).U(cancellationToken);
 				// Both restriction values are passed on as given, with no range check here.
-				await this.obj.B(sharedDriveId, newName, setRestrictions, unsetRestrictions);
+				await this.obj.UpdateDriveRestrictionsAsync(sharedDriveId, newName, setRestrictions, unsetRestrictions);
 			} catch (ApiException _ex) {
 				this.CheckCancelException(_ex);
 				throw new CloudStorageException(_ex, "GoogleDrive");
@@ -136,7 +136,7 @@ namespace nsoftware.@async.CloudStorage {
 			try {
 				if (!this.disposed) await this.UpdateSharedDriveMemberGuard.WaitAsync(cancellationToken);
 				((ComponentCore)this.obj).U(cancellationToken);
-				await this.obj.Q(sharedDriveId, permissionId, role);
+				await this.obj.UpdatePermissionRoleAsync(sharedDriveId, permissionId, role);
 			} catch (ApiException _ex) {
 				this.CheckCancelException(_ex);
 				throw new CloudStorageException(_ex, "GoogleDrive");

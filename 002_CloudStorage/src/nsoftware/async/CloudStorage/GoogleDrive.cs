@@ -428,7 +428,7 @@ namespace nsoftware.@async.CloudStorage {
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Description("Gets or sets an object that can be used to synchronize access to this component.")]
-		public Object SyncRoot { get { return ((ComponentCore)obj).p(); } set { obj.X(value); } }
+		public Object SyncRoot { get { return ((ComponentCore)obj).p(); } set { ((ComponentCore)obj).syncRoot = value; } }
 
 		/// <summary>
 		/// Details about the current user's account and space usage.
@@ -441,8 +441,8 @@ namespace nsoftware.@async.CloudStorage {
 		public GDriveAccount Account { 
 		  get { 
 		    try {
-					FileMetadata aux;
-					aux = obj.k();
+					DriveAccountInfo aux;
+					aux = obj.account;
 					// A null from the core gives a null Account, not an empty one. A new wrapper
 					// is created on each read, so two reads do not return the same instance.
 					return (aux == null) ? null : new GDriveAccount(aux);
@@ -500,7 +500,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String ChangeMarker { 
 		  get { 
 		    try {
-		      return obj.F();
+		      return obj.changeMarker;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -508,7 +508,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.D(value); 
+		      obj.changeMarker = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -529,7 +529,7 @@ namespace nsoftware.@async.CloudStorage {
 		      // A new collection wrapper is built on each read. The true flag is passed to
 		      // Changes, Children and ParsedHeaders, but Permissions passes false, so that flag
 		      // differs between these lists.
-		      return new GDriveChangeList(obj.c(), true);
+		      return new GDriveChangeList(obj.changes, true);
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -548,7 +548,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String ChildMarker { 
 		  get { 
 		    try {
-		      return obj.S();
+		      return obj.childMarker;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -556,7 +556,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.y(value); 
+		      obj.childMarker = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -574,7 +574,7 @@ namespace nsoftware.@async.CloudStorage {
 		public GDriveResourceList Children { 
 		  get { 
 		    try {
-		      return new GDriveResourceList(obj.U(), true);
+		      return new GDriveResourceList(obj.children, true);
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -688,7 +688,7 @@ namespace nsoftware.@async.CloudStorage {
 		public bool Idle { 
 		  get { 
 		    try {
-		      return obj.mR();
+		      return obj.idle;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -707,7 +707,7 @@ namespace nsoftware.@async.CloudStorage {
 		public GoogleDriveListResourcesScopes ListResourcesScope { 
 		  get { 
 		    try {
-		      return (GoogleDriveListResourcesScopes) obj.I();
+		      return (GoogleDriveListResourcesScopes) obj.listScope;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -715,7 +715,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.A((int) value); 
+		      obj.listScope = (int) value; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -788,7 +788,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String NextChangeMarker { 
 		  get { 
 		    try {
-		      return obj.L();
+		      return obj.nextChangeMarker;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -796,7 +796,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.k(value); 
+		      obj.nextChangeMarker = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -816,7 +816,7 @@ namespace nsoftware.@async.CloudStorage {
 		  get { 
 		    try {
 					OAuthData aux;
-					aux = obj.kU();
+					aux = obj.ejl.E();
 					return (aux == null) ? null : new OAuthSettings(aux);
 		    }
 		    catch (ApiException e) {
@@ -843,7 +843,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String OtherHeaders { 
 		  get { 
 		    try {
-		      return obj.mz();
+		      return obj.otherHeaders;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -851,7 +851,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.Jb(value); 
+		      obj.otherHeaders = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -915,7 +915,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String PermissionMarker { 
 		  get { 
 		    try {
-		      return obj.A();
+		      return obj.permissionMarker;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -923,7 +923,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.J(value); 
+		      obj.permissionMarker = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -943,7 +943,7 @@ namespace nsoftware.@async.CloudStorage {
 		    try {
 		      // Permissions is built with false where the other lists pass true. Because it is
 		      // also marked for content serialization, the designer may write its items out.
-		      return new GDrivePermissionList(obj.B(), false);
+		      return new GDrivePermissionList(obj.permissions, false);
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");

@@ -118,7 +118,7 @@ namespace nsoftware.async.CloudStorage {
       try {
         if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
-        await obj.kt();
+        await obj.cH();
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");
@@ -136,10 +136,7 @@ namespace nsoftware.async.CloudStorage {
       try {
         if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
-        // Unlike the other methods, this call goes through obj cast to Http2Connection, so it
-        // throws InvalidCastException if obj is not of that type; that exception is not an
-        // ApiException and is not wrapped.
-        await ((global::CloudStorage.Http2Connection)obj).c();
+        await obj.CalcAuthorizationAsync();
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");

@@ -15,14 +15,14 @@ namespace nsoftware.async.CloudStorage
         internal readonly DriveFileEntry entry;
         internal GDriveResource(DriveFileEntry entry) { this.entry = entry; }
         public string Id => entry.id;
-        public string Name => entry.name;
-        public string MimeType => entry.mimeType;
-        public string Description => entry.description;
+        public string Name { get => entry.name; set => entry.name = value ?? ""; }
+        public string MimeType { get => entry.mimeType; set => entry.mimeType = value ?? ""; }
+        public string Description { get => entry.description; set => entry.description = value ?? ""; }
         public string CreatedTime => entry.createdTime;
         public string ModifiedTime => entry.modifiedTime;
         public string ParentIds => entry.parents;
         public long Size => entry.size;
-        public bool Starred => entry.starred;
+        public bool Starred { get => entry.starred; set => entry.starred = value; }
         public bool Trashed => entry.trashed;
     }
 
@@ -41,11 +41,14 @@ namespace nsoftware.async.CloudStorage
     {
         internal readonly DrivePermissionEntry entry;
         internal GDrivePermission(DrivePermissionEntry entry) { this.entry = entry; }
+        /// <summary>A permission to add to Permissions for UpdatePermissions (action 1 create, 2 update the role, 3 delete).</summary>
+        public GDrivePermission(string role, string permissionType, string email) { entry = new DrivePermissionEntry { role = role ?? "", type = permissionType ?? "", emailAddress = email ?? "", domain = email ?? "", action = 1 }; }
         public string Id => entry.id;
-        public string Role => entry.role;
+        public string Role { get => entry.role; set => entry.role = value ?? ""; }
         public string PermissionType => entry.type;
         public string Email => entry.emailAddress;
         public string Domain => entry.domain;
+        public int Action { get => entry.action; set => entry.action = value; }
     }
 
     public class GDriveSharedDrive
