@@ -374,7 +374,7 @@ namespace CloudStorage {
             }
         }
 
-        async Task EnsureAccessToken() {
+        internal async Task EnsureAccessToken() {
             // An existing IdToken short-circuits all three entry points; no refresh or expiry
             // check happens here.
             if (!EE(this.IdToken)) return;

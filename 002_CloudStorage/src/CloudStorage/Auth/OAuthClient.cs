@@ -40,15 +40,10 @@ namespace CloudStorage
         public bool NeedsAuthorization() => W();
 
         /// <summary>
-        /// Makes sure a token is held (force: even when one is). OAuthClient3's token request
-        /// (EnsureAccessToken) is private to it, so only a token already set can be used here.
+        /// Makes sure a token is held: one already set is kept; else the authorization code (got in
+        /// the browser flow when none is given) is exchanged at the token URL.
         /// </summary>
-        public Task M(bool force)
-        {
-            if (IdToken.Length == 0 || force && RefreshToken.Length > 0)
-                throw new ApiException(809, "An access token must be set before a request can be authorized.");
-            return Task.FromResult(0);
-        }
+        public Task M(bool force) => EnsureAccessToken();
         public Task AuthorizeAsync(bool force) => M(force);
 
         /// <summary>The Authorization value of the token held ("" without one).</summary>

@@ -74,6 +74,7 @@ namespace CloudStorage
         /// <summary>The error reply of the Drive API ({"error":{"code","message"}}) as the error thrown.</summary>
         protected internal override async Task ReadResponseAsync(TextBuffer body)
         {
+            if (statusCode == 308) return;   // an upload session's "resume incomplete": its Range header tells how much it has
             string message = body.x();
             string text = message.TrimStart();
             if (text.StartsWith("{", StringComparison.Ordinal))
