@@ -47,7 +47,9 @@ namespace CloudStorage
             head.Append("\r\n");
             if (fke) head.Append("Accept-Encoding: gzip, deflate\r\n");
             if (e.Length > 0) head.Append("Authorization: ").Append(e).Append("\r\n");
-            if (!string.IsNullOrEmpty(fmj.hcf)) head.Append("Proxy-Authorization: ").Append(fmj.hcf).Append("\r\n");
+            if (Z && !string.IsNullOrEmpty(fmj.hcf)) head.Append("Proxy-Authorization: ").Append(fmj.hcf).Append("\r\n");
+            foreach (string line in otherHeaders.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+                head.Append(line.Trim()).Append("\r\n");
             if (J())
             {
                 if (fma.Length > 0) head.Append("Content-Type: ").Append(fma).Append("\r\n");
@@ -75,60 +77,78 @@ namespace CloudStorage
         {
             jl = method;
             string requestUrl = mT();
-            if (!jt())
+            // Through the proxy (Proxy): a plain request goes to it in absolute form, a TLS one
+            // through a CONNECT tunnel; its user and password go as Basic credentials.
+            bool viaProxy = !ByteSegmentFactory.Fp(fmj.x());
+            Z = viaProxy && !BC();
+            if (viaProxy && !ByteSegmentFactory.Fp(fmj.H()))
+                fmj.hcf = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(fmj.H() + ":" + fmj.S()));
+            bool reused = jt();
+            if (!reused)
             {
                 cQ(requestUrl);
-                await OpenAsync(R, flw, BC(), wQ());
+                if (viaProxy) await OpenAsync(R, flw, BC(), wQ(), fmj.x(), fmj.D(), fmj.hcf);
+                else await OpenAsync(R, flw, BC(), wQ());
                 V("Remote Host IP: " + remoteAddress, "Info");
             }
             else
             {
                 Fc("Already Connected. Sending Request: " + requestUrl + " (HTTP " + flb + ")");
             }
-            fmd = await cp(method);
-            Q("Sending Headers", "Info");
-            if (fmv >= 3) V(dm(TextCodec.T(fmd, bch.p())), "RequestHeaders");
-            await C(fmd, 1);
-            long uploadSize = hasBody ? s.Length + ((TransportBase)this).J() : 0;
-            bool sendsBody = hasBody && (uploadSize > 0 || fkf && fxt != null || fmp.n());
-            if (sendsBody)
+            try
             {
-                Q("Upload Size: " + uploadSize, "Info");
-                fxy[0].U = uploadSize;
-                fxx = 0L;
-                if (uploadSize > 0 || fki) FireStartTransfer(0);
-                if (fmp.n())
+                fmd = await cp(method);
+                Q("Sending Headers", "Info");
+                if (fmv >= 3) V(dm(TextCodec.T(fmd, bch.p())), "RequestHeaders");
+                await C(fmd, 1);
+                long uploadSize = hasBody ? s.Length + ((TransportBase)this).J() : 0;
+                bool sendsBody = hasBody && (uploadSize > 0 || fkf && fxt != null || fmp.n());
+                if (sendsBody)
                 {
-                    ConnectionSettings packed = await CompressBodyAsync();
-                    if (packed != null) await WriteBodyAsync(packed, "PostData", true);
+                    Q("Upload Size: " + uploadSize, "Info");
+                    fxy[0].U = uploadSize;
+                    fxx = 0L;
+                    if (uploadSize > 0 || fki) FireStartTransfer(0);
+                    if (fmp.n())
+                    {
+                        ConnectionSettings packed = await CompressBodyAsync();
+                        if (packed != null) await WriteBodyAsync(packed, "PostData", true);
+                    }
+                    else
+                    {
+                        if (s.Length > 0) await WriteBodyAsync(new ByteArrayContent(s), "PostData", true);
+                        if (fxt != null)
+                        {
+                            await WriteBodyAsync(fxt, "UploadStream", bty);
+                            if (bty) fxt = null;
+                        }
+                        else if (!ByteSegmentFactory.Fp(fxu))
+                        {
+                            ConnectionSettings file;
+                            try { file = new StreamWrapper(new MemoryContent(fxu)); }
+                            catch (System.IO.IOException ioError) { throw new ApiException(ioError, 151, "Cannot open AttachedFile: " + ApiException.x(ioError)); }
+                            await WriteBodyAsync(file, "AttachedFile", true);
+                        }
+                    }
+                    // The last chunk: size 0 and the empty line.
+                    if (fkf) await I("0\r\n\r\n", 1);
+                    if (uploadSize > 0 || fki) FireEndTransfer(0);
                 }
-                else
+                else if (fki)
                 {
-                    if (s.Length > 0) await WriteBodyAsync(new ByteArrayContent(s), "PostData", true);
-                    if (fxt != null)
-                    {
-                        await WriteBodyAsync(fxt, "UploadStream", bty);
-                        if (bty) fxt = null;
-                    }
-                    else if (!ByteSegmentFactory.Fp(fxu))
-                    {
-                        ConnectionSettings file;
-                        try { file = new StreamWrapper(new MemoryContent(fxu)); }
-                        catch (System.IO.IOException ioError) { throw new ApiException(ioError, 151, "Cannot open AttachedFile: " + ApiException.x(ioError)); }
-                        await WriteBodyAsync(file, "AttachedFile", true);
-                    }
+                    FireStartTransfer(0);
+                    FireEndTransfer(0);
                 }
-                // The last chunk: size 0 and the empty line.
-                if (fkf) await I("0\r\n\r\n", 1);
-                if (uploadSize > 0 || fki) FireEndTransfer(0);
+                Q("Request Sent", "Info");
+                await ReadResponseAsync(null);
             }
-            else if (fki)
+            catch (ApiException) when (reused && fla.Length == 0 && fxt == null)
             {
-                FireStartTransfer(0);
-                FireEndTransfer(0);
+                // A kept connection the server had closed: the request goes again on a new one.
+                await O(false, false);
+                await x(method, hasBody);
+                return;
             }
-            Q("Request Sent", "Info");
-            await ReadResponseAsync(null);
             int code = statusCode;
             try { code = int.Parse(cb(fla).Trim(), CultureInfo.InvariantCulture); } catch (Exception) { }
             if (code < 200 || code > 299)
@@ -137,6 +157,26 @@ namespace CloudStorage
             }
             // Nothing more of this response may stay behind on a kept connection.
             if (fjz != 3 && !(fjy == 3 && fjz == 2)) await O(false, false);
+        }
+
+        /// <summary>
+        /// One request of an engine through this connection: method, URL, the engine's header lines
+        /// (OtherHeaders), content type and body; redirects followed when asked. The status
+        /// (statusCode, statusReason), headers (fmo) and body (xF) stay for the caller, an error
+        /// status too: only a failure to get an answer is thrown.
+        /// </summary>
+        internal async Task SendHttpAsync(string method, string url, string headerLines, string contentType, byte[] body, bool followRedirects)
+        {
+            int action = Array.IndexOf(new[] { "", "GET", "POST", "HEAD", "", "PUT", "DELETE", "PATCH" }, method);
+            if (action <= 0) throw new ApiException(222, "Unknown request method " + method + ".");
+            g(url, false);
+            otherHeaders = headerLines ?? "";
+            fma = contentType ?? "";
+            s = body ?? new byte[0];
+            fkr = followRedirects ? 1 : 0;
+            try { await ResetRetriesAsync(action); }
+            catch (ApiException e) when (e.c() == 151 && ((TransportBase)this).statusCode > 0) { }
+            finally { otherHeaders = ""; s = new byte[0]; }
         }
 
         /// <summary>HTTP/3: the request goes through the QUIC connection of flv.</summary>
