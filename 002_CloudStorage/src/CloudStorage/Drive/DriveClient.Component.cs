@@ -22,7 +22,8 @@ namespace CloudStorage
         internal NameValueList changes = new NameValueList(), children = new NameValueList(), permissions = new NameValueList(), sharedDrives = new NameValueList();
         internal NameValueList queryParams = new NameValueList();
         internal DriveAccountInfo account;
-        internal string otherHeaders = "";
+        /// <summary>OtherHeaders: header lines sent with every request.</summary>
+        internal string otherHeaderLines = "";
         internal bool idle = true;
         private string uploadMimeType = "";
         private Stream uploadStream, downloadStream;
@@ -44,8 +45,6 @@ namespace CloudStorage
         internal void setSharedDrive(string value) => sharedDrive = value ?? "";
         internal string getSharedDriveMarker() => sharedDriveMarker;
         internal void setSharedDriveMarker(string value) => sharedDriveMarker = value ?? "";
-        internal int getTimeout() => timeoutSeconds;
-        internal void setTimeout(int value) { timeoutSeconds = value; readTimeoutSeconds = value; }
 
         /// <summary>The headers of the last reply, as name/value pairs (ParsedHeaders).</summary>
         internal NameValueList xT()
@@ -62,7 +61,7 @@ namespace CloudStorage
         {
             idle = false;
             foreach (NameValuePair p in queryParams) oQ(p.F(), p.E());
-            foreach (string line in otherHeaders.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in otherHeaderLines.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int colon = line.IndexOf(':');
                 if (colon > 0) of(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
@@ -525,7 +524,7 @@ namespace CloudStorage
         /// <summary>Reset: the engine's listings, markers and request state are dropped.</summary>
         internal Task ja()
         {
-            changeMarker = nextChangeMarker = childMarker = resourceMarker = permissionMarker = sharedDriveMarker = sharedDrive = otherHeaders = "";
+            changeMarker = nextChangeMarker = childMarker = resourceMarker = permissionMarker = sharedDriveMarker = sharedDrive = otherHeaderLines = "";
             listScope = 0;
             changes.Clear(); children.Clear(); permissions.Clear(); sharedDrives.Clear(); eij.Clear(); queryParams.Clear();
             account = null;
@@ -539,8 +538,8 @@ namespace CloudStorage
         }
 
         /// <summary>
-        /// Interrupt: the engine's send (DriveClientBase.Send.cs) has no way to stop a request it
-        /// started, so there is nothing to stop until the engines send through the transport.
+        /// Interrupt: the engine's send (the transport's SendHttpAsync) has no way yet to stop a
+        /// request it started, so there is nothing to stop.
         /// </summary>
         internal Task Interrupt() => Task.FromResult(0);
     }

@@ -430,7 +430,7 @@ namespace nsoftware.@async.CloudStorage {
         public int Timeout {
             get {
                 try {
-                        return obj.getTimeout();
+                        return obj.jV();
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");
@@ -439,7 +439,7 @@ namespace nsoftware.@async.CloudStorage {
             set {
                 try {
                         // The value is passed through unchanged. The designer default is 60.
-                        obj.setTimeout(value);
+                        obj.hY(value);
                 }
                 catch(ApiException e) {
                     throw new CloudStorageException(e, "GoogleDrive");

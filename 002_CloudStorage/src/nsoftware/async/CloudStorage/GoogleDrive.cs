@@ -843,7 +843,7 @@ namespace nsoftware.@async.CloudStorage {
 		public String OtherHeaders { 
 		  get { 
 		    try {
-		      return obj.otherHeaders;
+		      return obj.otherHeaderLines;
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
@@ -851,7 +851,7 @@ namespace nsoftware.@async.CloudStorage {
 		  } 
 		  set { 
 		    try {
-		      obj.otherHeaders = value ?? ""; 
+		      obj.otherHeaderLines = value ?? ""; 
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");
