@@ -123,7 +123,10 @@ namespace CloudStorage.Tests
         [Fact]
         public async Task Upload_from_file_and_stream_resumable_and_download()
         {
-            DriveClient drive = await Engine();
+            var component = new GoogleDrive();
+            int started = 0;
+            component.OnStartTransfer += (s, e) => started++;
+            DriveClient drive = await Engine(component);
             string local = Path.GetTempFileName();
             File.WriteAllText(local, "file content");
             drive.r(local);
@@ -142,6 +145,7 @@ namespace CloudStorage.Tests
             await drive.J(sink);
             await drive.DownloadFile(fromStream, "");
             Assert.Equal("stream content", Encoding.UTF8.GetString(sink.ToArray()));
+            Assert.True(started > 0);   // the transport's transfer events reach the component
             await drive.J((Stream)null);
 
             // Resumable: a session that already has the first 4 bytes goes on from where GetUploadStatus finds it.

@@ -24,7 +24,6 @@ namespace CloudStorage
         internal DriveAccountInfo account;
         /// <summary>OtherHeaders: header lines sent with every request.</summary>
         internal string otherHeaderLines = "";
-        internal bool idle = true;
         private string uploadMimeType = "";
         private Stream uploadStream, downloadStream;
 
@@ -54,20 +53,28 @@ namespace CloudStorage
             return list;
         }
 
+        /// <summary>Idle: no transport action is running.</summary>
+        internal bool mR() => fjy == 0;
+
+        internal override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+            => (owner as ITransportEvents)?.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
+        internal override void FireSSLStatus(string message) => (owner as ITransportEvents)?.FireSSLStatus(message);
+        internal override void FireStartTransfer(int direction) => (owner as ITransportEvents)?.FireStartTransfer(direction);
+        internal override void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+            => (owner as ITransportEvents)?.FireTransfer(direction, bytesTransferred, percentDone, text);
+
         /// <summary>An error raised in an event handler ends the operation that fired the event.</summary>
         internal void B(ApiException error) => throw error;
 
         protected internal override async Task WriteAsync(string path, int action, byte[] data, int length, bool followRedirects)
         {
-            idle = false;
             foreach (NameValuePair p in queryParams) oQ(p.F(), p.E());
             foreach (string line in otherHeaderLines.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int colon = line.IndexOf(':');
                 if (colon > 0) of(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
             }
-            try { await base.WriteAsync(path, action, data, length, followRedirects); }
-            finally { idle = true; }
+            await base.WriteAsync(path, action, data, length, followRedirects);
         }
 
         /// <summary>The error reply of the Drive API ({"error":{"code","message"}}) as the error thrown.</summary>

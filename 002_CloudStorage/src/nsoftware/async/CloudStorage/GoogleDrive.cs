@@ -688,7 +688,7 @@ namespace nsoftware.@async.CloudStorage {
 		public bool Idle { 
 		  get { 
 		    try {
-		      return obj.idle;
+		      return obj.mR();
 		    }
 		    catch (ApiException e) {
 		      throw new CloudStorageException(e, "GoogleDrive");

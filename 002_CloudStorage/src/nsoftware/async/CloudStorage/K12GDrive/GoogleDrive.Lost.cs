@@ -6,9 +6,10 @@ using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
 	// GoogleDrive's part that was not in the first commit: its engine, the event fields, the Error
-	// event, the per-method guards, the licence check, construction and disposal.
+	// event, the per-method guards, the licence check, construction and disposal; its engine's
+	// transport events come to its Fire methods (ITransportEvents).
 	[LicenseProvider(typeof(GoogleDriveExtraValues))]
-	public partial class GoogleDrive {
+	public partial class GoogleDrive : ITransportEvents {
 		private DriveClient obj;
 		private SynchronizationContext invoker;
 		private readonly object syncObj = new object();
