@@ -118,6 +118,23 @@ namespace CloudStorage.Tests
 
             await drive.ListResources();
             Assert.Contains(drive.eij.Cast<DriveFileEntry>(), e => e.id == copy);
+
+            var folder = await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(a, ""));
+            Assert.Equal(607, folder.c());
+        }
+
+        [Fact]
+        public async Task Google_documents_download_as_their_export_format()
+        {
+            DriveClient drive = await Engine();
+            await drive.N("POST", "/drive/v3/files", "{\"name\":\"Doc\",\"mimeType\":\"application/vnd.google-apps.document\"}");
+            drive.J("/json/id");
+            string doc = drive.c();
+            await drive.ExecuteRequestAsync("DocsExportFormat=pdf");
+            await drive.DownloadFile(doc, "");
+            Assert.Contains(drive.xT().Cast<NameValuePair>(), h => h.F() == "Content-Type" && h.E() == "application/pdf");
+            await drive.ExecuteRequestAsync("DocsExportFormat=bogus");
+            await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(doc, ""));
         }
 
         [Fact]
@@ -262,6 +279,8 @@ namespace CloudStorage.Tests
             DriveClient drive = await Engine(component);
             string id = await drive.o("Team", "req-1");   // CreateSharedDrive
             await Assert.ThrowsAsync<ApiException>(() => drive.o("Team", ""));
+            await Assert.ThrowsAsync<ApiException>(() => drive.UpdateDriveRestrictionsAsync(id, "", 0x10, 0));
+            await Assert.ThrowsAsync<ApiException>(() => drive.UpdateDriveRestrictionsAsync(id, "", 1, 1));
             await drive.UpdateDriveRestrictionsAsync(id, "Team 2", 1 | 8, 0);
             await drive.v(id, true);   // ToggleSharedDriveHidden
             await drive.GetSharedDriveInfo(id);
