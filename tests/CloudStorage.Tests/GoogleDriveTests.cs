@@ -70,6 +70,7 @@ namespace CloudStorage.Tests
             var e = await Assert.ThrowsAsync<CloudStorageException>(() => component.ListResources());
             Assert.Contains("license", e.Message, StringComparison.OrdinalIgnoreCase);
             await Assert.ThrowsAsync<CloudStorageException>(() => component.CreateFolder("x", ""));
+            await Assert.ThrowsAsync<CloudStorageException>(() => component.ListRevisions("x"));   // a hand-written state machine's check
         }
 
         [Fact]
