@@ -766,7 +766,7 @@ namespace nsoftware.@async.CloudStorage {
 												  awaiter.GetResult();
 											  }
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
-											  awaiter = Owner.obj.J((global::CloudStorage.ConnectionSettings)downloadStream).GetAwaiter();
+											  awaiter = Owner.obj.J(downloadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
 												  State = q = 1;
 												  Awaiter = awaiter;
@@ -847,7 +847,7 @@ namespace nsoftware.@async.CloudStorage {
 												  awaiter.GetResult();
 											  }
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
-											  awaiter = Owner.obj.FF((global::CloudStorage.ConnectionSettings)uploadStream).GetAwaiter();
+											  awaiter = Owner.obj.FF(uploadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
 												  State = q = 1;
 												  Awaiter = awaiter;
@@ -887,21 +887,6 @@ namespace nsoftware.@async.CloudStorage {
 						  void System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(System.Runtime.CompilerServices.IAsyncStateMachine stateMachine) {}
 					}
 			
-					  private sealed partial class ToggleSharedDriveHiddenStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine {
-						  public int State;
-						  public System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;
-						  public System.Threading.CancellationToken cancellationToken;
-						  public GoogleDrive Owner;
-						  private global::CloudStorage.ApiException Error;
-						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
-				
-						  /// <summary>
-						  /// Arguments live in fields so they outlast any suspension between
-						  /// MoveNext calls.
-						  /// </summary>
-						  public string sharedDriveId;
-						  public bool hidden;
-					}
 			#endregion
 		}
 	}
