@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -83,6 +85,14 @@ namespace CloudStorage.Tests
 
         private static object Edit(object value, Action<Form> drive) =>
             new CertificateUITypeEditor().EditValue(null, new Host(drive), value);
+
+        /// <summary>Edits S3's SSLCert in place as a property grid does: through its descriptor and the editor its [Editor] attribute names.</summary>
+        private static void EditSslCert(S3 s3, Action<Form> drive)
+        {
+            PropertyDescriptor property = TypeDescriptor.GetProperties(s3)["SSLCert"];
+            var editor = (UITypeEditor) property.GetEditor(typeof(UITypeEditor));
+            property.SetValue(s3, editor.EditValue(null, new Host(drive), property.GetValue(s3)));
+        }
 
         private static T Control<T>(Form form, string name) =>
             (T) typeof(KeySelectorForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
@@ -182,7 +192,8 @@ namespace CloudStorage.Tests
             string pfx = FilePath("both.pfx");
             OnUiThread(() =>
             {
-                var value = Edit(null, form =>
+                var s3 = new S3();
+                EditSslCert(s3, form =>
                 {
                     Select(form, "PfxTab");
                     Control<TextBox>(form, "PfxPathBox").Text = pfx;
@@ -192,8 +203,8 @@ namespace CloudStorage.Tests
                     Assert.Equal(2, list.Items.Count);
                     ClickRow(list, "CN=Pfx Extra");
                     Control<Button>(form, "OkButton").PerformClick();
-                }) as Certificate;
-                CertificateHandle key = value.Unwrap();
+                });
+                CertificateHandle key = s3.SSLCert.Unwrap();
                 Assert.Equal(2, key.n());
                 Assert.Equal(pfx, ByteSegmentFactory.FU(key.A()));
                 Assert.Equal("pfx-pw", key.M());
