@@ -59,7 +59,7 @@ namespace CloudStorage.Tests
                     Assert.Equal(1, server.Connections.Count);
                 }
                 Assert.Equal("disconnected", events.Next("disconnected").Substring(0, 12));
-                Assert.Empty(server.Connections);
+                Assert.True(SpinWait.SpinUntil(() => server.Connections.IsEmpty, 5000)); // removed right after the Disconnected notice
                 var e = Assert.Throws<AggregateException>(() => server.WriteBytesAsync("nobody", new byte[1]).Wait());
                 Assert.Equal(126, ((ApiException)e.InnerException).c());
             }
@@ -93,7 +93,7 @@ namespace CloudStorage.Tests
                     // Deactivating closes the open connection.
                     server.DisconnectAllAsync().Wait();
                     events.Next("disconnected");
-                    Assert.Empty(server.Connections);
+                    Assert.True(SpinWait.SpinUntil(() => server.Connections.IsEmpty, 5000)); // removed right after the Disconnected notice
                 }
             }
             finally { server.StopAsync().Wait(); }
