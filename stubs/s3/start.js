@@ -3,7 +3,7 @@
 // file store (after its signature check): bucket versioning status (PUT/GET ?versioning), the
 // uploads in progress (GET ?uploads), the parts of an upload (GET ?uploadId), abort (DELETE
 // ?uploadId), upload part copy (PUT ?partNumber&uploadId with x-amz-copy-source) and the Google
-// compose request (PUT ?compose).
+// compose request (PUT ?compose), and AppendObject (PUT ?append).
 // Usage: node start.js PORT DIRECTORY   (keys S3RVER / S3RVER; prints "listening PORT" when ready)
 'use strict';
 
@@ -44,7 +44,7 @@ async function extension(ctx, next) {
   const handled = (!key && ('versioning' in q || (method === 'GET' && 'uploads' in q))) ||
     (key && 'uploadId' in q && (method === 'GET' || method === 'DELETE')) ||
     (key && method === 'PUT' && 'uploadId' in q && 'x-amz-copy-source' in ctx.headers) ||
-    (key && method === 'PUT' && 'compose' in q);
+    (key && method === 'PUT' && ('compose' in q || 'append' in q));
   if (!handled) return next();
   if (!(await store.getBucket(bucket)))
     throw new S3Error('NoSuchBucket', 'The specified bucket does not exist', { BucketName: bucket });
@@ -79,7 +79,7 @@ async function extension(ctx, next) {
     return;
   }
   const uploadDir = path.join(uploadsDir(store, bucket), String(q.uploadId));
-  if (!fs.existsSync(uploadDir) && !('compose' in q))
+  if (!fs.existsSync(uploadDir) && !('compose' in q) && !('append' in q))
     throw new S3Error('NoSuchUpload', 'The specified upload does not exist. The upload ID may be invalid, or the upload may have been aborted or completed.', { UploadId: q.uploadId });
   if (method === 'DELETE') {
     fs.rmSync(uploadDir, { recursive: true, force: true });
@@ -105,6 +105,22 @@ async function extension(ctx, next) {
         }),
       },
     };
+    return;
+  }
+  if ('append' in q) {
+    // AppendObject: the request's bytes added to the end of the object (a new object when there is none).
+    const parts = [];
+    const old = await store.getObject(bucket, key);
+    if (old && old.content) {
+      if (Buffer.isBuffer(old.content)) parts.push(old.content); else for await (const c of old.content) parts.push(c);
+    }
+    for await (const c of ctx.req) parts.push(c);
+    const data = Buffer.concat(parts);
+    const joined = new PassThrough();
+    joined.end(data);
+    const { md5 } = await store.putObject(new S3Object(bucket, key, joined, { ...ctx.headers, 'content-length': String(data.length) }));
+    ctx.set('ETag', JSON.stringify(md5));
+    ctx.body = '';
     return;
   }
   if ('compose' in q) {

@@ -93,8 +93,10 @@ namespace CloudStorage.Tests
             Assert.Equal(10, s3.Objects[0].Size);
             Assert.Contains(s3.ParsedHeaders, h => h.Field == "Content-Type" && h.Value == "text/plain");
 
+            s3.ObjectData = " + more";
+            await s3.AppendObject("file.txt");
             await s3.GetObject("file.txt");
-            Assert.Equal("from a file", s3.ObjectData);
+            Assert.Equal("from a file + more", s3.ObjectData);
             s3.Range = "5-10";
             await s3.GetObject("stream.txt");
             Assert.Equal("a stre", s3.ObjectData);
