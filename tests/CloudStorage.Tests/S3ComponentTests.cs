@@ -41,8 +41,6 @@ namespace CloudStorage.Tests
             return Assert.IsType<ApiException>(e.InnerException);
         }
 
-        static object Engine(object component) => component.GetType().GetField("obj", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(component);
-
         [Fact]
         public async Task S3_buckets_are_created_listed_located_and_deleted()
         {
@@ -84,9 +82,9 @@ namespace CloudStorage.Tests
             s3.LocalFile = file;
             await s3.CreateObject("file.txt");
             s3.LocalFile = "";
-            ((S3Client)Engine(s3)).SetUploadStream(new MemoryStream(Encoding.UTF8.GetBytes("from a stream")));
+            s3.SetUploadStream(new MemoryStream(Encoding.UTF8.GetBytes("from a stream")));
             await s3.CreateObject("stream.txt");
-            ((S3Client)Engine(s3)).SetUploadStream(null);
+            s3.SetUploadStream(null);
 
             await s3.GetObjectInfo("a/data.txt");
             Assert.Equal("blue", s3.Metadata.Single(m => m.Name == "color").Value);
@@ -133,10 +131,9 @@ namespace CloudStorage.Tests
         public async Task S3_multipart_parts_are_uploaded_copied_listed_completed_and_aborted()
         {
             S3 s3 = await Component("cmp-multipart");
-            var engine = (S3Client)Engine(s3);
             s3.ObjectData = "0123456789";
             await s3.CreateObject("src");
-            string id = await engine.StartMultipartUpload("joined", CancellationToken.None);
+            string id = await s3.StartMultipartUpload("joined");
             s3.ObjectData = "first-";
             await s3.AddQueryParam("partNumber", "1");
             await s3.AddQueryParam("uploadId", id);
@@ -144,7 +141,7 @@ namespace CloudStorage.Tests
             s3.QueryParams.Clear();
             await s3.Config("CopyPartRange=bytes=2-5");
             await s3.CopyPart("src", "cmp-multipart", "joined", 2, id);
-            string other = await engine.StartMultipartUpload("dropped", CancellationToken.None);
+            string other = await s3.StartMultipartUpload("dropped");
             await s3.ListMultipartUploads();
             Assert.Equal(new[] { id, other }.OrderBy(x => x), s3.Objects.Select(o => o.UploadId).OrderBy(x => x));
             var parts = new System.Collections.Generic.List<string>();
@@ -194,13 +191,12 @@ namespace CloudStorage.Tests
             await gs.CopyObject("whole", "cmp-google", "whole-copy");
             await gs.DeleteObject("whole");
             Assert.Equal(202, Fails(() => gs.Config("CopyPartRange=bytes=0-1")).c());
-            var engine = (S3Client)Engine(gs);
-            await engine.QI("whole-copy", CancellationToken.None);
+            await gs.GetObject("whole-copy");
             Assert.Equal("one,two", gs.ObjectData);
-            await engine.QJ("p1", CancellationToken.None);
+            await gs.GetObjectInfo("p1");
             Assert.Equal(new[] { "p1" }, listed);
             Assert.Equal("1", gs.Metadata.Single().Value);
-            Assert.Equal(404, Assert.Throws<ApiException>(() => { try { engine.QI("whole", CancellationToken.None).Wait(); } catch (AggregateException a) { throw a.InnerException; } }).c());
+            Assert.Equal(404, Fails(() => gs.GetObject("whole")).c());
             await gs.DeleteObject("p1");
             await gs.DeleteObject("p2");
             await gs.DeleteObject("whole-copy");
