@@ -1836,7 +1836,7 @@ namespace CloudStorage {
 					await this.D(target);
 				}
 				else if( method.mw("POST") ) {
-					await this.I(target);
+					await this.SendVerbAsync("POST", target);
 				}
 				else if( method.mw("PUT") ) {
 					await this.p(target);

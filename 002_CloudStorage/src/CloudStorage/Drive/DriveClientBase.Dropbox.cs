@@ -20,8 +20,6 @@ namespace CloudStorage
         internal int ecw, eda = -1, edl, edm, edn = 1;
         /// <summary>ListRevisionsMode (0 automatic, 1 path, 2 id), MaxRevisionResults, MaxSearchResults.</summary>
         internal int listRevisionsMode, maxRevisionResults = -1, maxSearchResults = -1;
-        /// <summary>The stream a download writes to (null: the local file or the data).</summary>
-        internal Stream ifd;
         private string headerLines = "";
 
         internal void I(int value) => ecw = value;

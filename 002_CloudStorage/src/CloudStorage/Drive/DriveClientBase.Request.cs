@@ -12,7 +12,6 @@ namespace CloudStorage
         private bool encodeUrl;
         private string attachedFile = "";
         private ByteBuffer2 measuredData;
-        internal long uploadLength = -1;
 
         /// <summary>Adds name=value to list (with replace set, an entry of that name gets the value instead).</summary>
         internal void I(NameValueList list, string name, string value, bool replace)
@@ -70,7 +69,7 @@ namespace CloudStorage
         /// <summary>The text of the last reply.</summary>
         internal void FO(TextBuffer text) => text.E(Encoding.UTF8.GetString(responseBytes));
         /// <summary>Reads text as the JSON reply.</summary>
-        internal async Task jN(TextBuffer text)
+        protected internal override async Task jN(TextBuffer text)
         {
             O.B(text.x());
             await O.pX();
@@ -86,8 +85,6 @@ namespace CloudStorage
             bool hasData = attachedFile.Length > 0 || measuredData != null && measuredData.H() > 0 || ife != null;
             return Task.FromResult(hasData);
         }
-        /// <summary>The length the next upload declares.</summary>
-        internal void FN(long length) => uploadLength = length;
         /// <summary>Drops the upload source.</summary>
         internal void wx()
         {

@@ -20,8 +20,6 @@ namespace CloudStorage
         internal JsonReader O;
         /// <summary>Writer of the next JSON request body.</summary>
         internal JsonReader ebf;
-        /// <summary>Scratch text the engines build header names and joined values in.</summary>
-        internal TextBuffer ifl = new TextBuffer();
         /// <summary>Headers added by oo/of are kept for the next request while this is set.</summary>
         internal bool ifh;
         /// <summary>Part (fragment) size of multi-part uploads; -1 until set.</summary>
@@ -29,8 +27,6 @@ namespace CloudStorage
         /// <summary>Re-applies the authorization endpoints when the engine is reset.</summary>
         internal bool ifa;
 
-        /// <summary>Query parameters of the next request (NameValuePair).</summary>
-        internal NameValueList ifg = new NameValueList();
         private readonly List<KeyValuePair<string, string>> requestHeaders = new List<KeyValuePair<string, string>>();
         private string authorization = "";
         private string contentType = "", defaultContentType = "";
@@ -110,12 +106,6 @@ namespace CloudStorage
             return data.H();
         }
 
-        /// <summary>The upload content: the local file when set, else the data.</summary>
-        internal byte[] UploadContent(ByteBuffer2 data)
-        {
-            string file = x();
-            return file.Length == 0 ? data.v() : File.ReadAllBytes(file);
-        }
 
         // ---- the request ----
 
@@ -128,11 +118,6 @@ namespace CloudStorage
         /// <summary>Sets the content type of the next request body only (wl drops it).</summary>
         internal void Av(string value) => contentType = value ?? "";
 
-        /// <summary>Adds a query parameter.</summary>
-        internal void oQ(string name, string value) => ifg.Add(new NameValuePair(name, value ?? ""));
-        /// <summary>Adds a query parameter when the value is not empty.</summary>
-        internal void oD(string name, string value) { if (!string.IsNullOrEmpty(value)) oQ(name, value); }
-        internal void ol(string name, int value) => oQ(name, value.ToString(CultureInfo.InvariantCulture));
         /// <summary>Adds a numeric query parameter when the condition holds.</summary>
         internal void S(bool condition, string name, int value) { if (condition) ol(name, value); }
         /// <summary>Adds a query parameter when the condition holds.</summary>
@@ -257,15 +242,8 @@ namespace CloudStorage
 
         // ---- downloads ----
 
-        private bool toFile, resumeFile;
-        private int redirectMode;
-
-        /// <summary>Redirects: 0 not followed, otherwise followed.</summary>
-        internal void JG(int mode) => redirectMode = mode;
         /// <summary>The reply goes to the local file when one is set.</summary>
         internal void Fp(bool value) => toFile = value;
-        /// <summary>A download from StartByte goes on at the end of the local file.</summary>
-        internal void Fq(bool value) => resumeFile = value;
         /// <summary>The Range of the next request, as given (an empty value leaves the one set).</summary>
         internal void Au(string range)
         {
@@ -273,7 +251,6 @@ namespace CloudStorage
             requestHeaders.RemoveAll(h => string.Equals(h.Key, "Range", StringComparison.OrdinalIgnoreCase));
             of("Range", range);
         }
-        internal void wi() => toFile = resumeFile = false;
 
         /// <summary>A download request: the reply body is kept for B.</summary>
         internal Task T(string url, int action, string body, bool followRedirects)
@@ -370,14 +347,6 @@ namespace CloudStorage
             JsonNode node = O.q();
             if (node == null) return;
             foreach (JsonNode child in node.children) list.ed(child.value);
-        }
-        /// <summary>Joins the list's items with separator into target.</summary>
-        internal void W(JsonWriter list, string separator, TextBuffer target) => target.E(string.Join(separator, list));
-        /// <summary>Splits text at separator into list (empty parts left out).</summary>
-        internal void q(string text, string separator, JsonWriter list)
-        {
-            list.O();
-            foreach (string part in (text ?? "").Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries)) list.ed(part);
         }
 
         // ---- the JSON body ----

@@ -134,7 +134,7 @@ namespace CloudStorage
         internal Task hR() => O(false, false);
 
         /// <summary>What was negotiated on an SSL connection ("" on a plain one).</summary>
-        internal Task<string> P(CommandRequest request)
+        protected internal virtual Task<string> P(CommandRequest request)
         {
             SslStream ssl = wire as SslStream;
             string value = "";

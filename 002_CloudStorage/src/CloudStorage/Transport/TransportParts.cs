@@ -81,6 +81,7 @@ namespace CloudStorage
         public ByteChain S(byte[] b) => U(b);
         public int L() => (int)data.Length;
         public byte[] ToArray() => data.ToArray();
+        public byte[] F() => data.ToArray();
         /// <summary>The content as Latin-1 text.</summary>
         public string U() => ByteSegmentFactory.Latin1.GetString(data.ToArray());
     }
