@@ -179,11 +179,8 @@ namespace CloudStorage
         internal void JA(int scheme) { h = scheme; G = true; }
         internal void JN(string user) => fkt = user ?? "";
         internal void Jp(string password) => fku = password ?? "";
-        internal void Jc(byte[] data) => s = data ?? new byte[0];
         internal void JJ(string contentType) => fma = contentType ?? "";
         internal string df() => G ? "" : e;
-        /// <summary>An Authorization value given as is (empty: built from the credentials again).</summary>
-        internal void jQ(string value) { e = value ?? ""; G = e.Length == 0; }
         /// <summary>Clears what the request before sent.</summary>
         internal Task iR() { s = new byte[0]; fma = ""; return Task.FromResult(0); }
 

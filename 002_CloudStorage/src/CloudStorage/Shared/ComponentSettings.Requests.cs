@@ -113,10 +113,6 @@ namespace CloudStorage
 
         // ---- the request through the transport ----
 
-        /// <summary>The body of the next request.</summary>
-        internal void Jc(byte[] data) => ((TransportBase)this).s = data ?? new byte[0];
-        /// <summary>The Authorization value the next request carries.</summary>
-        internal void jQ(string value) => e = value ?? "";
         /// <summary>Drops the body and the declared length of the last upload.</summary>
         internal void wx()
         {
@@ -130,8 +126,8 @@ namespace CloudStorage
         internal Task y(string url) => SendVerbAsync("HEAD", url);
 
         /// <summary>
-        /// Sends a request with the header lines set with Jb and the body set with Jc; redirects are
-        /// followed when JG asked for it. The reply stays (FZ, xF); one outside 2xx is thrown as
+        /// Sends a request with the header lines set with Jb, the body set with Jc and the Authorization
+        /// set with jQ; redirects are followed when JG asked for it. The reply stays (FZ, xF); one outside 2xx is thrown as
         /// error 151 after it was read.
         /// </summary>
         internal async Task SendVerbAsync(string method, string url)
@@ -161,13 +157,8 @@ namespace CloudStorage
 
         /// <summary>Puts the body of the last reply into data.</summary>
         internal void FS(ByteBuffer2 data) => data.S(xF());
-        /// <summary>Writes the body of the last reply to the local file (at its end when resuming from StartByte).</summary>
-        internal void wU()
-        {
-            byte[] content = xF();
-            using (FileStream fs = new FileStream(x(), StartByte > 0 && resumeFile ? FileMode.Append : FileMode.Create))
-                fs.Write(content, 0, content.Length);
-        }
+        /// <summary>Writes the body of the last reply to the local file.</summary>
+        internal void wU() => File.WriteAllBytes(x(), xF());
 
         // ---- what an engine takes over ----
 

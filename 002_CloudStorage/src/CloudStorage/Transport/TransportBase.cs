@@ -193,6 +193,10 @@ namespace CloudStorage
         internal void hY(int seconds) => readTimeoutSeconds = seconds;
         internal string mz() => otherHeaders;
         internal void Jb(string value) => otherHeaders = value ?? "";
+        /// <summary>The body of the next request.</summary>
+        internal void Jc(byte[] data) => s = data ?? new byte[0];
+        /// <summary>An Authorization value given as is (empty: built from the credentials again).</summary>
+        internal void jQ(string value) { e = value ?? ""; G = e.Length == 0; }
         /// <summary>The proxy settings (Proxy).</summary>
         internal NativeProxySettings mG() => fmj;
         internal void Js(NativeProxySettings value) => fmj = value ?? new NativeProxySettings();
