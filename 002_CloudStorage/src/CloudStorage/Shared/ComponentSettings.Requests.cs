@@ -127,8 +127,8 @@ namespace CloudStorage
 
         /// <summary>
         /// Sends a request with the header lines set with Jb, the body set with Jc and the Authorization
-        /// set with jQ; redirects are followed when JG asked for it. The reply stays (FZ, xF); one outside 2xx is thrown as
-        /// error 151 after it was read.
+        /// set with jQ; redirects are followed when JG asked for it. The reply stays (FZ, xF); one
+        /// outside 2xx is thrown as error 151 after it was read.
         /// </summary>
         internal async Task SendVerbAsync(string method, string url)
         {
