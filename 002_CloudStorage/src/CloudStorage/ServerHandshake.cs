@@ -101,7 +101,7 @@ namespace CloudStorage {
 						authorities = TrustStore.LoadTrustedCertificates("/etc/ssl/ca-bundle.pem;/etc/pki/tls/certs/ca-bundle.crt;/etc/ssl/certs/ca-certificates.crt;/etc/pki/tls/cacert.pem", true);
 						// A two-byte length placeholder is reserved here and patched after the
 						// loop, because the total is not known until the names are written.
-						lengthPosition = message.GetPosition();
+						lengthPosition = message.c();
 						message.WriteUInt16(0);
 						authoritiesLength = 0;
 						for (index = 0; index < authorities.Count; index++) {
@@ -111,7 +111,7 @@ namespace CloudStorage {
 							// position 16000 a 390-byte name gives 16392, so the loop stops and
 							// the list is truncated. The names already written stay in the
 							// message.
-							if (message.GetPosition() + encodedName.Length + 2 > 16384) {
+							if (message.c() + encodedName.Length + 2 > 16384) {
 								Owner.Log("CA certificates list exceeds 16K. The list will be truncated.");
 								break;
 							}
@@ -491,8 +491,8 @@ namespace CloudStorage {
 							}
 							// The outer 24-bit length is the sum of all prefixed entries. For
 							// example, two certificates of 1000 and 800 bytes give 1806.
-							message.WriteUInt24(chainData.GetLength());
-							message.Write(chainData.GetBuffer(), 0, chainData.GetLength());
+							message.WriteUInt24(chainData.c());
+							message.E(chainData.y(), 0, chainData.c());
 							// The signing information is taken from the local certificate whether
 							// or not chain completion succeeded.
 							Owner.localSigningInfo = Owner.localCertificate.GetSigningInfo();
@@ -754,7 +754,7 @@ namespace CloudStorage {
 						paramsStream.Write(modulus);
 						paramsStream.WriteUInt16(exponent.Length);
 						paramsStream.Write(exponent);
-						serverParams = paramsStream.ToArray();
+						serverParams = paramsStream.y();
 						message = Owner.CreateHandshakeMessage(12);
 						message.Write(serverParams);
 						// The signature covers only the encoded parameters, and it is appended
@@ -840,7 +840,7 @@ namespace CloudStorage {
 						paramsStream.Write(generator);
 						paramsStream.WriteUInt16(publicValue.Length);
 						paramsStream.Write(publicValue);
-						serverParams = paramsStream.ToArray();
+						serverParams = paramsStream.y();
 						message = Owner.CreateHandshakeMessage(12);
 						message.Write(serverParams);
 						// Anonymous suites send the parameters unsigned.

@@ -14,6 +14,7 @@ namespace CloudStorage
 
         public FrameStream() { }
         public FrameStream(byte[] bytes) { E(bytes, 0, bytes?.Length ?? 0); }
+        public FrameStream(int capacity) { data = new MemoryStream(capacity); }
 
         /// <summary>Moves the write position (appends go there).</summary>
         public void I(int at) => data.Position = Math.Min(at, (int)data.Length);
@@ -23,6 +24,11 @@ namespace CloudStorage
         public void E(byte[] b, int offset, int count) { data.Position = data.Length; data.Write(b, offset, count); }
         public void WriteByte(int b) { data.Position = data.Length; data.WriteByte((byte)b); }
         public void Write(byte[] b) => E(b, 0, b.Length);
+        /// <summary>Big-endian fixed-size integers, as TLS writes its lengths (RFC 5246 4.4).</summary>
+        public void WriteUInt16(int v) { WriteByte(v >> 8); WriteByte(v); }
+        public void WriteUInt24(int v) { WriteByte(v >> 16); WriteUInt16(v); }
+        /// <summary>Overwrites two bytes already written (a length patched in afterwards).</summary>
+        public void WriteUInt16At(int at, int v) { byte[] b = data.GetBuffer(); b[at] = (byte)(v >> 8); b[at + 1] = (byte)v; }
         /// <summary>Reads from the start again.</summary>
         public void F() => position = 0;
         /// <summary>Bytes left to read.</summary>
