@@ -254,12 +254,23 @@ namespace CloudStorage.Tests
             p = Int(body, 0, 2); g = Int(body, 2 + p, 2); ys = Int(body, 4 + p + g, 2);
             Assert.Equal(body.Length, 6 + p + g + ys);
 
-            // Plain RSA with a key the suite allows: no ServerKeyExchange.
+            // Plain RSA with a key the suite allows: no ServerKeyExchange; with a longer one (export), an
+            // ephemeral RSA key (RFC 2246 7.4.3: rsa_modulus, rsa_exponent), kept for the key exchange, and its signature.
             wire.SetLength(0);
-            server = Server(0x0303, 2);
+            server = Server(0x0301, 2);
             server.pendingContext.ServerKey = serverKey;
             await server.SendServerKeyExchangeAsync();
             Assert.Equal(0, wire.Length);
+            server.pendingContext.Suite.KeyExchange = new KeyExchangeInfo(2, 512);
+            await server.SendServerKeyExchangeAsync();
+            (_, body) = Message();
+            int n = Int(body, 0, 2), e = Int(body, 2 + n, 2);
+            Assert.Equal(server.pendingContext.EphemeralRsaKey.Modulus.SkipWhile(b => b == 0), body.Skip(2).Take(n));
+            Assert.Equal(server.pendingContext.EphemeralRsaKey.Exponent, body.Skip(4 + n).Take(e).ToArray());
+            signed = randoms.Concat(body.Take(4 + n + e)).ToArray();
+            digest = MD5.Create().ComputeHash(signed).Concat(SHA1.Create().ComputeHash(signed)).ToArray();
+            Assert.Equal(256, Int(body, 4 + n + e, 2));
+            Assert.Equal(digest, engine.ProcessBlock(body, 6 + n + e, 256));
         }
 
         private static byte[] Prf(byte[] secret, string label, byte[] seed, int length)
