@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CloudStorage;
 using Org.BouncyCastle.Crypto;
@@ -165,14 +167,18 @@ namespace CloudStorage.Tests
             // certificate_types 1 (rsa_sign), 2 (dss_sign); supported_signature_algorithms sha256-rsa (4,1), sha1-dsa (2,2).
             Assert.Equal(new byte[] { 2, 1, 2, 0, 4, 4, 1, 2, 2 }, body.Take(9).ToArray());
             Assert.Equal(body.Length - 11, Int(body, 9, 2));
+            // RFC 5246 7.4.4: certificate_authorities, each the DER subject of a CA of the system bundle, in its order, within 16K.
+            string bundle = new[] { "/etc/ssl/ca-bundle.pem", "/etc/pki/tls/certs/ca-bundle.crt", "/etc/ssl/certs/ca-certificates.crt", "/etc/pki/tls/cacert.pem" }.FirstOrDefault(File.Exists);
+            var subjects = bundle == null ? new List<byte[]>() : Regex.Matches(File.ReadAllText(bundle), "-----BEGIN CERTIFICATE-----(.*?)-----END", RegexOptions.Singleline).Cast<Match>()
+                .Select(m => new X509Certificate2(Convert.FromBase64String(m.Groups[1].Value)).SubjectName.RawData).ToList();
             int names = 0;
             for (int at = 11; at < body.Length; names++)
             {
-                Assert.Equal(0x30, body[at + 2]);   // each DistinguishedName is a DER SEQUENCE
+                Assert.Equal(subjects[names], body.Skip(at + 2).Take(Int(body, at, 2)).ToArray());
                 at += 2 + Int(body, at, 2);
             }
             Assert.True(4 + body.Length <= 16384);
-            if (File.Exists("/etc/ssl/certs/ca-certificates.crt")) Assert.True(names > 0);
+            Assert.Equal(names < subjects.Count, log.Contains("CA certificates list exceeds 16K. The list will be truncated."));
             Assert.Equal(3, server.clientAuthState);
 
             wire.SetLength(0);

@@ -283,9 +283,9 @@ namespace CloudStorage
         public static string O(IList names) => names == null || names.Count == 0 ? null : names[names.Count - 1] as string;
     }
 
-    /// <summary>DER encoding of a distinguished name given as text.</summary>
+    /// <summary>DER encoding of a distinguished name, as the certificate holds it (a CertificateRequest's CA names must match it byte for byte).</summary>
     public static class NameEncoder
     {
-        public static byte[] Encode(string subject) => new System.Security.Cryptography.X509Certificates.X500DistinguishedName(subject ?? "").RawData;
+        public static byte[] Encode(System.Security.Cryptography.X509Certificates.X500DistinguishedName name) => name.RawData;
     }
 }

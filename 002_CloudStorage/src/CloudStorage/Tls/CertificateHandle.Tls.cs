@@ -1,10 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
 
 namespace CloudStorage {
     /// <summary>The part of the certificate handle the TLS handshake uses: its chain and signing key.</summary>
     partial class CertificateHandle {
-        internal string GetSubjectName() { return subjectName; }
+        internal X500DistinguishedName GetSubjectName() { return new X509Certificate2(encodedCertificate).SubjectName; }
 
         internal bool IsSelfSigned() { return subjectName == issuerName; }
 
