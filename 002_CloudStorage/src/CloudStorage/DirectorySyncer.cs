@@ -29,7 +29,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           // An empty root means there is nothing to scope, so the whole listing is fetched in one
           // call.
           if (root.F() == 0) {
-            await dyf.yh();
+            await dyf.QD(cancellationToken);
           } else {
             dyf.D(root.x());
             // When C is false, "/" is passed to W before listing.
@@ -77,7 +77,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           TextBuffer folder = new TextBuffer();
           ComponentSettings.J(location.x(), root, folder, true);
           if (root.F() == 0) {
-            await dyj.yh();
+            await dyj.QD(cancellationToken);
           } else {
             dyj.D(root.x());
             if (!C) {
@@ -106,7 +106,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await dyk.r(location.x());
           break;
         case 3:
-          await dyl.S(location.x());
+          await dyl.PurgeAsync(location.x());
           break;
         case 9:
           await o.w(location.x(), C);
@@ -121,7 +121,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await dyo.V(location.x(), C);
           break;
         case 4:
-          await dyp.A(location.x());
+          await dyp.DrainQueueAsync(location.x());
           break;
         case 7:
         {
@@ -129,7 +129,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           TextBuffer folder = new TextBuffer();
           ComponentSettings.J(location.x(), root, folder, true);
           if (root.F() == 0) {
-            await dyq.yh();
+            await dyq.QD(cancellationToken);
           } else {
             dyq.D(root.x());
             if (!C) {
@@ -175,12 +175,12 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           ComponentSettings.J(target.x(), root, folder, true);
           dyf.D(root.x());
           if (folder.F() == 0) {
-            await dyf.yv();
+            await dyf.QV(cancellationToken);
           } else {
             if (!folder.mx("/")) {
               folder.x("/");
             }
-            await dyf.Fa(folder.x());
+            await dyf.QZ(folder.x(), cancellationToken);
           }
           break;
         }
@@ -210,12 +210,12 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           ComponentSettings.J(target.x(), root, folder, true);
           dyj.D(root.x());
           if (folder.F() == 0) {
-            await dyj.yv();
+            await dyj.QV(cancellationToken);
           } else {
             if (!folder.mx("/")) {
               folder.x("/");
             }
-            await dyj.Fa(folder.x());
+            await dyj.QZ(folder.x(), cancellationToken);
           }
           break;
         }
@@ -227,7 +227,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           TextBuffer container = new TextBuffer();
           TextBuffer name = new TextBuffer();
           ComponentSettings.J(target.x(), container, name, false);
-          await dyl.K(container.x(), name.x());
+          await dyl.MoveAsync(container.x(), name.x());
           break;
         }
         case 9:
@@ -247,7 +247,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           TextBuffer container = new TextBuffer();
           TextBuffer name = new TextBuffer();
           ComponentSettings.J(target.x(), container, name, false);
-          await dyp.B(container.x(), name.x());
+          await dyp.FetchResourceAsync(container.x(), name.x());
           break;
         }
         case 7:
@@ -257,12 +257,12 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           ComponentSettings.J(target.x(), root, folder, true);
           dyq.D(root.x());
           if (folder.F() == 0) {
-            await dyq.yv();
+            await dyq.QV(cancellationToken);
           } else {
             if (!folder.mx("/")) {
               folder.x("/");
             }
-            await dyq.Fa(folder.x());
+            await dyq.QZ(folder.x(), cancellationToken);
           }
           break;
         }

@@ -37,19 +37,19 @@ namespace CloudStorage {
 			////////////////////////////////////////////////////////////////////
 			this.ids.O();
 			this.paths.O();
-			mode = I();
+			mode = listScope;
 			if(mode == 2 || mode == 3) {
 
-				rootId = kc();
+				rootId = getSharedDrive();
 				if(W(rootId) > 0) {
-					await this.eC(rootId);
+					await this.GetSharedDriveInfo(rootId);
 
-					folders = this.kN();
+					folders = this.sharedDrives;
 					count = folders.Count;
 					// Only the first folder returned under the configured root is cached, under
 					// "/" plus its name, and it is cached with the root's id rather than its own.
 					if(count > 0) {		// if there's a folder then set the first
-						folderName = ((jn)(folders[0])).A();
+						folderName = ((SharedDriveEntry)(folders[0])).name;
 						path = new TextBuffer();
 						this.ids.ed(rootId);
 						path.L('/');
@@ -67,8 +67,8 @@ namespace CloudStorage {
 				rootId = null;
 			}
 			if(mode != 2) {
-				await v("root", "id", root);
-				this.ids.ed(root.c());
+				await y("root", "id", root);
+				this.ids.ed(root.id);
 				this.paths.ed("/");
 			} // root object
 		}	// PopulateRootAsync
@@ -149,7 +149,7 @@ namespace CloudStorage {
 					if(skipSearch)
 						return;
 					TextBuffer query = new TextBuffer();
-					this.z().Clear();
+					this.queryParams.Clear();
 					query.L('\'');
 					query.x(result.x());
 					query.x("' in parents and trashed=false");
@@ -159,20 +159,20 @@ namespace CloudStorage {
 					// in the same folder can hit the cache; paging stops at the match or when kk
 					// returns no further page.
 					do {
-						await this.kh();
-						for(int index = 0; index < this.kF().Count; index++) {
-							item = (DriveFileEntry)(this.kF()[index]);
+						await this.ListResources();
+						for(int index = 0; index < this.eij.Count; index++) {
+							item = (DriveFileEntry)(this.eij[index]);
 							candidate.E(directory.x());
 							candidate.L('/');
-							candidate.x(item.D());
-							this.CachePath(candidate.x(), item.c());
+							candidate.x(item.name);
+							this.CachePath(candidate.x(), item.id);
 							if(candidate.mw(path)) {
-								result.E(item.c());
+								result.E(item.id);
 								found = true;
 								break;
 							} // found it
 						} // loop through objects
-					} while(W(kk()) > 0 && !found);
+					} while(W(resourceMarker) > 0 && !found);
 					if(!found) {
 						result.T();
 						error = new TextBuffer();
@@ -189,11 +189,11 @@ namespace CloudStorage {
 			// Mode 2 treats every path as inside the mount point; mode 3 only does so when the
 			// path's directory resolves from the cache to the configured root id.
 			bool result = false;
-			int mode = this.I();
+			int mode = this.listScope;
 			if(mode == 2) {
 				result = true;
 			} else if(mode == 3) {
-				string rootId = kc();
+				string rootId = getSharedDrive();
 				if(W(rootId) > 0) {
 					TextBuffer directory = new TextBuffer();
 					TextBuffer buffer = new TextBuffer();
@@ -223,7 +223,7 @@ namespace CloudStorage {
 					await this.eA(id.x());
 				}
 				else
-					await this.eb(id.x());
+					await this.c(id.x());
 				this.Uncache(path, recursive);
 			} // folder exists
 		} // RemovePathAsync
@@ -238,7 +238,7 @@ namespace CloudStorage {
 			TextBuffer id = new TextBuffer();
 			await this.ResolveAsync(path, id, false);
 			if(id.F() > 0) {
-				await this.D(id.x(), "");
+				await this.DownloadFile(id.x(), "");
 			}
 		} // ListDirectoryAsync
 
@@ -272,14 +272,14 @@ namespace CloudStorage {
 
 			if(id.F() > 0) {
 				query = new TextBuffer();
-				this.z().Clear();
+				this.queryParams.Clear();
 				query.L('\'');
 				query.x(id.x());
 				query.x("' in parents and trashed=false");
 				await this.k("q", query.x());
 				do {
-					await this.kh();
-				} while(W(kk()) > 0);
+					await this.ListResources();
+				} while(W(resourceMarker) > 0);
 			}
 		}	// PurgeAsync
 
@@ -293,12 +293,12 @@ namespace CloudStorage {
 				TextBuffer path = new TextBuffer();
 				// The new item is cached under the source path joined with its name, not under the
 				// destination.
-				newId = await this.O(destination, id.x());
-				await v(newId, "*", entry);
+				newId = await this.w(destination, id.x());
+				await y(newId, "*", entry);
 				path.E(source);
 				path.L('/');
-				path.x(entry.D());
-				this.CachePath(path.x(), entry.c());
+				path.x(entry.name);
+				this.CachePath(path.x(), entry.id);
 			} // folder exists
 		} // MoveAsync
 
@@ -314,18 +314,18 @@ namespace CloudStorage {
 			await this.ResolveAsync(path, id, false);
 			if(id.F() > 0) {
 				entry = new DriveFileEntry();
-				await this.v(id.x(), "*", entry);
-				entry.U(newName);
+				await this.y(id.x(), "*", entry);
+				entry.name = newName;
 				// The renamed entry is placed alone in kF before eq, and the old path is uncached
 				// before the new one is added so it cannot keep pointing at the renamed item.
-				kF().Clear();
-				kF().Add(entry);
-				await this.eq(entry.c());
+				eij.Clear();
+				eij.Add(entry);
+				await this.eq(entry.id);
 				this.Uncache(path, false);
 				ComponentSettings.J(path, directory, fileName, false);
 				directory.L('/');
-				directory.x(entry.D());
-				this.CachePath(directory.x(), entry.c());
+				directory.x(entry.name);
+				this.CachePath(directory.x(), entry.id);
 			} // found it
 		} // RenameAsync
 
@@ -335,8 +335,8 @@ namespace CloudStorage {
 			string newId;
 			TextBuffer folderId = new TextBuffer(), path;
 			// The upload size value 5242880 is 5 x 1024 x 1024, set before each upload.
-			this.T(true);
-			this.jV(5242880);
+			this.q(true);
+			this.iet = 5242880;
 			await this.ResolveAsync(folder, folderId, false);
 			if(folderId.F() > 0) {
 				parent = new DriveFileEntry();
@@ -344,16 +344,16 @@ namespace CloudStorage {
 				path = new TextBuffer();
 				// kF holds only the parent entry while H runs, and is cleared afterwards so it
 				// cannot leak into the next request.
-				kF().Clear();
-				parent.c(folderId.x());
-				this.kF().Add(parent);
+				eij.Clear();
+				parent.parents = folderId.x();
+				this.eij.Add(parent);
 				newId = await this.H(localFile, "");
-				kF().Clear();
-				await this.v(newId, "*", uploaded);
+				eij.Clear();
+				await this.y(newId, "*", uploaded);
 				path.E(folder);
 				path.L('/');
-				path.x(uploaded.D());
-				this.CachePath(path.x(), uploaded.c());
+				path.x(uploaded.name);
+				this.CachePath(path.x(), uploaded.id);
 			} // folder exists
 		} // UploadAsync
 
@@ -371,7 +371,7 @@ namespace CloudStorage {
 				// cached keys.
 				directory.O("/%s", new object[] { directory.x() });
 				await this.ResolveAsync(directory.x(), targetId, false);
-				newId = await this.A(sourceId.x(), fileName.x(), targetId.x());
+				newId = await this.L(sourceId.x(), fileName.x(), targetId.x());
 				if(W(newId) > 0)
 					this.CachePath(destination, newId);
 			}

@@ -127,7 +127,7 @@ namespace CloudStorage
         // ---- resources ----
 
         /// <summary>Reads the resource's fields (GET files/{id}?fields=) into entry.</summary>
-        private async Task y(string fileId, string fields, DriveFileEntry entry)
+        internal async Task y(string fileId, string fields, DriveFileEntry entry)
         {
             oQ("fields", fields);
             oQ("supportsAllDrives", "true");
