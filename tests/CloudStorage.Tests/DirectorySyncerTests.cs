@@ -1,10 +1,12 @@
 using System.IO;
+using System.Text;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using CloudStorage;
 using Xunit;
+using LocalService = CloudStorage.Tests.DriveEngineTests.LocalService;
 
 namespace CloudStorage.Tests
 {
@@ -53,6 +55,26 @@ namespace CloudStorage.Tests
                 Assert.Equal("", s3.Qy() + s3.Qv() + s3.QQ());   // the syncer put the listing settings back
             }
             finally { Directory.Delete(local, true); }
+        }
+
+        [Fact]
+        public async Task Dropbox_slot_lists_every_page_and_creates_the_folder_by_path()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => r.Contains("create_folder") ? (200, "{\"metadata\":{\"id\":\"id:9\"}}")
+                    : r.Contains("\"cursor\"") ? (200, "{\"entries\":[],\"has_more\":false,\"cursor\":\"c-end\"}")
+                    : (200, "{\"entries\":[],\"has_more\":true,\"cursor\":\"c-1\"}");
+                var dropbox = service.Proxy.Route(new DropboxFolderLister(null, null));
+                dropbox.jQ("Bearer db-token");
+                var syncer = new DirectorySyncer { dyd = 2, dyk = dropbox };
+                syncer.dyb.E("/docs");
+                await Call(syncer, "SyncAsync");
+                await Call(syncer, "CopyAsync", "new");
+                Assert.Equal(new[] { "POST /2/files/list_folder", "POST /2/files/list_folder/continue", "POST /2/files/create_folder_v2" }, service.Requests.Select(q => q.Line));
+                Assert.Contains("\"path\":\"/docs/new\"", Encoding.UTF8.GetString(service.Requests[2].Body));
+                Assert.Equal("/docs/new", syncer.dya.x());
+            }
         }
     }
 }

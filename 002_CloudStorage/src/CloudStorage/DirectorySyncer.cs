@@ -63,7 +63,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await dyg.N(location.x(), C);
           break;
         case 11:
-          await dyh.y(location.x());
+          await dyh.ListDirectoryAsync(location.x());
           break;
         case 12:
           await j.v(location.x(), C);
@@ -103,7 +103,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           break;
         }
         case 2:
-          await dyk.r(location.x());
+          await dyk.ListAllAsync(location.x());
           break;
         case 3:
           await dyl.PurgeAsync(location.x());
@@ -112,7 +112,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await o.w(location.x(), C);
           break;
         case 10:
-          await dym.A(location.x());
+          await dym.ListStatusAsync(location.x());
           break;
         case 13:
           await dyn.b(location.x(), C);
@@ -188,7 +188,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await dyg.L(target.x());
           break;
         case 11:
-          await dyh.I(target.x());
+          await dyh.CreateDirectoryAsync(target.x());
           break;
         case 12:
           await j.A(target.x());
@@ -220,7 +220,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           break;
         }
         case 2:
-          await dyk.x(target.x());
+          await dyk.O(target.x());
           break;
         case 3:
         {
@@ -234,7 +234,7 @@ internal sealed partial class DirectorySyncer : IDirectorySync, ISyncOperation, 
           await o.c(target.x());
           break;
         case 10:
-          await dym.U(target.x());
+          await dym.MkdirsAsync(target.x());
           break;
         case 13:
           await dyn.k(target.x());

@@ -7,8 +7,8 @@ namespace CloudStorage
     /// What DirectorySyncer stands on (a base class despite its name): the remote base location (dyb),
     /// the provider selector (dyd), the recursive flag (C), the listing cleared before each refresh (J),
     /// the last folder created (dya), and one engine or engine adapter per provider value:
-    /// 0, 7 and 8 the S3 engine; 3 Google Drive (DriveFileSystem); 4 OneDrive (ResourceIndexClient).
-    /// The adapters of the other providers are not in the build (SyncSlotNotBuilt).
+    /// 0, 7 and 8 the S3 engine; 2 Dropbox; 3 Google Drive (DriveFileSystem); 4 OneDrive (ResourceIndexClient);
+    /// 10 HDFS; 11 Azure Files. The adapters of the other providers are not in the build (SyncSlotNotBuilt).
     /// </summary>
     internal abstract class IDirectorySync : ComponentCore
     {
@@ -26,9 +26,11 @@ namespace CloudStorage
         internal S3Client dyf, dyj, dyq;
         internal DriveFileSystem dyl;
         internal ResourceIndexClient dyp;
-        internal SyncSlotNotBuilt dyi = new SyncSlotNotBuilt("1 (Box)"), dyk = new SyncSlotNotBuilt("2 (Dropbox)"), dyg = new SyncSlotNotBuilt("6 (Azure Blob)"),
-            o = new SyncSlotNotBuilt("9"), dym = new SyncSlotNotBuilt("10 (HDFS)"), dyh = new SyncSlotNotBuilt("11 (Azure Files)"), j = new SyncSlotNotBuilt("12"),
-            dyn = new SyncSlotNotBuilt("13"), dyo = new SyncSlotNotBuilt("14");
+        internal DropboxFolderLister dyk;
+        internal HdfsClient dym;
+        internal FileShareClient dyh;
+        internal SyncSlotNotBuilt dyi = new SyncSlotNotBuilt("1 (Box)"), dyg = new SyncSlotNotBuilt("6 (Azure Blob)"), o = new SyncSlotNotBuilt("9"),
+            j = new SyncSlotNotBuilt("12"), dyn = new SyncSlotNotBuilt("13"), dyo = new SyncSlotNotBuilt("14");
 
         protected IDirectorySync() : base(null, null) { }
 
@@ -52,10 +54,25 @@ namespace CloudStorage
         protected internal virtual void Notify(hYz e) { }
     }
 
+    /// <summary>DirectorySyncer's Dropbox engine: a folder listing read to its end.</summary>
+    internal sealed class DropboxFolderLister : DropboxClient
+    {
+        internal DropboxFolderLister(object owner, object context) : base(owner, context) { }
+
+        /// <summary>Lists the folder page after page until no cursor is left.</summary>
+        internal async Task ListAllAsync(string path)
+        {
+            do
+            {
+                await ContinueListFolder(path);
+            } while (listFolderCursor.F() > 0);
+        }
+    }
+
     /// <summary>
-    /// The providers whose DirectorySyncer adapter is lost and not yet written (1 Box, 2 Dropbox, 6 Azure
-    /// Blob, 9/12 Backblaze B2 and ShareFile, 10 HDFS, 11 Azure Files; 13 and 14 unidentified): the
-    /// members DirectorySyncer calls on them fail with the provider named.
+    /// The providers whose DirectorySyncer adapter is lost and not yet written (1 Box, 6 Azure Blob,
+    /// 9 and 12 Backblaze B2 and ShareFile in an order the code does not tell, 13 and 14 unidentified):
+    /// the members DirectorySyncer calls on them fail with the provider named.
     /// </summary>
     internal sealed class SyncSlotNotBuilt
     {
@@ -67,14 +84,10 @@ namespace CloudStorage
         internal Task w(string path, bool recursive) => Fail();
         internal Task b(string path, bool recursive) => Fail();
         internal Task V(string path, bool recursive) => Fail();
-        internal Task y(string path) => Fail();
         internal Task I(string path) => Fail();
-        internal Task r(string path) => Fail();
         internal Task A(string path) => Fail();
         internal Task L(string path) => Fail();
-        internal Task x(string path) => Fail();
         internal Task c(string path) => Fail();
-        internal Task U(string path) => Fail();
         internal Task k(string path) => Fail();
         internal Task M(string path) => Fail();
         internal Task T(string container, string name) => Fail();
