@@ -254,7 +254,7 @@ namespace CloudStorage.Tests
                         return (200, "{\"parts\":[{\"partNumber\":1,\"fileId\":\"L1\",\"contentLength\":100,\"contentSha1\":\"aa\",\"uploadTimestamp\":5}],\"nextPartNumber\":2}");
                     if (line.StartsWith("GET /b2api/v2/b2_get_file_info?fileId=f9"))
                         return (200, "{\"fileId\":\"f9\",\"fileName\":\"n.txt\",\"bucketId\":\"b1\",\"contentLength\":4,\"fileInfo\":{}}");
-                    if (line.StartsWith("GET /dl/file/one/n.txt")) return (206, "5678");
+                    if (line.StartsWith("GET /dl/file/one/n.txt")) return (206, "[a] 5678");
                     return (404, "");
                 };
                 var events = new B2Events();
@@ -286,12 +286,12 @@ namespace CloudStorage.Tests
                 Assert.Equal(("n.txt", 4L), (info.M(), info.D()));
                 Assert.Equal(new[] { "M:b1/:team=ops", "P:1:L1:100:aa" }, events.Seen);
 
-                // A download from StartByte asks for the rest of the file and puts it in the data.
+                // A download from StartByte asks for the rest of the file and puts it in the data (no JSON, though it starts with "[").
                 b2.StartByte = 4;
                 Call(b2, "DownloadRange", b2.G.x() + "/file/one/n.txt", "");
                 var dl = service.Requests.Last();
                 Assert.Equal(("GET /dl/file/one/n.txt", "bytes=4-", "tok-1"), (dl.Line, dl.Headers["Range"], dl.Headers["Authorization"]));
-                Assert.Equal("5678", Encoding.UTF8.GetString(b2.dhb.v()));
+                Assert.Equal("[a] 5678", Encoding.UTF8.GetString(b2.dhb.v()));
             }
         }
 

@@ -227,11 +227,12 @@ namespace CloudStorage
                 return;
             }
             selectedPath = "/json";
+            // A reply that is not JSON (a download's content, "[a]" too) reads as an empty object.
             string trimmed = text.TrimStart();
             if (trimmed.StartsWith("{", StringComparison.Ordinal) || trimmed.StartsWith("[", StringComparison.Ordinal))
             {
                 O.B(text);
-                await O.pX();
+                try { await O.pX(); } catch (ApiException) { O.B("{}"); await O.pX(); }
             }
             else
             {
