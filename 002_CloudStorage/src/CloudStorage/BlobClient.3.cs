@@ -13,7 +13,7 @@ namespace CloudStorage{
 		/// </summary>
 		public async System.Threading.Tasks.Task<System.String> PutBlockFromUrl(System.String blockBlobName,System.String blockId,System.String copySourceUrl){
 
-			BeginRequest();
+			BB();
 			ValidateName(blockBlobName,"BlockBlob must be specified when calling this method.",true);
 			RequireValue(blockId,"BlockId must be specified when calling this method.");
 			RequireValue(copySourceUrl,"The CopySourceURL property must be set before calling this method.");
@@ -26,7 +26,7 @@ namespace CloudStorage{
 		}
 		public async System.Threading.Tasks.Task PutBlockList(System.String blobName,System.String versionId){
 
-			BeginRequest();
+			BB();
 			ValidateName(blobName,"BlockBlob must be specified when calling this method.",true);
 
 			try{
@@ -40,7 +40,7 @@ namespace CloudStorage{
 				NameValueList blockListHeaders=new NameValueList();
 
 				// Retrieve the blob's current properties and metadata.
-				AddOptionalHeader("If-Match",ifMatch.GetText());
+				of("If-Match",ifMatch.GetText());
 				// The caller's extra headers are parked and cleared so the property lookup goes
 				// out without them, then restored on line 51 for the commit request itself.
 				headers.Assign(otherHeaders);
@@ -55,7 +55,7 @@ namespace CloudStorage{
 				otherHeaders.Assign(headers);
 
 				// Verify that the blob is a block blob.
-				if(StringLength(blockListOptions.GetCode())>0&&blockListOptions.GetLevel()!=0) throw new ApiException(604,"The specified blob is not a block blob.");
+				if(W(blockListOptions.GetCode())>0&&blockListOptions.GetLevel()!=0) throw new ApiException(604,"The specified blob is not a block blob.");
 
 				// Verify and build the URL.
 				ApplyVersion(versionId);
@@ -66,21 +66,21 @@ namespace CloudStorage{
 				AddQueryParameter("comp","blocklist");
 				// The ETag read from the lookup takes precedence over the caller's If-Match, so
 				// the commit fails if the blob changed between the lookup and the commit.
-				AddOptionalHeader("If-Match",StringLength(blockListOptions.GetTag())>0?blockListOptions.GetTag():ifMatch.GetText());
+				of("If-Match",W(blockListOptions.GetTag())>0?blockListOptions.GetTag():ifMatch.GetText());
 				// Metadata set by the caller replaces the blob's existing metadata; otherwise the
 				// metadata just read is sent back so the commit keeps it.
 				AppendMetadataHeaders(metadataSet?metadata:blockListHeaders);
-				if(blockListOptions.IsDeleted()) AddOptionalHeader("x-ms-lease-id",leaseId.GetText());
+				if(blockListOptions.IsDeleted()) of("x-ms-lease-id",leaseId.GetText());
 				// Existing content properties are copied forward only when the caller supplied no
 				// x-ms-blob- header of their own, so caller-supplied values are never mixed with
 				// stored ones.
 				if(!otherHeaders.Contains("x-ms-blob-")){
-					AddOptionalHeader("x-ms-blob-cache-control",blockListOptions.GetLabel());
-					AddOptionalHeader("x-ms-blob-content-disposition",blockListOptions.GetSource());
-					AddOptionalHeader("x-ms-blob-content-encoding",blockListOptions.GetTarget());
-					AddOptionalHeader("x-ms-blob-content-language",blockListOptions.GetOwner());
-					AddOptionalHeader("x-ms-blob-content-md5",blockListOptions.GetLocation());
-					AddOptionalHeader("x-ms-blob-content-type",blockListOptions.GetReference());
+					of("x-ms-blob-cache-control",blockListOptions.GetLabel());
+					of("x-ms-blob-content-disposition",blockListOptions.GetSource());
+					of("x-ms-blob-content-encoding",blockListOptions.GetTarget());
+					of("x-ms-blob-content-language",blockListOptions.GetOwner());
+					of("x-ms-blob-content-md5",blockListOptions.GetLocation());
+					of("x-ms-blob-content-type",blockListOptions.GetReference());
 				}
 
 				// Build the data.
@@ -107,7 +107,7 @@ namespace CloudStorage{
 				// Status code 5 is passed as the expected success value to SendRequest; the ETag
 				// is cleared first so a failed send never leaves the previous blob's tag in place.
 				await SendRequest(requestHeaders.GetText(),5,Writer.GetXml());
-				eTag.SetText(GetResponseHeader("ETag"));
+				eTag.SetText(FZ("ETag"));
 			}
 			finally{
 				// Clear the operation-in-progress flag.
@@ -179,7 +179,7 @@ namespace CloudStorage{
 		}
 		public async System.Threading.Tasks.Task WritePage(System.String blobName,System.Int64 writeOffset){
 
-			BeginRequest();
+			BB();
 			ValidateName(blobName,"PageBlob must be specified when calling this method.",true);
 			// Page blobs are written in 512-byte pages, so an offset such as 1024 is accepted and
 			// 1000 is refused.
@@ -194,7 +194,7 @@ namespace CloudStorage{
 				// If the user specified a content length, then just use the range of the entire
 				// update blob.
 				PrepareUpload();
-				System.Int64 pageLength=GetUploadLength(contentLength);
+				System.Int64 pageLength=GetContentLength(contentLength);
 				// The range end is inclusive. A 512-byte upload at offset 1024 gives
 				// "bytes=1024-1535".
 				rangeHeaders.Format("bytes=%lld-%lld",new System.Object[]{writeOffset,writeOffset+pageLength-1});
@@ -210,8 +210,8 @@ namespace CloudStorage{
 			AddQueryParameter("comp","page");
 			AddHeader("x-ms-page-write","update");
 			AddHeader("x-ms-range",rangeHeaders.GetText());
-			AddOptionalHeader("x-ms-lease-id",leaseId.GetText());
-			AddOptionalHeader("If-Match",ifMatch.GetText());
+			of("x-ms-lease-id",leaseId.GetText());
+			of("If-Match",ifMatch.GetText());
 
 			// URL-copy.
 			if(copySource.Length()>0){
@@ -227,7 +227,7 @@ namespace CloudStorage{
 		public async System.Threading.Tasks.Task SendCustomRequest(System.String operation,System.String containerName,System.String ifMatchTag){
 
 			// A blob name without a container cannot form a valid path.
-			if(container.Length()==0&&StringLength(containerName)>0) throw new ApiException(202,"The Container property must be set if Blob is non-empty.");
+			if(container.Length()==0&&W(containerName)>0) throw new ApiException(202,"The Container property must be set if Blob is non-empty.");
 
 			// Validate the HTTP method.
 			System.Int32 httpMethodCode=ParseHttpMethod(operation,1);
@@ -240,19 +240,19 @@ namespace CloudStorage{
 			BuildUrl(container.GetText(),containerName,requestHeaders);
 
 			// Build the headers.
-			if(StringLength(containerName)>0){
+			if(W(containerName)>0){
 				// A snapshot only applies to requests that address a blob, not a container.
-				SetOptionalQueryParameter("snapshot",snapshot.GetText());
+				oD("snapshot",snapshot.GetText());
 			}
-			AddOptionalHeader("x-ms-lease-id",leaseId.GetText());
-			AddOptionalHeader("If-Match",ifMatch.GetText());
+			of("x-ms-lease-id",leaseId.GetText());
+			of("If-Match",ifMatch.GetText());
 
 			// Send and receive the XML stream.
 			ResetTransfer(false,-1,false);
 			eTag.Clear();
 			await SendHttpRequest(requestHeaders.GetText(),httpMethodCode,ifMatchTag,false);
 			await ReceiveResponse(contentLength,false);
-			eTag.SetText(GetResponseHeader("ETag"));
+			eTag.SetText(FZ("ETag"));
 
 			if(HasResponseBody()){
 				TextBuffer metadataHeaders=new TextBuffer();
@@ -262,7 +262,7 @@ namespace CloudStorage{
 		}
 		public async System.Threading.Tasks.Task SetContainerAcl(System.Int32 publicAccess){
 
-			BeginRequest();
+			BB();
 			// 0 sends no public-access header, which leaves the container private; 1 maps to
 			// "blob" and 2 to "container".
 			if(publicAccess<0||publicAccess>2) throw new ApiException(202,"PublicAccess must be 0, 1, or 2.");
@@ -274,7 +274,7 @@ namespace CloudStorage{
 			// Build the headers.
 			AddQueryParameter("restype","container");
 			AddQueryParameter("comp","acl");
-			AddOptionalHeader("x-ms-lease-id",leaseId.GetText());
+			of("x-ms-lease-id",leaseId.GetText());
 			if(publicAccess>0) AddHeader("x-ms-blob-public-access",publicAccess==1?"blob":"container");
 
 			// Build the XML.
@@ -304,7 +304,7 @@ namespace CloudStorage{
 		}
 		public async System.Threading.Tasks.Task UndeleteBlob(System.String blobName){
 
-			BeginRequest();
+			BB();
 			ValidateName(blobName,"Blob must be specified when calling this method.",true);
 
 			// Verify and change the URL to an undelete request.

@@ -16,90 +16,90 @@ namespace CloudStorage {
 			// Children are addressed from 1. An empty Blobs element gives a count of 0, and the
 			// loop does not run.
 			for (int index = 1; index <= count; index++) {
-				SelectChild("/EnumerationResults/Blobs", index);
+				I("/EnumerationResults/Blobs", index);
 				// Only Blob and BlobPrefix children are handled; any other element is skipped.
-				if (CompareText("Blob", GetElementName()) == 0) {
+				if (s("Blob", g()) == 0) {
 					// The blob's own path is kept because each lookup below moves the current
 					// selection. All property reads are made relative to it.
 					itemPath.SetText(((StorageClientBase)this).GetCurrentPath());
 					ReportState item = new ReportState();
 					item.SetNotes(nameBuilder.GetText());
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/AccessTier")) {
-						item.SetTitle(GetElementText());
+						item.SetTitle(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/AccessTierChangeTime")) {
-						item.SetDescription(GetElementText());
+						item.SetDescription(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/AccessTierInferred")) {
 						item.SetActive(((StorageClientBase)this).ReadBool());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/ArchiveStatus")) {
-						item.SetCategory(GetElementText());
+						item.SetCategory(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Cache-Control")) {
-						item.SetLabel(GetElementText());
+						item.SetLabel(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-Disposition")) {
-						item.SetSource(GetElementText());
+						item.SetSource(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-Encoding")) {
-						item.SetTarget(GetElementText());
+						item.SetTarget(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-Language")) {
-						item.SetOwner(GetElementText());
+						item.SetOwner(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-Length")) {
 						item.SetTimestamp(((StorageClientBase)this).ReadLong());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-MD5")) {
-						item.SetLocation(GetElementText());
+						item.SetLocation(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Content-Type")) {
-						item.SetReference(GetElementText());
+						item.SetReference(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Creation-Time")) {
-						item.SetSummary(GetElementText());
+						item.SetSummary(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Etag")) {
-						item.SetTag(GetElementText());
+						item.SetTag(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/LeaseStatus")) {
 						// This is true only when the status text compares equal to "locked"; any
 						// other value gives false.
-						item.SetDeleted(CompareText("locked", GetElementText()) == 0);
+						item.SetDeleted(s("locked", O()) == 0);
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/LeaseDuration")) {
-						item.SetHidden(CompareText("infinite", GetElementText()) == 0);
+						item.SetHidden(s("infinite", O()) == 0);
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/LeaseState")) {
-						item.SetPriority(ParseLeaseState(GetElementText()));
+						item.SetPriority(ParseLeaseState(O()));
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/RemainingRetentionDays")) {
 						item.SetRank(((StorageClientBase)this).ReadInt());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/Last-Modified")) {
-						item.SetPath(EncodeMetadataValue(GetElementText(), "ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", dateFormat));
+						item.SetPath(EncodeMetadataValue(O(), "ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", dateFormat));
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Name")) {
-						item.SetCode(GetElementText());
+						item.SetCode(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/x-ms-blob-sequence-number")) {
 						item.SetDuration(((StorageClientBase)this).ReadLong());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Snapshot")) {
-						item.SetUri(GetElementText());
+						item.SetUri(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Deleted")) {
 						item.SetLocked(((StorageClientBase)this).ReadBool());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/DeletedTime")) {
-						item.SetVersion(GetElementText());
+						item.SetVersion(O());
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/BlobType")) {
-						item.SetLevel(ParseBlobType(GetElementText()));
+						item.SetLevel(ParseBlobType(O()));
 					}
 					if (await TrySelectAsync(itemPath.GetText(), "/Properties/ResourceType")) {
-						item.SetComment(GetElementText());
+						item.SetComment(O());
 					}
 					// The entry is stored before its event fires, and its metadata events follow
 					// it.
@@ -112,21 +112,21 @@ namespace CloudStorage {
 						itemPath.SetText(((StorageClientBase)this).GetCurrentPath());
 						int metadataCount = GetChildCount();
 						for (int metadataIndex = 1; metadataIndex <= metadataCount; metadataIndex++) {
-							SelectChild(itemPath.GetText(), metadataIndex);
+							I(itemPath.GetText(), metadataIndex);
 							// Entries named x-ms-invalid-name are not reported.
-							if (CompareText("x-ms-invalid-name", GetElementName()) != 0) {
-								FireMetadataList(item.GetNotes(), item.GetCode(), item.GetUri(), GetElementName(), GetElementText());
+							if (s("x-ms-invalid-name", g()) != 0) {
+								FireMetadataList(item.GetNotes(), item.GetCode(), item.GetUri(), g(), O());
 							}
 						}
 					}
-				} else if (CompareText("BlobPrefix", GetElementName()) == 0) {
+				} else if (s("BlobPrefix", g()) == 0) {
 					SelectChildPath("/EnumerationResults/Blobs", index, "/Name");
 					// Prefixes are kept in segments only when autoRetry is on, but they are always
 					// reported.
 					if (autoRetry) {
-						segments.AddSegment(GetElementText());
+						segments.AddSegment(O());
 					}
-					FirePrefixList(GetElementText());
+					FirePrefixList(O());
 				}
 			}
 		}
@@ -149,11 +149,11 @@ namespace CloudStorage {
 					// Block names are decoded only when encodeBlockIds is set; otherwise the raw
 					// text is kept.
 					if (encodeBlockIds) {
-						blockIdDecoder.SetText(GetElementText());
+						blockIdDecoder.SetText(O());
 						blockIdDecoder.Decode();
 						block.SetValue(blockIdDecoder.GetText());
 					} else {
-						block.SetValue(GetElementText());
+						block.SetValue(O());
 					}
 					SelectChildPath(path, index, "/Size");
 					block.SetAttempt(((StorageClientBase)this).ReadInt());

@@ -207,7 +207,7 @@ namespace CloudStorage{
 
 			if (extraResolver.y() && extraResolver.W() && continuationToken.F() == 0 && accountKey2.F() == 0) {
 				await extraResolver.M(false);
-				AppendRawText(extraResolver.r());
+				SetAuthorization(extraResolver.r());
 			}
 
 			try {

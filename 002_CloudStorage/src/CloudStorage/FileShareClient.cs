@@ -542,7 +542,7 @@ namespace CloudStorage
 
         public async Task SetHeaderAsync(string name, string value)
         {
-            SetNameValue(customParams, name, value, false);
+            I(customParams, name, value, false);
         }
 
         public async Task ClearRangeAsync(string filePath, long first, long last)
@@ -575,7 +575,7 @@ namespace CloudStorage
             TextBuffer targetShare = new TextBuffer();
             // An empty destinationShare means the copy stays inside the current share. The source
             // is always read from the current share.
-            targetShare.Set(StrLength(destinationShare) > 0 ? destinationShare : shareName.Get());
+            targetShare.Set(W(destinationShare) > 0 ? destinationShare : shareName.Get());
             targetShare.TrimAll();
 
             TextBuffer url = new TextBuffer();
@@ -843,7 +843,7 @@ namespace CloudStorage
             // A non-empty "si" parameter names a stored access policy. The policy supplies
             // permissions and expiry, so those two are required only when no such policy is given.
             int index = FindParam(customParams, "si");
-            if (index < 0 || StrLength(((NameValuePair)customParams[index]).GetValue()) == 0)
+            if (index < 0 || W(((NameValuePair)customParams[index]).GetValue()) == 0)
             {
                 RequireValue(permissions, "Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
                 RequireValue(expiryTime, "ExpiryTime must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
@@ -868,9 +868,9 @@ namespace CloudStorage
                 // All SAS fields are added as query parameters before signing, because the
                 // signature covers them.
                 AddQueryParam("sv", "2022-11-02");
-                AddQueryParamIfSet("sp", permissions);
-                AddQueryParamIfSet("st", startTime);
-                AddQueryParamIfSet("se", expiryTime);
+                oD("sp", permissions);
+                oD("st", startTime);
+                oD("se", expiryTime);
                 AddQueryParam("sr", path.Length() > 0 ? "f" : "s");
 
                 // The signed resource is the share followed by the path. For example, share "docs"
@@ -915,7 +915,7 @@ namespace CloudStorage
 
             // Ranges are read in document order, and the start and end of each range are
             // inclusive. The list is replaced on every call.
-            SelectXPath("/Ranges");
+            k("/Ranges");
             ranges.Clear();
             int count = GetChildCount();
 
@@ -924,9 +924,9 @@ namespace CloudStorage
             {
                 RangeEntry range = new RangeEntry();
                 SelectIndexedPath("/Ranges", i, "/Start");
-                range.SetStart(GetNodeLong());
+                range.SetStart(ReadLong());
                 SelectIndexedPath("/Ranges", i, "/End");
-                range.SetEnd(GetNodeLong());
+                range.SetEnd(ReadLong());
                 ranges.Add(range);
             }
         }
@@ -958,7 +958,7 @@ namespace CloudStorage
                     jsonParser.SetInputMode(3);
                     // An empty body leaves share with only default values, but it is still stored
                     // and reported.
-                    GetResponseText(body);
+                    ReadResponseBody(body);
 
                     if (body.Length() > 0)
                     {
@@ -988,8 +988,8 @@ namespace CloudStorage
 
                     await SendAsync(url.Get(), 1, "");
 
-                    SelectXPath("/ShareStats/ShareUsageBytes");
-                    share.SetUsage(GetNodeInt());
+                    k("/ShareStats/ShareUsageBytes");
+                    share.SetUsage(ReadInt());
                 }
 
                 shares.Clear();
@@ -1017,8 +1017,8 @@ namespace CloudStorage
             AddQueryParam("restype", "directory");
             AddQueryParam("comp", "list");
             AddQueryParam("include", "Timestamps,ETag,Attributes");
-            AddQueryParamIfSet("marker", directoryMarker.Get());
-            AddQueryParamIfSet("prefix", prefix.Get());
+            oD("marker", directoryMarker.Get());
+            oD("prefix", prefix.Get());
 
             if (maxResults > 0)
             {
@@ -1087,8 +1087,8 @@ namespace CloudStorage
             {
                 BuildFileUrl("", "", url);
                 AddQueryParam("comp", "list");
-                AddQueryParamIfSet("marker", nextMarker.Get());
-                AddQueryParamIfSet("prefix", prefix.Get());
+                oD("marker", nextMarker.Get());
+                oD("prefix", prefix.Get());
 
                 if (maxResults > 0)
                 {
@@ -1197,17 +1197,17 @@ namespace CloudStorage
 
             // Empty or null times send no header, so those timestamps are not changed by this
             // request.
-            if (creationTime != null && StrLength(creationTime) != 0)
+            if (creationTime != null && W(creationTime) != 0)
             {
                 SetRequestHeader("x-ms-file-creation-time", creationTime);
             }
 
-            if (lastWriteTime != null && StrLength(lastWriteTime) != 0)
+            if (lastWriteTime != null && W(lastWriteTime) != 0)
             {
                 SetRequestHeader("x-ms-file-last-write-time", lastWriteTime);
             }
 
-            if (changeTime != null && StrLength(changeTime) != 0)
+            if (changeTime != null && W(changeTime) != 0)
             {
                 SetRequestHeader("x-ms-file-change-time", changeTime);
             }
@@ -1252,7 +1252,7 @@ namespace CloudStorage
             // 0 and 1.
             if (resourceType < 0 || resourceType > 2) throw new ApiException(202, "ResourceType must be 0, 1, or 2.");
 
-            if (resourceType < 2 && (path == null || StrLength(path) == 0))
+            if (resourceType < 2 && (path == null || W(path) == 0))
             {
                 TextBuffer message = new TextBuffer();
                 message.Format("Path must be specified when calling this method with a ResourceType of %d.", new object[] { resourceType });
@@ -1387,15 +1387,15 @@ namespace CloudStorage
 
             // An empty share gives the account root, which is used for share listing, and the path
             // is ignored.
-            if (StrLength(share) > 0)
+            if (W(share) > 0)
             {
                 url.Append(share);
 
-                if (StrLength(path) > 0)
+                if (W(path) > 0)
                 {
                     // A slash is inserted only when the path lacks one, so "a.txt" and "/a.txt"
                     // give the same URL.
-                    if (CompareStart("/", path, 1) != 0)
+                    if (B("/", path, 1) != 0)
                     {
                         url.AppendChar('/');
                     }
@@ -1426,7 +1426,7 @@ namespace CloudStorage
             url.Append("/fileServices/default/shares");
 
             // An empty share addresses the collection of shares, which is used for listing.
-            if (StrLength(share) > 0)
+            if (W(share) > 0)
             {
                 url.AppendChar('/');
                 url.Append(share);
@@ -1441,7 +1441,7 @@ namespace CloudStorage
         {
             output.Clear();
 
-            if (CompareStart("/", path, 1) != 0)
+            if (B("/", path, 1) != 0)
             {
                 output.AppendChar('/');
             }
@@ -1486,10 +1486,10 @@ namespace CloudStorage
 
         private void ReadCopyHeaders()
         {
-            copyId.Set(GetResponseHeader("x-ms-copy-id"));
-            copyProgress.Set(GetResponseHeader("x-ms-copy-progress"));
-            copyStatus.Set(GetResponseHeader("x-ms-copy-status"));
-            copyStatusDescription.Set(GetResponseHeader("x-ms-copy-status-description"));
+            copyId.Set(FZ("x-ms-copy-id"));
+            copyProgress.Set(FZ("x-ms-copy-progress"));
+            copyStatus.Set(FZ("x-ms-copy-status"));
+            copyStatusDescription.Set(FZ("x-ms-copy-status-description"));
         }
 
         private void ReadMetadataHeaders()
@@ -1517,13 +1517,13 @@ namespace CloudStorage
             TextBuffer value = new TextBuffer();
             TextBuffer attributes = new TextBuffer();
 
-            properties.SetContentMD5(GetResponseHeader("Content-MD5"));
-            properties.SetContentType(GetResponseHeader("Content-Type"));
-            properties.SetETag(GetResponseHeader("ETag"));
-            properties.SetLastModified(GetResponseHeader("Last-Modified"));
-            properties.SetCreationTime(GetResponseHeader("x-ms-file-creation-time"));
-            properties.SetLastWriteTime(GetResponseHeader("x-ms-file-last-write-time"));
-            properties.SetChangeTime(GetResponseHeader("x-ms-file-change-time"));
+            properties.SetContentMD5(FZ("Content-MD5"));
+            properties.SetContentType(FZ("Content-Type"));
+            properties.SetETag(FZ("ETag"));
+            properties.SetLastModified(FZ("Last-Modified"));
+            properties.SetCreationTime(FZ("x-ms-file-creation-time"));
+            properties.SetLastWriteTime(FZ("x-ms-file-last-write-time"));
+            properties.SetChangeTime(FZ("x-ms-file-change-time"));
 
             value.Set(path);
             // The name is the part after the last slash, so "/a/b.txt" gives "b.txt". A path
@@ -1533,18 +1533,18 @@ namespace CloudStorage
             properties.SetPath(path);
             properties.SetShare(share);
 
-            value.Set(GetResponseHeader("Content-Length"));
+            value.Set(FZ("Content-Length"));
             // A missing Content-Length gives size 0.
             properties.SetSize(value.Length() > 0 ? value.ToLong() : 0L);
             properties.SetResourceType(resourceType);
 
-            attributes.Set(GetResponseHeader("x-ms-file-attributes"));
+            attributes.Set(FZ("x-ms-file-attributes"));
             ApplyAttributes(attributes, properties);
         }
 
         private async Task ParseEntriesAsync(string share, string directory)
         {
-            SelectXPath("/EnumerationResults/Entries");
+            k("/EnumerationResults/Entries");
             int count = GetChildCount();
 
             TextBuffer path = new TextBuffer();
@@ -1560,9 +1560,9 @@ namespace CloudStorage
 
             for (int i = 1; i <= count; i++)
             {
-                SelectIndexed("/EnumerationResults/Entries", i);
+                I("/EnumerationResults/Entries", i);
                 // Any node name other than "File" counts as a directory.
-                int resourceType = CompareText("File", GetNodeName()) == 0 ? 0 : 1;
+                int resourceType = s("File", g()) == 0 ? 0 : 1;
 
                 path.Set(directory);
                 // Under the root the parent already ends in "/". For example, "/" with "x" gives
@@ -1570,9 +1570,9 @@ namespace CloudStorage
                 if (!path.IsEqual("/")) path.AppendChar('/');
 
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Name");
-                name.Set(GetNodeText());
+                name.Set(O());
 
-                if (!await TryGetAttributeAsync(GetCurrentXPath(), "Encoded", encoded))
+                if (!await ReadAttributeAsync(q(), "Encoded", encoded))
                 {
                     encoded.Set("");
                 }
@@ -1586,19 +1586,19 @@ namespace CloudStorage
                 path.Append(name.Get());
 
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/Last-Modified");
-                lastModified.Set(GetNodeText());
+                lastModified.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/CreationTime");
-                creationTime.Set(GetNodeText());
+                creationTime.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/LastAccessTime");
-                lastAccessTime.Set(GetNodeText());
+                lastAccessTime.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/LastWriteTime");
-                lastWriteTime.Set(GetNodeText());
+                lastWriteTime.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/ChangeTime");
-                changeTime.Set(GetNodeText());
+                changeTime.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/Etag");
-                etag.Set(GetNodeText());
+                etag.Set(O());
                 SelectIndexedPath("/EnumerationResults/Entries", i, "/Attributes");
-                attributes.Set(GetNodeText());
+                attributes.Set(O());
 
                 FileProperties entry = new FileProperties();
                 entry.SetName(name.Get());
@@ -1618,7 +1618,7 @@ namespace CloudStorage
                 if (resourceType == 0)
                 {
                     SelectIndexedPath("/EnumerationResults/Entries", i, "/Properties/Content-Length");
-                    entry.SetSize(GetNodeLong());
+                    entry.SetSize(ReadLong());
                 }
 
                 // Entries are appended to the list. Any clearing happens in ListDirectoryAsync
@@ -1634,29 +1634,29 @@ namespace CloudStorage
             // object.
             for (; node != null; node = node.GetNext())
             {
-                if (CompareText(node.GetName(), "etag") == 0)
+                if (s(node.GetName(), "etag") == 0)
                 {
                     share.SetETag(node.GetValue());
                     continue;
                 }
 
-                if (CompareText(node.GetName(), "properties") == 0)
+                if (s(node.GetName(), "properties") == 0)
                 {
                     for (JsonNode property = node.GetFirstChild(); property != null; property = property.GetNext())
                     {
-                        if (CompareText(property.GetName(), "lastModifiedTime") == 0)
+                        if (s(property.GetName(), "lastModifiedTime") == 0)
                         {
                             share.SetLastModified(property.GetValue());
                         }
-                        else if (CompareText(property.GetName(), "shareUsageBytes") == 0)
+                        else if (s(property.GetName(), "shareUsageBytes") == 0)
                         {
                             share.SetUsage(int.Parse(property.GetValue()));
                         }
-                        else if (CompareText(property.GetName(), "shareQuota") == 0)
+                        else if (s(property.GetName(), "shareQuota") == 0)
                         {
                             share.SetQuota(int.Parse(property.GetValue()));
                         }
-                        else if (CompareText(property.GetName(), "metadata") == 0)
+                        else if (s(property.GetName(), "metadata") == 0)
                         {
                             // Share metadata replaces the client's metadata list, so the last
                             // share parsed is the one that stays.
@@ -1672,7 +1672,7 @@ namespace CloudStorage
                     continue;
                 }
 
-                if (CompareText(node.GetName(), "name") == 0)
+                if (s(node.GetName(), "name") == 0)
                 {
                     share.SetName(node.GetValue());
                 }
@@ -1682,10 +1682,10 @@ namespace CloudStorage
         private void ReadShareHeaders(string name, ShareProperties share)
         {
             TextBuffer quota = new TextBuffer();
-            share.SetETag(GetResponseHeader("ETag"));
-            share.SetLastModified(GetResponseHeader("Last-Modified"));
+            share.SetETag(FZ("ETag"));
+            share.SetLastModified(FZ("Last-Modified"));
             share.SetName(name);
-            quota.Set(GetResponseHeader("x-ms-share-quota"));
+            quota.Set(FZ("x-ms-share-quota"));
             // The quota header is text and is converted to an int.
             share.SetQuota(quota.ToInt());
         }
@@ -1697,7 +1697,7 @@ namespace CloudStorage
             await jsonParser.ResetAsync();
             jsonParser.SetBuildTree(true);
             jsonParser.SetInputMode(3);
-            GetResponseText(body);
+            ReadResponseBody(body);
 
             // An empty body leaves nextMarker as it was.
             if (body.Length() == 0)
@@ -1730,7 +1730,7 @@ namespace CloudStorage
 
         private void ParseShareListXml()
         {
-            SelectXPath("/EnumerationResults/Shares");
+            k("/EnumerationResults/Shares");
             int count = GetChildCount();
 
             for (int i = 1; i <= count; i++)
@@ -1738,13 +1738,13 @@ namespace CloudStorage
                 ShareProperties share = new ShareProperties();
 
                 SelectIndexedPath("/EnumerationResults/Shares", i, "/Properties/Etag");
-                share.SetETag(GetNodeText());
+                share.SetETag(O());
                 SelectIndexedPath("/EnumerationResults/Shares", i, "/Properties/Last-Modified");
-                share.SetLastModified(GetNodeText());
+                share.SetLastModified(O());
                 SelectIndexedPath("/EnumerationResults/Shares", i, "/Name");
-                share.SetName(GetNodeText());
+                share.SetName(O());
                 SelectIndexedPath("/EnumerationResults/Shares", i, "/Properties/Quota");
-                share.SetQuota(GetNodeInt());
+                share.SetQuota(ReadInt());
 
                 shares.Add(share);
                 FireShareList(share.GetName(), share.GetETag(), share.GetLastModified(), share.GetUsage());
@@ -1761,39 +1761,39 @@ namespace CloudStorage
             {
                 string value = values[i];
 
-                if (CompareIgnoreCase(value, "None") == 0)
+                if (s(value, "None") == 0)
                 {
                     properties.SetNone(true);
                 }
-                if (CompareIgnoreCase(value, "ReadOnly") == 0)
+                if (s(value, "ReadOnly") == 0)
                 {
                     properties.SetReadOnly(true);
                 }
-                if (CompareIgnoreCase(value, "Hidden") == 0)
+                if (s(value, "Hidden") == 0)
                 {
                     properties.SetHidden(true);
                 }
-                if (CompareIgnoreCase(value, "System") == 0)
+                if (s(value, "System") == 0)
                 {
                     properties.SetSystem(true);
                 }
-                if (CompareIgnoreCase(value, "Archive") == 0)
+                if (s(value, "Archive") == 0)
                 {
                     properties.SetArchive(true);
                 }
-                if (CompareIgnoreCase(value, "Temporary") == 0)
+                if (s(value, "Temporary") == 0)
                 {
                     properties.SetTemporary(true);
                 }
-                if (CompareIgnoreCase(value, "Offline") == 0)
+                if (s(value, "Offline") == 0)
                 {
                     properties.SetOffline(true);
                 }
-                if (CompareIgnoreCase(value, "NotContentIndexed") == 0)
+                if (s(value, "NotContentIndexed") == 0)
                 {
                     properties.SetNotContentIndexed(true);
                 }
-                if (CompareIgnoreCase(value, "NoScrubData") == 0)
+                if (s(value, "NoScrubData") == 0)
                 {
                     properties.SetNoScrubData(true);
                 }
@@ -1907,7 +1907,7 @@ namespace CloudStorage
 
         private void AppendSasToken(TextBuffer url)
         {
-            if (StrLength(GetSasToken()) > 0)
+            if (W(GetSasToken()) > 0)
             {
                 TextBuffer token = new TextBuffer();
                 token.Set(GetSasToken());
@@ -2061,7 +2061,7 @@ namespace CloudStorage
             // signature.
             if (customAuthorization.Length() == 0)
             {
-                if (StrLength(oauth.GetAuthorization()) > 0)
+                if (W(oauth.GetAuthorization()) > 0)
                 {
                     // Token-based requests carry the backup request intent header.
                     SetRequestHeader("x-ms-file-request-intent", "backup");
@@ -2237,10 +2237,10 @@ namespace CloudStorage
 
         protected internal override void ThrowOnError()
         {
-            string code = GetResponseHeader("x-ms-error-code");
+            string code = FZ("x-ms-error-code");
 
             // A response without x-ms-error-code is not treated as an error here.
-            if (!(StrLength(code) > 0))
+            if (!(W(code) > 0))
             {
                 return;
             }
@@ -2274,35 +2274,35 @@ namespace CloudStorage
         protected internal override async Task ParseErrorResponseAsync(TextBuffer response)
         {
             TextBuffer message = new TextBuffer();
-            ResetParser();
+            T();
 
             try
             {
                 xmlParser.SetInput(response.Get());
                 await xmlParser.ParseAsync();
 
-                SelectXPath("/Error/Code");
+                k("/Error/Code");
                 // "/Error/Code" is required. Message, Reason and HeaderName are appended only when
                 // present.
-                message.Format("Server Error [%s]", new object[] { GetNodeText() });
+                message.Format("Server Error [%s]", new object[] { O() });
 
                 if (await TrySelectXPathAsync("/Error/Message"))
                 {
                     message.Append(": ");
-                    message.Append(GetNodeText());
+                    message.Append(O());
                 }
 
                 if (await TrySelectXPathAsync("/Error/Reason"))
                 {
                     message.Append(" (Reason: ");
-                    message.Append(GetNodeText());
+                    message.Append(O());
                     message.AppendChar(')');
                 }
 
                 if (await TrySelectXPathAsync("/Error/HeaderName"))
                 {
                     message.Append(" (HeaderName: ");
-                    message.Append(GetNodeText());
+                    message.Append(O());
                     message.AppendChar(')');
                 }
             }

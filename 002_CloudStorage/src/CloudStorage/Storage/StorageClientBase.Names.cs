@@ -11,9 +11,7 @@ namespace CloudStorage
     internal abstract partial class StorageClientBase
     {
         internal void AddQueryParam(string name, string value) => oQ(name, value);
-        internal void AddQueryParamIfSet(string name, string value) => oD(name, value);
         internal void AddQueryParamInt(string name, int value) => oQ(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        internal void SetNameValue(NameValueList list, string name, string value, bool replace) => I(list, name, value, replace);
         /// <summary>Index of the first pair named name (any case) in list, -1 when there is none.</summary>
         internal int FindParam(NameValueList list, string name)
         {
@@ -30,9 +28,6 @@ namespace CloudStorage
         internal void SetRequestHeaderLong(string name, long value) => SetRequestHeader(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
         internal void RequireParameter(string value, string message, bool checkName) => c(value, message, checkName);
-        internal int StrLength(string value) => W(value);
-        internal int CompareIgnoreCase(string a, string b) => s(a, b);
-        internal int CompareStart(string a, string b, int count) => B(a, b, count);
         internal void SplitString(string value, string separator, JsonWriter parts) => A(value, separator, parts, false, false, false);
 
         /// <summary>Pages of a listing add to the results gathered so far.</summary>
@@ -41,12 +36,6 @@ namespace CloudStorage
         internal bool replaceIfExists => ((ComponentSettings)this).T();
 
         // ---- the XML reply ----
-        internal string GetNodeText() => O();
-        internal long GetNodeLong() => ReadLong();
-        internal int GetNodeInt() => ReadInt();
-        internal string GetNodeName() => g();
-        internal string GetCurrentXPath() => q();
-        internal Task<bool> TryGetAttributeAsync(string path, string attribute, TextBuffer value) => ReadAttributeAsync(path, attribute, value);
         /// <summary>The text of the element at path into value, when there is one.</summary>
         internal async Task<bool> TryReadXPathAsync(string path, TextBuffer value)
         {
@@ -54,10 +43,8 @@ namespace CloudStorage
             value.E(O());
             return true;
         }
-        internal void ResetParser() => T();
 
         // ---- the response ----
-        internal void GetResponseText(TextBuffer text) => ReadResponseBody(text);
         internal byte[] GetResponseData() => responseBody;
         internal string DecodeText(byte[] data) => ByteSegmentFactory.Fn(data);
 

@@ -86,7 +86,6 @@ namespace CloudStorage
 
         /// <summary>Starts an operation: the query parameters and headers of the last one are dropped.</summary>
         internal void BB() => ResetRequest();
-        internal void BeginRequest() => BB();
 
         /// <summary>Throws message when value is empty (and, with checkName, when it holds a control character).</summary>
         internal void c(string value, string message, bool checkName)
@@ -102,14 +101,12 @@ namespace CloudStorage
 
         /// <summary>Compares two texts, case ignored (0: equal).</summary>
         internal int c(string a, string b) => s(a, b);
-        internal int CompareText(string a, string b) => s(a, b);
         /// <summary>Compares the first count characters, case ignored (0: equal).</summary>
         internal int B(string a, string b, int count)
         {
             a = a ?? ""; b = b ?? "";
             return string.Compare(a.Substring(0, Math.Min(count, a.Length)), b.Substring(0, Math.Min(count, b.Length)), StringComparison.OrdinalIgnoreCase);
         }
-        internal int StringLength(string value) => W(value);
 
         /// <summary>Splits value at separator into parts (trimmed, empty ones dropped as asked).</summary>
         internal void A(string value, string separator, JsonWriter parts, bool trim, bool skipEmpty, bool unused)
@@ -123,13 +120,11 @@ namespace CloudStorage
         internal void oQ(string name, string value) => queryParameters.Add(new NameValuePair(name, value));
         internal void AddQueryParameter(string name, string value) => oQ(name, value);
         internal void oD(string name, string value) { if (W(value) > 0) oQ(name, value); }
-        internal void SetOptionalQueryParameter(string name, string value) => oD(name, value);
         internal void I(bool condition, string name, string value) { if (condition) oQ(name, value); }
 
         internal void oo(string name, string value) => requestHeaders.Add(new NameValuePair(name, value));
         internal void AddHeader(string name, string value) => oo(name, value);
         internal void of(string name, string value) { if (W(value) > 0) oo(name, value); }
-        internal void AddOptionalHeader(string name, string value) => of(name, value);
         internal void ov(string name, long value) => oo(name, value.ToString(CultureInfo.InvariantCulture));
 
         /// <summary>Adds a pair to a list (replace: the first pair of that name takes the value instead).</summary>
@@ -193,7 +188,6 @@ namespace CloudStorage
         internal void ClearBody() => body = new byte[0];
         /// <summary>Sets the Authorization value (a token the engine got).</summary>
         internal void oK(string value) => SetAuthorization(value);
-        internal void AppendRawText(string value) => SetAuthorization(value);
 
         /// <summary>Drops the query parameters and headers of the request.</summary>
         protected internal virtual void ResetRequest()
@@ -255,7 +249,6 @@ namespace CloudStorage
                 if (header.r(name)) return header.U();
             return "";
         }
-        internal string GetResponseHeader(string name) => FZ(name);
         internal NameValueList GetResponseHeaderList() => responseHeaders;
         internal bool HasResponseBody() => responseBody.Length > 0;
         internal void ReadResponseBody(TextBuffer text) => text.E(ByteSegmentFactory.Fn(responseBody));
@@ -274,7 +267,6 @@ namespace CloudStorage
             if (!ihk.Select(path)) throw new ApiException(202, "XPath not found: " + path);
         }
         internal void SelectPath(string path) => k(path);
-        internal void SelectXPath(string path) => k(path);
         /// <summary>Selects the element at path when there is one.</summary>
         internal new Task<bool> v(string path) => Task.FromResult(ihk.Select(path));
         internal Task<bool> SelectNodeAsync(string path) => v(path);
@@ -283,8 +275,6 @@ namespace CloudStorage
         internal Task<bool> TrySelectAsync(string basePath, string relative) => v(basePath + relative);
         /// <summary>Selects the index-th child element (from 1) of the element at path.</summary>
         internal void I(string path, int index) => k(path + "/[" + index.ToString(CultureInfo.InvariantCulture) + "]");
-        internal void SelectChild(string path, int index) => I(path, index);
-        internal void SelectIndexed(string path, int index) => I(path, index);
         /// <summary>Selects relative under the index-th child of path.</summary>
         internal void J(string path, int index, string relative) => k(path + "/[" + index.ToString(CultureInfo.InvariantCulture) + "]" + relative);
         internal void SelectChildPath(string path, int index, string relative) => J(path, index, relative);
@@ -305,10 +295,8 @@ namespace CloudStorage
         internal int GetChildCount() => D();
         /// <summary>Text of the selected element.</summary>
         internal string O() => ihk.current?.InnerText ?? "";
-        internal string GetElementText() => O();
         /// <summary>Local name of the selected element.</summary>
         internal string g() => ihk.current?.LocalName ?? "";
-        internal string GetElementName() => g();
         /// <summary>A path that selects the selected element again.</summary>
         internal string q() => ihk.CurrentPath();
         internal string GetCurrentPath() => q();
