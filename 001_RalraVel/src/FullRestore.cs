@@ -278,9 +278,15 @@ namespace RalraVel
             // storage) and adds it to the VM as unused<k>: that entry gives the volume to attach.
             var importedConfig = JSONManager.ParseJSONFromString(VirtualMacineOperations.GetVirtualMachineConfig(_Node, newVMId.ToString(), _apiClient, _ticket));
             if (importedConfig != null && importedConfig.TryXPath("$.data"))
+            {
                 for (int i = 0; i < importedConfig.XChildren.Count; i++)
+                {
                     if (importedConfig.XChildren[i].Name.StartsWith("unused") && importedConfig.XChildren[i].XText.StartsWith(disk.StorageToRestore + ":"))
+                    {
                         finalLvmVolumeId = importedConfig.XChildren[i].XText;
+                    }
+                }
+            }
             GlobalFuntions.WriteLog($"Attach imported LVM volume [{finalLvmVolumeId}] to VM {newVMId} on slot {disk.name}");
             retParam = finalLvmVolumeId + DiskOptionParameter;
             string RDt = "";

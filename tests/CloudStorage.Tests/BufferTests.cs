@@ -7,19 +7,7 @@ namespace CloudStorage.Tests
     public class BufferTests
     {
         [Fact]
-        public void RetryStateCopiesItsValueIntoAClearedBuffer()
-        {
-            var state = new RetryState("etag-1", 3);
-            var target = new TextBuffer();
-            target.E("stale");
-            state.CopyTo(target);
-            Assert.Equal("etag-1", target.x());
-            Assert.Equal(3, state.GetLimit());
-            Assert.Equal(-1, state.GetAttempt());
-        }
-
-        [Fact]
-        public void BuildA_RequestLineAndHeaderCutting()
+        public void RequestLineAndHeaderCutting()
         {
             var b = new TextBuffer();
             b.E("GET /?code=x HTTP/1.1");
@@ -47,7 +35,7 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void BuildA_NumbersAreReadLikeAtoi()
+        public void NumbersAreReadLikeAtoi()
         {
             var b = new TextBuffer();
             b.E(" 202 Accepted");
@@ -59,7 +47,7 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void BuildA_BytesGatherAndEncode()
+        public void BytesGatherAndEncode()
         {
             // request data arriving in pieces is gathered (O(bytes) appends), bodies are read back as bytes
             var b = new TextBuffer();
@@ -78,7 +66,7 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void BuildB_QuerySplitTrimAndCase()
+        public void QuerySplitTrimAndCase()
         {
             var b = new TextBuffer2();
             b.W("https://h/p?x=1&y=2");

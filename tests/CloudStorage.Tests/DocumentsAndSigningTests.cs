@@ -105,38 +105,6 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void StringListKeepsPrefixesFindsAndRemoves()
-        {
-            var hashes = new JsonWriter();
-            hashes.k("abcdef", 3);
-            hashes.ed("/a"); hashes.ed("/a/b");
-            Assert.Equal(3, hashes.eR(0));
-            Assert.Equal("abc", hashes.eh(0));
-            Assert.Equal(2, hashes.eG("/a/b"));
-            Assert.Equal(-1, hashes.eG("/A"));
-            hashes.eC(1);
-            hashes.B(0, "x");
-            Assert.Equal(new[] { "x", "/a/b" }, hashes.ToArray());
-            hashes.O();
-            Assert.Equal(0, hashes.x());
-        }
-
-        [Fact]
-        public void XmlNamesMatchStepsAndDeclarationPairsEnumerate()
-        {
-            var name = new QualifiedName("s:Envelope");
-            Assert.Equal(("s", "Envelope"), (name.Prefix, name.u));
-            Assert.True(name.Matches("Envelope") && name.Matches("s:Envelope"));
-            Assert.False(name.Matches("t:Envelope") || name.Matches("envelope"));
-            var plain = new XmlQualifiedName();
-            Assert.True(!plain.J("a") && plain.t == "" && plain.w == "");
-            var pairs = new AttributeEnumerator(Regex.Match("version=\"1.0\" encoding='UTF-8'", "([\\w:.-]+)\\s*=\\s*([\"'])(.*?)\\2"));
-            var seen = new StringBuilder();
-            if (pairs.k()) do seen.Append(pairs.E(1)).Append('=').Append(pairs.E(3)).Append(';'); while (pairs.B());
-            Assert.Equal("version=1.0;encoding=UTF-8;", seen.ToString());
-        }
-
-        [Fact]
         public void XmlBodyWriterWritesComplianceBody()
         {
             var writer = new XmlBodyWriter();

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace CloudStorage.Tests
 {
-    /// <summary>The build-A REST engines (DriveClientBase and its engines) against an HTTP endpoint on 127.0.0.1.</summary>
+    /// <summary>The REST engines (DriveClientBase and its engines) against an HTTP endpoint on 127.0.0.1.</summary>
     public partial class DriveEngineTests
     {
         internal sealed class LocalService : IDisposable

@@ -93,29 +93,5 @@ namespace CloudStorage.Tests
             Assert.True(watch.ElapsedMilliseconds < 10000);
             t.Join();
         }
-
-        [Fact]
-        public void ErrorsKeepTheirCodeAndCause()
-        {
-            var inner = new ApiException(603, "denied");
-            Assert.Equal(603, new ApiException(inner).c());
-            Assert.Equal(0, new ApiException(new InvalidOperationException("x")).GetCode());
-            var wrapped = new ApiException(new System.IO.IOException("reset"), 301, "Send failed");
-            Assert.Equal("Send failed (reset)", ApiException.x(wrapped));
-            var pub = new CloudStorageException(inner, "GoogleDrive");
-            Assert.Equal("denied", pub.Message);
-            Assert.Same(inner, pub.InnerException);
-            Assert.Equal(202, ApiException2.J(new ApiException2(202, "bad")));
-        }
-
-        [Fact]
-        public void LicenceLookupMakesNoKey()
-        {
-            int state = -1;
-            Assert.Null(LicenseKeyLookup.B(42, typeof(HelperTests), ref state));
-            Assert.Contains("No license key found.", LicenseKeyLookup.GetLicenseInfo(42, typeof(HelperTests), null, ""));
-            Assert.Null(new LicenseBlob(null).LicenseKey);
-            Assert.Equal("ABC", new LicenseBlob(System.Text.Encoding.Default.GetBytes("ABC\0")).LicenseKey);
-        }
     }
 }

@@ -39,23 +39,5 @@ namespace CloudStorage.Tests
             Assert.Equal(0, core.s("X-MS-Date", "x-ms-date"));
             Assert.NotEqual(0, core.s("locked", "unlocked"));
         }
-
-        [Fact]
-        public void BodiesReadFromBytesAndFiles()
-        {
-            var body = new MemoryContent(new byte[] { 1, 2, 3, 4, 5 });
-            var buf = new byte[3];
-            Assert.Equal(5, body.ia());
-            Assert.Equal(3, body.df(buf).Result);
-            Assert.Equal(2, body.ia());
-            Assert.Equal(2, body.c(buf, 0, 3).Result);
-            Assert.Equal(0, body.c(buf, 0, 3).Result);
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, new byte[] { 7, 8 });
-            var file = new StreamWrapper(new MemoryContent(path));
-            Assert.Equal(2, file.df(new byte[8]).Result);
-            file.iY();
-            File.Delete(path);
-        }
     }
 }

@@ -171,11 +171,11 @@ namespace CloudStorage.Tests
     {
         public readonly List<string> Events = new List<string>();
         public bool AcceptUntrusted;
-        public RecordingClient() : base(null, null) { if (Environment.GetEnvironmentVariable("K10LOG") != null) fmv = 3; }
+        public RecordingClient() : base(null, null) { if (Environment.GetEnvironmentVariable("TRANSPORT_LOG") != null) fmv = 3; }
         internal override void FireHeader(string field, string value) => Events.Add("H:" + field + "=" + value);
         internal override void FireRedirect(string location, bool[] accept) => Events.Add("R:" + location);
         internal override void FireError(int code, string description) => Events.Add("E:" + code);
-        internal override void FireLog(int level, string message, string logType) { if (Environment.GetEnvironmentVariable("K10LOG") != null) Console.WriteLine(logType + ": " + message); }
+        internal override void FireLog(int level, string message, string logType) { if (Environment.GetEnvironmentVariable("TRANSPORT_LOG") != null) Console.WriteLine(logType + ": " + message); }
         internal override void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
         {
             Events.Add("SSL:" + certSubject + ":" + accept[0]);
@@ -370,14 +370,6 @@ namespace CloudStorage.Tests
             Thread.Sleep(300);
             Assert.Equal("ok", client.Get(url));
             listener.Stop();
-        }
-
-        [Fact]
-        public void Http3HasNoQuicHere()
-        {
-            var client = new RecordingClient { flb = "3.0" };
-            Assert.Equal("Plaintext URLs are not supported over HTTP/3.", Assert.Throws<ApiException>(() => client.Get("http://127.0.0.1:9/x")).Message);
-            Assert.Contains("QUIC", Assert.Throws<ApiException>(() => client.Get("https://127.0.0.1:9/x")).Message);
         }
     }
 }

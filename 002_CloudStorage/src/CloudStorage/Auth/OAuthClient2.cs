@@ -4,7 +4,7 @@ using System.Text;
 namespace CloudStorage
 {
     /// <summary>
-    /// The build-B engines' OAuth client, configuration side: endpoints and default scope (F), the
+    /// The StringHelper engines' OAuth client, configuration side: endpoints and default scope (F), the
     /// OAuth2Config it hands out (k), the values OAuth2Config passes to it and the authorization URL
     /// (Kl). The token side (x/H/g/p, and k/T on RequestArgs) is another part of this class.
     /// </summary>

@@ -8,7 +8,7 @@ using System.Text;
 namespace CloudStorage
 {
     /// <summary>
-    /// Azure Storage shared-key signing for the build-A engines (FileShareClient, BlobClient):
+    /// Azure Storage shared-key signing for the engines (FileShareClient, BlobClient):
     /// Sign writes "SharedKey account:signature" for a request (adding x-ms-date when the request has
     /// none), SignSas the signature of a service SAS, F/AppendEncodedPath append a path to a URL
     /// encoded. The content length set for the next request (x/SetContentLength) is used by one Sign.

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// A multipart (MIME) body of the build-A engines, e.g. the Azure blob batch. Encoding: parts
+    /// A multipart (MIME) body of the engines, e.g. the Azure blob batch. Encoding: parts
     /// are added (cp().Add(cu())), given a content type (r), a transfer encoding (A; 4 = binary) and
     /// a body (y); cs() writes the body (cy) and the message headers (ce, Content-Type with the
     /// boundary). Decoding: JJ takes a whole message (headers, blank line, body), W() splits it at

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// JSON reader and writer of the build-A engines. Reading: the input text is parsed into a tree
+    /// JSON reader and writer of the ComponentCore engines. Reading: the input text is parsed into a tree
     /// (JsonNode) and a path selects a node whose text (strings unescaped) and node are then read.
     /// Writing: objects, member names and values are written in call order into one JSON text.
     /// DnsClient names: B/U/I/pX/q/x/M/T/L; FileShareClient names: SetInput/ParseAsync/SelectPath/...

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace CloudStorage
 {
     /// <summary>
-    /// The build-A list of strings (named JsonWriter in the engines): ed/Add/AddSegment add, eh/Item
+    /// The ComponentCore engines' list of strings (named JsonWriter in the engines): ed/Add/AddSegment add, eh/Item
     /// read, x()/Size() count, O() clears, B(i, s) replaces, eC(i) removes, eG(s) finds (exact match,
     /// -1 when absent), k(s, n) adds the first n characters and eR(i) gives an item's length.
     /// </summary>

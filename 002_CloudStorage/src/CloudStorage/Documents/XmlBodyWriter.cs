@@ -1,7 +1,7 @@
 namespace CloudStorage
 {
     /// <summary>
-    /// Writes a small XML request body into the build-B text buffer: I(name) opens an element,
+    /// Writes a small XML request body into the StringHelper engines' text buffer (TextBuffer2): I(name) opens an element,
     /// J(name) closes it, E(name, text) and B(name, number) write a whole element (text escaped);
     /// D(bool) says whether the body starts with an XML declaration (the default).
     /// A() reads the body and the buffer's own members (ty...) search it.

@@ -3,14 +3,14 @@ using System.Text.RegularExpressions;
 
 namespace CloudStorage
 {
-    /// <summary>Root of the build-A XML tree nodes (DocumentNode, NodeAttribute): a cloneable object.</summary>
+    /// <summary>Root of the XML tree nodes (DocumentNode, NodeAttribute): a cloneable object.</summary>
     public abstract class NodeBase : ICloneable
     {
         public virtual object Clone() => MemberwiseClone();
     }
 
     /// <summary>
-    /// An element name of the build-A XML tree: Prefix and LocalName split at the first ':', W the
+    /// An element name of the XML tree (DocumentNode): Prefix and LocalName split at the first ':', W the
     /// namespace URI it resolves to (empty when not resolved), u the local name.
     /// </summary>
     public class QualifiedName
@@ -37,7 +37,7 @@ namespace CloudStorage
         }
     }
 
-    /// <summary>The build-B name of the same element name: t the local name, w the namespace URI, J the step match.</summary>
+    /// <summary>The same element name under the StringHelper engines' names: t the local name, w the namespace URI, J the step match.</summary>
     public class XmlQualifiedName : QualifiedName
     {
         public string t => LocalName;

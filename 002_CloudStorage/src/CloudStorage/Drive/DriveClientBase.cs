@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// Base of the build-A REST engines (B2, ShareFile, Google Drive, OneDrive, Box, Dropbox, HDFS):
+    /// Base of the REST engines (B2, ShareFile, Google Drive, OneDrive, Box, Dropbox, HDFS):
     /// the request being built (query parameters, headers, Authorization, content type, body), the
     /// request itself (M: relative paths go to the engine's base URL), the JSON reply and its
     /// selection (J/Q/I/N select, c/W/r/S read the selected value), and the JSON body writer (ebf).

@@ -6,14 +6,14 @@ using System.Text;
 namespace CloudStorage
 {
     /// <summary>
-    /// Growable byte holder. The builds reach it under three names with disjoint member maps:
-    /// ByteBuffer (DNS/HTTP2 packet building, and BlobClient2), ByteBuffer2 (build A) and ByteBuffer3 (build B).
+    /// Growable byte holder. The engines reach it under three names with disjoint member maps:
+    /// ByteBuffer (DNS/HTTP2 packet building, and BlobClient2), ByteBuffer2 (ComponentCore engines) and ByteBuffer3 (StringHelper engines).
     /// </summary>
     public class ByteBuffer
     {
         private readonly MemoryStream data = new MemoryStream();
 
-        // ---- readable names (build A) ----
+        // ---- readable names ----
         public byte[] ToArray() => data.ToArray();
         public byte[] Bytes() => data.ToArray();
         public int Length() => (int)data.Length;

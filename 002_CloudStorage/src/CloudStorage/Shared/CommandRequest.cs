@@ -14,6 +14,9 @@ namespace CloudStorage
         private readonly string value = "";
         private readonly bool isGet = true;
 
+        /// <summary>The setting name the request asks for.</summary>
+        internal string RequestName() => name;
+
         public CommandRequest(string text)
         {
             text = text ?? "";

@@ -4,9 +4,9 @@ using System.Threading;
 namespace CloudStorage
 {
     /// <summary>
-    /// Root of the build-A engines (and of XmlTextParser): the owner and context it was made with,
+    /// Root of the engines (and of XmlTextParser): the owner and context it was made with,
     /// the charset its events decode text with, the caller's cancellation token and the sync root.
-    /// The HTTP transport layer (TransportBase/HttpProxyTunnel, issue 6) goes between it and
+    /// The HTTP transport layer (TransportBase/HttpProxyTunnel) goes between it and
     /// ComponentSettings.
     /// </summary>
     public partial class ComponentCore

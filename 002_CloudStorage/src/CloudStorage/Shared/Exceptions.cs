@@ -2,7 +2,7 @@ using System;
 
 namespace CloudStorage
 {
-    /// <summary>Build-A engine error: a numeric code and a message.</summary>
+    /// <summary>Engine error of the ComponentCore engines: a numeric code and a message.</summary>
     public class ApiException : Exception
     {
         internal readonly int code;
@@ -27,7 +27,7 @@ namespace CloudStorage
         }
     }
 
-    /// <summary>Build-B engine error: a numeric code and a message.</summary>
+    /// <summary>Engine error of the StringHelper engines: a numeric code and a message.</summary>
     public class ApiException2 : Exception
     {
         internal readonly int code;

@@ -6,8 +6,8 @@ using System.Globalization;
 namespace CloudStorage
 {
     /// <summary>
-    /// The untyped object list of build A. ResultList and ItemList are the same list under build-B
-    /// names.
+    /// The untyped object list of the ComponentCore engines. ResultList and ItemList are the same list
+    /// under the StringHelper engines' names.
     /// </summary>
     public class NameValueList : ArrayList
     {
@@ -66,8 +66,8 @@ namespace CloudStorage
     }
 
     /// <summary>
-    /// Splits a text on a separator and hands the pieces out one by one. Build A: hN/Tokenize, D/SetSkipEmpty,
-    /// g/HasMore/HasMoreSteps, v/NextToken/NextStep; build B (LineReader): F, c, T, k/D.
+    /// Splits a text on a separator and hands the pieces out one by one. ComponentCore engines: hN/Tokenize, D/SetSkipEmpty,
+    /// g/HasMore/HasMoreSteps, v/NextToken/NextStep; StringHelper engines (LineReader): F, c, T, k/D.
     /// </summary>
     public class HeaderReader
     {

@@ -23,7 +23,7 @@ namespace CloudStorage
         internal bool NameIs(string other) => string.Equals(name, other ?? "", System.StringComparison.OrdinalIgnoreCase);
     }
 
-    /// <summary>Build-A pair: F()=name, E()=value.</summary>
+    /// <summary>Pair of the ComponentCore engines: F()=name, E()=value.</summary>
     public class NameValuePair : NamedValue
     {
         public NameValuePair() { }
@@ -53,14 +53,14 @@ namespace CloudStorage
         public bool T(string other) => NameIs(other);
     }
 
-    /// <summary>Build-B parameter: B()=name, n()=value.</summary>
+    /// <summary>Parameter of the StringHelper engines: B()=name, n()=value.</summary>
     public interface IParameter
     {
         string B();
         string n();
     }
 
-    /// <summary>Build-B pair: B()=name, n()=value, I(v) sets the value.</summary>
+    /// <summary>Pair of the StringHelper engines: B()=name, n()=value, I(v) sets the value.</summary>
     public class HeaderPair : NamedValue, IParameter
     {
         public HeaderPair() { }

@@ -1,6 +1,6 @@
 namespace CloudStorage
 {
-    /// <summary>Build-A name set of the shared mutable string (TextBufferCore).</summary>
+    /// <summary>The ComponentCore engines' name set of the shared mutable string (TextBufferCore).</summary>
     public partial class TextBuffer : TextBufferCore
     {
         // read
@@ -102,5 +102,8 @@ namespace CloudStorage
         public bool EndsWith(string s) => EndsWithText(s);
         public bool ma(string s) => ContainsText(s);
         public bool Contains(string s) => ContainsText(s);
+
+        /// <summary>Takes the text of another buffer.</summary>
+        public void SetFrom(TextBuffer other) => E(other?.x() ?? "");
     }
 }

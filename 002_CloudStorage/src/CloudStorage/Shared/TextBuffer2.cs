@@ -1,6 +1,6 @@
 namespace CloudStorage
 {
-    /// <summary>Build-B name set of the shared mutable string (TextBufferCore).</summary>
+    /// <summary>The StringHelper engines' name set of the shared mutable string (TextBufferCore).</summary>
     public class TextBuffer2 : TextBufferCore
     {
         // read

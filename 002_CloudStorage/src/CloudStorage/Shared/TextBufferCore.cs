@@ -5,9 +5,9 @@ using System.Text;
 namespace CloudStorage
 {
     /// <summary>
-    /// The mutable string both builds use. TextBuffer (build A) and TextBuffer2/TextBuilder (build B)
-    /// carry the two obfuscated name sets over this one implementation; the readable names
-    /// (Append, Assign, Clear, Length, ...) are called by both builds.
+    /// The mutable string all engines use. TextBuffer (ComponentCore engines) and TextBuffer2/TextBuilder
+    /// (StringHelper engines) carry the two obfuscated name sets over this one implementation; the readable
+    /// names (Append, Assign, Clear, Length, ...) are called by both.
     /// </summary>
     public abstract class TextBufferCore
     {

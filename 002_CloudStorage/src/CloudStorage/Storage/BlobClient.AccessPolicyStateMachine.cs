@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace CloudStorage {
   internal partial class BlobClient {
     /// <summary>
-    /// The lost half of AccessPolicyStateMachine: reads the Blob entries of a list reply into
+    /// AccessPolicyStateMachine's list reading: reads the Blob entries of a list reply into
     /// ReportState items added to blobItems, with no events. State 0 resumes the container-name read
     /// (Flag01), state n (1..) resumes property step n-1 of the entry at Index; Request holds the
     /// entry's path, Response the container name, Offset/Limit the step and the step count, and

@@ -70,9 +70,10 @@ namespace CloudStorage
     }
 
     /// <summary>
-    /// The providers whose DirectorySyncer adapter is lost and not yet written (1 Box, 6 Azure Blob,
-    /// 9 and 12 Backblaze B2 and ShareFile in an order the code does not tell, 13 and 14 unidentified):
-    /// the members DirectorySyncer calls on them fail with the provider named.
+    /// The providers that have no DirectorySyncer adapter in the build (1 Box, whose adapter cBox stands on
+    /// BoxResourceClient, which is not built; 6 Azure Blob; 9 and 12 Backblaze B2 and ShareFile in an
+    /// order the code does not tell; 13 and 14 unidentified): the members DirectorySyncer calls on them
+    /// fail with the provider named.
     /// </summary>
     internal sealed class SyncSlotNotBuilt
     {

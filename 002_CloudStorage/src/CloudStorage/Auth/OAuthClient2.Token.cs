@@ -5,7 +5,7 @@ using System.Text;
 namespace CloudStorage
 {
     /// <summary>
-    /// The build-B engines' OAuth client, token side: the settings it answers for its engine (k/T on
+    /// The StringHelper engines' OAuth client, token side: the settings it answers for its engine (k/T on
     /// RequestArgs), the token request (x), whether a token is held or can be had without the user (g),
     /// whether it must be fetched (again) before a request (H), and the Authorization value (p).
     /// </summary>

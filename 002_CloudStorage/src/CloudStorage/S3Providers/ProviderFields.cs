@@ -1,6 +1,6 @@
 namespace CloudStorage
 {
-    // The fields of the S3-family providers (their declarations were not in the first commit).
+    // The fields of the S3-family providers.
 
     internal sealed partial class GenericStorageClient
     {

@@ -1,8 +1,8 @@
 namespace CloudStorage
 {
     /// <summary>
-    /// One Config request as the build-B engines take it; the same request as CommandRequest
-    /// (build A), where c() gives the name the request asks for.
+    /// One Config request as the StringHelper engines take it; the same request as CommandRequest,
+    /// where c() gives the name the request asks for.
     /// </summary>
     public class RequestArgs : CommandRequest
     {

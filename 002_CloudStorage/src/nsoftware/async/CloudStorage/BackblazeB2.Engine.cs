@@ -4,7 +4,7 @@ using System.Threading;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// BackblazeB2's part that was not in the first commit: its engine (B2Client), event fields, the
+	// BackblazeB2's engine (B2Client), event fields, the
 	// Error event, construction and disposal.
 	public partial class BackblazeB2 : ITransportEvents {
 		private B2Client obj;

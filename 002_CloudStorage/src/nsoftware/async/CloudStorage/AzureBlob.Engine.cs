@@ -4,7 +4,7 @@ using System.Threading;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// AzureBlob's part that was not in the first commit: its engine (BlobClient), event fields, the
+	// AzureBlob's engine (BlobClient), event fields, the
 	// Error event, construction and disposal, and the host events BlobClient raises that the component
 	// has no event for (its lists are read through Blobs, Blocks and Containers).
 	public partial class AzureBlob : ITransportEvents {

@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// GoogleStorage's part that was not in the first commit: its engine (the Google provider), event
-	// fields, the ObjectList and Error events, construction and disposal, and the methods with a
-	// token that its short overloads call (written as S3's).
+	// GoogleStorage's engine (the Google provider), event fields, the ObjectList and Error events,
+	// construction and disposal, and the methods with a token that its short overloads call (written
+	// as S3's).
 	public partial class GoogleStorage {
 		private S3Client obj;
 		private SynchronizationContext invoker;

@@ -1,6 +1,6 @@
 namespace CloudStorage
 {
-    // The fields of the Google provider (their declarations were not in the first commit).
+    // The fields of the Google provider.
 
     internal partial class GoogleStorageCore
     {

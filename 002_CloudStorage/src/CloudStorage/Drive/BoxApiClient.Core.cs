@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// BoxApiClient's lost part: constructor, settings and their defaults, the resource id rules
+    /// BoxApiClient's constructor, settings and their defaults, the resource id rules
     /// ("f:" files, "d:" folders), the requests its files call (resource URLs, reads, listings,
     /// updates, metadata, simple and session uploads), the engine hooks of DriveClientBase (sending,
     /// error replies, Reset, Config) and TextResultRunner's MoveNext (UploadFile).

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// S3's part that was not in the first commit: its engine, event fields, the PartList and Error
+	// S3's engine, event fields, the PartList and Error
 	// events, construction and disposal, and ListMultipartUploads with a token.
 	public partial class S3 {
 		private S3Client obj;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// GoogleDrive's part that was not in the first commit: its engine, the event fields, the Error
+	// GoogleDrive's engine, the event fields, the Error
 	// event, the per-method guards, the licence check, construction and disposal; its engine's
 	// transport events come to its Fire methods (ITransportEvents).
 	[LicenseProvider(typeof(GoogleDriveExtraValues))]

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 
 namespace CloudStorage
 {
-    /// <summary>The names the build-A engines write request bodies with (their field ebf).</summary>
+    /// <summary>The names the ComponentCore engines write request bodies with (their field ebf).</summary>
     public partial class JsonReader
     {
         /// <summary>Begins an object.</summary>

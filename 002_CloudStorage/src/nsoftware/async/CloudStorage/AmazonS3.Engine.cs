@@ -4,7 +4,7 @@ using System.Threading;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// AmazonS3's part that was not in the first commit: its engine, event fields, the Error event,
+	// AmazonS3's engine, event fields, the Error event,
 	// construction and disposal.
 	public partial class AmazonS3 {
 		private S3Client obj;

@@ -1,5 +1,5 @@
 // The event argument types of the AzureBlob, BackblazeB2 and ShareFile components (the files named
-// ShareFile* in the first commit hold SharePoint's): the members their Fire methods set.
+// ShareFile*EventArgs beside the components hold SharePoint's): the members their Fire methods set.
 using System;
 using CloudStorage;
 

@@ -5,7 +5,7 @@ namespace nsoftware.async.CloudStorage
 {
     // The enums, list types and settings wrappers of the AzureBlob, BackblazeB2 and ShareFile
     // components: only the values and members their code names. The lists are views of the engine's
-    // lists (EngineListView, K12S3/S3Lists.cs); each item keeps the engine's entry.
+    // lists (EngineListView, S3Lists.cs); each item keeps the engine's entry.
 
     public enum AzureBlobEncryptionAlgorithms { eaAES }
     public enum BackblazeB2EncryptionAlgorithms { eaAES }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace CloudStorage {
   /// <summary>
-  /// The lost part of BlobClient: the fields its other files use under their short names (most are
+  /// BlobClient's fields, signing and events: the fields its other files use under their short names (most are
   /// the fields BlobClient.cs declares: the files use both names for one value), the request signing,
   /// the SAS query, the events it hands to its host, and the lookups its upload and copy code use.
   /// </summary>

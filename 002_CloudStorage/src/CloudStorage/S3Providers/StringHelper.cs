@@ -1,7 +1,7 @@
 namespace CloudStorage
 {
     /// <summary>
-    /// Root of the build-B engines, the twin of ComponentCore (build A): it holds the owner and the
+    /// Root of the StringHelper engines, on ComponentCore: it holds the owner and the
     /// settings object the engine was made with and the text helpers (W: length of a text).
     /// </summary>
     internal class StringHelper : ComponentCore
@@ -9,7 +9,7 @@ namespace CloudStorage
         public StringHelper(object owner, object settings) : base(owner, settings) { }
     }
 
-    /// <summary>Build-B engine root with the path splitting its engines share (twin of ComponentSettings).</summary>
+    /// <summary>Engine root with the path splitting the StringHelper engines share (as ComponentSettings has it).</summary>
     internal class ReplaceFlag : StringHelper
     {
         public ReplaceFlag(object owner, object settings) : base(owner, settings) { }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace CloudStorage
 {
     /// <summary>
-    /// DriveClient2's lost part: the settings its files read (GetVersions, Range, replace on conflict,
+    /// DriveClient2's settings and hooks: the settings its files read (GetVersions, Range, replace on conflict,
     /// list item fields), the engine hooks of DriveClientBase pointed at the members doing the work
     /// (SendContent sends, RaiseServerError reads an error reply, the Reset and Config state machines),
     /// its upload-session fragment loop and PlaceholderStateMachine's MoveNext.

@@ -4,7 +4,7 @@ using System.Threading;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// ShareFile's part that was not in the first commit: its engine (ContentClient), event fields,
+	// ShareFile's engine (ContentClient), event fields,
 	// the Error event, construction and disposal, one guard per method, the licence check the methods
 	// begin with (RTKCheck, through ShareFileExtraValues) and the cancellation check of their errors.
 	[LicenseProvider(typeof(ShareFileExtraValues))]

@@ -7,7 +7,7 @@ using System.Xml;
 namespace CloudStorage
 {
     /// <summary>
-    /// Request plumbing of the build-B REST engines: the query parameters (cD) and headers (W) of the
+    /// Request plumbing of the StringHelper REST engines: the query parameters (cD) and headers (W) of the
     /// next request, the exchange itself, and the XML reply that L/I/U read by element path
     /// ("/Root/Child/Leaf", names compared without their namespace).
     /// </summary>

@@ -1,6 +1,6 @@
 namespace CloudStorage
 {
-    // The fields of the Wasabi provider (their declarations were not in the first commit).
+    // The fields of the Wasabi provider.
 
     internal sealed partial class WasabiStorageProvider
     {

@@ -1,8 +1,0 @@
-namespace CloudStorage
-{
-    public partial class TextBuffer
-    {
-        /// <summary>Takes the text of another buffer.</summary>
-        public void SetFrom(TextBuffer other) => E(other?.x() ?? "");
-    }
-}
