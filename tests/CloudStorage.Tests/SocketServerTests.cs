@@ -99,7 +99,7 @@ namespace CloudStorage.Tests
             finally { server.StopAsync().Wait(); }
         }
     
-        static string MakePfx()
+        internal static string MakePfx()
         {
             string dir = Path.Combine(Path.GetTempPath(), "socketserver-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);

@@ -23,6 +23,8 @@ namespace CloudStorage.Tests
         public readonly List<string> Requests = new List<string>();
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
         public int Connections;
+        public bool ClientCertificateRequired;
+        public X509Certificate ClientCertificate;
         readonly List<TcpClient> clients = new List<TcpClient>();
 
         public TestHttpServer(X509Certificate2 cert = null)
@@ -51,8 +53,9 @@ namespace CloudStorage.Tests
                 Stream s = client.GetStream();
                 if (cert != null)
                 {
-                    var ssl = new SslStream(s);
-                    await ssl.AuthenticateAsServerAsync(cert, false, System.Security.Authentication.SslProtocols.Tls12, false);
+                    var ssl = new SslStream(s, false, (o, c, ch, e) => true);
+                    await ssl.AuthenticateAsServerAsync(cert, ClientCertificateRequired, System.Security.Authentication.SslProtocols.Tls12, false);
+                    ClientCertificate = ssl.RemoteCertificate;
                     s = ssl;
                 }
                 var r = new BufferedReader(s);
@@ -310,12 +313,13 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public async Task S3ComponentDecidesOnTheServerCertificateOfItsConnection()
+        public async Task S3ComponentDecidesOnTheServerCertificateOfItsConnectionAndPresentsItsSSLCert()
         {
+            string pfx = SocketServerTests.MakePfx();
             using (var cert = SelfSigned())
-            using (var server = new TestHttpServer(cert))
+            using (var server = new TestHttpServer(cert) { ClientCertificateRequired = true })
             {
-                var s3 = new nsoftware.async.CloudStorage.S3 { AccessKey = "k", SecretKey = "s" };
+                var s3 = new nsoftware.async.CloudStorage.S3 { AccessKey = "k", SecretKey = "s", SSLCert = new nsoftware.async.CloudStorage.Certificate(new CertificateHandle(2, pfx, "secret", "*")) };
                 await s3.Config("URL=https://127.0.0.1:" + server.Port);
                 var seen = new List<string>();
                 s3.OnSSLServerAuthentication += (sender, e) => { seen.Add(e.CertSubject + ":" + e.Accept); e.Accept = true; };
@@ -323,7 +327,9 @@ namespace CloudStorage.Tests
                 Assert.Equal(new[] { "CN=127.0.0.1:False" }, seen);
                 Assert.StartsWith("GET / HTTP/1.1", server.Requests[0]);
                 Assert.Equal(cert.GetRawCertData(), s3.SSLServerCert.Unwrap().GetEncoded());
+                Assert.Equal(s3.SSLCert.Unwrap().GetEncoded(), server.ClientCertificate.GetRawCertData());
             }
+            Directory.Delete(Path.GetDirectoryName(pfx), true);
         }
 
         [Fact]

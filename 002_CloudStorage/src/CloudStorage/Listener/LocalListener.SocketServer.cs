@@ -122,7 +122,7 @@ namespace CloudStorage
                     try
                     {
                         SslStream ssl = new SslStream(wire, false);
-                        await ssl.AuthenticateAsServerAsync(ServerCertificate(ww()), false, (SslProtocols)(wQ() & (192 | 768 | 3072)), false);
+                        await ssl.AuthenticateAsServerAsync(LocalCertificate(ww()), false, (SslProtocols)(wQ() & (192 | 768 | 3072)), false);
                         wire = ssl;
                     }
                     catch (Exception e) when (e is AuthenticationException || e is IOException || e is ApiException || e is CryptographicException)
@@ -150,28 +150,6 @@ namespace CloudStorage
                 return;
             }
             await base.O(graceful, fireEvent);
-        }
-    }
-
-    internal partial class ServerConnection
-    {
-        /// <summary>The certificate with its private key that a handle names (PFX file, or user/machine store).</summary>
-        private static X509Certificate2 ServerCertificate(CertificateHandle handle)
-        {
-            X509Certificate2Collection candidates = new X509Certificate2Collection();
-            if (handle.n() == 2) candidates.Import(ByteSegmentFactory.FU(handle.A()), handle.M(), X509KeyStorageFlags.Exportable);
-            else if (handle.n() == 0 || handle.n() == 1)
-            {
-                X509Store store = new X509Store(ByteSegmentFactory.FU(handle.A()), handle.n() == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadOnly);
-                candidates.AddRange(store.Certificates);
-                store.Close();
-            }
-            foreach (X509Certificate2 candidate in candidates)
-            {
-                if (candidate.HasPrivateKey && ByteBuffer.U(candidate.RawData, handle.GetEncoded())) return candidate;
-            }
-            throw new ApiException(282, "The certificate's private key is not available.");
         }
     }
 

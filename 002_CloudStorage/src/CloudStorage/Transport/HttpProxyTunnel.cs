@@ -104,6 +104,7 @@ namespace CloudStorage
         internal async Task OpenAsync(string host, int port, bool tls, int protocolMask, string proxyHost = "", int proxyPort = 0, string proxyAuthorization = "")
         {
             if (Q.r() > 1) throw new ApiException(118, "Only HTTP tunnel firewalls are supported.");
+            X509CertificateCollection clientCertificates = tls && sslCert != null ? new X509CertificateCollection { LocalCertificate(sslCert) } : null;
             bool firewall = Q.r() == 1 && Q.U().Length > 0;
             if (firewall)
             {
@@ -151,7 +152,7 @@ namespace CloudStorage
                 SslStream ssl = new SslStream(stream, false, ValidateServer);
                 try
                 {
-                    await ssl.AuthenticateAsClientAsync(host, null, ToProtocols(protocolMask), false);
+                    await ssl.AuthenticateAsClientAsync(host, clientCertificates, ToProtocols(protocolMask), false);
                 }
                 catch (Exception e) when (e is AuthenticationException || e is IOException)
                 {
@@ -227,6 +228,25 @@ namespace CloudStorage
                 await O(false, false);
                 throw new ApiException(e, 151, "Cannot send data: " + ApiException.x(e));
             }
+        }
+
+        /// <summary>The certificate with its private key that a handle names (PFX file, or user/machine store).</summary>
+        protected static X509Certificate2 LocalCertificate(CertificateHandle handle)
+        {
+            X509Certificate2Collection candidates = new X509Certificate2Collection();
+            if (handle.n() == 2) candidates.Import(ByteSegmentFactory.FU(handle.A()), handle.M(), X509KeyStorageFlags.Exportable);
+            else if (handle.n() == 0 || handle.n() == 1)
+            {
+                X509Store store = new X509Store(ByteSegmentFactory.FU(handle.A()), handle.n() == 1 ? StoreLocation.LocalMachine : StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadOnly);
+                candidates.AddRange(store.Certificates);
+                store.Close();
+            }
+            foreach (X509Certificate2 candidate in candidates)
+            {
+                if (candidate.HasPrivateKey && ByteBuffer.U(candidate.RawData, handle.GetEncoded())) return candidate;
+            }
+            throw new ApiException(282, "The certificate's private key is not available.");
         }
 
         /// <summary>Closes the connection.</summary>
