@@ -333,6 +333,40 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task S3InterruptEndsTheCallInProgressWithoutSendingItAgain()
+        {
+            // Answers each request with an empty 200 but the second, which it leaves unanswered.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int requests = 0;
+            _ = Task.Run(() =>
+            {
+                while (true)
+                {
+                    TcpClient c;
+                    try { c = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    Task.Run(() =>
+                    {
+                        using (c)
+                            while (c.GetStream().Read(new byte[4096], 0, 4096) > 0)
+                                if (Interlocked.Increment(ref requests) != 2) c.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"), 0, 38);
+                    });
+                }
+            });
+            var s3 = new nsoftware.async.CloudStorage.S3 { AccessKey = "k", SecretKey = "s" };
+            await s3.Config("URL=http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            await s3.ListBuckets();
+            Task held = s3.ListBuckets();
+            Assert.True(SpinWait.SpinUntil(() => requests == 2, 5000));
+            await s3.Interrupt();
+            Assert.Same(held, await Task.WhenAny(held, Task.Delay(5000)));
+            Assert.IsType<ApiException>((await Assert.ThrowsAsync<nsoftware.async.CloudStorage.CloudStorageException>(() => held)).InnerException);
+            await s3.ListBuckets();
+            Assert.Equal(3, requests);
+            listener.Stop();
+        }
+
+        [Fact]
         public void FirewallTunnelFromTheLocalHost()
         {
             using (var server = new TestHttpServer())

@@ -543,11 +543,5 @@ namespace CloudStorage
             jQ("");
             return Task.FromResult(0);
         }
-
-        /// <summary>
-        /// Interrupt: the engine's send (the transport's SendHttpAsync) has no way yet to stop a
-        /// request it started, so there is nothing to stop.
-        /// </summary>
-        internal Task Interrupt() => Task.FromResult(0);
     }
 }

@@ -140,7 +140,6 @@ namespace CloudStorage
         public Task t(string name, string value, CancellationToken ct) => Run(ct, () => { metadata.Add(new NameValuePair(name, value)); });
         public Task u(string name, string value, CancellationToken ct) => Run(ct, () => { queryParams.Add(new NameValuePair(name, value)); });
         public Task CU(CancellationToken ct) => Task.FromResult(0);
-        public Task QH(CancellationToken ct) => Task.FromResult(0);
 
         /// <summary>ListBuckets: the account's buckets into W().</summary>
         public Task QD(CancellationToken ct) => Run(ct, () =>

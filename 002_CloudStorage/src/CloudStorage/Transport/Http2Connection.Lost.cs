@@ -142,9 +142,9 @@ namespace CloudStorage
                 Q("Request Sent", "Info");
                 await ReadResponseAsync(null);
             }
-            catch (ApiException) when (reused && fla.Length == 0 && fxt == null)
+            catch (ApiException) when (reused && !interrupted && fla.Length == 0 && fxt == null)
             {
-                // A kept connection the server had closed: the request goes again on a new one.
+                // A kept connection the server had closed (not Interrupt): the request goes again on a new one.
                 await O(false, false);
                 await x(method, hasBody);
                 return;

@@ -43,6 +43,8 @@ namespace CloudStorage
         internal string localHost = "";
         /// <summary>Seconds a read may wait (0 = no limit).</summary>
         internal int readTimeoutSeconds = 60;
+        /// <summary>Interrupt closed the connection: the request on it is not sent again (cleared by the next open).</summary>
+        internal bool interrupted;
 
         private byte[] pending = new byte[0];
         private bool lineMode = true;
@@ -104,6 +106,7 @@ namespace CloudStorage
         internal async Task OpenAsync(string host, int port, bool tls, int protocolMask, string proxyHost = "", int proxyPort = 0, string proxyAuthorization = "")
         {
             if (Q.r() > 1) throw new ApiException(118, "Only HTTP tunnel firewalls are supported.");
+            interrupted = false;
             X509CertificateCollection clientCertificates = tls && sslCert != null ? new X509CertificateCollection { LocalCertificate(sslCert) } : null;
             bool firewall = Q.r() == 1 && Q.U().Length > 0;
             if (firewall)
@@ -249,6 +252,13 @@ namespace CloudStorage
             throw new ApiException(282, "The certificate's private key is not available.");
         }
 
+        /// <summary>Interrupt: closes the connection, so that the request in progress on it ends with its error.</summary>
+        internal Task Interrupt()
+        {
+            interrupted = true;
+            return O(false, false);
+        }
+
         /// <summary>Closes the connection.</summary>
         internal Task O(bool graceful, bool fireEvent)
         {
@@ -357,16 +367,20 @@ namespace CloudStorage
         /// <summary>Waits at most waitMs for data: the byte count, 0 when none came, -1 when the connection closed.</summary>
         async Task<int> ReceiveAsync(int waitMs)
         {
-            if (wire == null) return -1;
-            if (read == null)
+            // The connection and the read are taken once: Interrupt may close them from another thread.
+            Stream stream = wire;
+            Task<int> reading = read;
+            if (stream == null) return -1;
+            if (reading == null)
             {
                 readBuffer = readBuffer ?? new byte[16384];
-                try { read = wire.ReadAsync(readBuffer, 0, readBuffer.Length); }
-                catch (Exception e) when (e is IOException || e is ObjectDisposedException) { read = Task.FromResult(0); }
+                try { reading = stream.ReadAsync(readBuffer, 0, readBuffer.Length); }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException) { reading = Task.FromResult(0); }
+                read = reading;
             }
-            if (!read.IsCompleted && await Task.WhenAny(read, Task.Delay(waitMs)) != read) return 0;
+            if (!reading.IsCompleted && await Task.WhenAny(reading, Task.Delay(waitMs)) != reading) return 0;
             int n;
-            try { n = await read; }
+            try { n = await reading; }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException) { n = 0; }
             finally { read = null; }
             if (n <= 0)

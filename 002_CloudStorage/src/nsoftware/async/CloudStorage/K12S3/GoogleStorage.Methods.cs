@@ -73,7 +73,7 @@ namespace nsoftware.@async.CloudStorage {
 		async public Task Interrupt(CancellationToken cancellationToken)
 		{
 			try {
-				await this.obj.QH(cancellationToken);
+				await this.obj.Interrupt();
 			}
 			catch (ApiException e) {
 				throw new CloudStorageException(e, "GoogleStorage");
