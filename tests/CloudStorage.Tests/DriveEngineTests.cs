@@ -252,6 +252,7 @@ namespace CloudStorage.Tests
                         return (200, "{\"keys\":[{\"applicationKeyId\":\"k1\",\"keyName\":\"backup\",\"capabilities\":[\"listFiles\",\"readFiles\"],\"expirationTimestamp\":null,\"bucketId\":\"b1\"}]}");
                     if (line.StartsWith("GET /b2api/v2/b2_list_parts?fileId=L1&maxPartCount=2"))
                         return (200, "{\"parts\":[{\"partNumber\":1,\"fileId\":\"L1\",\"contentLength\":100,\"contentSha1\":\"aa\",\"uploadTimestamp\":5}],\"nextPartNumber\":2}");
+                    if (line.StartsWith("GET /b2api/v2/b2_get_file_info?fileId=f8")) return (200, "{\"fileId\":\"f8\",\"fileNa");
                     if (line.StartsWith("GET /b2api/v2/b2_get_file_info?fileId=f9"))
                         return (200, "{\"fileId\":\"f9\",\"fileName\":\"n.txt\",\"bucketId\":\"b1\",\"contentLength\":4,\"fileInfo\":{}}");
                     if (line.StartsWith("GET /dl/file/one/n.txt")) return (206, "[a] 5678");
@@ -285,6 +286,7 @@ namespace CloudStorage.Tests
                 Call(b2, "GetFileInfo", "f9", info);
                 Assert.Equal(("n.txt", 4L), (info.M(), info.D()));
                 Assert.Equal(new[] { "M:b1/:team=ops", "P:1:L1:100:aa" }, events.Seen);
+                Assert.Throws<ApiException>(() => { Call(b2, "GetFileInfo", "f8", info); });   // a metadata reply cut off is no JSON
 
                 // A download from StartByte asks for the rest of the file and puts it in the data (no JSON, though it starts with "[").
                 b2.StartByte = 4;

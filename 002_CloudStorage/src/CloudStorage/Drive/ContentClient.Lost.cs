@@ -108,7 +108,8 @@ namespace CloudStorage
             string url = BuildRequestUrl(action);
             byte[] body = BuildRequestBody(action);
             int method = RequestMethod(action);
-            await WriteAsync(url, method, body, body.Length, false);
+            if (action == 9) await T(url, method, "", false);
+            else await WriteAsync(url, method, body, body.Length, false);
             switch (action)
             {
                 case 1:

@@ -33,6 +33,8 @@ namespace CloudStorage
         private string requestUrl = "";
         private byte[] requestBody;
         private string selectedPath = "/json";
+        /// <summary>The reply of the request under way is a download's content (T).</summary>
+        private bool contentReply;
         internal int statusCode;
         internal byte[] responseBytes = new byte[0];
         internal readonly NameValueList responseHeaderList = new NameValueList();
@@ -227,12 +229,12 @@ namespace CloudStorage
                 return;
             }
             selectedPath = "/json";
-            // A reply that is not JSON (a download's content, "[a]" too) reads as an empty object.
+            // A download's content (T) and a reply that is no JSON read as an empty object.
             string trimmed = text.TrimStart();
-            if (trimmed.StartsWith("{", StringComparison.Ordinal) || trimmed.StartsWith("[", StringComparison.Ordinal))
+            if (!contentReply && (trimmed.StartsWith("{", StringComparison.Ordinal) || trimmed.StartsWith("[", StringComparison.Ordinal)))
             {
                 O.B(text);
-                try { await O.pX(); } catch (ApiException) { O.B("{}"); await O.pX(); }
+                await O.pX();
             }
             else
             {
@@ -253,11 +255,13 @@ namespace CloudStorage
             of("Range", range);
         }
 
-        /// <summary>A download request: the reply body is kept for B.</summary>
-        internal Task T(string url, int action, string body, bool followRedirects)
+        /// <summary>A download request: the reply body is kept for B and is not read as JSON.</summary>
+        internal async Task T(string url, int action, string body, bool followRedirects)
         {
             byte[] data = string.IsNullOrEmpty(body) ? new byte[0] : Encoding.UTF8.GetBytes(body);
-            return WriteAsync(url, action, data, data.Length, followRedirects);
+            contentReply = true;
+            try { await WriteAsync(url, action, data, data.Length, followRedirects); }
+            finally { contentReply = false; }
         }
 
         /// <summary>The downloaded content: into the local file when one is set, else into data.</summary>

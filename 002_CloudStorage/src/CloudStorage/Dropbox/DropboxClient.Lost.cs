@@ -265,7 +265,7 @@ namespace CloudStorage
                     Jb(lines + "Range: bytes=" + StartByte.ToString(CultureInfo.InvariantCulture) + "-\r\n");
                 }
                 HasPendingHeaders = true;
-                await M(url, 2, "");
+                await T(url, 2, "", false);
             }
             finally { Jb(saved); }
             if (ifd != null) await ifd.WriteAsync(responseBytes, 0, responseBytes.Length);
