@@ -180,6 +180,16 @@ namespace CloudStorage.Tests
                 Assert.Equal("text/plain", server.Requests[4].Header("x-ms-blob-content-type"));
                 Assert.Equal("\"0x2\"", blob.cvq.x());
                 Assert.Equal(0, ((ComponentSettings)blob).m);
+
+                // With an encryption password the block carries the content encrypted: a salt, then AES.
+                ((ComponentSettings)blob).I("secret");
+                blob.SetBody(Encoding.ASCII.GetBytes("hello"));
+                blob.chunkSize = 64;
+                foreach (int status in new[] { 201, 201, 200, 201 }) server.Reply(status, "");
+                await (Task)Call(blob, "CreateBlobAsync", "up/e.txt", 0, 0L);
+                byte[] stored = server.Requests[6].Raw;
+                Assert.Equal(32, stored.Length);
+                Assert.Equal("hello", Encoding.ASCII.GetString(blob.Crypt(stored, false)));
             }
         }
 
@@ -264,6 +274,7 @@ namespace CloudStorage.Tests
             public class Request
             {
                 public string Method, Url, Body;
+                public byte[] Raw;
                 public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
                 public string Header(string name) => Headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).FirstOrDefault();
             }
@@ -318,7 +329,7 @@ namespace CloudStorage.Tests
                                 request.Headers.Add(new KeyValuePair<string, string>(h.Substring(0, h.IndexOf(':')), h.Substring(h.IndexOf(':') + 1).Trim()));
                             byte[] body = new byte[int.Parse(request.Header("Content-Length") ?? "0")];
                             for (int read = 0; read < body.Length;) read += stream.Read(body, read, body.Length - read);
-                            request.Body = Encoding.UTF8.GetString(body);
+                            request.Body = Encoding.UTF8.GetString(request.Raw = body);
                             string reply;
                             lock (Requests) Requests.Add(request);
                             lock (replies) reply = replies.Count > 0 ? replies.Dequeue() : "HTTP/1.1 500 No reply queued\r\nContent-Length: 0\r\n\r\n";

@@ -202,6 +202,23 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task Upload_is_encrypted_with_the_password_and_the_download_decrypted()
+        {
+            DriveClient drive = await Engine();
+            ((ComponentSettings)drive).I("secret");
+            drive.uploadData.Set(Encoding.UTF8.GetBytes("plain text"));
+            string id = await drive.H("e.txt", "text/plain");
+            await drive.DownloadFile(id, "");
+            Assert.Equal("plain text", Encoding.UTF8.GetString(drive.uploadData.ToArray()));
+            ((ComponentSettings)drive).I("");
+            await drive.DownloadFile(id, "");
+            Assert.Equal(32, drive.uploadData.ToArray().Length);   // as stored: a salt, then one AES block
+            Assert.DoesNotContain("plain text", Encoding.UTF8.GetString(drive.uploadData.ToArray()));
+            ((ComponentSettings)drive).I("wrong");
+            Assert.Equal(211, (await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(id, ""))).c());
+        }
+
+        [Fact]
         public async Task Trash_restore_delete_and_empty_trash()
         {
             DriveClient drive = await Engine();

@@ -112,6 +112,23 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task S3_encrypts_an_upload_with_the_password_and_decrypts_the_download()
+        {
+            S3 s3 = await Component("cmp-encrypt");
+            s3.EncryptionPassword = "secret";
+            s3.ObjectData = "plain text";
+            await s3.CreateObject("e.txt");
+            await s3.GetObject("e.txt");
+            Assert.Equal("plain text", s3.ObjectData);
+            s3.EncryptionPassword = "";
+            await s3.GetObject("e.txt");
+            Assert.Equal(32, s3.ObjectDataB.Length);   // as stored: a salt, then one AES block
+            Assert.DoesNotContain("plain text", s3.ObjectData);
+            s3.EncryptionPassword = "wrong";
+            Assert.Equal(211, Fails(() => s3.GetObject("e.txt")).c());
+        }
+
+        [Fact]
         public async Task S3_deletes_and_copies_objects_and_a_missing_key_is_the_service_error()
         {
             S3 s3 = await Component("cmp-copy");

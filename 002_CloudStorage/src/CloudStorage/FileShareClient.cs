@@ -1856,12 +1856,12 @@ namespace CloudStorage
             bool usingTempFile = false;
             long length = GetContentLength(content);
 
-            // Large content or a stream may be spooled to a temp file first. The length then comes
-            // from the temp file.
-            if ((length > 0L || uploadStream != null) && UseTempFile())
+            // With an encryption password the content goes, encrypted, to a temp file first. The
+            // length then comes from the temp file.
+            if ((length > 0L || uploadStream != null) && wQ())
             {
                 GetTempFilePath(tempFile);
-                await WriteTempFileAsync(tempFile.Get(), true, content, uploadStream);
+                await M(tempFile.Get(), true, content, uploadStream);
                 usingTempFile = true;
                 length = GetFileLength(tempFile.Get());
             }

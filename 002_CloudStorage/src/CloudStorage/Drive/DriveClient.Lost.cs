@@ -217,12 +217,15 @@ namespace CloudStorage
         /// Uploads the local file or the data as a new resource named fileName (or, with update set,
         /// the resource of entry): metadata only when there is no content, else a resumable session
         /// (POST/PATCH upload/drive/v3/files?uploadType=resumable) whose URL then takes the content
-        /// from StartByte; a session URL already set (ResumeURL) is used as it is.
+        /// (encrypted when an encryption password is set) from StartByte; a session URL already set
+        /// (ResumeURL) is used as it is.
         /// </summary>
         private async Task I(string fileName, string parentId, DriveFileEntry entry, bool update)
         {
             if (R && StartByte > 0 && resumeUrl.F() == 0) throw new ApiException(609, "ResumeURL must be set before attempting to resume an upload.");
             long length = FG(uploadData);
+            byte[] content = UploadContent(uploadData);
+            if (length > 0 && wQ()) length = (content = Crypt(content, true)).Length;
             string mimeType = entry != null && entry.mimeType.Length > 0 ? entry.mimeType : uploadMimeType;
             if (parentId != null && entry == null)
             {
@@ -258,7 +261,6 @@ namespace CloudStorage
                     if (string.Equals(h.J(), "Location", StringComparison.OrdinalIgnoreCase)) resumeUrl.E(h.U());
                 if (resumeUrl.F() == 0) throw new ApiException(600, "The server did not return an upload session URL.");
             }
-            byte[] content = UploadContent(uploadData);
             long from = Math.Min(StartByte, content.Length);
             byte[] rest = ByteSegmentFactory.c(content, (int)from, (int)(content.Length - from));
             if (from > 0) of("Content-Range", "bytes " + from.ToString(CultureInfo.InvariantCulture) + "-" + (content.Length - 1).ToString(CultureInfo.InvariantCulture) + "/" + content.Length.ToString(CultureInfo.InvariantCulture));

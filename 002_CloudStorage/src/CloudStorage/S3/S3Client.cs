@@ -188,10 +188,11 @@ namespace CloudStorage
             return conn.y("/VersioningConfiguration/Status") && conn.I() == "Enabled";
         });
 
-        /// <summary>CreateObject: PUT of the local file, the upload stream or ObjectData, with the metadata and content headers.</summary>
+        /// <summary>CreateObject: PUT of the local file, the upload stream or ObjectData (encrypted when an encryption password is set), with the metadata and content headers.</summary>
         public Task QZ(string objectName, CancellationToken ct) => Run(ct, () =>
         {
             byte[] data = UploadData();
+            if (wQ()) data = Crypt(data, true);
             events?.FireStartTransfer(0);
             Send(J(), objectName, 5, data, ContentHeaders);
             Transferred(0, data);
@@ -205,7 +206,7 @@ namespace CloudStorage
             Transferred(0, data);
         });
 
-        /// <summary>GetObject: the object (Range, StartByte, VersionId) into the local file, the download stream or ObjectData.</summary>
+        /// <summary>GetObject: the object (Range, StartByte, VersionId), decrypted when an encryption password is set, into the local file, the download stream or ObjectData.</summary>
         public Task QI(string objectName, CancellationToken ct) => Run(ct, () =>
         {
             string file = x();
@@ -218,7 +219,7 @@ namespace CloudStorage
                 if (range.Length > 0) conn.W("Range", range.StartsWith("bytes=", StringComparison.Ordinal) ? range : "bytes=" + range);
                 else if (StartByte > 0) conn.W("Range", "bytes=" + StartByte.ToString(CultureInfo.InvariantCulture) + "-");
             });
-            byte[] data = conn.replyBytes;
+            byte[] data = wQ() ? Crypt(conn.replyBytes, false) : conn.replyBytes;
             if (file.Length > 0)
                 using (FileStream stream = new FileStream(file, StartByte > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
                     stream.Write(data, 0, data.Length);

@@ -63,17 +63,18 @@ namespace CloudStorage
         /// <summary>Keeps what arrived of a download that failed part way.</summary>
         internal void KeepPartialContent(ByteBuffer2 content) => content.S(responseBody);
         internal void EndDownload() { }
-        /// <summary>Delivers a download: to the local file when one is set (Overwrite allowing), else into content.</summary>
+        /// <summary>Delivers a download (decrypted when an encryption password is set): to the local file when one is set (Overwrite allowing), else into content.</summary>
         internal Task CompleteDownloadAsync(ByteBuffer2 content, bool unused)
         {
+            byte[] data = wQ() ? Crypt(responseBody, false) : responseBody;
             if (W(x()) == 0)
             {
-                content.S(responseBody);
+                content.S(data);
                 return Task.FromResult(0);
             }
             if (File.Exists(x()) && !((ComponentSettings)this).T())
                 throw new ApiException(150, "Local file already exists.");
-            File.WriteAllBytes(x(), responseBody);
+            File.WriteAllBytes(x(), data);
             return Task.FromResult(0);
         }
     }
