@@ -156,6 +156,8 @@ namespace CloudStorage.Tests
 
             string target = Path.GetTempFileName();
             drive.r(target);
+            Assert.Equal(118, (await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(fromFile, ""))).c());   // an existing local file only with Overwrite
+            ((ComponentSettings)drive).q(true);
             await drive.DownloadFile(fromFile, "");
             Assert.Equal("file content", File.ReadAllText(target));
             drive.r("");

@@ -182,9 +182,10 @@ namespace CloudStorage
         /// <summary>Gives the local file its new name.</summary>
         private void dh(LocalFileName name) => ((ComponentSettings)this).r(name.g());
 
-        /// <summary>Exports a Google document as mimeType (GET files/{id}/export) into the local file or the data.</summary>
+        /// <summary>Exports a Google document as mimeType (GET files/{id}/export) into the local file (an existing one only with Overwrite) or the data.</summary>
         private async Task L(string fileId, string mimeType)
         {
+            if (x().Length > 0 && System.IO.File.Exists(x()) && !T()) throw new ApiException(118, "Local file already exists: " + x());
             oQ("mimeType", mimeType);
             try
             {
@@ -195,9 +196,10 @@ namespace CloudStorage
             await B(uploadData, true);
         }
 
-        /// <summary>Downloads the content (GET files/{id}[/revisions/{rev}]?alt=media), from StartByte when set.</summary>
+        /// <summary>Downloads the content (GET files/{id}[/revisions/{rev}]?alt=media), from StartByte when set; an existing local file is replaced only with Overwrite.</summary>
         private async Task r(string fileId, long size)
         {
+            if (x().Length > 0 && System.IO.File.Exists(x()) && !T() && StartByte == 0) throw new ApiException(118, "Local file already exists: " + x());
             string path = "/drive/v3/files/" + Uri.EscapeDataString(fileId);
             if (eji.F() > 0) path += "/revisions/" + Uri.EscapeDataString(eji.x());
             oQ("alt", "media");
