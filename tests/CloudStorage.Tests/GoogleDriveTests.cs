@@ -156,6 +156,8 @@ namespace CloudStorage.Tests
 
             string target = Path.GetTempFileName();
             drive.r(target);
+            Assert.Equal(118, (await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(fromFile, ""))).c());   // an existing local file only with Overwrite
+            ((ComponentSettings)drive).q(true);
             await drive.DownloadFile(fromFile, "");
             Assert.Equal("file content", File.ReadAllText(target));
             drive.r("");
@@ -199,6 +201,23 @@ namespace CloudStorage.Tests
             drive.resumeUrl.T();
             var none = await Assert.ThrowsAsync<ApiException>(() => { drive.R = true; return drive.H("d.bin", ""); });
             Assert.Contains("ResumeURL", none.Message);
+        }
+
+        [Fact]
+        public async Task Upload_is_encrypted_with_the_password_and_the_download_decrypted()
+        {
+            DriveClient drive = await Engine();
+            ((ComponentSettings)drive).I("secret");
+            drive.uploadData.Set(Encoding.UTF8.GetBytes("plain text"));
+            string id = await drive.H("e.txt", "text/plain");
+            await drive.DownloadFile(id, "");
+            Assert.Equal("plain text", Encoding.UTF8.GetString(drive.uploadData.ToArray()));
+            ((ComponentSettings)drive).I("");
+            await drive.DownloadFile(id, "");
+            Assert.Equal(32, drive.uploadData.ToArray().Length);   // as stored: a salt, then one AES block
+            Assert.DoesNotContain("plain text", Encoding.UTF8.GetString(drive.uploadData.ToArray()));
+            ((ComponentSettings)drive).I("wrong");
+            Assert.Equal(211, (await Assert.ThrowsAsync<ApiException>(() => drive.DownloadFile(id, ""))).c());
         }
 
         [Fact]
