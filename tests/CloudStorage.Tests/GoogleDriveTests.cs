@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -71,6 +72,15 @@ namespace CloudStorage.Tests
             Assert.Contains("license", e.Message, StringComparison.OrdinalIgnoreCase);
             await Assert.ThrowsAsync<CloudStorageException>(() => component.CreateFolder("x", ""));
             await Assert.ThrowsAsync<CloudStorageException>(() => component.ListRevisions("x"));   // a hand-written state machine's check
+            var saved = LicenseManager.CurrentContext;
+            LicenseManager.CurrentContext = new AnyKeyContext();   // a saved key the product never installed
+            try { Assert.Contains("license", (await Assert.ThrowsAsync<CloudStorageException>(() => new GoogleDrive().ListResources())).Message); }
+            finally { LicenseManager.CurrentContext = saved; }
+        }
+
+        class AnyKeyContext : LicenseContext
+        {
+            public override string GetSavedLicenseKey(Type type, System.Reflection.Assembly resourceAssembly) => "any-key";
         }
 
         [Fact]

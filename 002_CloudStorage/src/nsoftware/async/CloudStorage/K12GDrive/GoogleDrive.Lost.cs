@@ -85,15 +85,17 @@ namespace nsoftware.@async.CloudStorage {
 		}
 
 		/// <summary>
-		/// The licence check of every operation: the licence the provider gives for this component
-		/// must hold a key, else the operation is refused before it starts.
+		/// The licence check of every operation: the key of the licence the provider gives for this
+		/// component must be this product's installed key, else the operation is refused before it starts.
 		/// </summary>
 		internal void RTKCheck() {
 			License license;
 			lock (licenseManagerLock) {
 				license = LicenseManager.Validate(typeof(GoogleDrive), this);
 			}
-			if (license == null || string.IsNullOrEmpty(license.LicenseKey))
+			int state = 0;
+			string installed = LicenseKeyLookup.B(42, typeof(GoogleDrive), ref state);
+			if (license == null || string.IsNullOrEmpty(license.LicenseKey) || license.LicenseKey != installed)
 				throw new CloudStorageException(new ApiException(100, "No valid license for GoogleDrive was found."), "GoogleDrive");
 		}
 
