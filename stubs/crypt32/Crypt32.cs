@@ -3,8 +3,9 @@
 // 003_CertificateUtilities/src/Win32Interop.cs when not on Windows. Certificate contexts are real
 // CERT_CONTEXT/CERT_INFO structures in unmanaged memory, built from the framework's
 // X509Certificate2; stores are in-memory lists filled from PFX (PFXImportCertStore, through
-// X509Certificate2Collection.Import) and PKCS #7 blobs (CertOpenStore); names are formatted and
-// encoded by a small DER Name codec (CertNameToStr/CertStrToName). Private keys stay with the
+// X509Certificate2Collection.Import, else BouncyCastle's PKCS #12 store) and PKCS #7 blobs
+// (CertOpenStore); names are formatted and encoded by a small DER Name codec
+// (CertNameToStr/CertStrToName). Private keys stay with the
 // imported X509Certificate2; CERT_KEY_PROV_INFO names a key container made up at import, which
 // CryptAcquireContext(CRYPT_DELETEKEYSET) removes again.
 using System;
@@ -322,7 +323,10 @@ namespace Crypt32Stub
 			try {
 				certs.Import(pfx, szPassword, (dwFlags & 1) != 0 ? X509KeyStorageFlags.Exportable : X509KeyStorageFlags.DefaultKeySet);
 			} catch (CryptographicException) {
-				return Fail(ERROR_INVALID_PASSWORD, IntPtr.Zero);
+				// Mono reads only the older PFX encryptions; BouncyCastle also reads PBES2 (OpenSSL 3's AES-256).
+				int error = Pkcs12KeyCertificates(pfx, szPassword, certs);
+				if (error != 0)
+					return Fail(error, IntPtr.Zero);
 			}
 			// Mono's import gives only the certificates that have a key; the PFX's other certificates are added.
 			foreach (byte[] der in Pkcs12Certificates(pfx, szPassword))

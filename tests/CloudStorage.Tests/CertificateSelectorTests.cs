@@ -184,11 +184,11 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void PfxFile_OpenedWithItsPassword_ListsItsCertificates_AndTheClickedOneIsChosen()
+        public void AesPfxFile_RefusesAWrongPassword_ListsItsCertificatesWithItsOwn_AndTheClickedOneIsChosen()
         {
             MakeCertificate("leaf", "/C=US/O=Selector Tests/CN=Pfx Leaf");
             MakeCertificate("extra", "/O=Selector Tests/CN=Pfx Extra");
-            Tool("openssl", "pkcs12 -export -legacy -in leaf.crt -inkey leaf.pem -certfile extra.crt -out both.pfx -passout pass:pfx-pw");
+            Tool("openssl", "pkcs12 -export -in leaf.crt -inkey leaf.pem -certfile extra.crt -out both.pfx -passout pass:pfx-pw");   // PBES2, AES-256
             string pfx = FilePath("both.pfx");
             OnUiThread(() =>
             {
@@ -197,8 +197,11 @@ namespace CloudStorage.Tests
                 {
                     Select(form, "PfxTab");
                     Control<TextBox>(form, "PfxPathBox").Text = pfx;
+                    Control<TextBox>(form, "PfxPasswordBox").Text = "wrong";
+                    Assert.Equal(new[] { "Error Opening File: Cannot open certificate store: The specified network password is not correct." },
+                        MessagesOf(() => Control<Button>(form, "PfxOpenButton").PerformClick()));
                     Control<TextBox>(form, "PfxPasswordBox").Text = "pfx-pw";
-                    Control<Button>(form, "PfxOpenButton").PerformClick();
+                    Assert.Empty(MessagesOf(() => Control<Button>(form, "PfxOpenButton").PerformClick()));
                     ListView list = Control<ListView>(form, "PfxCertList");
                     Assert.Equal(2, list.Items.Count);
                     ClickRow(list, "CN=Pfx Extra");
