@@ -335,7 +335,7 @@ namespace CloudStorage.Tests
         [Fact]
         public async Task S3InterruptEndsTheCallInProgressWithoutSendingItAgain()
         {
-            // Answers each request with an empty 200 but the second, which it leaves unanswered.
+            // Answers each request (its header lines up to the blank one) with an empty 200 but the second, which it leaves unanswered.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int requests = 0;
@@ -348,8 +348,11 @@ namespace CloudStorage.Tests
                     Task.Run(() =>
                     {
                         using (c)
-                            while (c.GetStream().Read(new byte[4096], 0, 4096) > 0)
-                                if (Interlocked.Increment(ref requests) != 2) c.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"), 0, 38);
+                        {
+                            var reader = new StreamReader(c.GetStream(), Encoding.ASCII);
+                            for (string line; (line = reader.ReadLine()) != null;)
+                                if (line.Length == 0 && Interlocked.Increment(ref requests) != 2) c.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"), 0, 38);
+                        }
                     });
                 }
             });
