@@ -193,7 +193,7 @@ namespace CloudStorage.Tests
         /// <summary>A self-signed certificate for 127.0.0.1, made with openssl.</summary>
         internal static X509Certificate2 SelfSigned()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "k10cert" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "transportcert" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
             {
