@@ -34,7 +34,7 @@ namespace CloudStorage
             private TaskAwaiter Awaiter;
         }
 
-        /// <summary>An upload or download is running (the reply is then not read as JSON by the call).</summary>
+        /// <summary>An upload or download is running (set with BeginTransfer, cleared with EndTransfer).</summary>
         private bool transferInProgress;
         /// <summary>Bytes per chunk of a streamed upload.</summary>
         internal int fragmentSize = 4 * 1024 * 1024;
