@@ -116,6 +116,22 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task UploadFileRaisesProgressUpToTheUploadsLength()
+        {
+            using (var stub = new ShareFileStub())
+            {
+                var sf = new ShareFile();
+                ContentClient engine = Joined(stub, sf);
+                var progress = new System.Collections.Generic.List<(int, long, long, int)>();
+                sf.OnProgress += (s, e) => progress.Add((e.Direction, e.BytesTransferred, e.TotalBytes, e.PercentDone));
+                sf.ItemDataB = new byte[150 * 1024];
+                await engine.v("progress.bin", "fo-docs");
+                Assert.True(progress.Count > 1);
+                Assert.Equal((0, 150L * 1024, 150L * 1024, 100), progress.Last());
+            }
+        }
+
+        [Fact]
         public async Task UploadFileErrorsOverwriteAndTheRefusedCertificate()
         {
             using (var stub = new ShareFileStub())

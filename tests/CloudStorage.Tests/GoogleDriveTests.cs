@@ -214,6 +214,20 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task Download_resumed_from_StartByte_goes_on_at_the_end_of_the_part_file()
+        {
+            DriveClient drive = await Engine();
+            drive.uploadData.Set(Encoding.UTF8.GetBytes("hello drive"));
+            string id = await drive.H("part.txt", "text/plain");
+            string local = Path.GetTempFileName();
+            File.WriteAllText(local, "hello ");
+            drive.r(local);
+            drive.StartByte = 6;
+            await drive.DownloadFile(id, "");
+            Assert.Equal("hello drive", File.ReadAllText(local));
+        }
+
+        [Fact]
         public async Task Upload_is_encrypted_with_the_password_and_the_download_decrypted()
         {
             DriveClient drive = await Engine();

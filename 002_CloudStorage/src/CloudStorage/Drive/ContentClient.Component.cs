@@ -14,8 +14,17 @@ namespace CloudStorage
             => (owner as ITransportEvents)?.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
         internal override void FireSSLStatus(string message) => (owner as ITransportEvents)?.FireSSLStatus(message);
         internal override void FireStartTransfer(int direction) => (owner as ITransportEvents)?.FireStartTransfer(direction);
+        /// <summary>
+        /// Each piece the transport reports; while an upload or download runs, the pieces in its
+        /// direction are also its progress (the reply to an upload is no part of it).
+        /// </summary>
         internal override void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
-            => (owner as ITransportEvents)?.FireTransfer(direction, bytesTransferred, percentDone, text);
+        {
+            (owner as ITransportEvents)?.FireTransfer(direction, bytesTransferred, percentDone, text);
+            if (!transferInProgress || direction != (downloading ? 1 : 0)) return;
+            long total = downloading ? expectedSize : fxy[0].U;
+            (owner as nsoftware.async.CloudStorage.ShareFile)?.FireProgress(direction, bytesTransferred, total, total > 0 ? (int)System.Math.Min(100, bytesTransferred * 100 / total) : 0);
+        }
 
         internal NameValueList xT()
         {

@@ -34,7 +34,7 @@ namespace CloudStorage
             private TaskAwaiter Awaiter;
         }
 
-        /// <summary>An upload or download is running (set with BeginTransfer, cleared with EndTransfer).</summary>
+        /// <summary>An upload or download is running (set with BeginTransfer, cleared with EndTransfer): its transfers also fire Progress.</summary>
         private bool transferInProgress;
         /// <summary>Bytes per chunk of a streamed upload.</summary>
         internal int fragmentSize = 4 * 1024 * 1024;
@@ -413,11 +413,12 @@ namespace CloudStorage
         // ---- transfers ----
 
         private long expectedSize;
+        private bool downloading;
 
-        /// <summary>Sets the size a download expects (its progress total).</summary>
-        private void ApplyOption(bool download, long size) => expectedSize = download ? size : 0;
+        /// <summary>Sets the direction of the transfer that follows and the size a download expects (its progress total).</summary>
+        private void ApplyOption(bool download, long size) { downloading = download; expectedSize = download ? size : 0; }
         private void BeginTransfer() { }
-        private void EndTransfer() => expectedSize = 0;
+        private void EndTransfer() { downloading = false; expectedSize = 0; }
 
         /// <summary>A streamed upload: the content from StartByte, one chunk of fragmentSize bytes at a time.</summary>
         private async Task UploadFileAsync(long total, ByteBuffer2 data, string tempFile)

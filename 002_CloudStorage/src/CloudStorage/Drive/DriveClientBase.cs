@@ -35,6 +35,8 @@ namespace CloudStorage
         private string selectedPath = "/json";
         /// <summary>The reply of the request under way is a download's content (T).</summary>
         private bool contentReply;
+        /// <summary>The download request under way resumes (Fq): B appends from StartByte.</summary>
+        private bool appendContent;
         internal int statusCode;
         internal byte[] responseBytes = new byte[0];
         internal readonly NameValueList responseHeaderList = new NameValueList();
@@ -260,6 +262,7 @@ namespace CloudStorage
         {
             byte[] data = string.IsNullOrEmpty(body) ? new byte[0] : Encoding.UTF8.GetBytes(body);
             contentReply = true;
+            appendContent = resumeFile;
             try { await WriteAsync(url, action, data, data.Length, followRedirects); }
             finally { contentReply = false; }
         }
@@ -272,7 +275,7 @@ namespace CloudStorage
             if (file.Length == 0) data.S(content);
             else
             {
-                bool append = StartByte > 0 && resumeFile;
+                bool append = StartByte > 0 && appendContent;
                 using (FileStream fs = new FileStream(file, append ? FileMode.Append : FileMode.Create))
                     fs.Write(content, 0, content.Length);
             }
