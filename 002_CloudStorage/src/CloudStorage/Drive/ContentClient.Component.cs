@@ -22,8 +22,8 @@ namespace CloudStorage
         {
             (owner as ITransportEvents)?.FireTransfer(direction, bytesTransferred, percentDone, text);
             if (!transferInProgress || direction != (downloading ? 1 : 0)) return;
-            long total = downloading ? expectedSize : fxy[0].U;
-            (owner as nsoftware.async.CloudStorage.ShareFile)?.FireProgress(direction, bytesTransferred, total, total > 0 ? (int)System.Math.Min(100, bytesTransferred * 100 / total) : 0);
+            TransferProgress progress = downloading ? new TransferProgress { U = expectedSize } : fxy[0];
+            (owner as nsoftware.async.CloudStorage.ShareFile)?.FireProgress(direction, bytesTransferred, progress.U, progress.F(bytesTransferred));
         }
 
         internal NameValueList xT()
