@@ -181,10 +181,13 @@ public class Log
 
     public void WriteWarning(String msgWarning)
     {
-        // A warning sets WithWarnings even after a failure, so the last call decides the stored
-        // result.
-        _Result = ProgramResult.WithWarnings;
-        SetResult(_Result);
+        // A warning sets WithWarnings unless a failure is already recorded, which it does not
+        // replace.
+        if (_Result != ProgramResult.Failure)
+        {
+            _Result = ProgramResult.WithWarnings;
+            SetResult(_Result);
+        }
         lock (_logLock)
         {
             // Unlike errors and log lines, the warning count is kept only in memory, so it is not
