@@ -384,6 +384,7 @@ public class VirtualMacineOperations
         {
             var e = (int)APIErrorsCode.CreateVirtualMachine;
             GlobalFuntions.WriteError(e.ToString(), "Create virtual machine failed EX: " + ex.Message);
+            VMID = 0;
         }
         return VMID;
     }
