@@ -181,7 +181,7 @@ namespace CloudStorage {
             TextBuffer requestBuilder = new TextBuffer();
             // A continuation is only sent when the previous call used the same list mode and left
             // a cursor behind; for versions the cursor is dhl, otherwise dhc.
-            bool isContinuation = dht == listMode && ((listMode == 2 && dhl.F() > 0) || dhc.F() > 0);
+            bool isContinuation = dht == listMode && (listMode == 2 ? dhl.F() > 0 : dhc.F() > 0);
 
             // The folder value is used as the prefix only when no explicit prefix was set.
             if(((ComponentCore)this).W(t.y()) > 0 && dhh.F() == 0) dhh.E(t.y());
