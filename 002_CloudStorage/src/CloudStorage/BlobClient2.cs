@@ -1745,8 +1745,14 @@ namespace CloudStorage
 				ISecureConfig.S(sourcePath.A(), sourceContainer, sourceBlob, true);
 				string savedContainer = containerName.A();
 				containerName.W(sourceContainer.A());
-				FetchBlobProperties(sourceBlob.A());
-				containerName.W(savedContainer);
+				try
+				{
+					FetchBlobProperties(sourceBlob.A());
+				}
+				finally
+				{
+					containerName.W(savedContainer);
+				}
 				BlobInfo sourceInfo;
 				// FetchBlobProperties replaces the blob collection, so an empty collection here
 				// means the source properties could not be read.
@@ -2987,6 +2993,7 @@ namespace CloudStorage
 					if (equalsIndex < 0 || !(equalsIndex < name.g() - 1))
 					{
 						value.E();
+						if (equalsIndex > 0) name.W(0, equalsIndex);
 					}
 					else if (equalsIndex > 0)
 					{
