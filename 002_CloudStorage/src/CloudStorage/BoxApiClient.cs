@@ -344,6 +344,8 @@ namespace CloudStorage {
 					// e.g. "a=" gives name "a", value ""; a pair starting with '=' has no name and
 					// is dropped.
 					if (dd < 0 || dd >= (bv.F() - 1)) {
+						if (dd == 0) continue;
+						if (dd > 0) bv.U(0, dd);
 						by.T();
 					} else if (dd > 0) {
 						by.E(bv.mQ(dd + 1));
