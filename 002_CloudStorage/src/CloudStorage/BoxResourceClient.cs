@@ -949,9 +949,9 @@ internal class BoxResourceClient : ApiClientBase, IBoxEventListener, IBoxRequest
             // With a nonzero offset a Range header asks for the rest of the file; the caller's
             // headers are restored in finally.
             this.DH(isContent);
+            savedHeaders.W(this.xR());
             if (this.qxz > 0L) {
                 headers.W(this.xR());
-                savedHeaders.W(this.xR());
                 if (headers.g() > 0 && !headers.tU("\r\n")) {
                     headers.U("\r\n");
                 }
@@ -1715,6 +1715,7 @@ internal class BoxResourceClient : ApiClientBase, IBoxEventListener, IBoxRequest
                 // The commit must list every part the server holds, so all pages of uploaded parts
                 // are gathered first; the digest buffer is reused to carry that list.
                 this.ListUploadedParts(digest);
+                this.yj("application/json");
                 this.W();
                 this.rqz.Ta();
                 if (this.clientModifiedTime.g() > 0) {
@@ -1971,10 +1972,11 @@ internal class BoxResourceClient : ApiClientBase, IBoxEventListener, IBoxRequest
             while (pairIndex < pairs.r()) {
                 name.W(pairs.F(pairIndex));
                 int separator = name.th('=');
-                // A missing "=" or one at the very end leaves the value empty and the whole text
-                // as the name.
+                // A missing "=" or one at the very end leaves the value empty and the text before
+                // it as the name.
                 if (separator < 0 || !(separator < name.g() - 1)) {
                     value.E();
+                    if (separator > 0) name.W(0, separator);
                 }
                 else if (separator > 0) {
                     value.W(name.tA(separator + 1));
