@@ -1528,9 +1528,12 @@ namespace CloudStorage {
     private void OnOkClick(object sender, System.EventArgs e)
     {
       // For file-based tabs with nothing loaded yet, OK first runs that tab's Open action. If the
-      // load fails, the result is still set to OK below.
+      // load fails, the dialog stays open.
       if (selectedEntry == null) {
-        if (StoreTabs.SelectedTab == PemTab) {
+        if (StoreTabs.SelectedTab == PfxFileTab) {
+          OnOpenClick(PfxOpenButton, null);
+        }
+        else if (StoreTabs.SelectedTab == PemTab) {
           OnOpenClick(PemOpenButton, null);
         }
         else if (StoreTabs.SelectedTab == PpkTab) {
@@ -1548,6 +1551,11 @@ namespace CloudStorage {
         else if (StoreTabs.SelectedTab == this.SecurityKeyTab) { // pin might be required but not specified
           // On the security key tab, OK with no certificate chosen keeps the dialog open. The PIN
           // may still need to be entered and the token opened.
+          this.DialogResult = DialogResult.None;
+          return;
+        }
+
+        if (selectedEntry == null) {
           this.DialogResult = DialogResult.None;
           return;
         }
@@ -2137,6 +2145,7 @@ namespace CloudStorage {
           if(item.SubItems[3].Text == entry.oV()) {
             SecurityKeyCertList.SelectedIndices.Clear();
             SecurityKeyCertList.SelectedIndices.Add(i);
+            OnCertificateClick(SecurityKeyCertList, null);
             certMatch = true;
             break;
           }
