@@ -634,7 +634,7 @@ namespace CloudStorage
 				int questionKind = reader.L();
 				JsonNode answers = this.ReadNode(reader, "/json/Answer");
 				JsonNode additional = this.ReadNode(reader, "/json/Additional");
-				JsonNode authority = this.ReadNode(reader, "/json/authority");
+				JsonNode authority = this.ReadNode(reader, "/json/Authority");
 				line = "\t\tquestions = " + question.z().ToString();
 				line = line + ", answers = " + answers.z().ToString();
 				line = line + ", authority records = " + authority.z().ToString();
