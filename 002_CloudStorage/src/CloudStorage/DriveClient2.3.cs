@@ -30,7 +30,7 @@ fromCache = false;
 }
 break;
 case 1:
-if (this.uploadUrl.F () > 0)
+if (this.retryCount == mode && this.uploadUrl.F () > 0)
 requestBuilder.E (this.uploadUrl.x ());
 else
 {
@@ -39,7 +39,7 @@ fromCache = false;
 }
 break;
 case 3:
-if (this.uploadUrl.F () > 0)
+if (this.retryCount == mode && this.uploadUrl.F () > 0)
 requestBuilder.E (this.uploadUrl.x ());
 else
 {
@@ -87,6 +87,7 @@ this.SetParentId ((await this.I ("/json/@odata.deltaLink"))
 ? this.c () : "");
 break;
 case 1:
+case 3:
 this.SetUploadUrl ((await this.I ("/json/@odata.nextLink"))
 ? this.c () : "");
 break;
