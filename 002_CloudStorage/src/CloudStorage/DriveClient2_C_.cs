@@ -556,7 +556,7 @@ using CloudStorage;
             if ( hasId && s( id, entry.r() ) == 0 )
                 return entry;
 
-            if ( s( eTag, entry.FF() ) == 0 )
+            if ( !hasId && s( eTag, entry.FF() ) == 0 )
                 return entry;
         }
 
