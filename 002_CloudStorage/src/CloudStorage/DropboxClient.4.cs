@@ -178,6 +178,7 @@ namespace CloudStorage {
           JJ("");
         }
         headerBuffer.E(mz());
+        rootHeaders.E(mz());
         // The path-root header is only added when the caller has not already supplied one. An
         // explicit root from PathRootBuffer wins over a namespace id, which wins over "home".
         if (HasPathRoot && !headerBuffer.ma("Dropbox-API-Path-Root:")) {
