@@ -924,8 +924,17 @@ namespace CloudStorage
 					this.BuildManagementUrl(share.A(), ai);
 					this.cD("api-version", "2023-01-01");
 					// Passing 0 leaves shareQuota out of the body. The body then carries only
-					// metadata, and only when sendMetadata is true.
-					this.BuildSharePropertiesJson(0, bi);
+					// metadata.
+					bool bu = sendMetadata;
+					sendMetadata = true;
+					try
+					{
+						this.BuildSharePropertiesJson(0, bi);
+					}
+					finally
+					{
+						sendMetadata = bu;
+					}
 					this.js(ai.A(), 7, bi.A());
 				}
 				else
@@ -1486,6 +1495,7 @@ namespace CloudStorage
 					// empty value. A pair starting with "=" is not added.
 					if (ci < 0 || !(ci < bu.g() - 1)) {
 						bv.E();
+						if (ci > 0) bu.W(0, ci);
 						this.cD(bu.A(), bv.A());
 					}
 					else if (ci > 0) {
