@@ -141,13 +141,17 @@ namespace CloudStorage
 			SelectBucket(bucket);
 			if (path.g() == 0)
 			{
-				// An empty key lists the bucket once and deletes each listed item before the final
-				// call; only that first page is covered.
-				BB();
-				for (int index = 0; index < GetItems().Count; index++)
+				// An empty key lists the bucket page by page and deletes each listed item before the
+				// final call.
+				do
 				{
-					this.mb(((StorageItem) GetItems()[index]).n());
+					BB();
+					for (int index = 0; index < GetItems().Count; index++)
+					{
+						this.mb(((StorageItem) GetItems()[index]).n());
+					}
 				}
+				while (((StringHelper) this).W(c()) > 0);
 				tc();
 			}
 			else
