@@ -252,11 +252,11 @@ namespace CloudStorage {
         }
         
         public string GetRelativePath() {
-            return base.C.A();
+            return relativePath.A();
         }
         
         public void SetRelativePath(string value) {
-            base.C.W(value);
+            relativePath.W(value);
         }
         
         public string GetRemoteId() {
@@ -1065,6 +1065,7 @@ namespace CloudStorage {
             TextBuffer2 headers = new TextBuffer2();
             TextBuffer2 savedHeaders = new TextBuffer2();
             TextBuffer2 range = new TextBuffer2();
+            savedHeaders.W(xR());
             try
             {
                 BuildResourceUrl("content", "", url);
@@ -1074,7 +1075,6 @@ namespace CloudStorage {
                 if (qxz > 0L || base.C.g() > 0)
                 {
                     headers.W(xR());
-                    savedHeaders.W(xR());
                     if (headers.g() > 0 && !headers.tU("\r\n"))
                     {
                         headers.U("\r\n");
@@ -1120,15 +1120,15 @@ namespace CloudStorage {
         }
 
         private DriveItem FindDriveItem(string id, string path) {
-            // The first cached item that matches is returned. The path is compared even when an id
-            // is given.
+            // The first cached item that matches is returned: by id when an id is given, otherwise
+            // by path.
             bool byId = ((StringHelper)this).W(id) > 0;
             int count = GetDriveItemCount();
             for (int index = 0; index < count; index++)
             {
                 DriveItem item = GetDriveItem(index);
                 if (byId && ((StringHelper)this).x(id, item.q()) == 0) return item;
-                if (((StringHelper)this).x(path, item.z()) == 0) return item;
+                if (!byId && ((StringHelper)this).x(path, item.z()) == 0) return item;
             }
 
             return null;
@@ -1274,7 +1274,7 @@ namespace CloudStorage {
                     }
                     break;
                 case 1:
-                    if (childrenUrl.g() > 0)
+                    if (lastListMode == mode && childrenUrl.g() > 0)
                     {
                         url.W(childrenUrl.A());
                     }
@@ -1285,7 +1285,7 @@ namespace CloudStorage {
                     }
                     break;
                 case 3:
-                    if (childrenUrl.g() > 0)
+                    if (lastListMode == mode && childrenUrl.g() > 0)
                     {
                         url.W(childrenUrl.A());
                     }
@@ -1347,6 +1347,7 @@ namespace CloudStorage {
                     SetParentId(base.U("/json/@odata.deltaLink") ? base.x() : "");
                     break;
                 case 1:
+                case 3:
                     SetChildrenUrl(base.U("/json/@odata.nextLink") ? base.x() : "");
                     break;
                 case 2:
@@ -1900,6 +1901,7 @@ namespace CloudStorage {
                     if (separator < 0 || !(separator < key.g() - 1))
                     {
                         value.E();
+                        if (separator > 0) key.W(0, separator);
                     }
                     else if (separator > 0)
                     {
