@@ -152,6 +152,7 @@ namespace CloudStorage
 
 		private async Task ReadResponseAsync(Exception pendingError)
 		{
+			bool endFired = false;
 			try
 			{
 				((TransferGate)btf).W(true);
@@ -242,10 +243,11 @@ namespace CloudStorage
 				}
 				if ((statusCode == 401 || statusCode == 407) && fks.Length == 0)
 				{
+					endFired = true;
 					FireEndTransfer(1);
 				}
 			}
-			if (fks.Length == 0)
+			if (fks.Length == 0 && !endFired)
 			{
 				FireEndTransfer(1);
 			}
