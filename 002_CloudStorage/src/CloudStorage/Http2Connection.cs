@@ -431,10 +431,9 @@ namespace CloudStorage
 
 							if (fkb == 1) {
 								if (fmc > 0) {
-									// With a known length fmc, bytes beyond it are cut off; h has
-									// already been increased, so the remaining count can drop to
-									// zero or below and nothing is written.
-									count = Math.Min (count, (int)(fmc - h));
+									// Stored bytes are capped at fmc: with fmc 100 and 90 already
+									// held, only 10 more are kept.
+									count = Math.Min (count, (int)(fmc - fmh.L ()));
 								}
 								if (count > 0) {
 									fmh.v (readBuffer, 0, count);
