@@ -241,7 +241,7 @@ namespace CloudStorage
             {
                 // deadline is in milliseconds, the same unit as Clock.D(), and it is renewed by
                 // every write method below.
-                if (Clock.D() > this.deadline)
+                if (Clock.D() > this.deadline && this.transport != null)
                 {
                     await this.transport.y();
                 }
