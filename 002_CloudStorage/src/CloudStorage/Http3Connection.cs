@@ -306,11 +306,12 @@ namespace CloudStorage
 						// A full chunk reuses the buffer; a short chunk is copied to exactly count
 						// bytes.
 						frame.F(count == buffer.Length ? buffer : CertificateUtils.c(buffer, 0, count));
-						// The stream is ended on the first read shorter than the buffer. When the
-						// body is an exact multiple of 5 MiB, no short read happens, so this loop
-						// never ends the stream.
-						await SendFrameAsync(streamId, frame, -1, count < buffer.Length);
+						// The stream is ended after the loop, once the body reports no more data.
+						await SendFrameAsync(streamId, frame, -1, false);
 					}
+					DataFrame lastFrame = new DataFrame();
+					lastFrame.F(new byte[0]);
+					await SendFrameAsync(streamId, lastFrame, -1, true);
 				}
 				catch (Exception ex)
 				{
@@ -433,6 +434,10 @@ namespace CloudStorage
 				{
 					await g(ourDecoderStreamId, decoderInstructions.y(), 0, decoderInstructions.c(), false);
 				}
+				if (IsResponseComplete(streamId))
+				{
+					await owner.WriteResponseEvent(3, "");
+				}
 				break;
 			}
 			}
@@ -509,6 +514,7 @@ namespace CloudStorage
 			NameValueList headers
 		)
 		{
+			contentLength = -1L;
 			for (int index = 0; index < headers.Count; index += 2)
 			{
 				string name = (string)headers[index];
