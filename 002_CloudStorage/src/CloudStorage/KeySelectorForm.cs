@@ -1118,7 +1118,9 @@ namespace CloudStorage {
         /// </summary>
         private void OnOkClick(object sender, System.EventArgs e) {
             if (currentKey == null) {
-                if (MainTabs.SelectedTab == PemTab) {
+                if (MainTabs.SelectedTab == PfxTab) {
+                    OnOpenClick(PfxOpenButton, null);
+                } else if (MainTabs.SelectedTab == PemTab) {
                     OnOpenClick(PemOpenButton, null);
                 } else if (MainTabs.SelectedTab == PpkTab) {
                     OnOpenClick(this.PpkOpenButton, null);
@@ -1131,6 +1133,10 @@ namespace CloudStorage {
                 } else if (MainTabs.SelectedTab == this.SecurityKeyTab) {
                     // DialogResult None stops the OK button's own DialogResult from closing the
                     // form.
+                    this.DialogResult = System.Windows.Forms.DialogResult.None;
+                    return;
+                }
+                if (currentKey == null) {
                     this.DialogResult = System.Windows.Forms.DialogResult.None;
                     return;
                 }
@@ -1613,6 +1619,7 @@ namespace CloudStorage {
                     if (item.SubItems[3].Text == key.VB()) {
                         Pkcs11CertList.SelectedIndices.Clear();
                         Pkcs11CertList.SelectedIndices.Add(index);
+                        OnCertificateListClick(Pkcs11CertList, System.EventArgs.Empty);
                         certificateFound = true;
                         break;
                     }
