@@ -132,13 +132,16 @@ namespace CloudStorage
 			this.SelectBucket(bucket);
 			if (path.g() == 0)
 			{
-				// An empty key deletes each item from one listing before the final call; only that
-				// first page is covered.
-				BB();
-				for (int index = 0; index < GetItems().Count; index++)
+				// An empty key deletes each item from every listing page before the final call.
+				do
 				{
-					this.mb(((StorageItem) GetItems()[index]).n());
+					BB();
+					for (int index = 0; index < GetItems().Count; index++)
+					{
+						this.mb(((StorageItem) GetItems()[index]).n());
+					}
 				}
+				while (((StringHelper) this).W(c()) > 0);
 				tc();
 			}
 			else
