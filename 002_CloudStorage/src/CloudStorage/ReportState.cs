@@ -99,9 +99,10 @@ namespace CloudStorage
             path.T();
             code.T();
             uri.T();
-            // Comment is not cleared here, so its text survives a Reset while every other text
-            // field is emptied.
+            // Comment is cleared here too, so its text is emptied on a Reset like every other text
+            // field.
             version.T();
+            comment.T();
         }
 
         public string GetTitle()
