@@ -464,6 +464,8 @@ namespace CloudStorage {
 									// stop the send. The chain built so far is still used.
 									if (!TrustStore.CompleteChain(chainList, candidates)) {
 										Owner.ReportError(279, "Could not get certificate chain for our certificate");
+									} else {
+										chain = chainList.ToArray();
 									}
 									candidates = null;
 									trusted = null;
@@ -587,6 +589,8 @@ namespace CloudStorage {
 									}
 									if (!TrustStore.CompleteChain(chainList, candidates)) {
 										Owner.ReportError(279, "Could not get certificate chain for our certificate");
+									} else {
+										chain = chainList.ToArray();
 									}
 									candidates = null;
 									trusted = null;
