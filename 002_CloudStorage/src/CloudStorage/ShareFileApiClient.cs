@@ -355,6 +355,7 @@ internal sealed class ShareFileApiClient : ApiClientBase, IShareFileEvents, IBox
         shareSubject.W(subject);
         shareBody.W(body);
         this.jV(itemIds,",",itemIdList);
+        emailList.S();
         this.jV(emails,",",emailList);
         try {
             PerformAction(30);
@@ -382,6 +383,7 @@ internal sealed class ShareFileApiClient : ApiClientBase, IShareFileEvents, IBox
         targetId.W(folderId);
         shareSubject.W(subject);
         shareBody.W(body);
+        emailList.S();
         this.jV(emails,",",emailList);
         PerformAction(31);
         functionReturnValue = shareUri.A();
@@ -430,7 +432,11 @@ internal sealed class ShareFileApiClient : ApiClientBase, IShareFileEvents, IBox
         cN(ItemIds,"Item ids must be set before calling this method.");
         this.jV(ItemIds,",",itemIdList);
         currentItemId.W(ParentId);
-        PerformAction(33);
+        try {
+            PerformAction(33);
+        } finally {
+            itemIdList.S();
+        } /*end try-finally*/
     }
     public void GetLink(string linkId) {
         CheckAccountSubdomain();
@@ -502,6 +508,7 @@ internal sealed class ShareFileApiClient : ApiClientBase, IShareFileEvents, IBox
         // A value containing '@' is treated as an email address, otherwise as a user id.
         if (userId.IndexOf('@') == -1) {
             currentUserId.W(userId);
+            userEmail.E();
         } else {
             userEmail.W(userId);
         }
