@@ -220,9 +220,8 @@ namespace CloudStorage
 		private void RemovePath(string remotePath, bool isDirectory)
 		{
 			TextBuffer2 id = new TextBuffer2();
-			// For directories the quick check resolves the parent, so the id passed on is the
-			// parent's.
-			_BuildFileList(remotePath, id, false, isDirectory);
+			// Files and directories alike are resolved to their own id.
+			_BuildFileList(remotePath, id, false);
 			if (id.Length() > 0)
 			{
 				// Shared-drive items are trashed rather than deleted.
