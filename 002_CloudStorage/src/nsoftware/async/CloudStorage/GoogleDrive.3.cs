@@ -40,10 +40,12 @@ namespace nsoftware.@async.CloudStorage {
 			// Runs only after the fixed queries above have had their chance, so those four never
 			// reach it.
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Calls to ConfigAsync wait their turn on ConfigGuard. Once the component is
 				// disposed, no guard is taken and the call goes straight to the core.
 				if (!disposed) await ConfigGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				// The token is set on the core only after the guard is held, so a call still
 				// waiting cannot replace the token of the call that is running.
@@ -56,11 +58,12 @@ namespace nsoftware.@async.CloudStorage {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
 				// The token was reset to None just above so that a later call never inherits a
 				// cancelled token. Release is paired with the wait and, like it, is skipped once
 				// disposed.
-				if (!disposed)
+				if (!disposed && entered)
 					ConfigGuard.Release();
 			}
 		}
