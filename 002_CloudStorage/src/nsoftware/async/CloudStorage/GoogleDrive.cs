@@ -396,6 +396,7 @@ namespace nsoftware.@async.CloudStorage {
                 private void InvokeEvent(Delegate onEventDelegate, object onEventArgs) {
                   lock (syncObj) {
                     bool finished = false;
+                    Exception error = null;
                     // Post queues the delegate and returns at once, so the wait loop below is what
                     // turns it into a blocking call. The delegate is handed a null state because
                     // it captures the delegate and arguments itself.
@@ -403,9 +404,11 @@ namespace nsoftware.@async.CloudStorage {
                       try {
                         // DynamicInvoke wraps an exception thrown by the handler in a
                         // TargetInvocationException. Post also runs the delegate on the context's
-                        // thread, so an exception thrown there does not come back to this thread
-                        // or reach the catch block in the Fire method.
+                        // thread, so an exception thrown there is kept and rethrown on this thread,
+                        // where the catch block in the Fire method handles it.
                         onEventDelegate.DynamicInvoke(this, onEventArgs);
+                      } catch (Exception ex) {
+                        error = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
                       } finally {
                         // This flag is set in a finally block so that a handler that throws still
                         // ends the wait loop. Without it, the calling thread would spin forever.
@@ -419,6 +422,7 @@ namespace nsoftware.@async.CloudStorage {
                     while (!finished) {
                       ThreadWaiter.K(syncObj, 10);
                     }
+                    if (error != null) throw error;
                   }
                 }
 
