@@ -422,14 +422,19 @@ public partial class S3 : System.ComponentModel.Component, ICloudComponentCore, 
     lock (this.syncObj)
     {
       bool finished = false;
+      Exception handlerError = null;
       // Post queues the callback and returns at once; the wait loop below provides the blocking.
-      // An exception thrown by the handler is raised on the context's thread, not inside this
-      // method, so the catch block in the calling Fire method does not see it.
+      // An exception thrown by the handler is caught on the context's thread and rethrown here
+      // after the wait, so the catch block in the calling Fire method sees it.
       invoker.Post(new SendOrPostCallback((state) =>
       {
         try
         {
           onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
+        }
+        catch (Exception ex)
+        {
+          handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
         }
         finally
         {
@@ -441,6 +446,7 @@ public partial class S3 : System.ComponentModel.Component, ICloudComponentCore, 
       }), null);
 
       while (!finished) ThreadWaiter.K(syncObj, 10);
+      if (handlerError != null) throw handlerError;
     }
   }
 
