@@ -125,9 +125,9 @@ internal sealed class ShareFileExtraValues : LicenseProvider {
 			RTKCheck();
 			bool guardEntered = false;
 			try {
-				// This follows the same pattern as UpdatePermission, but with its own guard, so
-				// one upload may run alongside one permission update.
-				if (!disposed) { await UploadFileGuard.WaitAsync(cancellationToken); guardEntered = true; }
+				// This follows the same pattern as UpdatePermission and shares its guard, since
+				// both use the same client and token, so an upload and a permission update never overlap.
+				if (!disposed) { await UpdatePermissionGuard.WaitAsync(cancellationToken); guardEntered = true; }
 				obj.U(cancellationToken);
 				return await obj.v(fileName, parentId);
 			} catch (ApiException ex) {
@@ -136,7 +136,7 @@ internal sealed class ShareFileExtraValues : LicenseProvider {
 			} finally {
 				// The token is cleared on every exit path, including after a successful return.
 				obj.U(System.Threading.CancellationToken.None);
-				if (guardEntered && !disposed) UploadFileGuard.Release();
+				if (guardEntered && !disposed) UpdatePermissionGuard.Release();
 			}
 		}
 		#endregion
