@@ -499,7 +499,8 @@ namespace CertificateUtilities
 		}
 
 				internal static unsafe void AcquireKeyContainers(IntPtr intPtr) {
-			KeyProviderInfo keyProvInfo;
+			byte* keyProvBuf = stackalloc byte[512];
+			KeyProviderInfo* keyProvInfo = (KeyProviderInfo*) keyProvBuf;
 			CERT_CONTEXT* structPtr1 = (CERT_CONTEXT*) null;
 			int dwFlags = 65537;
 			// Each pass asks for the first certificate again with no previous context, so the loop
@@ -507,8 +508,8 @@ namespace CertificateUtilities
 			while ((IntPtr) (structPtr1 = vr.u(intPtr, dwFlags, 0, 0, IntPtr.Zero, null)) != IntPtr.Zero) {
 				int pdwKeySpec = 512;
 				IntPtr phProv = IntPtr.Zero;
-				if (vr.o(structPtr1, 2, &keyProvInfo, ref pdwKeySpec))
-					WinSSL.CryptAcquireContext.Invoke(ref phProv, new string(keyProvInfo.Y), new string(keyProvInfo.K), keyProvInfo.W, keyProvInfo.co | 16U);
+				if (vr.o(structPtr1, 2, keyProvInfo, ref pdwKeySpec))
+					WinSSL.CryptAcquireContext.Invoke(ref phProv, new string((*keyProvInfo).Y), new string((*keyProvInfo).K), (*keyProvInfo).W, (*keyProvInfo).co | 16U);
 				vr.O(structPtr1);
 			}
 		}
@@ -1582,7 +1583,10 @@ namespace CertificateUtilities
 			}
 			num = WinSSL.NCryptDeleteKey(ppKey, 0);
 			if (num == 0U)
+			{
+				ppKey = IntPtr.Zero;
 				return;
+			}
 				string name1 = "Could not delete key: " + rt.u((int) num);
 			throw new NSSystemException(name1);
 		}
