@@ -157,11 +157,14 @@ namespace CloudStorage{
 				TextBuffer lengthHeaders=new TextBuffer();
 				ComponentSettings.SplitPath(urlHeaders.GetText(),copyHeaders,lengthHeaders,true);
 				// The container is switched to the source's container only for the listing and
-				// then restored. An exception from ListBlobs would skip the restore.
+				// then restored, also when the listing fails.
 				System.String savedContainer=container.GetText();
 				container.SetText(copyHeaders.GetText());
-				await ListBlobs(lengthHeaders.GetText());
-				container.SetText(savedContainer);
+				try{
+					await ListBlobs(lengthHeaders.GetText());
+				}finally{
+					container.SetText(savedContainer);
+				}
 				if(blobList.Count==0){
 					TextBuffer errorHeaders=new TextBuffer();
 					errorHeaders.Format("Cannot get info from this url [%s]: ",new System.Object[]{copySource.GetText()});
