@@ -818,6 +818,7 @@ namespace CloudStorage
 					if (separator < 0 || !(separator < name.F() - 1))
 					{
 						value.T();
+						if (separator > 0) name.U(0, separator);
 					}
 					else if (separator > 0)
 					{
