@@ -530,6 +530,7 @@ namespace CloudStorage {
 					int equals = name.th('=');
 					if (equals < 0 || equals >= (name.g() - 1)) {
 						value.E();
+						if (equals > 0) name.W(0, equals);
 					} else if (equals > 0) {
 						value.W(name.tA(equals + 1));
 						name.W(0, equals);
