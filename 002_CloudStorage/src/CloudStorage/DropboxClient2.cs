@@ -1204,6 +1204,7 @@ internal class DropboxClient2 : ApiClientBase, IDropboxEvents, IBoxRequestHandle
                 // A pair that begins with "=" is dropped.
                 if (cv < 0 || !(cv < bv.g() - 1)) {
                     by.E();
+                    if (cv > 0) bv.W(0, cv);
                 } else if (cv > 0) {
                     by.W(bv.tA(cv + 1));
                     bv.W(0, cv);
