@@ -1265,9 +1265,9 @@ namespace CloudStorage {
 		      url.tx(this.revisionId.A());
 		    }
 		
+		    savedHeaders.W(this.xR());
 		    if (this.qxz > 0 || base.C.g() > 0) {
 		      headers.W(this.xR());
-		      savedHeaders.W(this.xR());
 		
 		      if ((headers.g() > 0) && false == headers.tU("\r\n"))
 		        headers.U("\r\n");
@@ -2295,6 +2295,7 @@ namespace CloudStorage {
 		        int equals = name.th('=');
 		        if ((equals < 0) || (equals >= name.g() - 1)) {
 		          value.E();
+		          if (equals > 0) name.W(0, equals);
 		        }
 		        else if (equals > 0) {
 		          value.W(name.tA(equals + 1));
