@@ -1059,7 +1059,7 @@ namespace CloudStorage {
       TextBuffer2 url=new TextBuffer2();
       // Versions continue from startFileState (name plus optional id); the other types continue
       // from startFileCursor.
-      bool continuing=lastListType == listType&&(!(listType != 2||startFileState.g() <= 0)||startFileCursor.g() > 0);
+      bool continuing=lastListType == listType&&(listType == 2 ? startFileState.g() > 0 : startFileCursor.g() > 0);
       // A key restricted to a name prefix fills an empty NamePrefix with that prefix, because the
       // service refuses listings outside it.
       if (((StringHelper)this).W(account.U()) > 0&&namePrefix.g() == 0) {
