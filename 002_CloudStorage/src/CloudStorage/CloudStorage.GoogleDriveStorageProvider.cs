@@ -159,12 +159,11 @@ namespace CloudStorage
 					
 					this.Fp(true);
 					
+					// The caller's headers are kept so the finally block puts them back.
+					savedHeaders.E(this.mz());
 					if ((this.m > 0L) || (this.iew.F() > 0))
 					{
 						headers.E(this.mz());
-						// savedHeaders is filled only on this branch; otherwise the finally block
-						// passes an empty string to Jb.
-						savedHeaders.E(this.mz());
 					
 						if ((headers.F() > 0) && (!headers.mx("\r\n")))
 						{
