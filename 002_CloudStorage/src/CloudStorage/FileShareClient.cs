@@ -1266,9 +1266,18 @@ namespace CloudStorage
                 TextBuffer body = new TextBuffer();
                 BuildManagementUrl(shareName.Get(), url);
                 AddQueryParam("api-version", "2023-01-01");
-                // A quota of 0 leaves shareQuota out of the body, so only metadata is sent, and
-                // only when SendMetadata is set.
-                await BuildShareJsonAsync(0, body);
+                // A quota of 0 leaves shareQuota out of the body, so only metadata is sent,
+                // whatever SendMetadata says.
+                bool savedSendMetadata = sendMetadata;
+                sendMetadata = true;
+                try
+                {
+                    await BuildShareJsonAsync(0, body);
+                }
+                finally
+                {
+                    sendMetadata = savedSendMetadata;
+                }
                 await SendAsync(url.Get(), 7, body.Get());
             }
             else
