@@ -215,7 +215,7 @@ namespace CloudStorage {
 		////////////////////////////////////////////////////////////////////////
 		async private Task RemovePathAsync(string path, bool recursive) {
 			TextBuffer id = new TextBuffer();
-			await this.ResolvePathAsync(path, id, false, recursive);
+			await this.ResolveAsync(path, id, false);
 			if(id.F() > 0) {
 				// Items inside the mount point go through eA and all others through eb; the cache
 				// entry is dropped only after the remote call returns without throwing.
