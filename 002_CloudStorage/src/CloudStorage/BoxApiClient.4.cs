@@ -146,6 +146,7 @@ namespace CloudStorage
 					JJ("application/json");
 
 					await CommitResumableUploadAsync(DigestValue);
+					JJ("application/json");
 
 					v();
 					await ebf.pY();
