@@ -712,9 +712,12 @@ namespace nsoftware.@async.CloudStorage {
 			// waiting on the context at a time.
 			lock (syncObj) {
 				Boolean finished = false;
+				Exception handlerError = null;
 				invoker.Post(obj => {
 					try {
 						onEventDelegate.DynamicInvoke(new object[] {this, onEventArgs});
+					} catch (Exception ex) {
+						handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
 					} finally {
 						// The flag is set in a finally block so the wait loop below still ends
 						// when the handler throws. If it were not, the calling thread would spin
@@ -728,6 +731,8 @@ namespace nsoftware.@async.CloudStorage {
 				while (!finished) {
 					ThreadWaiter.K(syncObj, 10);
 				}
+				// A handler's exception is rethrown here, where the Fire method's catch reports it.
+				if (handlerError != null) throw handlerError;
 			}
 		}
 
