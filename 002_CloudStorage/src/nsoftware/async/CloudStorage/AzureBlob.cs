@@ -411,11 +411,14 @@ namespace nsoftware.@async.CloudStorage {
 			// time. It also gives ThreadWaiter an object to wait on between checks.
 			lock(syncObj){
 				bool finished = false;
+				Exception handlerError = null;
 				// Post is used instead of Send, and completion is detected through the finished
 				// flag. The flag is written by the context thread and polled here.
 				invoker.Post(delegate(object state){
 					try {
 						onEventDelegate.DynamicInvoke(new Object[] {this, onEventArgs});
+					} catch (Exception ex) {
+						handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
 					} finally {
 						// This is set in finally so the wait loop below still ends when the
 						// handler throws. Otherwise the raising thread would spin forever.
@@ -425,6 +428,8 @@ namespace nsoftware.@async.CloudStorage {
 				// Polls in 10 ms steps until the posted delegate has run. If the context never
 				// pumps its queue, this loop never returns.
 				while(!finished) {global::CloudStorage.ThreadWaiter.K(syncObj, 10);}
+				// A handler's exception is rethrown here, where the Fire method's catch reports it.
+				if (handlerError != null) throw handlerError;
 			}
 		}
 		
