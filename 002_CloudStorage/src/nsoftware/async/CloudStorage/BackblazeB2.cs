@@ -375,21 +375,25 @@ namespace nsoftware.@async.CloudStorage {
     /// </summary>
     private void InvokeEvent (Delegate onEventDelegate, object onEventArgs) { lock (syncObj) { // syncObj ensures no other events fire till this delegate completes
         Boolean finished = false;
+        Exception handlerError = null;
         // Post is used instead of Send, and the wait below makes the call synchronous.
         // DynamicInvoke is needed because only the untyped Delegate is passed in.
         invoker.Post(new System.Threading.SendOrPostCallback ((o) => {
           try {
             onEventDelegate.DynamicInvoke(new object[] {this, onEventArgs});
+          } catch (Exception ex) {
+            handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
           } finally {
             finished = true;
           }
         }), null);
 
-        // The flag is set in a finally block, so the loop ends even when the handler throws. Any
-        // such exception is raised on the target context, not here, and so never reaches the catch
-        // in the Fire method. If the target context never runs posted work, this loop never ends.
+        // The flag is set in a finally block, so the loop ends even when the handler throws. Such
+        // an exception is kept and rethrown here, where the catch in the Fire method reports it.
+        // If the target context never runs posted work, this loop never ends.
         while (!finished)
           ThreadWaiter.K(syncObj, 10); // while the event call executes asynchronously on the controls thread, we must wait, or risk letting the code in the original event following fireevent run before the target thread
+        if (handlerError != null) throw handlerError;
     } }
 
     #endregion
