@@ -414,16 +414,19 @@ using global::CloudStorage;
       lock (syncObj) {
         // Wait until the synchronized UI thread calls our InvokeEvent and dispatches the event.
         bool finished = false;
+        Exception handlerError = null;
         // Post is asynchronous, so completion is signalled through the captured local flag instead
         // of a return value. If the target context never runs the posted delegate, the wait loop
         // below never ends.
         invoker.Post(delegate (Object obj) {
             try {
               onEventDelegate.DynamicInvoke(new Object[] {this, onEventArgs});
+            } catch (Exception ex) {
+              handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
             } finally {
               // Set in finally so that an exception thrown by the handler still releases the
-              // waiting thread. That exception stays on the context's thread and does not reach
-              // the catch block in the Fire method.
+              // waiting thread. That exception is rethrown below, where the catch block in the
+              // Fire method reports it.
               finished = true;
             }
           }, null);
@@ -432,6 +435,7 @@ using global::CloudStorage;
         // wait.
         while (!finished)
             ThreadWaiter.K(syncObj, 10);
+        if (handlerError != null) throw handlerError;
       }
     }
     /// <summary>
