@@ -298,10 +298,14 @@ namespace nsoftware.@async.CloudStorage {
 			lock (this.syncObj)
 			{
 				bool finished = false;
+				Exception handlerError = null;
 				invoker.Post(delegate(object not_used)
 				{
 					try {
 						onEventDelegate.DynamicInvoke(new object[] { this, onEventArgs });
+					}
+					catch (Exception ex) {
+						handlerError = (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ? ex.InnerException : ex;
 					}
 					finally {
 						finished = true;
@@ -309,11 +313,12 @@ namespace nsoftware.@async.CloudStorage {
 				}, null);
 				
 				// Polls every 10 ms rather than waiting on a signal. `finished` is set in a
-				// finally block, so a handler that throws still ends the wait, while the exception
-				// itself surfaces on the context's thread.
+				// finally block, so a handler that throws still ends the wait; the exception is
+				// rethrown here, where the Fire method's catch reports it.
 				while(!finished) {
 					ThreadWaiter.K(this.syncObj, 10);
 				}
+				if (handlerError != null) throw handlerError;
 			}
 		}
 
