@@ -81,8 +81,10 @@ namespace nsoftware.@async.CloudStorage {
 			// Every operation below follows the same order as ConfigAsync: RTKCheck, then this
 			// operation's own guard, then the caller's token on the core, then the core call.
 			RTKCheck();
+			bool entered = false;
 			try {
 				if (!disposed) await CopyResourceGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				// The string from the core is returned as given.
 				var res = await obj.L(resourceId, newName, parentIds);
@@ -93,10 +95,11 @@ namespace nsoftware.@async.CloudStorage {
 				// operation failed.
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
 				// This must stay in the finally block, so that a failing or cancelled copy still
 				// frees the next caller.
-				if (!disposed)
+				if (!disposed && entered)
 					CopyResourceGuard.Release();
 			}
 		}
@@ -111,9 +114,11 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task<string> CreateFolder(string name, string parentIds, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Folder creations queue on their own guard, CreateFolderGuard.
 				if (!disposed) await CreateFolderGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				var res = await obj.w(name, parentIds);
 				return res;
@@ -121,8 +126,9 @@ namespace nsoftware.@async.CloudStorage {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					CreateFolderGuard.Release();
 			}
 		}
@@ -137,10 +143,12 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task<string> CreateSharedDrive(string name, string requestId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Shared drive creations queue on CreateSharedDriveGuard. requestId is passed to
 				// the core unchanged.
 				if (!disposed) await CreateSharedDriveGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				var res = await obj.o(name, requestId);
 				return res;
@@ -148,8 +156,9 @@ namespace nsoftware.@async.CloudStorage {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					CreateSharedDriveGuard.Release();
 			}
 		}
@@ -163,18 +172,21 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task DeleteResource(string resourceId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Deletion returns no value, so success is shown only by the absence of an
 				// exception.
 				if (!disposed) await DeleteResourceGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.c(resourceId);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					DeleteResourceGuard.Release();
 			}
 		}
@@ -188,18 +200,21 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task DeleteSharedDrive(string sharedDriveId, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Shared drive deletion queues on DeleteSharedDriveGuard, apart from resource
 				// deletion.
 				if (!disposed) await DeleteSharedDriveGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.Q(sharedDriveId);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					DeleteSharedDriveGuard.Release();
 			}
 		}
@@ -214,18 +229,21 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task DownloadFile(string resourceId, string mimeType, global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// The download produces no return value here. mimeType is passed to the core
 				// unchanged.
 				if (!disposed) await DownloadFileGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.DownloadFile(resourceId, mimeType);
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					DownloadFileGuard.Release();
 			}
 		}
@@ -238,17 +256,20 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task EmptyTrash(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// Emptying the trash takes no arguments; only the guard and the token apply.
 				if (!disposed) await EmptyTrashGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.o();
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					EmptyTrashGuard.Release();
 			}
 		}
@@ -261,17 +282,20 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task GetAccountInfo(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// The account details come back through no return value of this method.
 				if (!disposed) await GetAccountInfoGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.GetAccountInfoAsync();
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					GetAccountInfoGuard.Release();
 			}
 		}
@@ -284,18 +308,21 @@ namespace nsoftware.@async.CloudStorage {
 		/// <exception cref="CloudStorageException"></exception>
 		public async global::System.Threading.Tasks.Task GetCurrentChangeMarker(global::System.Threading.CancellationToken cancellationToken = default(global::System.Threading.CancellationToken)) {
 			RTKCheck();
+			bool entered = false;
 			try {
 				// The change marker is not returned by this method either. Errors are wrapped as
 				// in every other operation.
 				if (!disposed) await GetCurrentChangeMarkerGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(cancellationToken);
 				await obj.GetCurrentChangeMarkerAsync();
 			} catch (global::CloudStorage.ApiException pe) {
 			 	CheckCancelException(pe);
 				throw new CloudStorageException(pe, "GoogleDrive");
 			} finally {
-				((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
-				if (!disposed)
+				if (entered)
+					((global::CloudStorage.ComponentCore)obj).SetCancellationToken(System.Threading.CancellationToken.None);
+				if (!disposed && entered)
 					GetCurrentChangeMarkerGuard.Release();
 			}
 		}

@@ -16,12 +16,14 @@ namespace nsoftware.@async.CloudStorage
 			// RTKCheck runs before the try, so if it throws, the finally block never runs and no
 			// guard is released.
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				// Each method has its own guard, so only calls to the same method queue behind
 				// each other. Once disposed is set, the wait is skipped and the call goes straight
 				// to obj.
 				if (!disposed) await GetPermissionInfoGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.GetPermissionInfo(resourceId, permissionId);
 			}
@@ -36,18 +38,20 @@ namespace nsoftware.@async.CloudStorage
 			finally {
 				// Passes CancellationToken.None so the caller's token, which may already be
 				// cancelled, cannot stop this final DoEvents call.
-				obj.U(CancellationToken.None);
+				if (entered) obj.U(CancellationToken.None);
 				// Release is skipped under the same disposed test as the wait.
-				if(!disposed) GetPermissionInfoGuard.Release();
+				if(!disposed && entered) GetPermissionInfoGuard.Release();
 			}
 		}
 
 		public async Task GetResourceInfo(string resourceIds, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await GetResourceInfoGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.GetResourceInfo(resourceIds);
 			}
@@ -57,17 +61,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) GetResourceInfoGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) GetResourceInfoGuard.Release();
 			}
 		}
 
 		public async Task GetSharedDriveInfo(string sharedDriveId, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await GetSharedDriveInfoGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.GetSharedDriveInfo(sharedDriveId);
 			}
@@ -77,17 +83,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) GetSharedDriveInfoGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) GetSharedDriveInfoGuard.Release();
 			}
 		}
 
 		public async Task GetUploadStatus(CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await GetUploadStatusGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.GetUploadStatus();
 			}
@@ -97,19 +105,21 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) GetUploadStatusGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) GetUploadStatusGuard.Release();
 			}
 		}
 
 		public async Task Interrupt(CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				// Interrupt has its own guard, so it does not wait behind a running List or Get
 				// call.
 				if (!disposed) await InterruptGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.Interrupt();
 			}
@@ -119,17 +129,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) InterruptGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) InterruptGuard.Release();
 			}
 		}
 
 		public async Task ListChanges(CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await ListChangesGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.ListChanges();
 			}
@@ -139,17 +151,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) ListChangesGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) ListChangesGuard.Release();
 			}
 		}
 
 		public async Task ListChildren(string folderIds, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await ListChildrenGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.ListChildren(folderIds);
 			}
@@ -159,17 +173,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) ListChildrenGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) ListChildrenGuard.Release();
 			}
 		}
 
 		public async Task ListParents(string resourceId, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await ListParentsGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.ListParents(resourceId);
 			}
@@ -179,17 +195,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) ListParentsGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) ListParentsGuard.Release();
 			}
 		}
 
 		public async Task ListPermissions(string resourceId, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await ListPermissionsGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.ListPermissions(resourceId);
 			}
@@ -199,17 +217,19 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) ListPermissionsGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) ListPermissionsGuard.Release();
 			}
 		}
 
 		public async Task ListResources(CancellationToken cancellationToken = default(CancellationToken))
 		{
 			RTKCheck();
+			bool entered = false;
 			try
 			{
 				if (!disposed) await ListResourcesGuard.WaitAsync(cancellationToken);
+				entered = true;
 				obj.U(cancellationToken);
 				await obj.ListResources();
 			}
@@ -219,8 +239,8 @@ namespace nsoftware.@async.CloudStorage
 				throw new CloudStorageException(ex, "GoogleDrive");
 			}
 			finally {
-				obj.U(CancellationToken.None);
-				if(!disposed) ListResourcesGuard.Release();
+				if (entered) obj.U(CancellationToken.None);
+				if(!disposed && entered) ListResourcesGuard.Release();
 			}
 		}
 

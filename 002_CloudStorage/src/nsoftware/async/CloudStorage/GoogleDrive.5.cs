@@ -8,6 +8,7 @@ namespace nsoftware.@async.CloudStorage {
 		public partial class GoogleDrive : System.ComponentModel.Component, global::CloudStorage.ICloudStorage, global::CloudStorage.IEventSource, global::CloudStorage.IStorageClient {
 		#region Async
 					  private sealed partial class ListRevisionsStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine {
+						  private bool entered;
 						  void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
 							  int q = State;
 							  try {
@@ -27,7 +28,8 @@ namespace nsoftware.@async.CloudStorage {
 												  Awaiter = default(System.Runtime.CompilerServices.TaskAwaiter);
 												  // State goes back to -1 before GetResult. If the
 												  // finished wait throws, the finally block then sees
-												  // a negative q and cleans up. Clearing Awaiter first
+												  // a negative q but, entered being false, skips its
+												  // cleanup. Clearing Awaiter first
 												  // means the machine no longer holds the completed
 												  // task.
 												  State = q = -1;
@@ -56,6 +58,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  // The operation starts only after U has received the
 											  // caller's token, and once the guard wait has
@@ -96,13 +99,14 @@ namespace nsoftware.@async.CloudStorage {
 								  }
 								  finally {
 									  // Cleanup runs only when q is negative, which means the call
-									  // has finished or failed. On a suspension q is 0 or 1, so
+									  // has finished or failed, and the guard wait has passed
+									  // (entered). On a suspension q is 0 or 1, so
 									  // this block passes without releasing anything and the guard
 									  // stays held until the resumed call ends. When it does run,
 									  // U is called again with CancellationToken.None to pair the
 									  // earlier call that passed the caller's token. The guard is
 									  // then released unless Owner is disposed.
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.ListRevisionsGuard.Release();
 									  }
@@ -150,6 +154,7 @@ namespace nsoftware.@async.CloudStorage {
 						  /// as soon as the machine resumes.
 						  /// </summary>
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
 							  int q = State;
@@ -178,6 +183,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  // Takes no arguments; only the token given to U
 											  // above reaches this call.
@@ -207,7 +213,7 @@ namespace nsoftware.@async.CloudStorage {
 								  finally {
 									  // No release on suspension; see the q < 0 rule in
 									  // ListRevisions.
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.ListSharedDrivesGuard.Release();
 									  }
@@ -234,6 +240,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// Arguments live in fields so they outlast any suspension between
@@ -268,6 +275,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  // The operation is called only after the guard wait,
 											  // so two MoveResource calls on one Owner never
@@ -294,7 +302,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.MoveResourceGuard.Release();
 									  }
@@ -321,6 +329,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// Arguments live in fields so they outlast any suspension.
@@ -354,6 +363,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  awaiter = Owner.obj.E(resourceId, parentIds).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
@@ -377,7 +387,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.RemoveParentsGuard.Release();
 									  }
@@ -404,6 +414,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// Arguments live in fields so they outlast any suspension.
@@ -437,6 +448,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  awaiter = Owner.obj.S(sharedDriveId, permissionId).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
@@ -460,7 +472,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.RemoveSharedDriveMemberGuard.Release();
 									  }
@@ -487,6 +499,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
 							  int q = State;
@@ -514,6 +527,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  // U has already received the caller's token, so that
 											  // token is in place for this call as for the others.
@@ -539,7 +553,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.ResetGuard.Release();
 									  }
@@ -565,6 +579,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// Held in a field so it outlasts any suspension.
@@ -597,6 +612,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  awaiter = Owner.obj.er(resourceId).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
@@ -620,7 +636,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.RestoreResourceGuard.Release();
 									  }
@@ -647,6 +663,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// Arguments live in fields so they outlast any suspension.
@@ -681,6 +698,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  // The argument order must match httpMethod,
 											  // requestPath, requestBody; all three are strings,
@@ -707,7 +725,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.SendCustomRequestGuard.Release();
 									  }
@@ -733,6 +751,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// The stream reference is kept in a field so it outlasts any suspension.
@@ -765,6 +784,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  awaiter = Owner.obj.J(downloadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
@@ -788,7 +808,7 @@ namespace nsoftware.@async.CloudStorage {
 									  }
 								  }
 								  finally {
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.SetDownloadStreamGuard.Release();
 									  }
@@ -814,6 +834,7 @@ namespace nsoftware.@async.CloudStorage {
 						  public GoogleDrive Owner;
 						  private global::CloudStorage.ApiException Error;
 						  private System.Runtime.CompilerServices.TaskAwaiter Awaiter;
+						  private bool entered;
 				
 						  /// <summary>
 						  /// The stream reference is kept in a field so it outlasts any suspension.
@@ -846,6 +867,7 @@ namespace nsoftware.@async.CloudStorage {
 												  }
 												  awaiter.GetResult();
 											  }
+											  entered = true;
 											  ((global::CloudStorage.ComponentCore)Owner.obj).U(cancellationToken);
 											  awaiter = Owner.obj.FF(uploadStream).GetAwaiter();
 											  if (!awaiter.IsCompleted) {
@@ -871,7 +893,7 @@ namespace nsoftware.@async.CloudStorage {
 								  finally {
 									  // As in the other operations, the guard is released only
 									  // once the call is over, never on a suspension.
-									  if (q < 0) {
+									  if (q < 0 && entered) {
 										  ((global::CloudStorage.ComponentCore)Owner.obj).U(System.Threading.CancellationToken.None);
 										  if (!Owner.disposed) Owner.SetUploadStreamGuard.Release();
 									  }

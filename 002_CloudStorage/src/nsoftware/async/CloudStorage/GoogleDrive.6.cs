@@ -24,6 +24,7 @@ namespace nsoftware.@async.CloudStorage {
 			// The license check sits outside the try, so anything it throws is not wrapped and
 			// does not reach the finally that releases the guard.
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				// Each method has its own guard, so calls to one method run one at a time while
 				// different methods may overlap. After disposal the wait is skipped, and the
@@ -31,6 +32,7 @@ namespace nsoftware.@async.CloudStorage {
 				// the core, and the finally resets it to CancellationToken.None so the core does
 				// not keep it after the call.
 				if (!this.disposed) await this.ToggleSharedDriveHiddenGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				await this.obj.v(sharedDriveId, hidden);
 			} catch (ApiException _ex) {
@@ -41,8 +43,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.ToggleSharedDriveHiddenGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.ToggleSharedDriveHiddenGuard.Release();
 			}
 		}
 
@@ -52,8 +54,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task TrashResource(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.TrashResourceGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				await this.obj.eA(resourceId);
 			} catch (ApiException _ex) {
@@ -61,8 +65,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.TrashResourceGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.TrashResourceGuard.Release();
 			}
 		}
 
@@ -72,8 +76,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task UpdatePermissions(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.UpdatePermissionsGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				await this.obj.eL(resourceId);
 			} catch (ApiException _ex) {
@@ -81,8 +87,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.UpdatePermissionsGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.UpdatePermissionsGuard.Release();
 			}
 		}
 
@@ -92,8 +98,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task UpdateResource(string resourceId, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.UpdateResourceGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				await this.obj.eq(resourceId);
 			} catch (ApiException _ex) {
@@ -101,8 +109,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.UpdateResourceGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.UpdateResourceGuard.Release();
 			}
 		}
 
@@ -112,8 +120,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task UpdateSharedDrive(string sharedDriveId, string newName, int setRestrictions, int unsetRestrictions, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.UpdateSharedDriveGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				// Both restriction values are passed on as given, with no range check here.
 				await this.obj.UpdateDriveRestrictionsAsync(sharedDriveId, newName, setRestrictions, unsetRestrictions);
@@ -122,8 +132,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.UpdateSharedDriveGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.UpdateSharedDriveGuard.Release();
 			}
 		}
 
@@ -133,8 +143,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task UpdateSharedDriveMember(string sharedDriveId, string permissionId, int role, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.UpdateSharedDriveMemberGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				await this.obj.UpdatePermissionRoleAsync(sharedDriveId, permissionId, role);
 			} catch (ApiException _ex) {
@@ -142,8 +154,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.UpdateSharedDriveMemberGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.UpdateSharedDriveMemberGuard.Release();
 			}
 		}
 
@@ -153,8 +165,10 @@ namespace nsoftware.@async.CloudStorage {
 		/// <param name="cancellationToken">The token to monitor for cancellation requests.</param>
 		public async Task<string> UploadFile(string fileName, string mimeType, CancellationToken cancellationToken = default(CancellationToken)) {
 			this.RTKCheck();
+			bool entered = false;
 			try {
 				if (!this.disposed) await this.UploadFileGuard.WaitAsync(cancellationToken);
+				entered = true;
 				((ComponentCore)this.obj).U(cancellationToken);
 				return await this.obj.H(fileName, mimeType);
 			} catch (ApiException _ex) {
@@ -162,8 +176,8 @@ namespace nsoftware.@async.CloudStorage {
 				throw new CloudStorageException(_ex, "GoogleDrive");
 			}
 			finally {
-				((ComponentCore)this.obj).U(CancellationToken.None);
-				if (!this.disposed) this.UploadFileGuard.Release();
+				if (entered) ((ComponentCore)this.obj).U(CancellationToken.None);
+				if (!this.disposed && entered) this.UploadFileGuard.Release();
 			}
 		}
 	}

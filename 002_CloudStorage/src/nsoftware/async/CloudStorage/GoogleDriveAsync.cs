@@ -27,11 +27,13 @@ namespace nsoftware.async.CloudStorage {
       // The license check runs before the guard is taken, so a failing check never acquires a
       // permit.
       RTKCheck();
+      bool entered = false;
       try {
         // Awaiting the guard with the caller's token lets cancellation abort the wait before any
         // work starts; once the component is disposed the guard is skipped entirely, so calls then
         // run unserialized.
         if (!disposed) await AddParentsGuard.WaitAsync(cancellationToken);
+        entered = true;
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
         await obj.F(resourceId, parentIds);
       } catch (global::CloudStorage.ApiException e) {
@@ -42,10 +44,10 @@ namespace nsoftware.async.CloudStorage {
         // CloudStorageException from this method.
         throw new CloudStorageException(e, "GoogleDrive");
       } finally {
-        ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
+        if (entered) ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
         // Release is conditioned on the same disposed flag as the wait, so a call that skipped the
         // wait never releases a permit it does not hold.
-        if (!disposed) AddParentsGuard.Release();
+        if (!disposed && entered) AddParentsGuard.Release();
       }
     }
 
@@ -60,18 +62,20 @@ namespace nsoftware.async.CloudStorage {
     /// </param>
     public async Task AddQueryParam(string name, string value, System.Threading.CancellationToken cancellationToken) {
       RTKCheck();
+      bool entered = false;
       try {
         // Same guard pattern as AddParents, with a guard of its own; calls to different methods
         // are not serialized against one another.
         if (!disposed) await AddQueryParamGuard.WaitAsync(cancellationToken);
+        entered = true;
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
         await obj.k(name, value);
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");
       } finally {
-        ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
-        if (!disposed) AddQueryParamGuard.Release();
+        if (entered) ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
+        if (!disposed && entered) AddQueryParamGuard.Release();
       }
     }
 
@@ -95,18 +99,20 @@ namespace nsoftware.async.CloudStorage {
     /// </returns>
     public async Task<string> AddSharedDriveMember(string sharedDriveId, int role, int permissionType, string email, System.Threading.CancellationToken cancellationToken) {
       RTKCheck();
+      bool entered = false;
       try {
         // The ID of the new member is returned from inside the try, so the finally block still
         // resets the token and releases the guard after the value is produced.
         if (!disposed) await AddSharedDriveMemberGuard.WaitAsync(cancellationToken);
+        entered = true;
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
         return await obj.U(sharedDriveId, role, permissionType, email);
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");
       } finally {
-        ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
-        if (!disposed) AddSharedDriveMemberGuard.Release();
+        if (entered) ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
+        if (!disposed && entered) AddSharedDriveMemberGuard.Release();
       }
     }
 
@@ -115,16 +121,18 @@ namespace nsoftware.async.CloudStorage {
     /// </summary>
     public async Task Authorize(System.Threading.CancellationToken cancellationToken) {
       RTKCheck();
+      bool entered = false;
       try {
         if (!disposed) await AuthorizeGuard.WaitAsync(cancellationToken);
+        entered = true;
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
         await obj.cH();
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");
       } finally {
-        ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
-        if (!disposed) AuthorizeGuard.Release();
+        if (entered) ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
+        if (!disposed && entered) AuthorizeGuard.Release();
       }
     }
 
@@ -133,16 +141,18 @@ namespace nsoftware.async.CloudStorage {
     /// </summary>
     public async Task CalcAuthorization(System.Threading.CancellationToken cancellationToken) {
       RTKCheck();
+      bool entered = false;
       try {
         if (!disposed) await CalcAuthorizationGuard.WaitAsync(cancellationToken);
+        entered = true;
         ((global::CloudStorage.ComponentCore)obj).U(cancellationToken);
         await obj.CalcAuthorizationAsync();
       } catch (global::CloudStorage.ApiException e) {
         CheckCancelException(e);
         throw new CloudStorageException(e, "GoogleDrive");
       } finally {
-        ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
-        if (!disposed) CalcAuthorizationGuard.Release();
+        if (entered) ((global::CloudStorage.ComponentCore)obj).U(CancellationToken.None);
+        if (!disposed && entered) CalcAuthorizationGuard.Release();
       }
     }
 
