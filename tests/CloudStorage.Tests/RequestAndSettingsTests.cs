@@ -31,8 +31,8 @@ namespace CloudStorage.Tests
             var rest = new TextBuffer();
             ComponentSettings.J("/bucket/a/b/", root, rest, true);
             Assert.Equal("bucket|a/b", root.x() + "|" + rest.x());
-            ComponentSettings.SplitPath("container/dir/", root, rest, false);
-            Assert.Equal("container|dir/", root.x() + "|" + rest.x());
+            ComponentSettings.SplitPath("/docs/a/f", root, rest, false);
+            Assert.Equal("/docs/a|f", root.x() + "|" + rest.x());
             ComponentSettings.J("onlyroot", root, rest, true);
             Assert.Equal("onlyroot|", root.x() + "|" + rest.x());
             var core = new ComponentCore(null, null);

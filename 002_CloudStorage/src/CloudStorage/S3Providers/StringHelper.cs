@@ -15,11 +15,11 @@ namespace CloudStorage
         public ReplaceFlag(object owner, object settings) : base(owner, settings) { }
 
         /// <summary>Splits a remote path into its first part (bucket) and the rest, as ComponentSettings.J does.</summary>
-        public static void S(string path, TextBuffer2 first, TextBuffer2 rest, bool trimRest)
+        public static void S(string path, TextBuffer2 first, TextBuffer2 rest, bool rootAndFolder)
         {
             TextBuffer head = new TextBuffer();
             TextBuffer tail = new TextBuffer();
-            ComponentSettings.J(path, head, tail, trimRest);
+            ComponentSettings.J(path, head, tail, rootAndFolder);
             first.W(head.x());
             rest.W(tail.x());
         }

@@ -90,18 +90,25 @@ namespace CloudStorage
         public void I(string value) => encryptionPassword = value ?? "";
 
         /// <summary>
-        /// Splits "first/rest..." at the first '/' after any leading ones. With trimRest set (root and
-        /// folder), a trailing '/' of the rest is dropped; otherwise (container and name) the rest is kept as is.
+        /// Splits a path in two. With rootAndFolder set, at the first '/' after any leading ones, a
+        /// trailing '/' of the folder dropped ("bkt/a/b/" gives "bkt" and "a/b"); otherwise at the last
+        /// '/', into the container and the name ("/docs/a/f" gives "/docs/a" and "f").
         /// </summary>
-        public static void J(string path, TextBuffer first, TextBuffer rest, bool trimRest)
+        public static void J(string path, TextBuffer first, TextBuffer rest, bool rootAndFolder)
         {
-            string p = (path ?? "").TrimStart('/');
+            string p = path ?? "";
+            if (!rootAndFolder)
+            {
+                int last = p.LastIndexOf('/');
+                first.E(last < 0 ? "" : p.Substring(0, last));
+                rest.E(p.Substring(last + 1));
+                return;
+            }
+            p = p.TrimStart('/');
             int slash = p.IndexOf('/');
             first.E(slash < 0 ? p : p.Substring(0, slash));
-            string r = slash < 0 ? "" : p.Substring(slash + 1);
-            if (trimRest) r = r.TrimEnd('/');
-            rest.E(r);
+            rest.E(slash < 0 ? "" : p.Substring(slash + 1).TrimEnd('/'));
         }
-        public static void SplitPath(string path, TextBuffer first, TextBuffer rest, bool trimRest) => J(path, first, rest, trimRest);
+        public static void SplitPath(string path, TextBuffer first, TextBuffer rest, bool rootAndFolder) => J(path, first, rest, rootAndFolder);
     }
 }
