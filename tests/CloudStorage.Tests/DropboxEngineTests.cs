@@ -47,6 +47,21 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task WithoutPathHeadersTheCallersOwnHeadersStayForTheNextRequest()
+        {
+            using (var service = new LocalService())
+            {
+                service.Answer = r => (200, "{\"links\":[],\"has_more\":false}");
+                var db = Dropbox(service);
+                await db.ExecuteRequestAsync("AddDropboxPathHeaders=false");
+                db.Jb("X-Custom: one\r\n");
+                await db.ListSharedLinks("docs");
+                await db.ListSharedLinks("docs");
+                Assert.All(service.Requests, q => Assert.Equal(("one", null), (q.Headers["X-Custom"], q.Headers["Dropbox-API-Path-Root"])));
+            }
+        }
+
+        [Fact]
         public async Task FolderPagesGoOnFromTheCursorUntilItBecomesTheChangeMarker()
         {
             using (var service = new LocalService())

@@ -135,6 +135,20 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public async Task A_folder_not_yet_cached_is_deleted_by_its_path_and_its_parent_stays()
+        {
+            var files = new DriveFileSystem(null, null, null);
+            await files.ExecuteRequestAsync("URL=" + server.Url);
+            files.jQ("Bearer " + DriveApiServer.Token);
+            string parent = await files.w("fs-parent", "");
+            string child = await files.w("fs-child", parent);
+            await files.DeleteFolderAsync("/fs-parent/fs-child");
+            await files.GetResourceInfo(parent);
+            Assert.Equal("fs-parent", ((DriveFileEntry)files.eij[0]).name);
+            await Assert.ThrowsAsync<ApiException>(() => files.GetResourceInfo(child));
+        }
+
+        [Fact]
         public async Task Google_documents_download_as_their_export_format()
         {
             DriveClient drive = await Engine();

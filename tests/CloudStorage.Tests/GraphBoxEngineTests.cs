@@ -252,6 +252,7 @@ namespace CloudStorage.Tests
                 sha = Convert.ToBase64String(System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes("0123456789")));
                 Assert.Equal("sha=" + sha, service.Requests[5].Headers["Digest"]);
                 Assert.Equal("{\"parts\":[{\"part_id\":\"A\"},{\"part_id\":\"B\"},{\"part_id\":\"C\"}]}", Encoding.UTF8.GetString(service.Requests[5].Body));
+                Assert.Equal("application/json", service.Requests[5].Headers["Content-Type"]);
                 Assert.Equal("f:77", box.ResolveResourceIdAsync(true).Result);
             }
         }

@@ -173,6 +173,30 @@ namespace CloudStorage.Tests
             Assert.StartsWith("NoSuchUpload:", Fails(() => s3.AbortMultipartUpload("dropped", other)).Message);
         }
 
+        /// <summary>Runs each posted callback on a thread of its own and keeps what escapes it.</summary>
+        sealed class OwnThreadContext : SynchronizationContext
+        {
+            public Exception Escaped;
+            public override void Post(SendOrPostCallback callback, object state) =>
+                new Thread(() => { try { callback(state); } catch (Exception e) { Escaped = e; } }).Start();
+        }
+
+        [Fact]
+        public async Task S3_handler_error_raised_through_InvokeThrough_reaches_the_Error_event()
+        {
+            S3 s3 = await Component("cmp-invoke");
+            s3.ObjectData = "data";
+            await s3.CreateObject("a.txt");
+            var context = new OwnThreadContext();
+            s3.InvokeThrough = context;
+            string reported = null;
+            s3.OnError += (sender, e) => reported = e.Description;
+            s3.OnStartTransfer += (sender, e) => throw new InvalidOperationException("handler failed");
+            try { await s3.GetObject("a.txt"); } catch (CloudStorageException) { }
+            Assert.Null(context.Escaped);
+            Assert.Equal("An unhandled error occurred in the StartTransfer event handler: handler failed", reported);
+        }
+
         [Fact]
         public async Task S3_link_is_fetched_with_a_plain_get_and_an_unknown_key_is_refused()
         {

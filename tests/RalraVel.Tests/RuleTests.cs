@@ -73,4 +73,24 @@ public class RuleTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void Log_AWarningAfterAnError_LeavesTheResultFailure()
+    {
+        string dir = Directory.CreateTempSubdirectory("ralravel").FullName;
+        try
+        {
+            var log = new Log(dir);
+            var status = new IniFile(log.GetFileName, true);
+            log.WriteWarning("first");
+            Assert.Equal("WithWarnings", status.IniReadValue("Status", "Result", null));
+            log.WriteError("3", "failed");
+            log.WriteWarning("snapshot not removed");
+            Assert.Equal(("Failure", "2"), (status.IniReadValue("Status", "Result", null), status.IniReadValue("Status", "Warnings", null)));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
