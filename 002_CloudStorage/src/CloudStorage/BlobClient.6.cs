@@ -205,7 +205,7 @@ namespace CloudStorage{
 				dataLength = data.Length;
 			}
 
-			if (extraResolver.y() && extraResolver.W() && continuationToken.F() == 0 && accountKey2.F() == 0) {
+			if (extraResolver.y() && extraResolver.W() && continuationToken.F() == 0 && accountKey.F() == 0) {
 				await extraResolver.M(false);
 				SetAuthorization(extraResolver.r());
 			}

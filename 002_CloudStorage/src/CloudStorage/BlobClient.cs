@@ -28,8 +28,8 @@ namespace CloudStorage {
     private NameValueList tags = new NameValueList();
     private NameValueList pageRanges = new NameValueList();
     private NameValueList headers = new NameValueList();
-    private TextBuffer accountKey2 = new TextBuffer();
     private TextBuffer accountKey = new TextBuffer();
+    private TextBuffer accountName = new TextBuffer();
     private TextBuffer apiVersion = new TextBuffer();
     private ByteBuffer2 body = new ByteBuffer2();
     private TextBuffer blobName = new TextBuffer();
@@ -97,9 +97,9 @@ namespace CloudStorage {
       autoRetry = false;
       useHttps = true;
       isClosed = false;
-      accountKey2.T();
-      requestHeaders.Clear();
       accountKey.T();
+      requestHeaders.Clear();
+      accountName.T();
       apiVersion.E("2023-11-03");
       blobItems.Clear();
       body.g();
@@ -136,11 +136,11 @@ namespace CloudStorage {
     }
 
     public string GetAccountName() {
-      return accountKey.x();
+      return accountName.x();
     }
 
     public void SetAccountName(string value) {
-      accountKey.E(value);
+      accountName.E(value);
     }
 
     public NameValueList GetRequestHeaders() {
@@ -148,11 +148,11 @@ namespace CloudStorage {
     }
 
     public string GetAccountKey() {
-      return accountKey2.x();
+      return accountKey.x();
     }
 
     public void SetAccountKey(string value) {
-      accountKey2.E(value);
+      accountKey.E(value);
     }
 
     public string GetApiVersion() {
@@ -382,10 +382,10 @@ namespace CloudStorage {
     /// ends at the host's trailing '/'.
     /// </summary>
     internal void BuildUrl(string container, string blob, TextBuffer url) {
-      if (accountKey.F() == 0)
+      if (accountName.F() == 0)
         throw new ApiException(603, "Account must be set.");
       url.E(useHttps ? "https://" : "http://");
-      url.x(accountKey.x());
+      url.x(accountName.x());
       url.x(".blob");
       url.x(endpointSuffix.x());
       url.L('/');

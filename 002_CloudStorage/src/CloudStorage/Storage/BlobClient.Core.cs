@@ -81,9 +81,9 @@ namespace CloudStorage {
     /// </summary>
     private void N(int method, string url, NameValueList queryParams, NameValueList headers, bool subrequest, TextBuffer authorization) {
       authorization.T();
-      if (accountKey2.F() == 0 || continuationToken.F() > 0)
+      if (accountKey.F() == 0 || continuationToken.F() > 0)
         return;
-      pathEncoder.SetCredentials(accountKey.x(), accountKey2.x());
+      pathEncoder.SetCredentials(accountName.x(), accountKey.x());
       pathEncoder.Sign(GetVerbName(method), url, queryParams, headers, authorization);
     }
 
