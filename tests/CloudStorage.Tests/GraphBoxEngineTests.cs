@@ -275,7 +275,7 @@ namespace CloudStorage.Tests
                 Assert.Contains("name=\"attributes\"\r\nContent-Type: application/json\r\n\r\n{\"name\":\"h.txt\",\"parent\":{\"id\":\"4\"}}\r\n", body);
                 Assert.Contains("filename=\"h.txt\"\r\nContent-Type: application/octet-stream\r\n\r\nhello\r\n", body);
                 Assert.Equal("aaf4c61ddcc5e8a2dabede0f3b482cd9aea9434d", upload.Headers["Content-MD5"]);
-                RunBox(box, "FileLockCreator", ("FileId", "f:88"), ("ExpiresAt", "2030-01-01"), ("PreventDownload", true)).GetAwaiter().GetResult();
+                RunBox(box, "FileLockCreator", ("FileId", "f:88"), ("ExpiresAt", "2030-01-01"), ("AllowDownload", true)).GetAwaiter().GetResult();
                 Assert.Equal("PUT /2.0/files/88", service.Requests[1].Line);
                 Assert.Equal("{\"lock\":{\"type\":\"lock\",\"expires_at\":\"2030-01-01\",\"is_download_prevented\":false}}", Encoding.UTF8.GetString(service.Requests[1].Body));
                 Assert.Equal(604, Assert.Throws<ApiException>(() => RunBox(box, "FileLockCreator", ("FileId", "d:1")).GetAwaiter().GetResult()).GetCode());

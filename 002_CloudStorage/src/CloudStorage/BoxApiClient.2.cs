@@ -65,9 +65,9 @@ namespace CloudStorage {
 								break;
 							}
 							case 5: {
-								// The value sent is the inverse of PreventDownload, so true here
+								// The value sent is the inverse of AllowDownload, so true here
 								// sends false.
-								awaiter1 = Client.J("is_download_prevented", !PreventDownload).GetAwaiter();
+								awaiter1 = Client.J("is_download_prevented", !AllowDownload).GetAwaiter();
 								break;
 							}
 							// Steps 6 and 7 both close a scope: the inner lock object and then the

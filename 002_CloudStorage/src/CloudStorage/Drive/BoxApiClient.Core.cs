@@ -452,14 +452,14 @@ namespace CloudStorage
             m += part.H();
         }
 
-        /// <summary>LockFile: locks the file FileId until ExpiresAt (none: no expiry), downloads prevented when asked.</summary>
+        /// <summary>LockFile: locks the file FileId until ExpiresAt (none: no expiry), downloads prevented unless allowed.</summary>
         private sealed partial class FileLockCreator
         {
             public int State;
             public AsyncTaskMethodBuilder Builder;
             public string FileId;
             public string ExpiresAt;
-            public bool PreventDownload;
+            public bool AllowDownload;
             public BoxApiClient Client;
             private TextBuffer request;
             private TaskAwaiter awaiter;
