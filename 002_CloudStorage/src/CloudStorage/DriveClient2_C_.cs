@@ -546,17 +546,17 @@ using CloudStorage;
         }
     }
 
-    private DriveItemRecord FindDriveEntry( String id, String eTag )
+    private DriveItemRecord FindDriveEntry( String id, String path )
     {
         bool hasId = W( id ) > 0;
-        // An entry matches by id when an id is given, otherwise by eTag. It returns the first
+        // An entry matches by id when an id is given, otherwise by path. It returns the first
         // match in list order, or null when nothing matches.
         for ( int count = GetDriveEntryCount(), index = 0; index < count; index++ ) {
             DriveItemRecord entry = GetDriveEntry( index );
             if ( hasId && s( id, entry.r() ) == 0 )
                 return entry;
 
-            if ( !hasId && s( eTag, entry.FF() ) == 0 )
+            if ( !hasId && s( path, entry.FF() ) == 0 )
                 return entry;
         }
 
