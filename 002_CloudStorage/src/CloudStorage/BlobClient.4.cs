@@ -162,31 +162,31 @@ namespace CloudStorage {
         }
 
         /// <summary>
-        /// Async state machine that sends the client's metadata collection for a container, or for
-        /// the account when no container is named.
+        /// Async state machine that sends the client's metadata collection for a blob of the
+        /// current container, or for the container itself when no blob is named.
         /// </summary>
-        private sealed class SetContainerMetadataStateMachine : IAsyncStateMachine {
+        private sealed class SetBlobMetadataStateMachine : IAsyncStateMachine {
             public int State;
             public AsyncTaskMethodBuilder Builder;
-            public string ContainerName;
+            public string BlobName;
             public BlobClient Client;
             private TextBuffer Request;
             private TaskAwaiter Awaiter;
-            public SetContainerMetadataStateMachine() {
+            public SetBlobMetadataStateMachine() {
             }
             void IAsyncStateMachine.MoveNext() {
                 int type = this.State;
                 try {
                     TaskAwaiter awaiter;
-                    SetContainerMetadataStateMachine stateMachine;
+                    SetBlobMetadataStateMachine stateMachine;
                     if (type != 0) {
                         this.Client.BB();
                         this.Request = new TextBuffer();
-                        this.Client.v(this.Client.cvj.x(), this.ContainerName, this.Request);
-                        // The restype=container query is added only when W reports the container
-                        // name as empty-length (0). That makes the same code path address either
-                        // the container or the service root.
-                        this.Client.I(((ComponentCore) this.Client).W(this.ContainerName) == 0, "restype", "container");
+                        this.Client.v(this.Client.cvj.x(), this.BlobName, this.Request);
+                        // The restype=container query is added only when W reports the blob name
+                        // as empty-length (0). That makes the same code path address either the
+                        // blob or its container.
+                        this.Client.I(((ComponentCore) this.Client).W(this.BlobName) == 0, "restype", "container");
                         this.Client.oQ("comp", "metadata");
                         this.Client.of("x-ms-lease-id", this.Client.cvx.x());
                         // The metadata headers are added last, after the lease header, and are
@@ -197,7 +197,7 @@ namespace CloudStorage {
                             this.State = type = 0;
                             this.Awaiter = awaiter;
                             stateMachine = this;
-                            this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, SetContainerMetadataStateMachine>(ref awaiter, ref stateMachine);
+                            this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, SetBlobMetadataStateMachine>(ref awaiter, ref stateMachine);
                             return;
                         }
                     } else {
