@@ -146,7 +146,7 @@ namespace CloudStorage
 				}
 			}
 
-			private async global::System.Threading.Tasks.Task ResumeUpload(long offset)
+			private async global::System.Threading.Tasks.Task DownloadContent(long size)
 			{
 				TextBuffer path = new TextBuffer();
 				TextBuffer headers = new TextBuffer();
@@ -179,7 +179,7 @@ namespace CloudStorage
 						this.Jb(headers.x());
 					}
 					
-					this.J(true, offset);
+					this.J(true, size);
 
 					await this.T(path.x(), 1, "", false);
 				}

@@ -24,7 +24,7 @@ namespace CloudStorage
 			await LoadItem(GetRemoteId(), GetRemotePath(), rootItemId.GetText(), item);
 			// Only resources of kind 0 have content to download.
 			if (item.FT() != 0) throw new ApiException(607, "The currently selected resource is a folder and cannot be downloaded.");
-			await ResumeUpload(item.FO());
+			await DownloadContent(item.FO());
 		}
 
 		private async Task FetchLatest()
