@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace nsoftware.@async.CloudStorage {
-	// The kick-off methods of the hand-written state machines in GoogleDrive.5.cs, and the fields
+	// The kick-off methods of the hand-written state machines in GoogleDrive.StateMachineBodies.cs, and the fields
 	// ListRevisionsStateMachine's part there lacks.
 	public partial class GoogleDrive {
 		public Task ListRevisions(string fileId, CancellationToken cancellationToken) {

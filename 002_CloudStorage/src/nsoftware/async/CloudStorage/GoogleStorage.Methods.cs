@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// GoogleStorage's methods that came after DoEvents in GoogleStorage.2.cs and were not in the first
-	// commit, written as S3's, each handing on to the engine member that does the work.
+	// GoogleStorage's methods after DoEvents (GoogleStorage.Properties.cs), written as S3's, each
+	// handing on to the engine member that does the work.
 	public partial class GoogleStorage {
 		public Task EnableVersioning() { return EnableVersioning(System.Threading.CancellationToken.None); }
 

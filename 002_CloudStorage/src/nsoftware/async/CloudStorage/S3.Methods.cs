@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using CloudStorage;
 
 namespace nsoftware.@async.CloudStorage {
-	// S3's methods after ListMultipartUploads (S3.2.cs), written as their siblings there, each handing on to the engine member that does the work.
+	// S3's methods after ListMultipartUploads (S3.Properties.cs), written as their siblings there, each handing on to the engine member that does the work.
 	public partial class S3 {
 		public Task ListObjects() { return ListObjects(CancellationToken.None); }
 		
