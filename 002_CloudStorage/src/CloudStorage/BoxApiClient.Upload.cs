@@ -143,7 +143,6 @@ namespace CloudStorage
 					}
 
 					Jb(DigestHeader.x());
-					JJ("application/json");
 
 					await CommitResumableUploadAsync(DigestValue);
 					JJ("application/json");

@@ -1711,7 +1711,6 @@ internal class BoxResourceClient : ApiClientBase, IBoxEventListener, IBoxRequest
                     headers.q("If-Match: %s\r\n", new Object[]{item.I()});
                 }
                 this.yE(headers.A());
-                this.yj("application/json");
                 // The commit must list every part the server holds, so all pages of uploaded parts
                 // are gathered first; the digest buffer is reused to carry that list.
                 this.ListUploadedParts(digest);
