@@ -1509,17 +1509,17 @@ namespace RalraVel
                 {
                     client.Connect();
 
-                    // qui apriamo un comando shell senza redirezioni
-                    // e scriviamo direttamente nello stdin del dispositivo
-                    using (var shell = client.CreateShellStream("lvm-raw-stream", 80, 24, 800, 600, 8192))
+                    // The volume path is quoted as one argument, so a group or volume name
+                    // holding spaces or quotes reaches cat unchanged. The command runs without a
+                    // terminal and the data is written to its input, so the image's bytes reach
+                    // cat unchanged.
+                    string cmd = $"cat > {ShellQuote("/dev/" + volumeGroup + "/" + lvName)}";
+                    using (var command = client.CreateCommand(cmd))
                     {
-                        // The volume path is quoted as one argument, so a group or volume name
-                        // holding spaces or quotes reaches cat unchanged. Data is written to the
-                        // interactive shell's input, so every byte of the image passes through the
-                        // remote terminal before it reaches cat.
-                        string cmd = $"cat > {ShellQuote("/dev/" + volumeGroup + "/" + lvName)}";
                         GlobalFuntions.WriteLog("[LVM] Starting streamed restore with: " + cmd);
-                        shell.WriteLine(cmd);
+                        var asyncResult = command.BeginExecute();
+                        var input = command.CreateInputStream();
+                        var errors = new StreamReader(command.ExtendedOutputStream);
 
                         // Task per leggere lo stdout/stderr remoto e scrivere log
                         bool hadError = false;
@@ -1530,12 +1530,12 @@ namespace RalraVel
                                 // hadError is written from this task and read by the caller after
                                 // a bounded wait. An error line printed after the wait ends is
                                 // never seen.
-                                while (shell.CanRead)
+                                while (!asyncResult.IsCompleted)
                                 {
                                     string? line = null;
                                     try
                                     {
-                                        line = shell.ReadLine(TimeSpan.FromMilliseconds(500));
+                                        line = errors.ReadLine();
                                     }
                                     catch { }
 
@@ -1545,8 +1545,8 @@ namespace RalraVel
                                         if (!string.IsNullOrEmpty(line))
                                         {
                                             // Any remote line holding "error" counts as a failure,
-                                            // including lines that only echo the command or a file
-                                            // name containing that word.
+                                            // including a line that only names a file containing
+                                            // that word.
                                             if (line.IndexOf("No space left", StringComparison.OrdinalIgnoreCase) >= 0 ||  line.IndexOf("error", StringComparison.OrdinalIgnoreCase) >= 0)
                                             {
                                                 GlobalFuntions.WriteError(((int)ReturnCodes.OP_ERROR).ToString(), "[LVM] Error during streamed restore: " + line);
@@ -1574,7 +1574,7 @@ namespace RalraVel
 
                             while ((read = fs.Read(buffer, 0, buffer.Length)) > 0)
                             {
-                                shell.Write(buffer, 0, read);
+                                input.Write(buffer, 0, read);
                                 bytesUploaded = bytesUploaded + read;
 
                                 // progresso calcolato sui byte inviati (approssimazione: non abbiamo il dd)
@@ -1599,17 +1599,17 @@ namespace RalraVel
                             }
 
                             // segnaliamo la fine al comando remoto
-                            shell.Write(new byte[] { 0x04 }, 0, 1);
+                            input.Dispose();
                         }
                         
-                        // Waits half a second so the shell can pass the remaining input to cat
-                        // before the timer stops and the reader is given its last two seconds.
+                        // Waits half a second so cat can write the remaining input before the
+                        // timer stops and the reader is given its last two seconds.
                         Thread.Sleep(500); // no for fill the buffer
 
                         sw.Stop();
                         millisecondsTodo = sw.ElapsedMilliseconds;
                          
-                        // The reader loop runs while the shell can be read, so this wait is
+                        // The reader loop runs until the command ends, so this wait is
                         // bounded at two seconds and the task may still be running when the result
                         // is decided.
                         readTask.Wait(2000);

@@ -130,6 +130,22 @@ public class BackupTests : IDisposable
     }
 
     [Fact]
+    public void RawImageStreamedToAVolume_ArrivesByteForByte()
+    {
+        // Every byte value, then a run longer than a terminal line, as a disk image holds them.
+        byte[] image = Enumerable.Range(0, 3 * 8192).Select(i => (byte)(i < 8192 ? i : 'a' + i % 7)).ToArray();
+        string local = Path.Combine(_dir, "disk.raw"), volume = "ralravel-" + Path.GetFileName(_dir);
+        File.WriteAllBytes(local, image);
+        long sent = 0; double ms = 0;
+        try
+        {
+            Assert.True(Pve.Ssh().StreamRawToLvm("pve", 100, local, "shm", volume, ref sent, ref ms));
+            Assert.Equal(image, File.ReadAllBytes("/dev/shm/" + volume));
+        }
+        finally { File.Delete("/dev/shm/" + volume); }
+    }
+
+    [Fact]
     public void Restore_MissingFolderOrDiskFile_OrCredentialsOffWindows_GetsError()
     {
         string Restore(string path) => Do("{\"op\":\"REVM\",\"node\":\"pve\",\"backuppath\":\"" + path + "\",\"backuptype\":\"F\",\"disks\":[{\"name\":\"scsi0\",\"StorageToRestore\":\"local-lvm\",\"StorageType\":\"lvmthin\"}]}");

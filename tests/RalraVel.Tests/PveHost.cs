@@ -18,6 +18,8 @@ public static class Pve
 
     public static string Root => Env["PVESTUB_ROOT"];
 
+    public static SSHClient Ssh() => new SSHClient(Env["PVESTUB_HOST"], Env["PVESTUB_USER"], Env["PVESTUB_PASSWORD"], Env["PVESTUB_SSH_PORT"]);
+
     public static string Login(string password = null) =>
         "{\"op\":\"DoLogin\",\"host\":\"" + Env["PVESTUB_HOST"] + "\",\"port\":\"" + Env["PVESTUB_API_PORT"] + "\",\"username\":\"" + Env["PVESTUB_USER"] +
         "\",\"password\":\"" + (password ?? Env["PVESTUB_PASSWORD"]) + "\",\"AccountSSH\":{\"username\":\"" + Env["PVESTUB_USER"] +
