@@ -88,6 +88,15 @@ namespace CloudStorage.Tests
                 Assert.Equal(603, (await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob("a"))).c());
                 Assert.Equal(202, (await Assert.ThrowsAsync<ApiException>(() => blob.UndeleteBlob(""))).c());
                 Assert.Equal(2, server.Requests.Count);
+
+                // A block copy that fails leaves no copy source behind: the next page write uploads its data.
+                blob = NewClient(null);
+                server.Reply(404, "");
+                await Assert.ThrowsAsync<ApiException>(() => blob.PutBlockFromUrl("b", "MDA=", "http://acct.blob.core.windows.net/src/a"));
+                blob.SetBody(new byte[512]);
+                server.Reply(201, "");
+                await blob.WritePage("p", 0);
+                Assert.Equal(("PUT", null, 512), (server.Requests.Last().Method, server.Requests.Last().Header("x-ms-copy-source"), server.Requests.Last().Raw.Length));
             }
         }
 
@@ -231,6 +240,13 @@ namespace CloudStorage.Tests
                 Assert.EndsWith("&marker=2%2116%21c3Vi", server.Requests[2].Url);
                 Assert.Equal("", files.GetDirectoryMarker());
                 Assert.Equal(2, files.GetResources().Count);
+
+                // Share stats over the management route: a usage past 2 GiB is read whole.
+                files.SetAlternateUrl("Bearer tok");
+                server.Reply(200, "{\"id\":\"/s/docs\",\"name\":\"docs\",\"etag\":\"\\\"0x9\\\"\",\"properties\":{\"shareQuota\":5120,\"shareUsageBytes\":3221225472}}");
+                await files.GetShareStatsAsync();
+                Assert.Equal(3221225472L, ((ShareProperties)files.GetShares()[0]).GetUsage());
+                files.SetAlternateUrl("");
 
                 server.Reply(404, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Error><Code>ShareNotFound</Code><Message>The specified share does not exist.</Message></Error>");
                 var error = await Assert.ThrowsAsync<ApiException>(() => files.DeleteDirectoryAsync("dir"));

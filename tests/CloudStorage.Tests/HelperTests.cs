@@ -93,5 +93,22 @@ namespace CloudStorage.Tests
             Assert.True(watch.ElapsedMilliseconds < 10000);
             t.Join();
         }
+
+        [Fact]
+        public void ClonesChangeApartFromTheirOriginals()
+        {
+            var policy = new FourPartText("id", "2024-01-01", "2024-12-31", "r");
+            var policyCopy = (FourPartText)policy.Clone();
+            policyCopy.SetFirstPart("other");
+            policy.Reset();
+            Assert.Equal(("other", "2024-01-01", "", ""), (policyCopy.GetFirstPart(), policyCopy.GetSecondPart(), policy.GetFirstPart(), policy.GetSecondPart()));
+
+            var summary = new ContentSummary();
+            summary.AddTypeQuota(100, "SSD", 40);
+            var summaryCopy = (ContentSummary)summary.Clone();
+            summary.Reset();
+            summaryCopy.SetCurrentTypeIndex(0);
+            Assert.Equal((0, 1, "SSD", 40L), (summary.GetTypeCount(), summaryCopy.GetTypeCount(), summaryCopy.GetCurrentTypeName(), summaryCopy.GetCurrentTypeConsumed()));
+        }
     }
 }

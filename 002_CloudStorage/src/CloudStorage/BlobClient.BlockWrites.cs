@@ -9,7 +9,7 @@ namespace CloudStorage{
 	internal partial class BlobClient : StorageClientBase, IComponentHost, IEventSource, IStorageClient{
 		/// <summary>
 		/// The copy source is set only for the duration of the PutBlock call and reset afterwards,
-		/// so later uploads are not mistaken for URL copies.
+		/// also when it fails, so later uploads are not mistaken for URL copies.
 		/// </summary>
 		public async System.Threading.Tasks.Task<System.String> PutBlockFromUrl(System.String blockBlobName,System.String blockId,System.String copySourceUrl){
 
@@ -19,8 +19,11 @@ namespace CloudStorage{
 			RequireValue(copySourceUrl,"The CopySourceURL property must be set before calling this method.");
 
 			copySource.SetText(copySourceUrl);
-			await ComputeSignatureAsync(blockBlobName,blockId,workBuffer,null,true);
-			copySource.SetText("");
+			try{
+				await ComputeSignatureAsync(blockBlobName,blockId,workBuffer,null,true);
+			}finally{
+				copySource.SetText("");
+			}
 
 			return workBuffer.GetText();
 		}

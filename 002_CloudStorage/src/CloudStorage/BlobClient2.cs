@@ -1595,10 +1595,16 @@ namespace CloudStorage
 			cN(sourceUrl,
 				"The CopySourceURL property must be set before calling this method.");
 			copySourceUrl.W(sourceUrl);
-			PutBlockInternal(blockBlob, blockId, base.X, null, true);
-			// The source URL is set only for this call and then cleared, so later operations do
-			// not copy by accident.
-			copySourceUrl.W("");
+			// The source URL is set only for this call and then cleared, also when it fails, so
+			// later operations do not copy by accident.
+			try
+			{
+				PutBlockInternal(blockBlob, blockId, base.X, null, true);
+			}
+			finally
+			{
+				copySourceUrl.W("");
+			}
 			return base.X.A();
 		}
 

@@ -76,7 +76,13 @@ namespace CloudStorage {
 			return (currentTypeIndex > -1) ? typeConsumed.x(currentTypeIndex) : 0;
 		}
 		public object Clone() {
-			return MemberwiseClone();
+			ContentSummary copy = (ContentSummary)MemberwiseClone();
+			// The type lists are copied, so Reset or AddTypeQuota on either one leaves the other as it was.
+			copy.typeQuotas = new LongList();
+			copy.typeNames = new StringList();
+			copy.typeConsumed = new LongList();
+			for (int i = 0; i < GetTypeCount(); i++) copy.AddTypeQuota(typeQuotas.x(i), typeNames.F(i), typeConsumed.x(i));
+			return copy;
 		}
 		private long directoryCount;
         private long fileCount;

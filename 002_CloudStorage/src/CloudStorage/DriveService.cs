@@ -2082,7 +2082,7 @@ namespace CloudStorage {
 		      else if (0 == this.O(format.A(), "png"))
 		        mimeType.W("image/png");
 		      else if (0 == this.O(format.A(), "svg"))
-		        mimeType.W("");
+		        mimeType.W("image/svg+xml");
 		      else
 		        throw new ApiException2(202, "Invalid value set for DrawingsExportFormat setting.");
 		    }
@@ -2187,7 +2187,7 @@ namespace CloudStorage {
 		  this.SetContentRangeHeaders(chunk.D(), this.qxz, this.qxz + chunk.D() - 1, total);
 		  try {
 		    this.SendRequestBody(this.resumeUrl.A(), 5, chunk.B(), chunk.D(), true);
-		    this.qxz = total;
+		    this.qxz += chunk.D();
 		  }
 		  catch (ApiException2) {
 		    this.useResumeUrl = false;

@@ -989,7 +989,7 @@ namespace CloudStorage
                     await SendAsync(url.Get(), 1, "");
 
                     k("/ShareStats/ShareUsageBytes");
-                    share.SetUsage(ReadInt());
+                    share.SetUsage(ReadLong());
                 }
 
                 shares.Clear();
@@ -1659,7 +1659,7 @@ namespace CloudStorage
                         }
                         else if (s(property.GetName(), "shareUsageBytes") == 0)
                         {
-                            share.SetUsage(int.Parse(property.GetValue()));
+                            share.SetUsage(long.Parse(property.GetValue()));
                         }
                         else if (s(property.GetName(), "shareQuota") == 0)
                         {
@@ -2346,7 +2346,7 @@ namespace CloudStorage
             }
         }
 
-        public void FireShareList(string name, string etag, string lastModified, int usage)
+        public void FireShareList(string name, string etag, string lastModified, long usage)
         {
             if (eventSink != null)
             {

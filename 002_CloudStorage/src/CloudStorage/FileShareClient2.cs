@@ -1223,9 +1223,9 @@ namespace CloudStorage
 							af.k(at.p());
 						}
 						else if (((StringHelper)this).x(at.r(), "shareUsageBytes") == 0) {
-							// int.Parse throws on any usage or quota value that is not an integer
-							// or does not fit in an int.
-							af.D(int.Parse(at.p()));
+							// Parsing throws on a usage or quota value that is not an integer or
+							// does not fit (usage is in bytes, a long; quota in GiB, an int).
+							af.D(long.Parse(at.p()));
 						}
 						else if (((StringHelper)this).x(at.r(), "shareQuota") == 0) {
 							af.T(int.Parse(at.p()));
@@ -1763,7 +1763,7 @@ namespace CloudStorage
 			}
 		}
 
-		public void FireShareList(string ad, string af, string ai, int al)
+		public void FireShareList(string ad, string af, string ai, long al)
 		{
 			if (eventSink != null)
 			{

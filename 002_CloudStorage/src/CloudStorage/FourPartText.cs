@@ -74,14 +74,10 @@ namespace CloudStorage
             thirdPart.E(value);
         }
 
-        /// <summary>
-        /// MemberwiseClone copies only the four field references, so the clone and the original
-        /// hold the same TextBuffer objects, and a later Set or Reset on either one goes to buffers
-        /// both share.
-        /// </summary>
+        /// <summary>A copy with buffers of its own, so a later Set or Reset on either one leaves the other as it was.</summary>
         public object Clone()
         {
-            return MemberwiseClone();
+            return new FourPartText(GetFirstPart(), GetSecondPart(), GetThirdPart(), GetFourthPart());
         }
     }
 }

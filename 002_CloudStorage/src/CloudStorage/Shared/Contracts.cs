@@ -43,7 +43,7 @@ namespace CloudStorage
     {
         void FireFragmentComplete(int completedFragment, int remainingFragments, bool[] completedTransfers);
         void FireResourceList(string name, string path, string share, int resourceType, string lastModified, long size, string contentType);
-        void FireShareList(string name, string etag, string lastModified, int usage);
+        void FireShareList(string name, string etag, string lastModified, long usage);
     }
 
     /// <summary>Events the Glacier engine raises to its owner.</summary>

@@ -92,14 +92,14 @@ namespace CloudStorage
         public void SetArchive(bool value) => archiveFlag = value;
     }
 
-    /// <summary>An Azure file share as FileShareClient reads it: name, ETag, last modified time, quota and usage (GiB).</summary>
+    /// <summary>An Azure file share as FileShareClient reads it: name, ETag, last modified time, quota (GiB) and usage (bytes).</summary>
     public class ShareProperties
     {
         private string name = "";
         private string eTag = "";
         private string lastModified = "";
         private int quota;
-        private int usage;
+        private long usage;
         public string GetName() => name;
         public void SetName(string value) => name = value ?? "";
         public string GetETag() => eTag;
@@ -108,7 +108,7 @@ namespace CloudStorage
         public void SetLastModified(string value) => lastModified = value ?? "";
         public int GetQuota() => quota;
         public void SetQuota(int value) => quota = value;
-        public int GetUsage() => usage;
-        public void SetUsage(int value) => usage = value;
+        public long GetUsage() => usage;
+        public void SetUsage(long value) => usage = value;
     }
 }

@@ -434,8 +434,6 @@ namespace nsoftware.@async.CloudStorage {
     public string AppKeyMarker {
       get {
         try {
-          // This reads the same core member that supplies the event charset in the Fire methods.
-          // Changing what it returns affects both this marker and charset handling.
           return this.obj.appKeyMarker.x();
         } catch (ApiException e) {
           throw new CloudStorageException(e, "BackblazeB2");
