@@ -570,10 +570,10 @@ namespace RalraVel
                                 break;
                             }
 
-                            // qm ha finito comando
-                            if (fin && done <= 0)
+                            // qm ha finito comando: the last figure is sent, 100% reached or not
+                            if (fin)
                             {
-                                if (GlobalVars.Debug) Console.WriteLine(prefix + "Stream ended without progress info.");
+                                if (GlobalVars.Debug) Console.WriteLine(prefix + "Stream ended before 100%.");
                                 break;
                             }
                         }
@@ -955,6 +955,12 @@ namespace RalraVel
                             if (aborted != null)
                             {
                                 GlobalFuntions.WriteLog("[ZFS] DownloadDiskFromZFS2_Send aborted by user");
+                                // The remote send is cancelled, so EndExecute does not wait for the rest of the stream.
+                                try
+                                {
+                                    cmd.CancelAsync(false, 500);
+                                }
+                                catch { }
                                 break;
                             }
                         }

@@ -146,6 +146,32 @@ public class BackupTests : IDisposable
     }
 
     [Fact]
+    public void AbortedZfsDownloadAndFailedImport_EndTheirCommands()
+    {
+        // A zvol snapshot far larger than what is read before the abort (sparse on the host).
+        string dataset = Pve.Root.Trim('/') + "/zpool/ralravel-" + Path.GetFileName(_dir), snapshot = Pve.Root + "/zvol/" + dataset + "@s1";
+        using (var big = File.Create(snapshot)) big.SetLength(64L << 30);
+        try
+        {
+            GlobalVars.aborted = true;
+            long bytes = 0; double ms = 0;
+            var disk = new VirtualMachieDisk { StorageType = "zfspool", path = "/dev/zvol/" + dataset, size = 64L << 30 };
+            var download = Task.Run(() => Pve.Ssh().DownloadFile("pve", "100", disk, Path.Combine(_dir, "sata0"), ref bytes, ref ms, "s1"));
+            Assert.True(download.Wait(TimeSpan.FromSeconds(30)), "the send went on after the abort");
+            Assert.False(download.Result);
+            Assert.False(File.Exists(Path.Combine(_dir, "sata0")));
+        }
+        finally { File.Delete(snapshot); GlobalVars.aborted = false; }
+
+        // qm fails before any percent: the progress sender stops with it.
+        Assert.Equal(255, Pve.Ssh().ImportDiskWithProgress(100, "/none.raw", "local-lvm", "pve", 1 << 20, "pve", "vm-100-disk-9", () => false));
+        Thread.Sleep(1500);
+        int sent = _client.ToString().Length;
+        Thread.Sleep(1500);
+        Assert.Equal(sent, _client.ToString().Length);
+    }
+
+    [Fact]
     public void Restore_MissingFolderOrDiskFile_OrCredentialsOffWindows_GetsError()
     {
         string Restore(string path) => Do("{\"op\":\"REVM\",\"node\":\"pve\",\"backuppath\":\"" + path + "\",\"backuptype\":\"F\",\"disks\":[{\"name\":\"scsi0\",\"StorageToRestore\":\"local-lvm\",\"StorageType\":\"lvmthin\"}]}");
