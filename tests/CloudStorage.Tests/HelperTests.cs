@@ -109,6 +109,14 @@ namespace CloudStorage.Tests
             summary.Reset();
             summaryCopy.SetCurrentTypeIndex(0);
             Assert.Equal((0, 1, "SSD", 40L), (summary.GetTypeCount(), summaryCopy.GetTypeCount(), summaryCopy.GetCurrentTypeName(), summaryCopy.GetCurrentTypeConsumed()));
+
+            var status = new FileStatus();
+            status.SetPathSuffix("a.txt");
+            status.SetGroup("staff");
+            var statusCopy = (FileStatus)status.Clone();
+            statusCopy.SetGroup("other");
+            statusCopy.BuildFullPath("/dir/");
+            Assert.Equal(("staff", "", "other", "/dir/a.txt"), (status.GetGroup(), status.GetFullPath(), statusCopy.GetGroup(), statusCopy.GetFullPath()));
         }
     }
 }

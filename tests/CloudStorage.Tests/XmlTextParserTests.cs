@@ -44,6 +44,7 @@ namespace CloudStorage.Tests
             parser.xR("../ID"); // relative to the current element
             Assert.StartsWith("75aa57", parser.DC());
             Assert.False(parser.xx("/ListBucketResult/Contents[3]"));
+            Assert.False(parser.xx("/ListBucketResult/[6]")); // five elements and a comment
             Assert.False(parser.xx("/Error/Code"));
             var e = Assert.Throws<ApiException>(() => parser.xR("/ListBucketResult/Missing"));
             Assert.Equal(204, e.c());
@@ -73,6 +74,32 @@ namespace CloudStorage.Tests
             parser.xR("/d:multistatus/d:response/d:href");
             Assert.Equal("/f", parser.DC());
             Assert.Equal(201, Assert.Throws<ApiException>(() => Read("<d:a xmlns:d='DAV:'></a>")).c());
+        }
+
+        [Fact]
+        public void ChildListsKeepTheirKindAndPathStepsPassTextNodes()
+        {
+            var document = new DocumentNode();
+            document.AppendChild(new TextNode(document, "text", 1, 0));
+            document.AppendChild(new DocumentNode(document, new QualifiedName("a"), null, null, 1, 4));
+            Assert.Equal((1, 2), (document.GetElements().Count, document.GetChildren(false).Count));
+
+            // The same tree in the XmlTreeNode kind: a text node, then element a.
+            var tree = new XmlTreeNode();
+            tree.AppendChild(new TextNode2(tree, "text", 1, 0));
+            var a = new XmlTreeNode(tree, new XmlQualifiedName { LocalName = "a" }, null, null, 1, 4);
+            tree.AppendChild(a);
+            XmlTreeNode Step(string step)
+            {
+                var path = new LineReader();
+                path.Tokenize(step, "/");
+                return tree.SelectStep(path, false, false, true);
+            }
+            Assert.Same(a, Step("a"));
+            Assert.Null(Step("[2]")); // one element among two children
+            Assert.Equal((1, 2), (tree.GetChildren().Count, tree.GetChildList(false).Count));
+            a.InsertAfter(new XmlTreeNode(tree, new XmlQualifiedName { LocalName = "b" }, null, null, 1, 8));
+            Assert.Equal(3, tree.GetChildList(false).Count);
         }
 
         [Fact]

@@ -110,8 +110,10 @@ namespace CloudStorage {
 		public void SetFileType(int value) {
 			fileType = value;
 		}
-		public object Clone() {
-			return MemberwiseClone();
+		public object Clone() { // a copy with text buffers of its own
+			FileStatus copy = new FileStatus();
+			copy.CopyFrom(this);
+			return copy;
 		}
 		public void CopyFrom(FileStatus other) {
 			SetAccessTime(other.GetAccessTime());

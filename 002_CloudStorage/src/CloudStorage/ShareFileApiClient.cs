@@ -1729,11 +1729,11 @@ internal sealed class ShareFileApiClient : ApiClientBase, IShareFileEvents, IBox
                     requestBody.F("],\r\n");
                 }
             } /*next i*/
-            requestBody.F("\"Subject\":\"");
-            requestBody.F(shareSubject.A());
-            requestBody.F("\",\r\n\"Body\":\"");
-            requestBody.F(shareBody.A());
-            requestBody.F("\",\r\n");
+            requestBody.F("\"Subject\":");
+            requestBody.F(JsonNode.Quote(shareSubject.A()));
+            requestBody.F(",\r\n\"Body\":");
+            requestBody.F(JsonNode.Quote(shareBody.A()));
+            requestBody.F(",\r\n");
         } /*end if*/
         if (((StringHelper)this).W(LinkItem.v()) != 0) {
             requestBody.F("\"Title\":\"");

@@ -768,6 +768,7 @@ namespace CloudStorage {
         internal ResultList Attributes;
         internal ResultList Namespaces;
         internal ResultList childrenCache;
+        private bool childrenCacheCellsOnly; // the kind of list childrenCache holds
         System.Text.StringBuilder text;
         internal int Index;
         internal int Depth;
@@ -829,7 +830,8 @@ namespace CloudStorage {
         }
 
         public ResultList GetChildList(bool cellsonly) {
-            if (this.childrenCache == null) {
+            if (this.childrenCache == null || this.childrenCacheCellsOnly != cellsonly) {
+                this.childrenCacheCellsOnly = cellsonly;
                 this.childrenCache = new ResultList(this.childCount);
                 for (XmlTreeNode child = this.firstChild; child != null; child = child.nextSibling) {
                     if (cellsonly) {
@@ -904,7 +906,8 @@ namespace CloudStorage {
                             }
                             if (!cellPathonly) {
                                 if (u.Length == 0) {
-                                    template = (XmlTreeNode)this.GetChildList(cellsonly)[(start - 1)];
+                                    ResultList children = this.GetChildList(cellsonly);
+                                    template = start > children.Count ? null : (XmlTreeNode)children[(start - 1)];
                                 } else {
                                     template = this.firstChild;
                                     while (template != null) {
@@ -1058,6 +1061,7 @@ namespace CloudStorage {
                 if (parent.lastChild == this) {
                     parent.lastChild = newsibling;
                 }
+                parent.childrenCache = null;
             }
             this.childrenCache = null;
         }
@@ -1156,7 +1160,7 @@ namespace CloudStorage {
     sealed class TextNode2 : XmlTreeNode {
         public string Text;
 
-        internal TextNode2(XmlTreeNode prelate, string text, int index, int depth) : base(prelate, null, null, null, index, depth) {
+        internal TextNode2(XmlTreeNode prelate, string text, int index, int depth) : base(prelate, new XmlQualifiedName(), null, null, index, depth) {
             this.Text = text;
         }
 
@@ -1172,7 +1176,7 @@ namespace CloudStorage {
     sealed class CommentNode2 : XmlTreeNode {
         public string Comment;
 
-        internal CommentNode2(XmlTreeNode lg, string datastring, int index, int depth) : base(lg, null, null, null, index, depth) {
+        internal CommentNode2(XmlTreeNode lg, string datastring, int index, int depth) : base(lg, new XmlQualifiedName(), null, null, index, depth) {
             Comment = datastring;
         }
 

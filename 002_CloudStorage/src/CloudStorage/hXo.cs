@@ -12,6 +12,7 @@ namespace CloudStorage
 		internal NameValueList      Attributes;
 		internal NameValueList      Namespaces;
 		internal NameValueList      childCache;
+		private bool      childCacheElementsOnly; // the kind of list childCache holds
 		private System.Text.StringBuilder text;
 		internal int      LineNumber;
 		internal int      Depth;
@@ -87,8 +88,9 @@ namespace CloudStorage
 
 		public NameValueList GetChildren(bool elementsOnly)
 		{
-			if (childCache == null)
+			if (childCache == null || childCacheElementsOnly != elementsOnly)
 			{
+				childCacheElementsOnly = elementsOnly;
 				childCache = new NameValueList(childCount);
 				for (DocumentNode child = firstChild; child != null; child = child.nextSibling)
 				{
@@ -201,7 +203,8 @@ namespace CloudStorage
 							{
 								if (step.Length == 0)
 								{
-									result = (DocumentNode)GetChildren(elementsOnly)[index - 1];
+									NameValueList children = GetChildren(elementsOnly);
+									result = index > children.Count ? null : (DocumentNode)children[index - 1];
 								}
 								else
 								{
